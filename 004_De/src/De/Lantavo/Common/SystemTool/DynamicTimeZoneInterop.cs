@@ -37,7 +37,7 @@ namespace De.Lantavo.Common.SystemTool
             // or the error check throws.
             try
             {
-                if (NativeMethods.SetDynamicTimeZoneInformation(ref dynamicTimeZoneInfo))
+                if (!NativeMethods.SetDynamicTimeZoneInformation(ref dynamicTimeZoneInfo))
                 {
                     Win32Functions.CheckWin32Error();
                 }

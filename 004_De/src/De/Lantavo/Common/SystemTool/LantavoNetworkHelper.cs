@@ -338,14 +338,14 @@ namespace De.Lantavo.Common.SystemTool
             // the network again.
             if (operation == 1)
             {
-                result = SetV6Action($"int ipv6 set Int32 {connected} routerdiscovery=enabled", info);
+                result = SetV6Action($"int ipv6 set interface {connected} routerdiscovery=enabled", info);
             }
 
             // Operation 2 needs v6Info with at least four elements: address, gateway, primary DNS,
             // secondary DNS.
             if (operation == 2)
             {
-                result = SetV6Action($"int ipv6 set Int32 {connected} routerdiscovery=disabled", info);
+                result = SetV6Action($"int ipv6 set interface {connected} routerdiscovery=disabled", info);
                 if (IsValidAddressArgument(v6Info[0]))
                 {
                     // The address may carry a prefix length such as "/64", which
