@@ -82,9 +82,8 @@ namespace De.Lantavo.GraphicsEngine
                 {
                     _optionReader.ReadChar(); // eat the "," char
                     string xsizeString = _optionReader.ReadText();
-                    // The size is written as "size-offset/40*25.4*7200"; the subtraction is not
-                    // parenthesised, so only the offset is scaled.
-                    _gffString += " /xsize=(" + xsizeString + "-" + xoffsString + "/40*25.4*7200)";
+                    // The size is written as "(size-offset)/40*25.4*7200", scaled like the offsets.
+                    _gffString += " /xsize=((" + xsizeString + "-" + xoffsString + ")/40*25.4*7200)";
                 }
 
                 _optionReader.SkipWhitespace();
@@ -92,7 +91,7 @@ namespace De.Lantavo.GraphicsEngine
                 {
                     _optionReader.ReadChar(); // eat the "," char
                     string ysizeString = _optionReader.ReadText();
-                    _gffString += " /ysize=(" + ysizeString + "-" + yoffsString + "/40*25.4*7200)";
+                    _gffString += " /ysize=((" + ysizeString + "-" + yoffsString + ")/40*25.4*7200)";
                 }
 
                 _gffString += ")";
@@ -1285,7 +1284,7 @@ namespace De.Lantavo.GraphicsEngine
                               LantavoGraphicsEngineParameterCreator.CreateParameterString("sat_in_1", inputLow) +
                               LantavoGraphicsEngineParameterCreator.CreateParameterString("sat_in_2", inputHigh) +
                               LantavoGraphicsEngineParameterCreator.CreateParameterString("sat_out_1", outputLow) +
-                              LantavoGraphicsEngineParameterCreator.CreateParameterString("sat_out_2", inputHigh) +
+                              LantavoGraphicsEngineParameterCreator.CreateParameterString("sat_out_2", filterSnapGrey.OutputSaturationHigh) +
                               LantavoGraphicsEngineParameterCreator.CreateParameterString("gauss_width_um", 0));
                 }
             }
@@ -1601,7 +1600,6 @@ namespace De.Lantavo.GraphicsEngine
 
             switch (color)
             {
-                case LantavoColorMode.Color:
                 case LantavoColorMode.DeviceRgb:
                     // 25 bits together with rgb_24 is the colour setting used for HPGL input; an
                     // unlisted colour mode adds no colour settings at all.
@@ -2506,7 +2504,7 @@ namespace De.Lantavo.GraphicsEngine
                                                                           LantavoGraphicsEngineParameterCreator.CreateParameterString("xalign", "center"));
         }
 
-        public static string GetGraphicsEngineSetupStamping(LantavoStampSetting stampSetting, LantavoMillimeterRectangle fullArea, double scale, LantavoRotation rotation, LantavoColorMode colorMode, LantavoMillimeterSize stampExtraOffset)
+        public static string GetGraphicsEngineSetupStamping(LantavoStampSetting stampSetting, LantavoMillimeterRectangle fullArea, double scale, LantavoRotation rotation, LantavoColorMode colorMode, LantavoMillimeterSize stampExtraOffset = null)
         {
             if (stampSetting == null)
             {
@@ -2543,9 +2541,8 @@ namespace De.Lantavo.GraphicsEngine
                     GetGraphicsEngineSetupStampingGetImageRelativeToText(stampSetting, out string imageRelativeToTextX, out string imageRelativeToTextY);
 
                     string fontFamily = !String.IsNullOrWhiteSpace(stampSetting.TextFontFamily) ? stampSetting.TextFontFamily : null;
-                    // TextContent is dereferenced even when only an image is set, so a null text
-                    // throws here.
-                    string textString = stampSetting.TextContent.Trim();
+                    // An image-only stamp has no text; it is written as an empty text.
+                    string textString = (stampSetting.TextContent ?? string.Empty).Trim();
                     textString = textString.Replace("\t", " ");
                     // All line-break forms become \x01, the line separator this text is sent with;
                     // CRLF is replaced first so it becomes a single break.
