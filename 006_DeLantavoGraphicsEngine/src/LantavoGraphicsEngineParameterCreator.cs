@@ -111,7 +111,7 @@ namespace De.Lantavo.GraphicsEngine
 
 		/// <summary>
 		///	 Makes a setup text written by hand (for example a printer's setup) fit into a setup string:
-		///	 line breaks, tabs and runs of blanks become one blank, and the ends are trimmed.
+		///	 line breaks, tabs and runs of blanks become one blank, and it ends with one blank like every parameter.
 		/// </summary>
 		/// <param name="setup">The setup text; null gives an empty string.</param>
 		public static string NormalizeString(string setup)
@@ -121,7 +121,8 @@ namespace De.Lantavo.GraphicsEngine
 				return string.Empty;
 			}
 
-			return WhitespaceRun.Replace(setup, " ").Trim();
+			string normalized = WhitespaceRun.Replace(setup, " ").Trim();
+			return normalized.Length == 0 ? string.Empty : normalized + " ";
 		}
 
 		private static string CreatePlainParameterString(string name, string value)

@@ -1249,7 +1249,7 @@ namespace De.Lantavo.GraphicsEngine
                         {
                             // calibration file is missed.
                             LantavoTracer.TraceError("Requested dithering with non-existing calibration {0}", calibration);
-                            throw new FileNotFoundException("Calibration file missing {0}", calibration);
+                            throw new FileNotFoundException(LantavoNewToolsPortable.ExceptionFormat("Calibration file missing {0}", calibration), calibration);
                         }
                     }
                 }

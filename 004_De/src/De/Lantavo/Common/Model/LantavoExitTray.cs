@@ -1,0 +1,24 @@
+namespace De.Lantavo.Common.Model
+{
+    using System.Runtime.Serialization;
+
+    /// <summary>
+    /// An exit tray of a printer.
+    /// </summary>
+    [DataContract]
+    public class LantavoExitTray
+    {
+        /// <summary>
+        /// Creates the object with its default values.
+        /// </summary>
+        public LantavoExitTray()
+        {
+        }
+
+        /// <summary>
+        /// The printer's index of the tray.
+        /// </summary>
+        [DataMember]
+        public int Index { get; set; }
+    }
+}

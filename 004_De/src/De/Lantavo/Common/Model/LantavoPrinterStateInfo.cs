@@ -1,0 +1,40 @@
+namespace De.Lantavo.Common.Model
+{
+    using System.Collections.Generic;
+    using System.Runtime.Serialization;
+
+    /// <summary>
+    /// The state a printer reports: its feeders, exit trays and media sizes.
+    /// </summary>
+    [DataContract]
+    public class LantavoPrinterStateInfo
+    {
+        /// <summary>
+        /// Creates the object with its default values.
+        /// </summary>
+        public LantavoPrinterStateInfo()
+        {
+            Feeders = new List<LantavoFeeder>();
+            ExitTray = new List<LantavoExitTray>();
+            MediaSizes = new LantavoMediaSizeList();
+        }
+
+        /// <summary>
+        /// The feeders.
+        /// </summary>
+        [DataMember]
+        public List<LantavoFeeder> Feeders { get; set; }
+
+        /// <summary>
+        /// The exit trays.
+        /// </summary>
+        [DataMember]
+        public List<LantavoExitTray> ExitTray { get; set; }
+
+        /// <summary>
+        /// The media sizes.
+        /// </summary>
+        [DataMember]
+        public LantavoMediaSizeList MediaSizes { get; set; }
+    }
+}

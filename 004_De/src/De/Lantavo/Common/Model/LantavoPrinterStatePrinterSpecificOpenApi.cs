@@ -1,0 +1,29 @@
+namespace De.Lantavo.Common.Model
+{
+    using System;
+    using System.Security.Cryptography;
+    using System.Text;
+
+    /// <summary>
+    /// The state an OpenApi printer reports beyond the common printer state.
+    /// </summary>
+    public class LantavoPrinterStatePrinterSpecificOpenApi
+    {
+        /// <summary>
+        /// The GUID an OpenApi printer identifies a medium by: the same media type and id always give the same GUID
+        /// (a name based GUID over "type/id").
+        /// </summary>
+        /// <param name="mediaType">The printer's parameter of the media type.</param>
+        /// <param name="mediaId">The id of the medium.</param>
+        public static Guid MediaTypeAndIdToMediaGuid(string mediaType, string mediaId)
+        {
+            using (var md5 = MD5.Create())
+            {
+                byte[] hash = md5.ComputeHash(Encoding.UTF8.GetBytes((mediaType ?? string.Empty) + "/" + (mediaId ?? string.Empty)));
+                hash[6] = (byte)((hash[6] & 0x0F) | 0x30);
+                hash[8] = (byte)((hash[8] & 0x3F) | 0x80);
+                return new Guid(hash);
+            }
+        }
+    }
+}

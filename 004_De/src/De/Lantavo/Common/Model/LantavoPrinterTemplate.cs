@@ -1,0 +1,31 @@
+namespace De.Lantavo.Common.Model
+{
+    using System;
+    using System.Runtime.Serialization;
+
+    /// <summary>
+    /// The template (the printer model's description) an installed printer is made from.
+    /// </summary>
+    [DataContract]
+    public class LantavoPrinterTemplate
+    {
+        /// <summary>
+        /// Creates the object with its default values.
+        /// </summary>
+        public LantavoPrinterTemplate()
+        {
+        }
+
+        /// <summary>
+        /// The id of the template.
+        /// </summary>
+        [DataMember]
+        public Guid Id { get; set; }
+
+        /// <summary>
+        /// The folder of the template's resources, which the printer's setup refers to as %RESOURCEPATH%.
+        /// </summary>
+        [DataMember]
+        public string ResourcePath { get; set; }
+    }
+}

@@ -1,0 +1,44 @@
+namespace De.Lantavo.Common.Model
+{
+    using System.Runtime.Serialization;
+
+    /// <summary>
+    /// A page of a raster image file.
+    /// </summary>
+    [DataContract]
+    public class LantavoRasterPageDetail : LantavoPageDetail
+    {
+        /// <summary>
+        /// Creates the object with its default values.
+        /// </summary>
+        public LantavoRasterPageDetail()
+        {
+            Resolution = new LantavoResolution();
+            SizePixel = new LantavoPixelSize();
+        }
+
+        /// <summary>
+        /// The resolution stored in the file; 0 when it has none.
+        /// </summary>
+        [DataMember]
+        public LantavoResolution Resolution { get; set; }
+
+        /// <summary>
+        /// Whether the resolution was not stored in the file but guessed.
+        /// </summary>
+        [DataMember]
+        public bool ResolutionIsGuessed { get; set; }
+
+        /// <summary>
+        /// The bits per sample (channel).
+        /// </summary>
+        [DataMember]
+        public int BitsPerSample { get; set; }
+
+        /// <summary>
+        /// The size in pixels.
+        /// </summary>
+        [DataMember]
+        public LantavoPixelSize SizePixel { get; set; }
+    }
+}
