@@ -40,5 +40,15 @@ namespace De.Lantavo.GraphicsEngine
 		///	 The log file the engine wrote for the command; null when it wrote none.
 		/// </summary>
 		public string LogFile { get; set; }
+
+		/// <summary>
+		///	 The kind of the command.
+		/// </summary>
+		public abstract LantavoGffCommandType CommandType { get; }
+
+		/// <summary>
+		///	 The handler of the command's progress; null for none.
+		/// </summary>
+		public EventHandler<LantavoExecutingCommandProgressEventArgs> ProgressEventHandler { get; protected set; }
 	}
 }

@@ -1,5 +1,6 @@
 namespace De.Lantavo.Common
 {
+    using System;
     using System.IO;
 
     /// <summary>
@@ -13,6 +14,14 @@ namespace De.Lantavo.Common
         public static string GetTempPath()
         {
             return Path.GetTempPath();
+        }
+
+        /// <summary>
+        /// The platform the process runs on.
+        /// </summary>
+        public static LantavoPlatform GetPlatform()
+        {
+            return Environment.Is64BitProcess ? LantavoPlatform.X64_64BitOr32BitOs : LantavoPlatform.X86_32Bit;
         }
     }
 }

@@ -22,6 +22,11 @@ namespace De.Lantavo.Common.Model
         }
 
         /// <summary>
+        /// The file the page belongs to; set by the file detail when the page is looked up, not serialized.
+        /// </summary>
+        public LantavoFileDetail FileDetail { get; set; }
+
+        /// <summary>
         /// The index of the page in the file.
         /// </summary>
         [DataMember]

@@ -1,0 +1,134 @@
+namespace De.Lantavo.GraphicsEngine
+{
+	using System;
+	using System.Collections.Generic;
+	using De.Lantavo.Common.Model;
+
+	/// <summary>
+	///	 The parameter of a preview of a page written as tiles, with the page's stamp and filters applied.
+	/// </summary>
+	public class LantavoGffCommandParameterPreviewTiles : LantavoGffCommandParameterExtended
+	{
+		/// <summary>
+		///	 Initializes the parameter.
+		/// </summary>
+		/// <param name="gffCommandPriority">The priority of the command.</param>
+		/// <param name="inputFileName">The file that is read.</param>
+		/// <param name="filetype">The type of the file.</param>
+		/// <param name="colorSpace">The colour space the preview is made in.</param>
+		/// <param name="imageDataFormat">The format of a raster file.</param>
+		/// <param name="pageIndex">The index of the page.</param>
+		/// <param name="pageSize">The part of the page that is read.</param>
+		/// <param name="tag">An object the caller identifies the command by.</param>
+		/// <param name="pixelWidth">The largest width of the whole preview in pixels; -1 keeps the size.</param>
+		/// <param name="pixelHeight">The largest height of the whole preview in pixels; -1 keeps the size.</param>
+		/// <param name="tiles">The tiles.</param>
+		/// <param name="maximumResolution">The resolution the page is read at.</param>
+		/// <param name="progress">The handler of the progress.</param>
+		/// <param name="outputResolution">The resolution of the tiles.</param>
+		/// <param name="hpglSetting">How HP-GL is read; null for the defaults.</param>
+		/// <param name="psSetting">How PostScript and PDF are rendered; null for the defaults.</param>
+		/// <param name="fileFormatSetting">The system wide settings of how files are read.</param>
+		/// <param name="stampSetting">The stamp; null for none.</param>
+		/// <param name="outputColorMode">The colour mode of the preview.</param>
+		/// <param name="scanPassCacheIdentifier">The engine's cache of the detection pass; empty for none.</param>
+		/// <param name="printWhiteStepFactor">The factor of the white steps of printing.</param>
+		/// <param name="trapWidthFactor">The factor of the trap width.</param>
+		/// <param name="pageSizeMMWithoutEdging">The size of the page without its edging.</param>
+		/// <param name="colorOutputProofEnabled">Whether the preview proofs colour output.</param>
+		public LantavoGffCommandParameterPreviewTiles(
+			LantavoGffCommandPriority gffCommandPriority,
+			string inputFileName,
+			LantavoFileType filetype,
+			LantavoColorManagementColorSpace colorSpace,
+			LantavoImageDataFormat imageDataFormat,
+			int pageIndex,
+			LantavoMillimeterRectangle pageSize,
+			object tag,
+			long pixelWidth,
+			long pixelHeight,
+			IEnumerable<LantavoGffPreviewTile> tiles,
+			LantavoResolution maximumResolution,
+			EventHandler<LantavoExecutingCommandProgressEventArgs> progress,
+			LantavoResolution outputResolution,
+			LantavoHpglSetting hpglSetting,
+			LantavoPsSetting psSetting,
+			LantavoFileFormatSetting fileFormatSetting,
+			LantavoStampSetting stampSetting,
+			LantavoColorMode outputColorMode,
+			string scanPassCacheIdentifier,
+			double printWhiteStepFactor,
+			double trapWidthFactor,
+			LantavoMillimeterSize pageSizeMMWithoutEdging,
+			bool colorOutputProofEnabled)
+			: base(gffCommandPriority, inputFileName, filetype, imageDataFormat, pageIndex, pageSize, tag, maximumResolution)
+		{
+			ColorSpace = colorSpace;
+			PreviewWidth = pixelWidth;
+			PreviewHeight = pixelHeight;
+			Tiles = tiles;
+			ProgressEventHandler = progress;
+			OutputResolution = outputResolution;
+			HpglSetting = hpglSetting;
+			PsSetting = psSetting;
+			FileFormatSetting = fileFormatSetting;
+			StampSetting = stampSetting;
+			ColorMode = outputColorMode;
+			ScanPassCache = scanPassCacheIdentifier;
+			PrintWhiteStepFactor = printWhiteStepFactor;
+			TrapWidthFactor = trapWidthFactor;
+			PageSizeMMWithoutEdging = pageSizeMMWithoutEdging;
+			ColorOutputProofEnabled = colorOutputProofEnabled;
+		}
+
+		/// <summary>
+		///	 The kind of the command.
+		/// </summary>
+		public override LantavoGffCommandType CommandType => LantavoGffCommandType.Preview;
+
+		/// <summary>
+		///	 The largest width of the whole preview in pixels; -1 keeps the size.
+		/// </summary>
+		public long PreviewWidth { get; private set; }
+
+		/// <summary>
+		///	 The largest height of the whole preview in pixels; -1 keeps the size.
+		/// </summary>
+		public long PreviewHeight { get; private set; }
+
+		/// <summary>
+		///	 The tiles.
+		/// </summary>
+		public IEnumerable<LantavoGffPreviewTile> Tiles { get; private set; }
+
+		/// <summary>
+		///	 The resolution of the tiles.
+		/// </summary>
+		public LantavoResolution OutputResolution { get; private set; }
+
+		/// <summary>
+		///	 The stamp; null for none.
+		/// </summary>
+		public LantavoStampSetting StampSetting { get; private set; }
+
+		/// <summary>
+		///	 The factor of the white steps of printing.
+		/// </summary>
+		public double PrintWhiteStepFactor { get; private set; }
+
+		/// <summary>
+		///	 The factor of the trap width.
+		/// </summary>
+		public double TrapWidthFactor { get; private set; }
+
+		/// <summary>
+		///	 The size of the page without its edging.
+		/// </summary>
+		public LantavoMillimeterSize PageSizeMMWithoutEdging { get; private set; }
+
+		/// <summary>
+		///	 Whether the preview proofs colour output.
+		/// </summary>
+		public bool ColorOutputProofEnabled { get; private set; }
+	}
+}
