@@ -21,5 +21,17 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public LantavoMediaType MediaType { get; set; }
+
+        /// <summary>
+        /// The name of the medium shown to users.
+        /// </summary>
+        [DataMember]
+        public string DisplayName { get; set; }
+
+        /// <summary>
+        /// The key of the localized name of the medium.
+        /// </summary>
+        [DataMember]
+        public string LocalizationKey { get; set; }
     }
 }

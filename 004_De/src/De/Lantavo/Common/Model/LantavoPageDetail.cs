@@ -1,5 +1,6 @@
 namespace De.Lantavo.Common.Model
 {
+    using System;
     using System.Runtime.Serialization;
 
     /// <summary>
@@ -61,5 +62,36 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public LantavoMillimeterRectangle InkedArea { get; set; }
+
+        /// <summary>
+        /// The preview image of the page; empty for none.
+        /// </summary>
+        [DataMember]
+        public string PreviewImageFile { get; set; }
+
+        /// <summary>
+        /// Runs an action on the page while it is detached from its file detail (so that it can be sent on
+        /// its own), and attaches it again afterwards.
+        /// </summary>
+        /// <param name="action">The action; it gets the page and its index among the pages of the file detail (-1 without one).</param>
+        public void ExecuteWithoutParent(Action<LantavoPageDetail, int> action)
+        {
+            if (action == null)
+            {
+                throw new ArgumentNullException(nameof(action));
+            }
+
+            var parent = FileDetail;
+            int index = parent?.PageDetails?.IndexOf(this) ?? -1;
+            FileDetail = null;
+            try
+            {
+                action(this, index);
+            }
+            finally
+            {
+                FileDetail = parent;
+            }
+        }
     }
 }

@@ -13,6 +13,7 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         public LantavoPrintModeVersion()
         {
+            ColorManagementParameter = new LantavoPrintModeColorManagementParameter();
             BasicParameter = new LantavoPrintModeBasicSetting();
             CmykProcessing = new LantavoPrintModeCmykProcessing();
             Overlap = new LantavoPrintModeOverlapping();
@@ -86,5 +87,17 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public bool ImageEnhancementSpecified { get; set; }
+
+        /// <summary>
+        /// The name of the print mode shown to users.
+        /// </summary>
+        [DataMember]
+        public string DisplayName { get; set; }
+
+        /// <summary>
+        /// The colour management of the print mode.
+        /// </summary>
+        [DataMember]
+        public LantavoPrintModeColorManagementParameter ColorManagementParameter { get; set; }
     }
 }

@@ -27,5 +27,11 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public string ResourcePath { get; set; }
+
+        /// <summary>
+        /// The id of the group of media the template supports.
+        /// </summary>
+        [DataMember]
+        public long MediaGroupId { get; set; }
     }
 }
