@@ -54,7 +54,7 @@ namespace De.Lantavo.Common
         /// <param name="handler">The event.</param>
         /// <param name="sender">The sender.</param>
         /// <param name="e">The event data.</param>
-        public static void Raise(EventHandler handler, object sender, EventArgs e)
+        public static void Raise(this EventHandler handler, object sender, EventArgs e)
         {
             handler?.Invoke(sender, e);
         }
@@ -66,7 +66,7 @@ namespace De.Lantavo.Common
         /// <param name="handler">The event.</param>
         /// <param name="sender">The sender.</param>
         /// <param name="e">The event data.</param>
-        public static void Raise<TEventArgs>(EventHandler<TEventArgs> handler, object sender, TEventArgs e)
+        public static void Raise<TEventArgs>(this EventHandler<TEventArgs> handler, object sender, TEventArgs e)
         {
             handler?.Invoke(sender, e);
         }

@@ -1,0 +1,99 @@
+namespace De.Lantavo.Common
+{
+    using System;
+    using System.Collections.Generic;
+    using System.ServiceModel;
+
+    /// <summary>
+    /// The callback contract of the service: what the server calls on every kind of client over the
+    /// client's duplex session. The callbacks whose data types come with later parts are added
+    /// together with those types.
+    /// </summary>
+    public interface ILantavoServiceCallback
+    {
+        /// <summary>Tells the client what changed since the last call.</summary>
+        /// <param name="changes">The changes.</param>
+        [OperationContract]
+        void ServiceInformChanges(LantavoChanges changes);
+
+        /// <summary>Tells the client that the server shuts down.</summary>
+        /// <param name="reason">Why the server shuts down.</param>
+        [OperationContract]
+        void ServiceCallbackInformAboutServerShutdown(LantavoShutdownReason reason);
+
+        /// <summary>Answers a file interaction the client initiated.</summary>
+        /// <param name="interactionId">The interaction.</param>
+        /// <param name="customId">The id the client gave the interaction.</param>
+        /// <param name="transferNeeded">Whether the client must transfer the file.</param>
+        [OperationContract]
+        void ServiceCallbackProcessFileInteractionReply(Guid interactionId, Guid? customId, bool transferNeeded);
+
+        /// <summary>Starts saving a file the server sends.</summary>
+        /// <param name="interactionId">The interaction.</param>
+        /// <param name="customId">The id the client gave the interaction.</param>
+        [OperationContract]
+        void ServiceCallbackBeginSaveFile(Guid interactionId, Guid? customId);
+
+        /// <summary>Sends a package of a file the client saves.</summary>
+        /// <param name="interactionId">The interaction.</param>
+        /// <param name="customId">The id the client gave the interaction.</param>
+        /// <param name="package">The bytes of the package.</param>
+        [OperationContract]
+        void ServiceCallbackSaveFilePackage(Guid interactionId, Guid? customId, byte[] package);
+
+        /// <summary>Ends saving a file the server sent.</summary>
+        /// <param name="interactionId">The interaction.</param>
+        /// <param name="customId">The id the client gave the interaction.</param>
+        [OperationContract]
+        void ServiceCallbackEndSaveFile(Guid interactionId, Guid? customId);
+
+        /// <summary>Cancels saving a file the server sent.</summary>
+        /// <param name="interactionId">The interaction.</param>
+        /// <param name="customId">The id the client gave the interaction.</param>
+        [OperationContract]
+        void ServiceCallbackCancelSaveFile(Guid interactionId, Guid? customId);
+
+        /// <summary>Cancels the file detail detections of the given interactions.</summary>
+        /// <param name="interactionIds">The interactions.</param>
+        [OperationContract]
+        void ServiceCallbackCancelFileDetailDetection(IEnumerable<Guid> interactionIds);
+
+        /// <summary>Reports the result of a test e-mail.</summary>
+        /// <param name="requestId">The request.</param>
+        /// <param name="smtpResult">The SMTP reply code.</param>
+        [OperationContract]
+        void ServiceCallbackReportTestEmailResult(Guid requestId, int smtpResult);
+
+        /// <summary>Reports whether a file upload from the server succeeded.</summary>
+        /// <param name="requestId">The request.</param>
+        /// <param name="success">Whether the upload succeeded.</param>
+        [OperationContract]
+        void ServiceCallbackHandleServerFileUpload(Guid requestId, bool success);
+
+        /// <summary>Tells the client that a mailbox request failed.</summary>
+        /// <param name="requestId">The request.</param>
+        /// <param name="exception">The error.</param>
+        [OperationContract]
+        void ServiceCallbackHandleMailboxResponseError(Guid requestId, Exception exception);
+
+        /// <summary>Tells the update client to install an update.</summary>
+        /// <param name="requestId">The request.</param>
+        [OperationContract]
+        void ServiceCallbackTriggerUpdate(Guid requestId);
+
+        /// <summary>Asks the update client to verify an update package.</summary>
+        /// <param name="requestId">The request.</param>
+        /// <param name="updatePackageLocation">Where the package lies.</param>
+        [OperationContract]
+        void ServiceCallbackVerifyUpdate(Guid requestId, string updatePackageLocation);
+
+        /// <summary>Tells the update client to shut the system down.</summary>
+        [OperationContract]
+        void ServiceCallbackTriggerShutdown();
+
+        /// <summary>Asks the client for the time of its last user activity.</summary>
+        /// <returns>The time in UTC.</returns>
+        [OperationContract]
+        DateTime ServiceCallbackRequestLastActivityDateTime();
+    }
+}

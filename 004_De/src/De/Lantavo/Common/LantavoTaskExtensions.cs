@@ -1,0 +1,23 @@
+namespace De.Lantavo.Common
+{
+    using System.Threading.Tasks;
+
+    /// <summary>
+    /// Extensions of tasks.
+    /// </summary>
+    public static class LantavoTaskExtensions
+    {
+        /// <summary>
+        /// Lets the task run on without waiting for it; a fault is traced with the given name
+        /// instead of going unobserved.
+        /// </summary>
+        /// <param name="task">The task.</param>
+        /// <param name="name">The name the trace gives the task.</param>
+        public static void WaitNot(this Task task, string name)
+        {
+            task?.ContinueWith(
+                t => LantavoTracer.TraceException(t.Exception, "Task {0} failed.", name),
+                TaskContinuationOptions.OnlyOnFaulted);
+        }
+    }
+}

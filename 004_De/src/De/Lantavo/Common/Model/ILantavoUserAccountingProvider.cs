@@ -1,0 +1,23 @@
+namespace De.Lantavo.Common.Model
+{
+    using De.Lantavo.Common.Crypto;
+
+    /// <summary>
+    /// Gives what the user accounting offers to the other parts: the users and the master secret of
+    /// the server. The members whose types come with the user accounting are added with it.
+    /// </summary>
+    public interface ILantavoUserAccountingProvider
+    {
+        /// <summary>
+        /// Gets what decrypts secrets that were encrypted for the master key of the server.
+        /// </summary>
+        ILantavoMasterSecretDecryptionProvider MasterSecretServerProvider { get; }
+
+        /// <summary>
+        /// Finds a user by its security id.
+        /// </summary>
+        /// <param name="sid">The security id.</param>
+        /// <returns>The user; null when there is none.</returns>
+        LantavoUser GetUserBySid(string sid);
+    }
+}

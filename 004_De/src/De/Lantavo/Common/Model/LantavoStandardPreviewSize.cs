@@ -1,0 +1,21 @@
+namespace De.Lantavo.Common.Model
+{
+    using System.Runtime.Serialization;
+
+    /// <summary>
+    /// The standard sizes of previews.
+    /// </summary>
+    [DataContract]
+    public enum LantavoStandardPreviewSize
+    {
+        /// <summary>Small (128 x 96).</summary>
+        [EnumMember]
+        Small = 0,
+        /// <summary>Medium (400 x 300).</summary>
+        [EnumMember]
+        Medium = 1,
+        /// <summary>Large (1024 x 768).</summary>
+        [EnumMember]
+        Large = 2,
+    }
+}

@@ -1,0 +1,200 @@
+namespace De.Lantavo.Common.Model
+{
+    using System;
+    using System.ComponentModel;
+    using System.Runtime.Serialization;
+
+    /// <summary>
+    /// A user of the system, local or from the domain. The roles, the accounting tag and the secrets come with the user accounting.
+    /// </summary>
+    [DataContract]
+    public class LantavoUser
+    {
+        private int _id;
+        private string _sid;
+        private string _displayName;
+        private string _firstName;
+        private string _lastName;
+        private string _email;
+        private string _distinguishedName;
+        private bool _isActive;
+        private bool _isLocal;
+        private string _cardNumber;
+        private bool _allowAuthenticateByCard;
+        private DateTime? _createdAt;
+        private DateTime? _deactivatedAt;
+        private DateTime? _deletedAt;
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="LantavoUser"/> class with its defaults.
+        /// </summary>
+        public LantavoUser()
+        {
+            SetDefaults();
+        }
+
+        /// <summary>
+        /// Gets or sets the id.
+        /// </summary>
+        [DataMember]
+        public int Id
+        {
+            get { return _id; }
+            set { _id = value; }
+        }
+
+        /// <summary>
+        /// Gets or sets the security id of a domain user.
+        /// </summary>
+        [DataMember]
+        public string Sid
+        {
+            get { return _sid; }
+            set { _sid = value; }
+        }
+
+        /// <summary>
+        /// Gets or sets the name shown (the account name).
+        /// </summary>
+        [DataMember]
+        public string DisplayName
+        {
+            get { return _displayName; }
+            set { _displayName = value; }
+        }
+
+        /// <summary>
+        /// Gets or sets the first name.
+        /// </summary>
+        [DataMember]
+        public string FirstName
+        {
+            get { return _firstName; }
+            set { _firstName = value; }
+        }
+
+        /// <summary>
+        /// Gets or sets the last name.
+        /// </summary>
+        [DataMember]
+        public string LastName
+        {
+            get { return _lastName; }
+            set { _lastName = value; }
+        }
+
+        /// <summary>
+        /// Gets or sets the e-mail address.
+        /// </summary>
+        [DataMember]
+        public string Email
+        {
+            get { return _email; }
+            set { _email = value; }
+        }
+
+        /// <summary>
+        /// Gets or sets the distinguished name of a domain user.
+        /// </summary>
+        [DataMember]
+        public string DistinguishedName
+        {
+            get { return _distinguishedName; }
+            set { _distinguishedName = value; }
+        }
+
+        /// <summary>
+        /// Gets or sets whether the user may log on.
+        /// </summary>
+        [DataMember]
+        public bool IsActive
+        {
+            get { return _isActive; }
+            set { _isActive = value; }
+        }
+
+        /// <summary>
+        /// Gets or sets whether the user is a local user of the system.
+        /// </summary>
+        [DataMember]
+        public bool IsLocal
+        {
+            get { return _isLocal; }
+            set { _isLocal = value; }
+        }
+
+        /// <summary>
+        /// Gets or sets the number of the user's card.
+        /// </summary>
+        [DataMember]
+        public string CardNumber
+        {
+            get { return _cardNumber; }
+            set { _cardNumber = value; }
+        }
+
+        /// <summary>
+        /// Gets or sets whether the user may log on with the card.
+        /// </summary>
+        [DataMember]
+        public bool AllowAuthenticateByCard
+        {
+            get { return _allowAuthenticateByCard; }
+            set { _allowAuthenticateByCard = value; }
+        }
+
+        /// <summary>
+        /// Gets or sets when the user was created.
+        /// </summary>
+        [DataMember]
+        public DateTime? CreatedAt
+        {
+            get { return _createdAt; }
+            set { _createdAt = value; }
+        }
+
+        /// <summary>
+        /// Gets or sets when the user was deactivated.
+        /// </summary>
+        [DataMember]
+        public DateTime? DeactivatedAt
+        {
+            get { return _deactivatedAt; }
+            set { _deactivatedAt = value; }
+        }
+
+        /// <summary>
+        /// Gets or sets when the user was deleted.
+        /// </summary>
+        [DataMember]
+        public DateTime? DeletedAt
+        {
+            get { return _deletedAt; }
+            set { _deletedAt = value; }
+        }
+
+        [OnDeserializing]
+        private void OnDeserializing(StreamingContext context)
+        {
+            SetDefaults();
+        }
+
+        private void SetDefaults()
+        {
+            _id = 0;
+            _sid = null;
+            _displayName = null;
+            _firstName = null;
+            _lastName = null;
+            _email = null;
+            _distinguishedName = null;
+            _isActive = false;
+            _isLocal = false;
+            _cardNumber = null;
+            _allowAuthenticateByCard = false;
+            _createdAt = null;
+            _deactivatedAt = null;
+            _deletedAt = null;
+        }
+    }
+}
