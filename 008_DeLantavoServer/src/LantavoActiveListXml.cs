@@ -6,7 +6,7 @@ using System.Threading;
 
 namespace De.Lantavo.Server
 {
-    public sealed class LantavoActiveListXml<T> : LantavoListXml<T> where T : ILantavoListEntry
+    public sealed partial class LantavoActiveListXml<T> : LantavoListXml<T> where T : ILantavoListEntry
     {
         #region variables
         private readonly LantavoIdActiveListXml _idActiveList;
@@ -50,7 +50,7 @@ namespace De.Lantavo.Server
             ReaderWriterLock.EnterUpgradeableReadLock();
             try
             {
-                retVal = List.Remove(listEntrySource);
+                retVal = RemoveEntry(listEntrySource);
             }
             finally
             {

@@ -11,7 +11,7 @@ namespace De.Lantavo.Server
     /// Generic class for saving a list of <see cref="ILantavoListEntry"/> and preset classes to XML files and reading them again from there.
     /// </summary>
     /// <typeparam name="T">Type of the entry class</typeparam>
-    public class LantavoListXml<T>
+    public partial class LantavoListXml<T>
         : ILantavoList<T>
         where T : ILantavoListEntry
     {

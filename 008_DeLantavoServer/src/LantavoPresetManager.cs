@@ -47,7 +47,7 @@ namespace De.Lantavo.Server
         /// directory into the chained constructor and throws only after that constructor has run.
         /// </summary>
         protected LantavoPresetManager(LantavoChanges changes, string listFileName,
-                                   ILantavoSessionManager sessionManager, ILantavoSettingManager settingManager, bool enforceOneActiveItem, ReaderWriterLockSlim readerWriterLock, bool userFileEnabled)
+                                   ILantavoSessionManager sessionManager, ILantavoSettingManager settingManager, bool enforceOneActiveItem = false, ReaderWriterLockSlim readerWriterLock = null, bool userFileEnabled = true)
                                    : this(changes, settingManager?.ServerSetting.DatabaseDirectory, listFileName,
                                        sessionManager, enforceOneActiveItem, readerWriterLock, userFileEnabled)
         {

@@ -3,24 +3,19 @@ namespace Lantavo.Tests.Server
     using System;
     using System.IO;
     using De.Lantavo.Common;
-    using De.Lantavo.Common.Crypto;
     using De.Lantavo.Common.Model;
     using De.Lantavo.Server;
     using De.Lantavo.Server.Logic;
     using Xunit;
 
+    [Collection(ServerData.Collection)]
     public sealed class SettingManagerTests : IDisposable
     {
-        private readonly string _dataDirectory = Path.Combine(Path.GetDirectoryName(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile), "ServerData");
+        private readonly string _dataDirectory = ServerData.Reset();
         private readonly LantavoSessionManager _sessionManager = new LantavoSessionManager();
 
         public SettingManagerTests()
         {
-            // The build points the data folder of the server's App.config into the test output.
-            if (Directory.Exists(_dataDirectory))
-            {
-                Directory.Delete(_dataDirectory, true);
-            }
             _sessionManager.Initialize();
         }
 
@@ -81,15 +76,7 @@ namespace Lantavo.Tests.Server
 
         private LantavoSettingManager NewSettingManager(ILantavoProviders providers)
         {
-            return new LantavoSettingManager(_sessionManager, providers, LantavoServerType.OnlineWithPrint, new NoEncryption());
-        }
-
-        private sealed class NoEncryption : ILantavoSimpleMasterSecretEncryptionProvider
-        {
-            public (string encodedPublicKey, string encryptedSecret, byte[] salt, byte[] nonce) Encrypt(string secret, string publicServerMasterKey)
-            {
-                throw new NotSupportedException();
-            }
+            return ServerData.NewSettingManager(_sessionManager, providers);
         }
     }
 }

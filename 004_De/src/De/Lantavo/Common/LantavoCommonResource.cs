@@ -8,7 +8,8 @@ namespace De.Lantavo.Common
     /// </summary>
     public static class LantavoCommonResource
     {
-        private static readonly ResourceManager _resourceManager = new ResourceManager(typeof(LantavoCommonResource));
+        /// <summary>Gets the resource manager of the texts.</summary>
+        public static ResourceManager ResourceManager { get; } = new ResourceManager(typeof(LantavoCommonResource));
 
         /// <summary>Gets or sets the culture the texts are read in; null means the current UI culture.</summary>
         public static CultureInfo Culture { get; set; }
@@ -30,7 +31,7 @@ namespace De.Lantavo.Common
 
         private static string GetString(string name)
         {
-            return _resourceManager.GetString(name, Culture);
+            return ResourceManager.GetString(name, Culture);
         }
     }
 }

@@ -13,7 +13,7 @@ namespace De.Lantavo.Common
         /// </summary>
         /// <param name="format">The composite format string.</param>
         /// <param name="args">The arguments of the format string.</param>
-        public static string ExceptionFormat(string format, params object[] args)
+        public static string ExceptionFormat(this string format, params object[] args)
         {
             return string.Format(CultureInfo.CurrentCulture, format, args);
         }

@@ -33,5 +33,16 @@ namespace De.Lantavo.Common.Localization
             }
             return useDefaultCulture ? DefaultCulture : null;
         }
+
+        /// <summary>
+        /// Looks up a text of the program in the given culture.
+        /// </summary>
+        /// <param name="culture">The culture.</param>
+        /// <param name="resourceKey">The key of the text.</param>
+        /// <param name="fallback">What is given when the program has no text of that key.</param>
+        public static object GetLocalizedObject(CultureInfo culture, string resourceKey, object fallback)
+        {
+            return (resourceKey == null ? null : LantavoCommonResource.ResourceManager.GetObject(resourceKey, culture)) ?? fallback;
+        }
     }
 }

@@ -1,0 +1,20 @@
+namespace De.Lantavo.Common
+{
+    using System.Runtime.Serialization;
+
+    /// <summary>
+    /// The header of the XML files of the program: which file it is, its version, and the module
+    /// that reads it.
+    /// </summary>
+    [DataContract]
+    public class LantavoHeader
+    {
+        /// <summary>Gets or sets the name and version of the file.</summary>
+        [DataMember]
+        public LantavoHeaderXmlFile XmlFile { get; set; } = new LantavoHeaderXmlFile();
+
+        /// <summary>Gets or sets the module that reads the file; null for none.</summary>
+        [DataMember]
+        public LantavoHeaderReaderModule ReaderModule { get; set; }
+    }
+}

@@ -1,0 +1,189 @@
+namespace De.Lantavo.Server
+{
+    using De.Lantavo.Common;
+    using De.Lantavo.Common.Model;
+    using System;
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Linq;
+    using System.Runtime.Serialization;
+
+    /// <summary>
+    /// Adding, updating and removing entries of <see cref="LantavoListXml{T}"/>: each change is
+    /// written to the file at once and announced through ListChanged.
+    /// </summary>
+    public partial class LantavoListXml<T>
+    {
+        /// <summary>
+        /// The content of each entry as last stored, so an entry changed in place is still seen as changed.
+        /// </summary>
+        private readonly Dictionary<int, string> _storedContents = new Dictionary<int, string>();
+
+        /// <summary>
+        /// Adds an entry. An entry without an id (0 or less) gets the next free id of this list's
+        /// range; an entry whose id is already in the list is not added.
+        /// </summary>
+        /// <param name="listEntry">The entry.</param>
+        /// <returns>Whether the entry was added.</returns>
+        /// <exception cref="ArgumentOutOfRangeException">The id lies outside the range of this list.</exception>
+        /// <exception cref="OverflowException">The list is full.</exception>
+        public bool AddListEntry(T listEntry)
+        {
+            if (listEntry == null)
+            {
+                throw new ArgumentNullException(nameof(listEntry));
+            }
+
+            this.ReaderWriterLock.EnterUpgradeableReadLock();
+            try
+            {
+                if (this._locked)
+                {
+                    return false;
+                }
+                if (listEntry.Id <= 0)
+                {
+                    listEntry.Id = Math.Max(this._baseId - 1, this._list.Count == 0 ? 0 : this._list.Max(x => x.Id)) + 1;
+                }
+                if (listEntry.Id < this._baseId || listEntry.Id - this._baseId >= this._maximumCountEntries)
+                {
+                    throw new ArgumentOutOfRangeException(nameof(listEntry), listEntry.Id, "The id lies outside the range of the list.");
+                }
+                if (this._list.Count >= this._maximumCountEntries)
+                {
+                    throw new OverflowException("The requested list-entry could not be put into the list because the list is full.");
+                }
+                if (this._list.Any(x => x.Id == listEntry.Id))
+                {
+                    return false;
+                }
+
+                this.ApplyActiveState(listEntry);
+                this.ReaderWriterLock.EnterWriteLock();
+                try
+                {
+                    listEntry.ReaderWriterLock = this.ReaderWriterLock;
+                    this._list.Add(listEntry);
+                    this._list.Sort((x, y) => x.Id.CompareTo(y.Id));
+                    this._storedContents[listEntry.Id] = ContentOf(listEntry);
+                    this.WriteXmlFile();
+                }
+                finally
+                {
+                    this.ReaderWriterLock.ExitWriteLock();
+                }
+            }
+            finally
+            {
+                this.ReaderWriterLock.ExitUpgradeableReadLock();
+            }
+
+            this.OnListChanged();
+            return true;
+        }
+
+        /// <summary>
+        /// Replaces the stored entry of the same id when its content differs.
+        /// </summary>
+        /// <param name="listEntry">The entry.</param>
+        /// <returns>Whether the list changed; false when no entry has the id or nothing differs.</returns>
+        public bool UpdateListEntry(T listEntry)
+        {
+            if (listEntry == null)
+            {
+                throw new ArgumentNullException(nameof(listEntry));
+            }
+
+            this.ReaderWriterLock.EnterUpgradeableReadLock();
+            try
+            {
+                int position = this._list.FindIndex(x => x.Id == listEntry.Id);
+                if (this._locked || position < 0)
+                {
+                    return false;
+                }
+                string content = ContentOf(listEntry);
+                if (ReferenceEquals(this._list[position], listEntry)
+                    && this._storedContents.TryGetValue(listEntry.Id, out string storedContent) && storedContent == content)
+                {
+                    return false;
+                }
+                if (!ReferenceEquals(this._list[position], listEntry) && ContentOf(this._list[position]) == content)
+                {
+                    return false;
+                }
+
+                this.ReaderWriterLock.EnterWriteLock();
+                try
+                {
+                    listEntry.ReaderWriterLock = this.ReaderWriterLock;
+                    this._list[position] = listEntry;
+                    this._storedContents[listEntry.Id] = content;
+                    this.WriteXmlFile();
+                    this.StoreActiveState(listEntry);
+                }
+                finally
+                {
+                    this.ReaderWriterLock.ExitWriteLock();
+                }
+            }
+            finally
+            {
+                this.ReaderWriterLock.ExitUpgradeableReadLock();
+            }
+
+            this.OnListChanged();
+            return true;
+        }
+
+        /// <summary>
+        /// Removes the stored entry of the same id and writes the file; raises no event, the caller does.
+        /// </summary>
+        /// <param name="listEntry">The entry.</param>
+        /// <returns>Whether an entry was removed.</returns>
+        protected bool RemoveEntry(T listEntry)
+        {
+            this.ReaderWriterLock.EnterWriteLock();
+            try
+            {
+                if (this._locked || this._list.RemoveAll(x => x.Id == listEntry.Id) == 0)
+                {
+                    return false;
+                }
+                this._storedContents.Remove(listEntry.Id);
+                this.WriteXmlFile();
+                return true;
+            }
+            finally
+            {
+                this.ReaderWriterLock.ExitWriteLock();
+            }
+        }
+
+        /// <summary>
+        /// Gives an entry that is being added the active state and order kept for its id, if any.
+        /// </summary>
+        /// <param name="listEntry">The entry.</param>
+        protected virtual void ApplyActiveState(T listEntry)
+        {
+        }
+
+        /// <summary>
+        /// Keeps the active state and order of an updated entry.
+        /// </summary>
+        /// <param name="listEntry">The entry.</param>
+        protected virtual void StoreActiveState(T listEntry)
+        {
+        }
+
+        private static string ContentOf(T listEntry)
+        {
+            var serializer = new DataContractSerializer(listEntry.GetType());
+            using (var stream = new MemoryStream())
+            {
+                serializer.WriteObject(stream, listEntry);
+                return Convert.ToBase64String(stream.ToArray());
+            }
+        }
+    }
+}

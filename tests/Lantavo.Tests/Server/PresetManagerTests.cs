@@ -1,0 +1,92 @@
+namespace Lantavo.Tests.Server
+{
+    using System;
+    using System.Linq;
+    using De.Lantavo.Common;
+    using De.Lantavo.Common.Model;
+    using De.Lantavo.Server;
+    using De.Lantavo.Server.Logic;
+    using Xunit;
+
+    [Collection(ServerData.Collection)]
+    public sealed class PresetManagerTests : IDisposable
+    {
+        private readonly LantavoSessionManager _sessionManager = new LantavoSessionManager();
+        private readonly LantavoSettingManager _settingManager;
+
+        public PresetManagerTests()
+        {
+            ServerData.Reset();
+            _sessionManager.Initialize();
+            _settingManager = ServerData.NewSettingManager(_sessionManager, new LantavoProviders());
+        }
+
+        public void Dispose()
+        {
+            _settingManager.Dispose();
+            _sessionManager.Dispose();
+        }
+
+        [Fact]
+        public void SystemAndUserTagsSurviveARestartWithTheirChanges()
+        {
+            var client = new FakeSession(Guid.NewGuid(), LantavoClientTypes.MonitorUser);
+            _sessionManager.LogOn(client);
+            int userTagId;
+            using (var tags = NewMediaTags())
+            {
+                Assert.Equal(13, tags.Presets.Count);
+                Assert.All(tags.Presets, x => Assert.True(x.IsActive));
+
+                var added = tags.AddUpdatePresets(new[] { new LantavoTag { DisplayName = "Canvas", IsActive = true, TagType = LantavoTagType.User } }).Single();
+                Assert.True(added.Item3);
+                Assert.Equal(LantavoChanges.TagMediaSystemGroupChanged, client.RetrieveAndResetChanges());
+                userTagId = tags.Presets.Single(x => x.DisplayName == "Canvas").Id;
+                Assert.Equal(userTagId, tags.Presets[added.Item2].Id);
+
+                LantavoTag film = tags.FindAllListEntryById(LantavoTagMediaSubManager.MediaTagFilm);
+                film.IsActive = false;
+                Assert.Same(film, tags.AddUpdatePreset(film));
+            }
+
+            using (var tags = NewMediaTags())
+            {
+                Assert.False(tags.FindAllListEntryById(LantavoTagMediaSubManager.MediaTagFilm).IsActive);
+                LantavoTag canvas = tags.FindActiveListEntryById(userTagId);
+                Assert.Equal(LantavoTagType.User, canvas.TagType);
+
+                canvas.DisplayName = "Linen";
+                tags.AddUpdatePresets(new[] { canvas });
+                LantavoTag hidden = tags.FindAllListEntryById(userTagId);
+                hidden.IsVisible = false;
+                tags.AddUpdatePresets(new[] { hidden });
+                Assert.Null(tags.FindActiveListEntryById(userTagId));
+            }
+
+            using (var tags = NewMediaTags())
+            {
+                LantavoTag linen = tags.FindAllListEntryById(userTagId);
+                Assert.Equal("Linen", linen.DisplayName);
+                Assert.False(linen.IsVisible);
+                Assert.DoesNotContain(tags.ActiveListEntries, x => x.Id == userTagId || x.Id == LantavoTagMediaSubManager.MediaTagFilm);
+            }
+        }
+
+        [Fact]
+        public void APresetManagerRefusesWorkBeforeItIsInitialized()
+        {
+            using (var tags = new LantavoTagMediaSubManager(_sessionManager, _settingManager))
+            {
+                Assert.Null(tags.Presets);
+                Assert.Throws<InvalidOperationException>(() => tags.AddUpdatePresets(new[] { new LantavoTag() }));
+            }
+        }
+
+        private LantavoTagMediaSubManager NewMediaTags()
+        {
+            var tags = new LantavoTagMediaSubManager(_sessionManager, _settingManager);
+            tags.Initialize();
+            return tags;
+        }
+    }
+}
