@@ -1,6 +1,7 @@
 namespace Lantavo.Tests.Server
 {
     using System;
+    using System.IO;
     using System.Linq;
     using De.Lantavo.Common;
     using De.Lantavo.Common.Model;
@@ -73,6 +74,34 @@ namespace Lantavo.Tests.Server
         }
 
         [Fact]
+        public void AnIccProfileInTheColorProfileFolderIsListedUntilItsFileIsGone()
+        {
+            string folder = Path.Combine(_settingManager.ServerSetting.ResourceDirectory, "ColorProfiles");
+            Directory.CreateDirectory(folder);
+            string photo = Path.Combine(folder, "Photo.icc");
+            File.WriteAllBytes(photo, IccHeader("RGB ", "Lab "));
+            File.WriteAllBytes(Path.Combine(folder, "Office.icc"), IccHeader("RGB ", "XYZ "));
+            File.WriteAllText(Path.Combine(folder, "notes.txt"), "not a profile");
+
+            using (var profiles = new LantavoColorProfileManager(_sessionManager, _settingManager))
+            {
+                profiles.Initialize();
+                LantavoColorProfile found = profiles.ActiveListEntries.Single(x => x.TagType == LantavoTagType.UserTag);
+                Assert.Equal(("Photo", photo, LantavoColorManagementColorSpace.sRGB, LantavoColorProfileIconKey.SRGB),
+                    (found.DisplayName, found.FileName, found.InputColorManagementColorSpace, found.IconKey));
+                Assert.Equal(12, profiles.Presets.Count);
+            }
+
+            File.Delete(photo);
+            using (var profiles = new LantavoColorProfileManager(_sessionManager, _settingManager))
+            {
+                profiles.Initialize();
+                Assert.Equal(12, profiles.Presets.Count);
+                Assert.False(profiles.Presets.Single(x => x.FileName == photo).IsActive);
+            }
+        }
+
+        [Fact]
         public void APresetManagerRefusesWorkBeforeItIsInitialized()
         {
             using (var tags = new LantavoTagMediaSubManager(_sessionManager, _settingManager))
@@ -80,6 +109,13 @@ namespace Lantavo.Tests.Server
                 Assert.Null(tags.Presets);
                 Assert.Throws<InvalidOperationException>(() => tags.AddUpdatePresets(new[] { new LantavoTag() }));
             }
+        }
+
+        private static byte[] IccHeader(string dataColorSpace, string connectionSpace)
+        {
+            var header = new byte[128];
+            System.Text.Encoding.ASCII.GetBytes(dataColorSpace + connectionSpace).CopyTo(header, 16);
+            return header;
         }
 
         private LantavoTagMediaSubManager NewMediaTags()
