@@ -6,7 +6,9 @@ namespace De.Lantavo.Server
     using System.Collections.Generic;
     using System.IO;
     using System.Linq;
+    using System.Reflection;
     using System.Runtime.Serialization;
+    using System.Text;
 
     /// <summary>
     /// Adding, updating and removing entries of <see cref="LantavoListXml{T}"/>: each change is
@@ -102,13 +104,18 @@ namespace De.Lantavo.Server
                 {
                     return false;
                 }
+                T storedEntry = this._list[position];
                 string content = ContentOf(listEntry);
-                if (ReferenceEquals(this._list[position], listEntry)
-                    && this._storedContents.TryGetValue(listEntry.Id, out string storedContent) && storedContent == content)
+                string storedContent;
+                if (!ReferenceEquals(storedEntry, listEntry))
                 {
-                    return false;
+                    storedContent = ContentOf(storedEntry);
                 }
-                if (!ReferenceEquals(this._list[position], listEntry) && ContentOf(this._list[position]) == content)
+                else if (!this._storedContents.TryGetValue(listEntry.Id, out storedContent))
+                {
+                    storedContent = null;
+                }
+                if (storedContent == content)
                 {
                     return false;
                 }
@@ -116,11 +123,15 @@ namespace De.Lantavo.Server
                 this.ReaderWriterLock.EnterWriteLock();
                 try
                 {
-                    listEntry.ReaderWriterLock = this.ReaderWriterLock;
-                    this._list[position] = listEntry;
+                    // The stored entry keeps its identity and type (a caller may pass a derived
+                    // helper object); only the values of the list's entry type are taken over.
+                    foreach (PropertyInfo property in DataMembers)
+                    {
+                        property.SetValue(storedEntry, property.GetValue(listEntry));
+                    }
                     this._storedContents[listEntry.Id] = content;
                     this.WriteXmlFile();
-                    this.StoreActiveState(listEntry);
+                    this.StoreActiveState(storedEntry);
                 }
                 finally
                 {
@@ -176,14 +187,28 @@ namespace De.Lantavo.Server
         {
         }
 
+        /// <summary>
+        /// Gets the data members of the list's entry type.
+        /// </summary>
+        private static IEnumerable<PropertyInfo> DataMembers => typeof(T).GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+            .Where(x => x.CanRead && x.CanWrite && x.IsDefined(typeof(DataMemberAttribute), true));
+
+        /// <summary>
+        /// Gives the values of the data members of the list's entry type as text, to compare entries.
+        /// </summary>
         private static string ContentOf(T listEntry)
         {
-            var serializer = new DataContractSerializer(listEntry.GetType());
-            using (var stream = new MemoryStream())
+            var content = new StringBuilder();
+            foreach (PropertyInfo property in DataMembers)
             {
-                serializer.WriteObject(stream, listEntry);
-                return Convert.ToBase64String(stream.ToArray());
+                var serializer = new DataContractSerializer(property.PropertyType);
+                using (var stream = new MemoryStream())
+                {
+                    serializer.WriteObject(stream, property.GetValue(listEntry));
+                    content.Append(property.Name).Append('=').Append(Convert.ToBase64String(stream.ToArray())).Append(';');
+                }
             }
+            return content.ToString();
         }
     }
 }

@@ -398,7 +398,7 @@ namespace De.Lantavo.Server
         /// </exception>
         /// <exception cref="System.ArgumentNullException">Client has no SoftwareId</exception>
         [CLSCompliant(false)]
-        public IEnumerable<(string Context, int Id, bool PageSizeListChanged)> AddUpdatePageSizeHelper(IEnumerable<LantavoPageSizeHelper> entries)
+        public IEnumerable<(string name, int index, bool successful)> AddUpdatePageSizeHelper(IEnumerable<LantavoPageSizeHelper> entries)
         {
             // Initialization is checked before disposal, so a disposed instance that was never
             // initialized reports the not-initialized error.
@@ -462,7 +462,7 @@ namespace De.Lantavo.Server
         /// </exception>
         /// <exception cref="System.ArgumentNullException">Client has no SoftwareId</exception>
         [CLSCompliant(false)]
-        public IEnumerable<(string Context, int Id, bool PageSizeListChanged)> AddUpdatePageSizeGroupHelper(IEnumerable<LantavoPageSizeGroupHelper> entries)
+        public IEnumerable<(string name, int index, bool successful)> AddUpdatePageSizeGroupHelper(IEnumerable<LantavoPageSizeGroupHelper> entries)
         {
             if (!_initialized)
             {
@@ -514,7 +514,7 @@ namespace De.Lantavo.Server
         /// </exception>
         /// <exception cref="System.ArgumentNullException">Client has no SoftwareId</exception>
         [CLSCompliant(false)]
-        public IEnumerable<(string Context, int Id, bool PageSizeListChanged)> AddUpdatePageSizeMainGroup(IEnumerable<LantavoPageSizeMainGroup> entries)
+        public IEnumerable<(string name, int index, bool successful)> AddUpdatePageSizeMainGroup(IEnumerable<LantavoPageSizeMainGroup> entries)
         {
             if (!_initialized)
             {

@@ -1,9 +1,5 @@
 using De.Lantavo.Common;
 using De.Lantavo.Common.Model;
-using De.Lantavo.Common.ObjectStorage;
-using De.Lantavo.Common.Queue;
-using De.Lantavo.Core;
-using De.Lantavo.Server.Queue;
 
 #pragma warning disable CA1305
 

@@ -3,8 +3,6 @@ using System.Xml.Serialization;
 
 using De.Lantavo.Common;
 using De.Lantavo.Common.Model;
-using De.Lantavo.Server.DTO;
-using De.Lantavo.Server.Services;
 
 namespace De.Lantavo.Server
 {

@@ -1,5 +1,4 @@
 using De.Lantavo.Common.Model;
-using De.Lantavo.Server.Job;
 using System.Linq;
 
 namespace De.Lantavo.Server

@@ -1,6 +1,5 @@
 using De.Lantavo.Common.Model;
 using System;
-using System.Linq;
 
 namespace De.Lantavo.Server
 {
@@ -28,12 +27,7 @@ namespace De.Lantavo.Server
                 throw new ArgumentNullException(nameof(listEntry));
             }
 
-            bool added = IsSystemId(listEntry.Id) ? _systemList.AddListEntry(listEntry) : _userList.AddListEntry(listEntry);
-            if (added && _enforceOneActiveItem && listEntry.IsActive)
-            {
-                DeactivateOthers(listEntry);
-            }
-            return DoEnforceOneActiveItem() || added;
+            return IsSystemId(listEntry.Id) ? _systemList.AddListEntry(listEntry) : _userList.AddListEntry(listEntry);
         }
 
         /// <summary>
@@ -57,35 +51,13 @@ namespace De.Lantavo.Server
         }
 
         /// <summary>
-        /// Updates the stored entry of the same id in its list. With one active entry enforced, an
-        /// entry that becomes active deactivates the others.
+        /// Updates the stored entry of the same id in its list.
         /// </summary>
         /// <param name="listEntry">The entry.</param>
         /// <returns>Whether a list changed.</returns>
         private bool DoUpdateListEntry(T listEntry)
         {
-            bool updated = IsSystemId(listEntry.Id) ? _systemList.UpdateListEntry(listEntry) : _userList.UpdateListEntry(listEntry);
-            if (updated && _enforceOneActiveItem && listEntry.IsActive)
-            {
-                DeactivateOthers(listEntry);
-            }
-            return updated;
-        }
-
-        private void DeactivateOthers(T activeEntry)
-        {
-            foreach (T other in InnerList.Where(x => x.IsActive && x.Id != activeEntry.Id).ToList())
-            {
-                other.IsActive = false;
-                if (IsSystemId(other.Id))
-                {
-                    _systemList.UpdateListEntry(other);
-                }
-                else
-                {
-                    _userList.UpdateListEntry(other);
-                }
-            }
+            return IsSystemId(listEntry.Id) ? _systemList.UpdateListEntry(listEntry) : _userList.UpdateListEntry(listEntry);
         }
 
         private static bool IsSystemId(int id)

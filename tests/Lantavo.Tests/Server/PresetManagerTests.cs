@@ -102,6 +102,58 @@ namespace Lantavo.Tests.Server
         }
 
         [Fact]
+        public void PageSizesAreJoinedWithTheirGroupsAndAddedWithoutDuplicates()
+        {
+            var providers = new LantavoProviders();
+            LantavoPageSizeHelper poster;
+            using (var pageSizes = new LantavoPageSizeManager(_sessionManager, _settingManager, providers))
+            {
+                pageSizes.Initialize();
+                LantavoPageSizeHelper a4 = providers.PageSizeProvider.PageSizeHelperProvider.ActiveListEntries.Single(x => x.ShortName == "A4");
+                Assert.Equal(("ISO A", "ISO"), (a4.PageSizeGroupHelper.DisplayName, a4.PageSizeGroupHelper.PageSizeMainGroup.DisplayName));
+                Assert.DoesNotContain(pageSizes.PageSizeHelperList, x => x.IsVisible && x.GroupId == 1);
+
+                poster = new LantavoPageSizeHelper
+                {
+                    DisplayName = "Poster", Width = 500, Height = 700, IsActive = true,
+                    PageSizeGroupHelper = new LantavoPageSizeGroupHelper { DisplayName = "Posters", IsActive = true, PageSizeMainGroup = a4.PageSizeGroupHelper.PageSizeMainGroup },
+                };
+                Assert.Equal(new[] { true, true, false }, pageSizes.AddUpdatePageSizeHelper(new[] { poster }).Select(x => x.successful).OrderByDescending(x => x).Take(3));
+                Assert.Equal(LantavoTagType.Custom, poster.TagType);
+
+                var sameSize = new LantavoPageSizeHelper { DisplayName = "Big poster", Width = 500, Height = 700, PageSizeGroupHelper = poster.PageSizeGroupHelper };
+                Assert.DoesNotContain(pageSizes.AddUpdatePageSizeHelper(new[] { sameSize }), x => x.successful);
+                Assert.Equal((poster.Id, "Poster"), (sameSize.Id, sameSize.DisplayName));
+
+                poster.Height = 750;
+                Assert.Contains(pageSizes.AddUpdatePageSizeHelper(new[] { poster }), x => x.successful);
+            }
+
+            using (var pageSizes = new LantavoPageSizeManager(_sessionManager, _settingManager, new LantavoProviders()))
+            {
+                pageSizes.Initialize();
+                LantavoPageSizeHelper stored = pageSizes.PageSizeHelperList.Single(x => x.TagType == LantavoTagType.Custom);
+                Assert.Equal((poster.Id, 750.0, "Posters"), (stored.Id, stored.Height, stored.PageSizeGroupHelper.DisplayName));
+            }
+        }
+
+        [Fact]
+        public void WithOneActiveEntryEnforcedDeactivatingTheLastActivatesTheFirstVisibleEntry()
+        {
+            using (var pageSizes = new LantavoPageSizeSubManager(_settingManager.ServerSetting.DatabaseDirectory, null))
+            {
+                pageSizes.Initialize(false);
+                foreach (LantavoPageSize pageSize in pageSizes.ListOfEntries.Where(x => x.IsActive).ToList())
+                {
+                    pageSize.IsActive = false;
+                    pageSizes.UpdateEntry(pageSize);
+                }
+
+                Assert.Equal(pageSizes.ListOfEntries.First(x => x.IsVisible && !x.IsPrivate).Id, pageSizes.ListOfEntries.Single(x => x.IsActive).Id);
+            }
+        }
+
+        [Fact]
         public void APresetManagerRefusesWorkBeforeItIsInitialized()
         {
             using (var tags = new LantavoTagMediaSubManager(_sessionManager, _settingManager))
