@@ -169,7 +169,7 @@ namespace De.Lantavo.Common.Model
         }
 
         /// <summary>
-        /// Takes over the values of the given setting (a nested setting is merged, not replaced).
+        /// Takes over the values of the given setting (the nested settings are merged, the file format setting is taken over whole).
         /// </summary>
         /// <param name="setting">The setting to take the values from; null changes nothing.</param>
         public void Merge(LantavoSystemSetting setting)
@@ -184,7 +184,7 @@ namespace De.Lantavo.Common.Model
             UseDorrelorConnect = setting.UseDorrelorConnect;
             RoleToForceSubmitPaused = setting.RoleToForceSubmitPaused;
             WorkflowSetting.Merge(setting.WorkflowSetting);
-            FileFormatSetting.Merge(setting.FileFormatSetting);
+            FileFormatSetting = setting.FileFormatSetting ?? FileFormatSetting;
             HostPrinterSetting.Merge(setting.HostPrinterSetting);
             ScannerSetting.Merge(setting.ScannerSetting);
             HistoryQueueSetting.Merge(setting.HistoryQueueSetting);
