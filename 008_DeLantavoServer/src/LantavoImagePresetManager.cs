@@ -222,7 +222,7 @@ namespace De.Lantavo.Server
                     if (usePresetManager)
                     {
                         var computed = AddUpdatePresets(new List<LantavoImageEntry>() { imageEntry });
-                        result = computed != null && computed.First().IsAddSuccessful;
+                        result = computed != null && computed.First().successful;
                     }
                     else
                     {
@@ -234,7 +234,7 @@ namespace De.Lantavo.Server
                     if (usePresetManager)
                     {
                         var computed = AddUpdatePresets(new List<LantavoImageEntry>() { imageEntry });
-                        result = computed != null && computed.First().IsAddSuccessful;
+                        result = computed != null && computed.First().successful;
                     }
                     else
                     {
@@ -317,7 +317,7 @@ namespace De.Lantavo.Server
         }
 
         /// <inheritdoc cref="ILantavoPresetManager{T}.AddUpdatePresets"/>
-        public override IEnumerable<(string DisplayName, int Id, bool IsAddSuccessful)> AddUpdatePresets(IEnumerable<LantavoImageEntry> entries)
+        public override IEnumerable<(string name, int index, bool successful)> AddUpdatePresets(IEnumerable<LantavoImageEntry> entries)
         {
             var res = base.AddUpdatePresets(entries);
 

@@ -58,7 +58,7 @@ namespace De.Lantavo.Server
 
         #region Presets
         /// <inheritdoc/>
-        public virtual IEnumerable<(string, int, bool)> AddUpdatePresets(IEnumerable<T> entries)
+        public virtual IEnumerable<(string name, int index, bool successful)> AddUpdatePresets(IEnumerable<T> entries)
         {
             if (Disposed) throw new ObjectDisposedException(GetType().FullName);
             if (!Initialized) throw new InvalidOperationException(LantavoCommonResource.SingletonNotInitialized.ExceptionFormat(GetType().FullName));

@@ -154,6 +154,40 @@ namespace Lantavo.Tests.Server
         }
 
         [Fact]
+        public void AUserImageIsListedWithItsSizeAndHidingItDeletesTheFile()
+        {
+            string userFolder = Path.Combine(_settingManager.ServerSetting.ResourceDirectory, "Image", "User");
+            Directory.CreateDirectory(userFolder);
+            string logo = Path.Combine(userFolder, "logo.png");
+            using (var bitmap = new System.Drawing.Bitmap(300, 150))
+            {
+                bitmap.SetResolution(96, 96);
+                bitmap.Save(logo, System.Drawing.Imaging.ImageFormat.Png);
+            }
+
+            int logoId;
+            using (var images = new LantavoImagePresetManager(_sessionManager, _settingManager))
+            {
+                images.Initialize();
+                LantavoImageEntry entry = images.Presets.Single();
+                Assert.Equal(("logo.png", LantavoTagType.User, 79.4, 39.7), (entry.DisplayName, entry.TagType, Math.Round(entry.ImageWidth, 1), Math.Round(entry.ImageHeight, 1)));
+                Assert.Equal(logo, images.ResolveImagePath(entry.RelativeFileName));
+                logoId = entry.Id;
+            }
+
+            using (var images = new LantavoImagePresetManager(_sessionManager, _settingManager))
+            {
+                images.Initialize();
+                LantavoImageEntry entry = images.Presets.Single();
+                Assert.Equal(logoId, entry.Id);
+
+                entry.IsVisible = false;
+                images.AddUpdatePreset(entry);
+                Assert.False(File.Exists(logo));
+            }
+        }
+
+        [Fact]
         public void APresetManagerRefusesWorkBeforeItIsInitialized()
         {
             using (var tags = new LantavoTagMediaSubManager(_sessionManager, _settingManager))

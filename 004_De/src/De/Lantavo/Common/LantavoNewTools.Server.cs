@@ -3,6 +3,7 @@ namespace De.Lantavo.Common
     using System;
     using System.ComponentModel;
     using System.Configuration;
+    using System.Diagnostics;
     using System.Globalization;
     using System.IO;
     using System.Runtime.Serialization;
@@ -154,6 +155,64 @@ namespace De.Lantavo.Common
             catch (Exception ex) when (ex is SerializationException || ex is XmlException || ex is InvalidCastException)
             {
                 throw new ArgumentException(LantavoNewToolsPortable.InvariantFormat("The file {0} holds no {1}.", file, typeof(T).Name), nameof(file), ex);
+            }
+        }
+
+        /// <summary>
+        /// Creates a directory when it does not exist.
+        /// </summary>
+        /// <param name="directory">The directory.</param>
+        public static void CheckOrCreateDirectory(string directory)
+        {
+            if (!Directory.Exists(directory))
+            {
+                Directory.CreateDirectory(directory);
+            }
+        }
+
+        /// <summary>
+        /// Places the file name of a path in a folder; any folder part of the path is left out.
+        /// </summary>
+        /// <param name="folder">The folder.</param>
+        /// <param name="fileNamePath">A file name or a path whose file name is taken.</param>
+        public static string CombinePathWithFileName(this string folder, string fileNamePath)
+        {
+            return Path.Combine(folder, Path.GetFileName(fileNamePath ?? string.Empty));
+        }
+
+        /// <summary>
+        /// Deletes a file, with <see cref="SecureFileShreddingTool"/> when asked and one is set.
+        /// </summary>
+        /// <param name="file">The file.</param>
+        /// <param name="secure">Whether the file is shredded.</param>
+        /// <exception cref="LantavoOperationFailedException">The file could not be deleted.</exception>
+        public static void SecureOrNormalDeleteFile(string file, bool secure)
+        {
+            if (!File.Exists(file))
+            {
+                return;
+            }
+            try
+            {
+                if (secure && !string.IsNullOrWhiteSpace(SecureFileShreddingTool))
+                {
+                    using (Process shredder = Process.Start(new ProcessStartInfo(SecureFileShreddingTool, string.Format(CultureInfo.InvariantCulture, SecureFileShreddingToolArguments, file)) { UseShellExecute = false, CreateNoWindow = true }))
+                    {
+                        shredder.WaitForExit();
+                        if (shredder.ExitCode != 0)
+                        {
+                            throw new LantavoOperationFailedException(LantavoNewToolsPortable.InvariantFormat("Shredding {0} ended with {1}.", file, shredder.ExitCode));
+                        }
+                    }
+                }
+                else
+                {
+                    File.Delete(file);
+                }
+            }
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException || ex is System.ComponentModel.Win32Exception)
+            {
+                throw new LantavoOperationFailedException(LantavoNewToolsPortable.InvariantFormat("The file {0} could not be deleted.", file), ex);
             }
         }
 
