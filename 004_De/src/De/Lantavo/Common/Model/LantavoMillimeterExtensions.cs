@@ -20,6 +20,16 @@ namespace De.Lantavo.Common.Model
         }
 
         /// <summary>
+        /// Converts a length in pixels at a resolution into millimetres.
+        /// </summary>
+        /// <param name="pixel">The length in pixels.</param>
+        /// <param name="dpi">The resolution in dots per inch.</param>
+        public static double FromPixelToMillimeter(this long pixel, double dpi)
+        {
+            return pixel / dpi * MillimeterPerInch;
+        }
+
+        /// <summary>
         /// Converts a position into pixels at a resolution.
         /// </summary>
         /// <param name="position">The position in millimetres.</param>
