@@ -39,5 +39,15 @@ namespace De.Lantavo.GraphicsEngine
 		///	 Dithering of a print object.
 		/// </summary>
 		Dither,
+
+		/// <summary>
+		///	 A scan from the scanner.
+		/// </summary>
+		Scan,
+
+		/// <summary>
+		///	 The processing of a scanned file into its output file.
+		/// </summary>
+		ScanProcessing,
 	}
 }

@@ -254,15 +254,14 @@ namespace De.Lantavo.GraphicsEngine
 					// Parameter for Statistc
 					if (LantavoNewTools.GetPlatform() != LantavoPlatform.X64_64BitOr32BitOs)
 					{
-						// The address is formatted as a 32-bit value, so any other platform is
+						// The engine of this build is a 64-bit one, so any other platform is
 						// rejected before the pointer is converted.
 						throw new PlatformNotSupportedException("System architecture is not supported by GFF_DLL.");
 					}
 
-					// The pointer is cast to int and written as 8 hex digits, e.g. 0x0012FF40
-					// becomes "0012FF40"; an address above 32 bits would be truncated by this
-					// cast.
-					string statParameter = string.Format(CultureInfo.InvariantCulture, "{0:X8}", (int)unmanagedMemoryPointer.ToPointer());
+					// The pointer is written as at least 8 hex digits, e.g. 0x0012FF40 becomes
+					// "0012FF40"; the whole 64-bit address is kept.
+					string statParameter = string.Format(CultureInfo.InvariantCulture, "{0:X8}", (long)unmanagedMemoryPointer.ToPointer());
 
 					// Parameter for skip_x,skip_y and xoffset,yOffset
 					pgfEngineCallin = pgfEngineCallin + LantavoGraphicsEngineParameterCreatorPreview.CreateFilteringGffString(commandParameterHistogram);

@@ -1,0 +1,68 @@
+namespace De.Lantavo.Common.Model
+{
+    using System.Collections.Generic;
+    using System.Runtime.Serialization;
+
+    /// <summary>
+    /// A file of a job with its pages; a scan job's file also carries the scan setting.
+    /// </summary>
+    [DataContract(IsReference = true)]
+    public class LantavoJobFile
+    {
+        /// <summary>
+        /// Creates a file without pages.
+        /// </summary>
+        public LantavoJobFile()
+        {
+            JobPages = new List<LantavoJobPage>();
+        }
+
+        /// <summary>
+        /// The id of the file.
+        /// </summary>
+        [DataMember]
+        public long Id { get; set; }
+
+        /// <summary>
+        /// The job the file belongs to.
+        /// </summary>
+        [DataMember]
+        public LantavoJobItem JobItem { get; set; }
+
+        /// <summary>
+        /// The name shown for the file.
+        /// </summary>
+        [DataMember]
+        public string DisplayName { get; set; }
+
+        /// <summary>
+        /// The name of the file as it was submitted.
+        /// </summary>
+        [DataMember]
+        public string OriginalFileName { get; set; }
+
+        /// <summary>
+        /// The fingerprint of the file's content.
+        /// </summary>
+        [DataMember]
+        public string FileFingerprint { get; set; }
+
+        /// <summary>
+        /// What the size detection found in the file; null for a template.
+        /// </summary>
+        [DataMember]
+        public LantavoFileDetail FileDetail { get; set; }
+
+        /// <summary>
+        /// The pages of the file.
+        /// </summary>
+        [DataMember]
+        public List<LantavoJobPage> JobPages { get; set; }
+
+        /// <summary>
+        /// The scan setting of a scan job's file; null for a printed file.
+        /// </summary>
+        [DataMember]
+        public LantavoScanSetting ScanSetting { get; set; }
+    }
+}

@@ -1,0 +1,56 @@
+namespace De.Lantavo.Common.Model
+{
+    using System.Collections.Generic;
+    using System.Runtime.Serialization;
+
+    /// <summary>
+    /// A page of a job file with the areas printed from it.
+    /// </summary>
+    [DataContract(IsReference = true)]
+    public class LantavoJobPage
+    {
+        /// <summary>
+        /// Creates a page without areas.
+        /// </summary>
+        public LantavoJobPage()
+        {
+            JobAreas = new List<LantavoJobArea>();
+        }
+
+        /// <summary>
+        /// The file the page belongs to.
+        /// </summary>
+        [DataMember]
+        public LantavoJobFile JobFile { get; set; }
+
+        /// <summary>
+        /// The title of the page.
+        /// </summary>
+        [DataMember]
+        public string Title { get; set; }
+
+        /// <summary>
+        /// The zero-based index of the page in its file.
+        /// </summary>
+        [DataMember]
+        public int PageIndex { get; set; }
+
+        /// <summary>
+        /// The one-based number shown for the page.
+        /// </summary>
+        [DataMember]
+        public int DisplayNumber { get; set; }
+
+        /// <summary>
+        /// The name shown for the page.
+        /// </summary>
+        [DataMember]
+        public string DisplayName { get; set; }
+
+        /// <summary>
+        /// The areas of the page.
+        /// </summary>
+        [DataMember]
+        public List<LantavoJobArea> JobAreas { get; set; }
+    }
+}
