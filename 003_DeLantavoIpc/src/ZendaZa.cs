@@ -6,6 +6,7 @@ namespace De.Lantavo.Ipc {
     using System.Linq;
     using System.Runtime.Remoting;
     using System.Runtime.Remoting.Lifetime;
+    using System.Threading;
     using System.Threading.Tasks;
 
     internal sealed partial class ZendaZa : MarshalByRefObject, ISponsor, IDisposable {
@@ -22,9 +23,17 @@ namespace De.Lantavo.Ipc {
         private ILantavoGraphicsEngineCore _gffCore;
 
         /// <summary>
-        /// Tags outgoing replies. It is overwritten by every command except init and interrupt.
+        /// Tags outgoing replies with the id of the command running on this task. Every command
+        /// except init and interrupt sets its own, so parallel commands never tag each other's replies.
         /// </summary>
-        private Guid _currentRequestId;
+        private Guid _currentRequestId { get => this._requestId.Value; set => this._requestId.Value = this._lastStartedRequestId = value; }
+
+        private readonly AsyncLocal<Guid> _requestId = new AsyncLocal<Guid>();
+
+        /// <summary>
+        /// The id of the command that started last; an interrupt acts on it.
+        /// </summary>
+        private Guid _lastStartedRequestId;
 
         /// <summary>
         /// This is non-null only while a command runs between registration and its finally block.
@@ -58,9 +67,9 @@ namespace De.Lantavo.Ipc {
         /// </summary>
         private void Client_DataReceived(object Sender, LantavoDataReceivedEventArgs e) {
             // Each command runs on its own thread pool task and the pipe is not blocked. Several
-            // commands can therefore run at once, and all of them share _currentRequestId and
-            // _currentCommandParameter. The disposed check happens only at dispatch, so tasks
-            // already queued still run after disposal.
+            // commands can therefore run at once; each keeps its own _currentRequestId, and all of
+            // them share _currentCommandParameter. The disposed check happens only at dispatch, so
+            // tasks already queued still run after disposal.
             if (!this._disposed)
                 Task.Run(() => {
                     try {
@@ -187,8 +196,7 @@ namespace De.Lantavo.Ipc {
         /// </summary>
         private void ProgressCallback(object sender, LantavoExecutingCommandProgressEventArgs e) {
             try {
-                // Progress from any running command is tagged with the request id that is current
-                // when the event fires.
+                // Progress is tagged with the request id of the command whose engine call raised it.
                 this._client.SendCommand(new LantavoIpcReplyProgress(e.Progress, this._currentRequestId));
             } catch (Exception ex) {
                 LantavoTracer.TraceException(ex);
@@ -291,9 +299,8 @@ namespace De.Lantavo.Ipc {
         /// Prepares a gff call
         /// </summary>
         private void DoStartGffCommand(LantavoIpcCommandBase command) {
-            // Every callback reads this field when it fires rather than when the command starts.
-            // Progress, data and page replies are therefore tagged with whichever request started
-            // last. Init and interrupt do not change it.
+            // The engine raises the callbacks on the command's own task, so progress, data and page
+            // replies are tagged with this command's id. Init and interrupt do not change it.
             this._currentRequestId = command.Info;
         }
 
@@ -383,7 +390,7 @@ namespace De.Lantavo.Ipc {
         private void InterruptGffCall(LantavoIpcCommandInterruptGff commandGffInterrupt) {
             // An interrupt acts only on the request that started last. Interrupts for finished or
             // unknown requests are dropped, and no reply is sent in either case.
-            if (commandGffInterrupt.Info == this._currentRequestId) {
+            if (commandGffInterrupt.Info == this._lastStartedRequestId) {
                 this._gffCore.InterruptCurrentAction();
             }
         }
@@ -669,8 +676,8 @@ namespace De.Lantavo.Ipc {
                 // Tiled previews go out without data callbacks, and only progress is reported
                 // back.
                 this._gffCore.CreatePreviewByFile(param, this.ProgressCallback);
-                // The success reply is tagged with the command's own Info. The error reply uses
-                // _currentRequestId, which a concurrent command may have replaced.
+                // The success reply is tagged with the command's own Info, the error reply with
+                // _currentRequestId, which is the same id.
                 this._client.SendCommand(new LantavoIpcReplyCommandFinished(true, param.LogFile, commandPreview.Info));
             } catch (LantavoGffCallFailedException gffException) {
                 LantavoTracer.TraceInfo("GFF preview creation failed");
