@@ -3,7 +3,8 @@
 // PostScript for their page count and media boxes, rendered as blank pages of that size), applies
 // the filters it knows (cut, scale, rotate, mirror, border, grey, dither, text, stamp, tiles), writes
 // the files the setup names, fills the histogram buffer whose address the setup gives, and plays a
-// scanner by yielding the rows of the image file the scanner job setup names (/scan_source).
+// scanner by yielding the rows of the image file the scanner job setup names (/scan_source, its
+// pixels taken as scanned at /scan_dpi when given).
 namespace Lantavo.Stubs.Gff
 {
     using System;
@@ -32,6 +33,7 @@ namespace Lantavo.Stubs.Gff
         private double _scannerMaxY;
         private int _scannerBits = 24;
         private string _scanSource;
+        private double _scanDpi;
 
         /// <summary>Loads the engine.</summary>
         /// <param name="engineDirectory">The directory of the engine; it must exist.</param>
@@ -217,6 +219,11 @@ namespace Lantavo.Stubs.Gff
                 }
 
                 var raster = GffRaster.Load(_scanSource, 0);
+                if (_scanDpi > 0)
+                {
+                    raster.DpiX = raster.DpiY = _scanDpi;
+                }
+
                 long maxWidth = _scannerMaxX > 0 ? (long)Math.Round(_scannerMaxX / 25.4 * raster.DpiX) : raster.Width;
                 long maxHeight = _scannerMaxY > 0 ? (long)Math.Round(_scannerMaxY / 25.4 * raster.DpiY) : raster.Height;
                 raster = raster.Crop(0, 0, Math.Min(maxWidth, raster.Width), Math.Min(maxHeight, raster.Height));
@@ -248,7 +255,9 @@ namespace Lantavo.Stubs.Gff
             _scannerMaxX = scannerGroup?.GetNumber("max_x_mm", 0) ?? 0;
             _scannerMaxY = scannerGroup?.GetNumber("max_y_mm", 0) ?? 0;
             _scannerBits = (int)(scannerGroup?.GetNumber("bits", 24) ?? 24);
-            _scanSource = Find(GffSetup.Parse(job), "job")?.Get("scan_source") ?? _scanSource;
+            var jobGroup = Find(GffSetup.Parse(job), "job");
+            _scanSource = jobGroup?.Get("scan_source") ?? _scanSource;
+            _scanDpi = jobGroup?.GetNumber("scan_dpi", _scanDpi) ?? _scanDpi;
         }
 
         private void RequireScanner()
@@ -408,7 +417,8 @@ namespace Lantavo.Stubs.Gff
 
                         break;
                     case "rotate":
-                        raster = Require(raster, p).Rotate((int)p.GetNumber("angle", 0));
+                        // The engine's angle turns counterclockwise.
+                        raster = Require(raster, p).Rotate(360 - (int)p.GetNumber("angle", 0));
                         break;
                     case "mirror_x":
                         raster = Require(raster, p).Mirror(true);

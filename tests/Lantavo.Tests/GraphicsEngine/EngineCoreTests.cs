@@ -220,5 +220,75 @@ namespace Lantavo.Tests.GraphicsEngine
 
             Assert.Equal(new long[] { 41 }, costs);
         }
+
+        [Fact]
+        public void PdfIsSplitIntoPageFilesThroughThePageCallback()
+        {
+            var printObject = CreatePrintObject(CreatePdf(_folder), null);
+            printObject.FileType = LantavoFileType.Pdf;
+            printObject.PageDetail = new LantavoPdfPageDetail();
+            var pages = new List<LantavoMultipagePsEventArgs>();
+            var parameter = new LantavoGffCommandParameterMultipagePsSeparation((LantavoGffCommandPriority)(-1), printObject, new LantavoIccContainer(), null, null);
+
+            _core.RunGraphicsEngineCallMultipagePs(printObject, parameter.IccSetting, parameter, null, (s, e) => pages.Add(e));
+
+            Assert.Equal(new[] { 0, 1 }, pages.Select(p => p.PageIndex));
+            using (var second = Image.FromFile(pages[1].PageFilePath))
+            {
+                // 420 x 297 mm at 200 dpi.
+                Assert.Equal(new Size(3307, 2339), second.Size);
+            }
+
+            pages.ForEach(p => File.Delete(p.PageFilePath));
+        }
+
+        [Fact]
+        public void SeparatorSheetIsPrintedSidewaysWithItsBorder()
+        {
+            var printObject = CreatePrintObject(CreateImage(_folder), null);
+            var printer = new LantavoPrinterInfo { ActiveConnection = new LantavoConnectionFolder { FolderName = _folder }, GffSetup = "/port=(/file=p.cfg)" };
+
+            _core.RunGraphicsEngineSeparatorSheet(new LantavoGffCommandParameterSeparatorSheet((LantavoGffCommandPriority)(-1), printer, printObject.PrintTask, "Job 1" + Environment.NewLine + "anna", 140, string.Empty, null, null), null);
+
+            using (var sheet = new Bitmap(Assert.Single(Directory.GetFiles(_folder, "*.tif"))))
+            {
+                // 100 mm of text line turned by 270 degrees, within a 20 mm (157 pixel) border.
+                Assert.Equal(787 + 2 * 157, sheet.Height);
+                Assert.True(sheet.Width > 2 * 157);
+                Assert.Equal(Color.White.ToArgb(), sheet.GetPixel(100, 100).ToArgb());
+            }
+        }
+
+        [Fact]
+        public void ScannedSheetIsProcessedIntoItsOutputFormatTurnedAndAtItsResolution()
+        {
+            var scanner = new LantavoScannerInfo { ScannerIndex = 0, ColorDepth = 24 };
+            scanner.MaximumSize.X = 1000;
+            _core.RunInitScanner(scanner);
+            _core.RunUpdateScanner(scanner, "/scan_source=\"" + CreateImage(_folder) + "\" /scan_dpi=100");
+            string scanned = Path.Combine(_folder, "scan.pgf");
+            LantavoGraphicsDataFormat format = null;
+            _core.RunGraphicsEngineScan(new LantavoGffCommandParameterScan((LantavoGffCommandPriority)(-1), null, scanner, scanned, null, null, null, null, true, false), null, null, (s, e) => format = e.DataFormat);
+            Assert.Equal(600, format.BytesPerLine);
+
+            var jobFile = new LantavoJobFile { JobItem = new LantavoJobItem(), FileDetail = new LantavoFileDetail { FilePoolFileName = scanned } };
+            jobFile.FileDetail.PageDetails.Add(new LantavoRasterPageDetail { Resolution = new LantavoResolution(100), Size = new LantavoMillimeterSize(50.8, 25.4) });
+            var jobPage = new LantavoJobPage();
+            jobPage.JobAreas.Add(new LantavoJobArea { AbsoluteRectangle = new LantavoMillimeterRectangle(0, 0, 50.8, 25.4) });
+            jobFile.JobPages.Add(jobPage);
+            jobFile.ScanSetting = new LantavoScanSetting { OutputResolution = 50, ColorMode = LantavoColorMode.Rgb24ColorMode, Rotation = LantavoRotation.Degree090 };
+            jobFile.ScanSetting.FileFormatOutputSetting.ImageDataFormat = LantavoImageDataOutputFormat.TIFF;
+            string output = Path.Combine(_folder, "scan.tif");
+
+            _core.DoScanPostProcessing(new LantavoGffCommandParameterScanProcessing(LantavoGffCommandPriority.Low, scanned, jobFile, output, null, new LantavoStampSetting(), false, null, false, null, null), null);
+
+            using (var scan = new Bitmap(output))
+            {
+                // 2 x 1 inch at 50 dpi, turned clockwise: the red left edge is now the top.
+                Assert.Equal(new Size(50, 100), scan.Size);
+                Assert.Equal(Color.Red.ToArgb(), scan.GetPixel(25, 10).ToArgb());
+                Assert.Equal(Color.White.ToArgb(), scan.GetPixel(25, 90).ToArgb());
+            }
+        }
     }
 }

@@ -187,5 +187,32 @@ namespace Lantavo.Tests.Ipc
                 Assert.Equal(0, process.ExitCode);
             }
         }
+
+        [Fact]
+        public void ScannerIsSetUpAndScansTheSheetItIsGiven()
+        {
+            var scanner = new LantavoScannerInfo { ScannerIndex = 2, ColorDepth = 8 };
+            scanner.ScannerDescription.DisplayName = "wide";
+            Func<LantavoScannerCommand, string, LantavoIpcCommandBase> send = (what, parameter) =>
+            {
+                var command = new LantavoIpcCommandScanner { Info = Guid.NewGuid(), ScannerCommand = what, ScannerInfo = scanner, AdditionalJobParameter = parameter };
+                _fixture.Worker.Send(command);
+                var reply = _fixture.Worker.ReceiveUntil<LantavoIpcCommandBase>().Single();
+                Assert.Equal(command.Info, reply.Info);
+                return reply;
+            };
+
+            Assert.True(((LantavoIpcReplyCommandFinished)send(LantavoScannerCommand.Init, null)).Success);
+            Assert.Equal("wide#2", ((LantavoIpcReplyScannerStatus)send(LantavoScannerCommand.Status, null)).Status.SerialNumber);
+            Assert.True(((LantavoIpcReplyCommandFinished)send(LantavoScannerCommand.Update, "/scan_source=\"" + _fixture.Image + "\"")).Success);
+            string output = Path.Combine(_fixture.Folder, "scan.pgf");
+            _fixture.Worker.Send(new LantavoIpcCommandScan { Info = Guid.NewGuid(), ScannerInfo = scanner, OutputFileName = output, IsMainScan = true });
+            var replies = _fixture.Worker.ReceiveUntil<LantavoIpcReplyCommandFinished>();
+
+            Assert.True(((LantavoIpcReplyCommandFinished)replies.Last()).Success);
+            Assert.False(Assert.Single(replies.OfType<LantavoIpcReplyGraphicsDataInit>()).DataFormat.IsColor);
+            Assert.Equal(200 * 100, replies.OfType<LantavoIpcReplyGraphicsData>().Sum(d => d.Data.Length));
+            Assert.True(File.Exists(output));
+        }
     }
 }
