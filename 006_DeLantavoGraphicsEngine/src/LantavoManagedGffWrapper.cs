@@ -78,7 +78,14 @@ namespace De.Lantavo.GraphicsEngine
 		{
 			var entries = LantavoGraphicsEngineSetupCreatorPrint.GetPrintSetupInput(commandParameter.PrintTask)
 				.Select(setup => new LantavoCommandParameterPrintEntry(setup.Value, setup.Key))
-				.Select(entry => new GffPrintEntry { InputSetup = entry.InputSetup, X = entry.PrintPosition.Left, Y = entry.PrintPosition.Top, Id = entry.PrintObjectId })
+				.Select(entry => new GffPrintEntry
+				{
+					// A debug border line frames each print object on the sheet.
+					InputSetup = entry.InputSetup + (commandParameter.AddDebugBorderline ? " " + LantavoGraphicsEngineParameterCreator.CreateParameterString("frame") : string.Empty),
+					X = entry.PrintPosition.Left,
+					Y = entry.PrintPosition.Top,
+					Id = entry.PrintObjectId,
+				})
 				.ToList();
 			string output = LantavoGraphicsEngineSetupCreatorPrint.GetPrintSetupOutput(commandParameter.Printer, commandParameter.PrintTask.PrintObjects.First(), string.Empty, commandParameter.PrintModeSetup);
 			var callbacks = CreateCallbacks(commandParameter, progressEventHandler);

@@ -1,7 +1,7 @@
 // Stands in for the native graphics engine ("GFF"), which cannot be had here. It reads the setup
 // strings the engine is given, reads the input files (raster files through System.Drawing; PDF and
 // PostScript for their page count and media boxes, rendered as blank pages of that size), applies
-// the filters it knows (cut, scale, rotate, mirror, border, grey, dither, text, stamp, tiles), writes
+// the filters it knows (cut, scale, rotate, mirror, border, frame, grey, dither, text, stamp, tiles), writes
 // the files the setup names, fills the histogram buffer whose address the setup gives, and plays a
 // scanner by yielding the rows of the image file the scanner job setup names (/scan_source, its
 // pixels taken as scanned at /scan_dpi when given).
@@ -437,6 +437,9 @@ namespace Lantavo.Stubs.Gff
                         break;
                     case "skip_y":
                         raster = Require(raster, p).Crop(0, (long)p.GetNumber("offset", 0), raster.Width, (long)p.GetNumber("lin", raster.Height));
+                        break;
+                    case "frame":
+                        Require(raster, p).DrawFrame();
                         break;
                     case "skip":
                         // Forces the size of the image: cut or filled with white.

@@ -205,7 +205,7 @@ namespace Lantavo.Tests.GraphicsEngine
             var printer = new LantavoPrinterInfo { ActiveConnection = new LantavoConnectionFolder { FolderName = outFolder }, GffSetup = "/port=(/file=%RESOURCEPATH%/p.cfg)" };
             var costs = new List<long>();
 
-            _core.RunGraphicsEnginePrint(new LantavoGffCommandParameterPrint((LantavoGffCommandPriority)(-1), printer, printObject.PrintTask, false, string.Empty, null, null, null), (s, e) => costs.Add(e.PrintObjectId), null);
+            _core.RunGraphicsEnginePrint(new LantavoGffCommandParameterPrint((LantavoGffCommandPriority)(-1), printer, printObject.PrintTask, true, string.Empty, null, null, null), (s, e) => costs.Add(e.PrintObjectId), null);
 
             string printed = Assert.Single(Directory.GetFiles(outFolder));
             using (var sheet = new Bitmap(printed))
@@ -216,6 +216,7 @@ namespace Lantavo.Tests.GraphicsEngine
                 Assert.All(stripe, c => Assert.True(c.R == c.G && (c.R == 0 || c.R == 255)));
                 Assert.Contains(stripe, c => c.R == 0);
                 Assert.Equal(Color.White.ToArgb(), sheet.GetPixel(300, 100).ToArgb());
+                Assert.Equal(Color.Black.ToArgb(), sheet.GetPixel(300, 199).ToArgb());
             }
 
             Assert.Equal(new long[] { 41 }, costs);
