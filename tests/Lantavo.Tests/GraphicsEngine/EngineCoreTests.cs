@@ -291,5 +291,29 @@ namespace Lantavo.Tests.GraphicsEngine
                 Assert.Equal(Color.White.ToArgb(), scan.GetPixel(25, 90).ToArgb());
             }
         }
+
+        [Fact]
+        public void PreviewTilesAreCutFromOnePassAndScaled()
+        {
+            var tiles = new List<LantavoGffPreviewTile>
+            {
+                new LantavoGffPreviewTile { Rectangle = new LantavoPixelRectangle(0, 0, 100, 100), Scaling = 0.5, OutputFileName = Path.Combine(_folder, "t0.png"), OutputFileExtension = "png" },
+                new LantavoGffPreviewTile { Rectangle = new LantavoPixelRectangle(100, 0, 100, 100), Scaling = 1, OutputFileName = Path.Combine(_folder, "t1.png"), OutputFileExtension = "png" },
+            };
+            var parameter = new LantavoGffCommandParameterPreviewTiles(LantavoGffCommandPriority.Low, CreateImage(_folder), LantavoFileType.Image, LantavoColorManagementColorSpace.Rgb, LantavoImageDataFormat.Png, 0,
+                                                                       new LantavoMillimeterRectangle(), null, -1, -1, tiles, new LantavoResolution(100), null, new LantavoResolution(100), null, null, null, null, null,
+                                                                       LantavoColorMode.Color, null, null, null, null, 1, 1);
+
+            _core.CreatePreviewByFile(parameter, null);
+
+            using (var first = new Bitmap(tiles[0].OutputFileName))
+            using (var second = new Bitmap(tiles[1].OutputFileName))
+            {
+                Assert.Equal(new Size(50, 50), first.Size);
+                Assert.Equal(Color.Red.ToArgb(), first.GetPixel(5, 5).ToArgb());
+                Assert.Equal(new Size(100, 100), second.Size);
+                Assert.Equal(Color.White.ToArgb(), second.GetPixel(5, 5).ToArgb());
+            }
+        }
     }
 }
