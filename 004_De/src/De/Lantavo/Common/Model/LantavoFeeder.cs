@@ -13,6 +13,7 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         public LantavoFeeder()
         {
+            State = new LantavoFeederState();
             Installed = new LantavoFeederInstalled();
             LoadedMedia = new LantavoLoadedMedia();
         }
@@ -46,5 +47,11 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public LantavoLoadedMedia LoadedMedia { get; set; }
+
+        /// <summary>
+        /// The feeder's errors and warnings.
+        /// </summary>
+        [DataMember]
+        public LantavoFeederState State { get; set; }
     }
 }

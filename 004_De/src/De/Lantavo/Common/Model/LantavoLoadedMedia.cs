@@ -13,6 +13,7 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         public LantavoLoadedMedia()
         {
+            RemainingPaper = new LantavoRemainingPaperBidi();
             MediaIdBidi = new LantavoMediaIdBidi();
             MediaSize = new LantavoMediaSize();
         }
@@ -28,5 +29,11 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public LantavoMediaSize MediaSize { get; set; }
+
+        /// <summary>
+        /// How much of the medium is left.
+        /// </summary>
+        [DataMember]
+        public LantavoRemainingPaperBidi RemainingPaper { get; set; }
     }
 }

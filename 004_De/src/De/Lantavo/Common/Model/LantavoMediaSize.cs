@@ -6,7 +6,7 @@ namespace De.Lantavo.Common.Model
     /// A media size a printer knows.
     /// </summary>
     [DataContract]
-    public class LantavoMediaSize
+    public class LantavoMediaSize : LantavoSizeTuple
     {
         /// <summary>
         /// Creates the object with its default values.
@@ -22,21 +22,21 @@ namespace De.Lantavo.Common.Model
         public long Id { get; set; }
 
         /// <summary>
-        /// The width in millimetres.
-        /// </summary>
-        [DataMember]
-        public double X { get; set; }
-
-        /// <summary>
-        /// The length in millimetres.
-        /// </summary>
-        [DataMember]
-        public double Y { get; set; }
-
-        /// <summary>
         /// The printer's own code of the size (decimal, or hexadecimal after 0x).
         /// </summary>
         [DataMember]
         public string PrinterSpecificId { get; set; }
+
+        /// <summary>
+        /// Whether the size is cut from a roll or a cut sheet.
+        /// </summary>
+        [DataMember]
+        public LantavoMediaCutType CutType { get; set; }
+
+        /// <summary>
+        /// Whether the size is offered when a size is chosen for a job.
+        /// </summary>
+        [DataMember]
+        public bool IsFavorite { get; set; }
     }
 }

@@ -1,5 +1,6 @@
 namespace De.Lantavo.Common.Model
 {
+    using System.Collections.Generic;
     using System.Runtime.Serialization;
 
     /// <summary>
@@ -13,6 +14,8 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         public LantavoPrinterInfo()
         {
+            Placement = new LantavoPrinterPlacementSetting();
+            Margins = new Dictionary<LantavoMarginType, LantavoMargin>();
             Template = new LantavoPrinterTemplate();
             MaximumSize = new LantavoMillimeterExtent();
             MinimumSize = new LantavoMillimeterExtent();
@@ -60,5 +63,25 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public LantavoPrinterStateInfo PrinterStateInfo { get; set; }
+
+        /// <summary>
+        /// The placement settings (wastage limit).
+        /// </summary>
+        [DataMember]
+        public LantavoPrinterPlacementSetting Placement { get; set; }
+
+        /// <summary>
+        /// The printer's margins by kind.
+        /// </summary>
+        [DataMember]
+        public Dictionary<LantavoMarginType, LantavoMargin> Margins { get; set; }
+
+        /// <summary>
+        /// The printer's margin of the given kind; null when the printer has none of that kind.
+        /// </summary>
+        public LantavoMargin PrinterMargin(LantavoMarginType marginType)
+        {
+            return Margins != null && Margins.TryGetValue(marginType, out LantavoMargin margin) ? margin : null;
+        }
     }
 }

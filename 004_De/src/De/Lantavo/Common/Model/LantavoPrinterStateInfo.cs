@@ -14,6 +14,7 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         public LantavoPrinterStateInfo()
         {
+            State = new LantavoPrinterStateBidi();
             Feeders = new List<LantavoFeeder>();
             ExitTray = new List<LantavoExitTray>();
             MediaSizes = new LantavoMediaSizeList();
@@ -36,5 +37,17 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public LantavoMediaSizeList MediaSizes { get; set; }
+
+        /// <summary>
+        /// The printer's errors and activities.
+        /// </summary>
+        [DataMember]
+        public LantavoPrinterStateBidi State { get; set; }
+
+        /// <summary>
+        /// The folder; null when the printer has none.
+        /// </summary>
+        [DataMember]
+        public LantavoFinishingDevice Folder { get; set; }
     }
 }

@@ -1,0 +1,14 @@
+namespace De.Lantavo.Common.Model
+{
+    using System;
+
+    /// <summary>
+    /// The errors of a finishing device (folder).
+    /// </summary>
+    [Flags]
+    public enum LantavoFinishingDeviceErrors
+    {
+        /// <summary>No error.</summary>
+        None = 0,
+    }
+}
