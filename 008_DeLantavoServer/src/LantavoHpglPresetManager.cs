@@ -11,7 +11,7 @@ namespace De.Lantavo.Server {
       #region Construction
 
       [Inject]
-      public LantavoHpglPresetManager(ILantavoSessionManager sessionManager, ILantavoSettingManager settingManager) : base(LantavoChanges.HpglPresets, "hpgl_presets.xml", sessionManager, settingManager, isRootDefaultPreset: true) {
+      public LantavoHpglPresetManager(ILantavoSessionManager sessionManager, ILantavoSettingManager settingManager) : base(LantavoChanges.HpglPresets, "hpgl_presets.xml", sessionManager, settingManager, enforceOneActiveItem: true) {
       }
 
       #endregion Construction

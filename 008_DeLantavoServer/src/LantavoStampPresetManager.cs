@@ -120,9 +120,8 @@ namespace De.Lantavo.Server
         {
             base.FinalizeInitialization();
 
-            // Only Core entries are checked here; the seeded stamps are tagged Logic, so this
-            // filter passes over them.
-            foreach (LantavoStampPreset stampPreset in SystemUserList.InnerList.Where(x => x.TagType == LantavoTagType.Core && x.IsVisible && !string.IsNullOrEmpty(x.Setting.ImagePath)))
+            // Only the seeded (Logic) stamps are checked here.
+            foreach (LantavoStampPreset stampPreset in SystemUserList.InnerList.Where(x => x.TagType == LantavoTagType.Logic && x.IsVisible && !string.IsNullOrEmpty(x.Setting.ImagePath)))
             {
                 string imagePath = ResolveImagePath(stampPreset.Setting.ImagePath);
                 // A file system error on one stamp is traced and the loop goes on, so a single bad

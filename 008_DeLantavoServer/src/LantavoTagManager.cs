@@ -3,7 +3,6 @@ using System.ServiceModel;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using De.Lantavo.Common;
-using De.Lantavo.Common.Database;
 using De.Lantavo.Common.Model;
 using Ninject;
 
@@ -89,7 +88,7 @@ namespace De.Lantavo.Server
 			}
 		}
 
-		public IEnumerable<(string oldDisplayName, int presetId, bool wasAdded)> AddUpdateMediaTags(IEnumerable<LantavoTag> entries)
+		public IEnumerable<(string name, int index, bool successful)> AddUpdateMediaTags(IEnumerable<LantavoTag> entries)
 		{
 			if (!Initialized)
 				throw new InvalidOperationException(LantavoNewToolsPortable.ExceptionFormat(LantavoCommonResource.SingletonNotInitialized, GetType().FullName));
@@ -103,7 +102,7 @@ namespace De.Lantavo.Server
 			return _tagMediaSubManager.AddUpdatePresets(entries);
 		}
 
-		public IEnumerable<(string oldDisplayName, int presetId, bool wasAdded)> AddUpdatePrintModeTags(IEnumerable<LantavoPrintModeTag> entries)
+		public IEnumerable<(string name, int index, bool successful)> AddUpdatePrintModeTags(IEnumerable<LantavoPrintModeTag> entries)
 		{
 			if (!Initialized)
 				throw new InvalidOperationException(LantavoNewToolsPortable.ExceptionFormat(LantavoCommonResource.SingletonNotInitialized, GetType().FullName));

@@ -29,6 +29,69 @@ namespace De.Lantavo.Common
         /// <summary>Gets the text telling that a printer info file is not valid.</summary>
         public static string PrinterInfoXmlNotValid => GetString(nameof(PrinterInfoXmlNotValid));
 
+        /// <summary>Gets the name of the stamp preset that stamps nothing.</summary>
+        public static string StampPreset_NoStamp_Name => GetString(nameof(StampPreset_NoStamp_Name));
+
+        /// <summary>Gets the name of the stamp preset "Confidential".</summary>
+        public static string StampPreset_Confidential_Name => GetString(nameof(StampPreset_Confidential_Name));
+
+        /// <summary>Gets the name of the stamp preset "Demo".</summary>
+        public static string StampPreset_Demo_Name => GetString(nameof(StampPreset_Demo_Name));
+
+        /// <summary>Gets the name of the current-date placeholder.</summary>
+        public static string CommonPlaceholder_CurrentDate_Name => GetString(nameof(CommonPlaceholder_CurrentDate_Name));
+
+        /// <summary>Gets the description of the current-date placeholder.</summary>
+        public static string CommonPlaceholder_CurrentDate_Description => GetString(nameof(CommonPlaceholder_CurrentDate_Description));
+
+        /// <summary>Gets the name of the current-time placeholder.</summary>
+        public static string CommonPlaceholder_CurrentTime_Name => GetString(nameof(CommonPlaceholder_CurrentTime_Name));
+
+        /// <summary>Gets the description of the current-time placeholder.</summary>
+        public static string CommonPlaceholder_CurrentTime_Description => GetString(nameof(CommonPlaceholder_CurrentTime_Description));
+
+        /// <summary>Gets the name of the page-number placeholder.</summary>
+        public static string StampPlaceholder_PageNumber_Name => GetString(nameof(StampPlaceholder_PageNumber_Name));
+
+        /// <summary>Gets the description of the page-number placeholder.</summary>
+        public static string StampPlaceholder_PageNumber_Description => GetString(nameof(StampPlaceholder_PageNumber_Description));
+
+        /// <summary>Gets the name of the source-page-number placeholder.</summary>
+        public static string StampPlaceholder_SourcePageNumber_Name => GetString(nameof(StampPlaceholder_SourcePageNumber_Name));
+
+        /// <summary>Gets the description of the source-page-number placeholder.</summary>
+        public static string StampPlaceholder_SourcePageNumber_Description => GetString(nameof(StampPlaceholder_SourcePageNumber_Description));
+
+        /// <summary>Gets the name of the file-name placeholder.</summary>
+        public static string StampPlaceholder_FileName_Name => GetString(nameof(StampPlaceholder_FileName_Name));
+
+        /// <summary>Gets the description of the file-name placeholder.</summary>
+        public static string StampPlaceholder_FileName_Description => GetString(nameof(StampPlaceholder_FileName_Description));
+
+        /// <summary>Gets the name of the first accounting-tag placeholder.</summary>
+        public static string CommonPlaceholder_AccountingTagOne_Name => GetString(nameof(CommonPlaceholder_AccountingTagOne_Name));
+
+        /// <summary>Gets the description of the first accounting-tag placeholder.</summary>
+        public static string CommonPlaceholder_AccountingTagOne_Description => GetString(nameof(CommonPlaceholder_AccountingTagOne_Description));
+
+        /// <summary>Gets the name of the job-user placeholder.</summary>
+        public static string CommonPlaceholder_JobUser_Name => GetString(nameof(CommonPlaceholder_JobUser_Name));
+
+        /// <summary>Gets the description of the job-user placeholder.</summary>
+        public static string CommonPlaceholder_JobUser_Description => GetString(nameof(CommonPlaceholder_JobUser_Description));
+
+        /// <summary>Gets the name of the second accounting-tag placeholder.</summary>
+        public static string CommonPlaceholder_AccountingTagTwo_Name => GetString(nameof(CommonPlaceholder_AccountingTagTwo_Name));
+
+        /// <summary>Gets the description of the second accounting-tag placeholder.</summary>
+        public static string CommonPlaceholder_AccountingTagTwo_Description => GetString(nameof(CommonPlaceholder_AccountingTagTwo_Description));
+
+        /// <summary>Gets the name of the printer-name placeholder.</summary>
+        public static string CommonPlaceholder_PrinterName_Name => GetString(nameof(CommonPlaceholder_PrinterName_Name));
+
+        /// <summary>Gets the description of the printer-name placeholder.</summary>
+        public static string CommonPlaceholder_PrinterName_Description => GetString(nameof(CommonPlaceholder_PrinterName_Description));
+
         private static string GetString(string name)
         {
             return ResourceManager.GetString(name, Culture);

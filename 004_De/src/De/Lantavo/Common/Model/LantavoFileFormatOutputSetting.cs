@@ -17,6 +17,18 @@ namespace De.Lantavo.Common.Model
             FileCompressionMono = new LantavoFileCompression();
             FileCompressionGray = new LantavoFileCompression();
             FileCompressionColor = new LantavoFileCompression();
+            Title = new LantavoFileFormatOutputProperty<string>();
+            Author = new LantavoFileFormatOutputProperty<string>();
+            Subject = new LantavoFileFormatOutputProperty<string>();
+            Keywords = new LantavoFileFormatOutputProperty<string>();
+            Comment = new LantavoFileFormatOutputProperty<string>();
+            Copyright = new LantavoFileFormatOutputProperty<string>();
+            UserPassword = new LantavoFileFormatOutputProperty<string>();
+            OwnerPassword = new LantavoFileFormatOutputProperty<string>();
+            AllowPrinting = new LantavoFileFormatOutputProperty<bool>();
+            AllowModification = new LantavoFileFormatOutputProperty<bool>();
+            AllowGraphicExtraction = new LantavoFileFormatOutputProperty<bool>();
+            AllowAnnotationsSignatures = new LantavoFileFormatOutputProperty<bool>();
         }
 
         /// <summary>
@@ -42,6 +54,112 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public LantavoFileCompression FileCompressionColor { get; set; }
+
+        /// <summary>
+        /// The document title.
+        /// </summary>
+        [DataMember]
+        public LantavoFileFormatOutputProperty<string> Title { get; set; }
+
+        /// <summary>
+        /// The document author.
+        /// </summary>
+        [DataMember]
+        public LantavoFileFormatOutputProperty<string> Author { get; set; }
+
+        /// <summary>
+        /// The document subject.
+        /// </summary>
+        [DataMember]
+        public LantavoFileFormatOutputProperty<string> Subject { get; set; }
+
+        /// <summary>
+        /// The document keywords.
+        /// </summary>
+        [DataMember]
+        public LantavoFileFormatOutputProperty<string> Keywords { get; set; }
+
+        /// <summary>
+        /// The document comment.
+        /// </summary>
+        [DataMember]
+        public LantavoFileFormatOutputProperty<string> Comment { get; set; }
+
+        /// <summary>
+        /// The copyright notice.
+        /// </summary>
+        [DataMember]
+        public LantavoFileFormatOutputProperty<string> Copyright { get; set; }
+
+        /// <summary>
+        /// The password that opens a PDF.
+        /// </summary>
+        [DataMember]
+        public LantavoFileFormatOutputProperty<string> UserPassword { get; set; }
+
+        /// <summary>
+        /// The password that lifts a PDF's restrictions.
+        /// </summary>
+        [DataMember]
+        public LantavoFileFormatOutputProperty<string> OwnerPassword { get; set; }
+
+        /// <summary>
+        /// Whether a PDF may be printed.
+        /// </summary>
+        [DataMember]
+        public LantavoFileFormatOutputProperty<bool> AllowPrinting { get; set; }
+
+        /// <summary>
+        /// Whether a PDF may be changed.
+        /// </summary>
+        [DataMember]
+        public LantavoFileFormatOutputProperty<bool> AllowModification { get; set; }
+
+        /// <summary>
+        /// Whether graphics may be copied out of a PDF.
+        /// </summary>
+        [DataMember]
+        public LantavoFileFormatOutputProperty<bool> AllowGraphicExtraction { get; set; }
+
+        /// <summary>
+        /// Whether annotations and signatures may be added to a PDF.
+        /// </summary>
+        [DataMember]
+        public LantavoFileFormatOutputProperty<bool> AllowAnnotationsSignatures { get; set; }
+
+        /// <summary>
+        /// The colour depths the file format stores: JPEG no black and white, the others every depth.
+        /// </summary>
+        public LantavoColorDepths ColorDepths
+        {
+            get
+            {
+                return ImageDataFormat == LantavoImageDataOutputFormat.JPEG
+                    ? LantavoColorDepths.Bits8 | LantavoColorDepths.Bits24
+                    : LantavoColorDepths.Bits1 | LantavoColorDepths.Bits8 | LantavoColorDepths.Bits24;
+            }
+        }
+
+        /// <summary>
+        /// Takes over the file format, the compressions and the document properties of <paramref name="other"/>.
+        /// </summary>
+        /// <param name="other">The setting to copy.</param>
+        public void UpdateFrom(LantavoFileFormatOutputSetting other)
+        {
+            if (other == null)
+            {
+                return;
+            }
+
+            LantavoFileFormatOutputSetting copy = other.DeepClone();
+            foreach (System.Reflection.PropertyInfo property in typeof(LantavoFileFormatOutputSetting).GetProperties())
+            {
+                if (property.CanWrite && property.IsDefined(typeof(DataMemberAttribute), true))
+                {
+                    property.SetValue(this, property.GetValue(copy));
+                }
+            }
+        }
 
         /// <summary>
         /// The graphics engine's writer type of the file format.
