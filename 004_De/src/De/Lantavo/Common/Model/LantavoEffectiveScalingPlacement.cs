@@ -13,6 +13,7 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         public LantavoEffectiveScalingPlacement()
         {
+            OutputDelayForNextPage = -1;
             OutputRotation = LantavoRotation.Undefined;
             OutputFoldingProgramNumber = -1;
             ScalingFactor = 1;
@@ -35,5 +36,11 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public double ScalingFactor { get; set; }
+
+        /// <summary>
+        /// The delay before the next page the folder program asks for, in seconds; -1 for none.
+        /// </summary>
+        [DataMember]
+        public int OutputDelayForNextPage { get; set; }
     }
 }

@@ -14,6 +14,16 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         public LantavoJobArea()
         {
+            NeededMediaSizeId = -1;
+            ImageEnhancement = -1;
+            Rectangle = new LantavoMillimeterRectangle();
+            PrintModeIdentifier = new LantavoPrintModeIdentifier();
+            UsedPrintModeIdentifier = new LantavoPrintModeIdentifier();
+            ScalingSetting = new LantavoScalingSetting();
+            PlacementSetting = new LantavoPlacementSetting();
+            HpglSetting = new LantavoHpglSetting();
+            PsSetting = new LantavoPsSetting();
+            TechnicalLabel = new LantavoTechnicalLabelSetting();
             RequestedFeederMediaSizeId = -1;
             PrintSetting = new LantavoPrintSetting();
             PanelSetting = new LantavoPanelSetting();
@@ -102,5 +112,125 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public List<LantavoJobPanel> JobPanels { get; set; }
+
+        /// <summary>
+        /// The printer the job asks for.
+        /// </summary>
+        [DataMember]
+        public long TargetId { get; set; }
+
+        /// <summary>
+        /// The printer the area is printed on.
+        /// </summary>
+        [DataMember]
+        public long UsedTargetId { get; set; }
+
+        /// <summary>
+        /// The area's rectangle on its page.
+        /// </summary>
+        [DataMember]
+        public LantavoMillimeterRectangle Rectangle { get; set; }
+
+        /// <summary>
+        /// The print mode the job asks for, directly or by tag.
+        /// </summary>
+        [DataMember]
+        public LantavoPrintModeIdentifier PrintModeIdentifier { get; set; }
+
+        /// <summary>
+        /// The print mode the area is printed with.
+        /// </summary>
+        [DataMember]
+        public LantavoPrintModeIdentifier UsedPrintModeIdentifier { get; set; }
+
+        /// <summary>
+        /// Whether the area is printed on the printer's default media.
+        /// </summary>
+        [DataMember]
+        public bool UseDefaultMedia { get; set; }
+
+        /// <summary>
+        /// The media size the area needs; -1 for none.
+        /// </summary>
+        [DataMember]
+        public long NeededMediaSizeId { get; set; }
+
+        /// <summary>
+        /// The rotation the user set.
+        /// </summary>
+        [DataMember]
+        public LantavoRotation UserRotation { get; set; }
+
+        /// <summary>
+        /// How the output is mirrored.
+        /// </summary>
+        [DataMember]
+        public LantavoMirroring Mirroring { get; set; }
+
+        /// <summary>
+        /// The image enhancement level; -1 for the print mode's own.
+        /// </summary>
+        [DataMember]
+        public int ImageEnhancement { get; set; }
+
+        /// <summary>
+        /// The id of the stamp preset.
+        /// </summary>
+        [DataMember]
+        public int StampId { get; set; }
+
+        /// <summary>
+        /// How the area is scaled.
+        /// </summary>
+        [DataMember]
+        public LantavoScalingSetting ScalingSetting { get; set; }
+
+        /// <summary>
+        /// Where the area is placed on the media.
+        /// </summary>
+        [DataMember]
+        public LantavoPlacementSetting PlacementSetting { get; set; }
+
+        /// <summary>
+        /// The user of the scaling/placement preset the settings came from.
+        /// </summary>
+        [DataMember]
+        public string ScalingPlacementPresetUserSid { get; set; }
+
+        /// <summary>
+        /// How an HPGL page is rendered.
+        /// </summary>
+        [DataMember]
+        public LantavoHpglSetting HpglSetting { get; set; }
+
+        /// <summary>
+        /// The user of the HPGL preset the settings came from.
+        /// </summary>
+        [DataMember]
+        public string HpglPresetUserSid { get; set; }
+
+        /// <summary>
+        /// How a PostScript or PDF page is rendered.
+        /// </summary>
+        [DataMember]
+        public LantavoPsSetting PsSetting { get; set; }
+
+        /// <summary>
+        /// The user of the PostScript preset the settings came from.
+        /// </summary>
+        [DataMember]
+        public string PsPresetUserSid { get; set; }
+
+        /// <summary>
+        /// The technical label printed with the area.
+        /// </summary>
+        [DataMember]
+        public LantavoTechnicalLabelSetting TechnicalLabel { get; set; }
+
+        /// <summary>
+        /// The user of the technical label preset the settings came from.
+        /// </summary>
+        [DataMember]
+        public string TechnicalLabelPresetUserSid { get; set; }
     }
 }

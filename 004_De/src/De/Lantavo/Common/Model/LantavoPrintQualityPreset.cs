@@ -66,6 +66,27 @@ namespace De.Lantavo.Common.Model
         }
 
         /// <summary>
+        /// Makes a preset of the colour management and the print-mode tag a job area prints with.
+        /// </summary>
+        /// <param name="jobArea">The job area.</param>
+        public static LantavoPrintQualityPreset ExtractPrintQualityPreset(LantavoJobArea jobArea)
+        {
+            if (jobArea == null)
+            {
+                throw new ArgumentNullException(nameof(jobArea));
+            }
+
+            var preset = new LantavoPrintQualityPreset { PrintModeTagId = jobArea.PrintModeIdentifier.TagId };
+            if (jobArea.PrintQualitySetting != null)
+            {
+                preset.ColorManagementColorSpace = jobArea.PrintQualitySetting.ColorManagementColorSpace;
+                preset.IccSetting = (jobArea.PrintQualitySetting.IccSetting ?? new LantavoIccSetting()).DeepClone();
+            }
+
+            return preset;
+        }
+
+        /// <summary>
         /// Writes the preset's colour management into a job's print quality setting.
         /// </summary>
         /// <param name="setting">The print quality setting of the job area.</param>

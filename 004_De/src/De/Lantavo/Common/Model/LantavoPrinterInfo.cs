@@ -83,5 +83,14 @@ namespace De.Lantavo.Common.Model
         {
             return Margins != null && Margins.TryGetValue(marginType, out LantavoMargin margin) ? margin : null;
         }
+
+        /// <summary>
+        /// The printer's margin of the given kind as a border; null when the printer has none of that kind.
+        /// </summary>
+        public LantavoMillimeterBorderPlain PrinterMillimeterBorder(LantavoMarginType marginType)
+        {
+            LantavoMargin margin = PrinterMargin(marginType);
+            return margin == null ? null : new LantavoMillimeterBorderPlain { Left = margin.Left, Top = margin.Top, Right = margin.Right, Bottom = margin.Bottom };
+        }
     }
 }
