@@ -35,9 +35,7 @@ namespace De.Lantavo.Server
 			SystemUserList.AddListEntry(new LantavoPrintModeTag() { Id = 4, GraphicsMode = "Graphics", QualityMode = "Draft", IsActive = true, TagType = LantavoTagType.SystemUser }.SetLocalizedDisplayName("PrintModeTag_GraphicDraft_Name", "GraphicDraft"));
 			SystemUserList.AddListEntry(new LantavoPrintModeTag() { Id = 5, GraphicsMode = "Graphics", QualityMode = "Normal", IsActive = true, TagType = LantavoTagType.SystemUser }.SetLocalizedDisplayName("PrintModeTag_GraphicNormal_Name", "GraphicNormal"));
 			SystemUserList.AddListEntry(new LantavoPrintModeTag() { Id = 6, GraphicsMode = "Graphics", QualityMode = "Quality", IsActive = true, TagType = LantavoTagType.SystemUser }.SetLocalizedDisplayName("PrintModeTag_GraphicQuality_Name", "GraphicQuality"));
-			// The fallback name "PhotoTech" does not match GraphicsMode "Graphics" or the key
-			// "PrintModeTag_GraphicTech_Name".
-			SystemUserList.AddListEntry(new LantavoPrintModeTag() { Id = 7, GraphicsMode = "Graphics", QualityMode = "Tech", IsActive = true, TagType = LantavoTagType.SystemUser }.SetLocalizedDisplayName("PrintModeTag_GraphicTech_Name", "PhotoTech"));
+			SystemUserList.AddListEntry(new LantavoPrintModeTag() { Id = 7, GraphicsMode = "Graphics", QualityMode = "Tech", IsActive = true, TagType = LantavoTagType.SystemUser }.SetLocalizedDisplayName("PrintModeTag_GraphicTech_Name", "GraphicTech"));
 			SystemUserList.AddListEntry(new LantavoPrintModeTag() { Id = 8, GraphicsMode = "Photo", QualityMode = "Normal", IsActive = true, TagType = LantavoTagType.SystemUser }.SetLocalizedDisplayName("PrintModeTag_PhotoNormal_Name", "PhotoNormal"));
 			SystemUserList.AddListEntry(new LantavoPrintModeTag() { Id = 9, GraphicsMode = "Photo", QualityMode = "Quality", IsActive = true, TagType = LantavoTagType.SystemUser }.SetLocalizedDisplayName("PrintModeTag_PhotoQuality_Name", "PhotoQuality"));
 		}

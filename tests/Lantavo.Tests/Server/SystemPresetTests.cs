@@ -73,7 +73,9 @@ namespace Lantavo.Tests.Server
                 Assert.Throws<InvalidOperationException>(() => tags.PrintModeTags);
                 tags.Initialize();
                 Assert.Equal((13, 9), (tags.MediaTags.Count, tags.PrintModeTags.Count));
-                Assert.Equal(new[] { "Lineart/Tech", "Photo/Quality" }, new[] { tags.PrintModeTags.First(), tags.PrintModeTags.Last() }.Select(x => x.GraphicsMode + "/" + x.QualityMode));
+                Assert.Equal(
+                    new[] { "LineTech", "LineNormal", "LineQuality", "GraphicDraft", "GraphicNormal", "GraphicQuality", "GraphicTech", "PhotoNormal", "PhotoQuality" },
+                    tags.PrintModeTags.Select(x => x.DisplayName));
 
                 var result = tags.AddUpdatePrintModeTags(new[] { new LantavoPrintModeTag { DisplayName = "PosterFast", GraphicsMode = "Photo", QualityMode = "Draft", IsActive = true, TagType = LantavoTagType.User } }).Single();
                 Assert.Equal((nameof(LantavoPrintModeTag), 9, true), result);
