@@ -117,6 +117,12 @@ namespace De.Lantavo.Common.Model
         UpdateTargetState = 1L << 34,
 
         /// <summary>Everything changed.</summary>
-        All = Add | AddTarget | Availability | AvailableMedia | CheckWaitingReasonForAllJob | Clone | Counter | DevicesAvailable | Feeder | Folder | HostPrinterChanged | HostPrinterName | HostPrinterSetting | HostPrinterStateChanged | Initialized | Job | JobPanelSetting | JobPercentageComplete | Load | LocatedPrinter | MaxLengthSettingChanged | MediaInfo | OrganizationalUnit | Printer | PrinterMarginSetting | PrinterMediaCutSetting | PrinterMediaSizeSetting | PrinterStateInfo | SimulationPrinterChanged | TargetChanged | TargetCreated | TargetExchanged | TargetRemoved | UpdateTarget | UpdateTargetState,
+        All = Add | AddTarget | Availability | AvailableMedia | CheckWaitingReasonForAllJob | Clone | Counter |
+            DevicesAvailable | Feeder | Folder | HostPrinterChanged | HostPrinterName | HostPrinterSetting |
+            HostPrinterStateChanged | Initialized | Job | JobPanelSetting | JobPercentageComplete | Load |
+            LocatedPrinter | MaxLengthSettingChanged | MediaInfo | OrganizationalUnit | Printer |
+            PrinterMarginSetting | PrinterMediaCutSetting | PrinterMediaSizeSetting | PrinterStateInfo |
+            SimulationPrinterChanged | TargetChanged | TargetCreated | TargetExchanged | TargetRemoved |
+            UpdateTarget | UpdateTargetState,
     }
 }
