@@ -113,5 +113,34 @@ namespace De.Lantavo.Common.Model
             RtlRasterMode = other.RtlRasterMode;
             AdditionalParameter = other.AdditionalParameter;
         }
+
+        /// <summary>
+        /// Whether another setting holds the same values, pens included.
+        /// </summary>
+        /// <param name="other">The setting to compare with.</param>
+        public bool ContentEquals(LantavoHpglSetting other)
+        {
+            if (other == null)
+            {
+                return false;
+            }
+
+            List<LantavoHpglPen> pens = HpglPens ?? new List<LantavoHpglPen>();
+            List<LantavoHpglPen> otherPens = other.HpglPens ?? new List<LantavoHpglPen>();
+            return Merge == other.Merge
+                && SnapToSolid == other.SnapToSolid
+                && PenWidthByFile == other.PenWidthByFile
+                && PenColorByFile == other.PenColorByFile
+                && LineRasterMode == other.LineRasterMode
+                && LineWidthCompensation == other.LineWidthCompensation
+                && UseRoundEndCappings == other.UseRoundEndCappings
+                && UsePhotoRasterMode == other.UsePhotoRasterMode
+                && RasterDensity == other.RasterDensity
+                && RtlRasterMode == other.RtlRasterMode
+                && string.Equals(AdditionalParameter ?? string.Empty, other.AdditionalParameter ?? string.Empty, System.StringComparison.Ordinal)
+                && pens.Count == otherPens.Count
+                && pens.Zip(otherPens, (a, b) => a.PenNumber == b.PenNumber && a.Width == b.Width
+                    && a.Color.ValueR == b.Color.ValueR && a.Color.ValueG == b.Color.ValueG && a.Color.ValueB == b.Color.ValueB).All(x => x);
+        }
     }
 }

@@ -103,5 +103,22 @@ namespace De.Lantavo.Common.Model
             DitherMode = other.DitherMode;
             ShowAnnotations = other.ShowAnnotations;
         }
+
+        /// <summary>
+        /// Whether another setting holds the same values.
+        /// </summary>
+        /// <param name="other">The setting to compare with.</param>
+        public bool ContentEquals(LantavoPsSetting other)
+        {
+            return other != null
+                && ApplyTransparency == other.ApplyTransparency
+                && MinFeatureSize == other.MinFeatureSize
+                && MinLineWidth == other.MinLineWidth
+                && NoInterpolation == other.NoInterpolation
+                && DitherPPI == other.DitherPPI
+                && ScreenFrequency == other.ScreenFrequency
+                && DitherMode == other.DitherMode
+                && ShowAnnotations == other.ShowAnnotations;
+        }
     }
 }
