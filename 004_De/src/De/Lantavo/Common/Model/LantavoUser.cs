@@ -1,7 +1,9 @@
 namespace De.Lantavo.Common.Model
 {
     using System;
+    using System.Collections.Generic;
     using System.ComponentModel;
+    using System.Linq;
     using System.Runtime.Serialization;
 
     /// <summary>
@@ -24,6 +26,7 @@ namespace De.Lantavo.Common.Model
         private DateTime? _createdAt;
         private DateTime? _deactivatedAt;
         private DateTime? _deletedAt;
+        private ICollection<LantavoRole> _roles;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="LantavoUser"/> class with its defaults.
@@ -173,6 +176,31 @@ namespace De.Lantavo.Common.Model
             set { _deletedAt = value; }
         }
 
+        /// <summary>
+        /// Gets or sets the roles of the user.
+        /// </summary>
+        [DataMember]
+        public ICollection<LantavoRole> Roles
+        {
+            get { return _roles; }
+            set { _roles = value; }
+        }
+
+        /// <summary>
+        /// Gets the features the user's roles grant, those of deleted and deactivated roles left out,
+        /// each key once.
+        /// </summary>
+        /// <returns>The features.</returns>
+        public ICollection<LantavoFeature> GetFeatures()
+        {
+            return (_roles ?? Enumerable.Empty<LantavoRole>())
+                .Where(role => !role.IsDeleted && role.DeactivatedAt == null)
+                .SelectMany(role => role.Features ?? Enumerable.Empty<LantavoFeature>())
+                .GroupBy(feature => feature.Key)
+                .Select(group => group.First())
+                .ToList();
+        }
+
         [OnDeserializing]
         private void OnDeserializing(StreamingContext context)
         {
@@ -195,6 +223,7 @@ namespace De.Lantavo.Common.Model
             _createdAt = null;
             _deactivatedAt = null;
             _deletedAt = null;
+            _roles = new List<LantavoRole>();
         }
     }
 }
