@@ -10,7 +10,7 @@ namespace De.Lantavo.Common.Model
     /// A user of the system, local or from the domain. The roles, the accounting tag and the secrets come with the user accounting.
     /// </summary>
     [DataContract]
-    public class LantavoUser
+    public class LantavoUser : IRecognizeCredentials
     {
         private int _id;
         private string _sid;
@@ -200,6 +200,37 @@ namespace De.Lantavo.Common.Model
                 .Select(group => group.First())
                 .ToList();
         }
+
+        /// <summary>
+        /// Gets or sets the password in plain text, as a client gives it to set it; the user accounting
+        /// makes the secrets from it and clears it.
+        /// </summary>
+        [DataMember]
+        public string Password { get; set; }
+
+        /// <summary>
+        /// Gets or sets the salt of the secret the server checks the password with; never sent.
+        /// </summary>
+        [IgnoreDataMember]
+        public byte[] ServerAuthenticationSalt { get; set; }
+
+        /// <summary>
+        /// Gets or sets the secret the server checks the password with; never sent.
+        /// </summary>
+        [IgnoreDataMember]
+        public byte[] ServerAuthenticationSecret { get; set; }
+
+        /// <summary>
+        /// Gets or sets the salt of the client's secret of the password; never sent.
+        /// </summary>
+        [IgnoreDataMember]
+        public byte[] ClientAuthenticationSalt { get; set; }
+
+        /// <summary>
+        /// Gets or sets the client's secret of the password; never sent.
+        /// </summary>
+        [IgnoreDataMember]
+        public byte[] ClientAuthenticationSecret { get; set; }
 
         [OnDeserializing]
         private void OnDeserializing(StreamingContext context)

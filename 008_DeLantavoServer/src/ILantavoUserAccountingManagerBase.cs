@@ -1,0 +1,18 @@
+using De.Lantavo.Common;
+using De.Lantavo.Common.Model;
+
+namespace De.Lantavo.Server
+{
+    /// <summary>
+    /// The user accounting of the server as the authentication services use it.
+    /// </summary>
+    public interface ILantavoUserAccountingManagerBase
+    {
+        /// <summary>
+        /// Finds the active user the credential names and checks the credential against it.
+        /// </summary>
+        /// <param name="credential">The credential.</param>
+        /// <returns>The user; null when it is unknown, inactive, deleted or the credential does not match.</returns>
+        LantavoUser GetAuthenticatedUser(ILantavoCredential credential);
+    }
+}
