@@ -52,12 +52,16 @@ namespace Lantavo.Tests.Server
         }
 
         [Fact]
-        public void ARefusedRecipientGivesTheServersReplyCodeAndNoServerGives451()
+        public void ARefusedRecipientGivesTheServersReplyCodeAndAFailedConnectionOrLogOnGives451()
         {
             var sender = new LantavoEmailSender();
+            LantavoSmtpSetting withUser = Setting(_smtp.Port);
+            withUser.UserName = "anna";
+            withUser.Password = "secret";
 
             Assert.Equal(550, sender.DoSendEmail(new[] { "nobody@lantavo.test" }, "Test", "Text", new string[0], Setting(_smtp.Port)));
             Assert.Equal(451, sender.DoSendEmail(new[] { "anna@lantavo.test" }, "Test", "Text", new string[0], Setting(SmtpServer.FreePort())));
+            Assert.Equal(451, sender.DoSendEmail(new[] { "anna@lantavo.test" }, "Test", "Text", new string[0], withUser));
             Assert.Empty(_smtp.Messages);
         }
     }
