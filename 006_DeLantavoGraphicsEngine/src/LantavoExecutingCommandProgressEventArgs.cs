@@ -28,5 +28,10 @@ namespace De.Lantavo.GraphicsEngine
 		///	 The progress in percent.
 		/// </summary>
 		public double Progress { get; private set; }
+
+		/// <summary>
+		///	 Set by a handler to stop the running command.
+		/// </summary>
+		public bool DoInterrupt { get; set; }
 	}
 }
