@@ -53,7 +53,7 @@ namespace De.Lantavo.Server {
           }
         }
 
-        _fileTransferManager.InitiateFileInteraction(clientId, customId, LantavoInteractionCategory.GraphicsEngine, graphicsEngineArchive);
+        _fileTransferManager.InitiateFileInteraction(clientId, customId, LantavoInteractionCategory.GraphicsEngine, graphicsEngineArchive, null, null);
       }
 
       public string RetrieveGraphicsEngineVersion() {
