@@ -132,15 +132,16 @@ namespace De.Lantavo.Server.Logic
 
             _disposed = true;
             _stop.Cancel();
-            foreach (Thread thread in _threads)
-            {
-                thread.Join(TimeSpan.FromSeconds(5));
-            }
-
+            // Ending the workers ends the commands the threads wait for.
             lock (_workers)
             {
                 _workers.ForEach(x => x.Dispose());
                 _workers.Clear();
+            }
+
+            foreach (Thread thread in _threads)
+            {
+                thread.Join(TimeSpan.FromSeconds(5));
             }
         }
 
@@ -274,6 +275,7 @@ namespace De.Lantavo.Server.Logic
             private TaskCompletionSource<bool> _end;
             private Guid _requestId;
             private LantavoGffCommandParameter _commandParameter;
+            private volatile bool _pipeClosed;
             private bool _disposed;
 
             /// <summary>
@@ -303,7 +305,7 @@ namespace De.Lantavo.Server.Logic
             /// <summary>
             /// True while the pipe to the worker is open.
             /// </summary>
-            public bool IsAlive => !_disposed && _pipe.IsConnected;
+            public bool IsAlive => !_disposed && !_pipeClosed;
 
             /// <summary>
             /// Sends the command of a parameter and waits for its end.
@@ -415,7 +417,7 @@ namespace De.Lantavo.Server.Logic
                 _commandParameter = commandParameter;
                 _requestId = command.Info;
                 _end = end;
-                if (_disposed || !_pipe.IsConnected)
+                if (!IsAlive)
                 {
                     end.TrySetResult(false);
                     return end.Task;
@@ -471,6 +473,7 @@ namespace De.Lantavo.Server.Logic
                 }
 
                 // The worker ended: the running command fails.
+                _pipeClosed = true;
                 _end?.TrySetResult(false);
             }
 
