@@ -58,7 +58,7 @@ namespace Lantavo.Tests.Server
         }
 
         [Fact]
-        public void SizeDetectionThenAPreviewOfItsPageRunInAWorker()
+        public void SizeDetectionThenAPreviewAndTilesOfItsPageRunInAWorker()
         {
             var pages = new List<LantavoPageDetail>();
             LantavoFileDetail detail = null;
@@ -81,6 +81,18 @@ namespace Lantavo.Tests.Server
             using (var image = Image.FromFile(output))
             {
                 Assert.Equal(new Size(100, 50), image.Size);
+            }
+
+            var tile = new LantavoGffPreviewTile { Rectangle = new LantavoPixelRectangle(0, 0, 100, 100), Scaling = 0.5, OutputFileName = Path.Combine(ServerData.Directory, "tile.png"), OutputFileExtension = "png" };
+            var tiles = new LantavoGffCommandParameterPreviewTiles(LantavoGffCommandPriority.Low, _image, LantavoFileType.Image, LantavoColorManagementColorSpace.Rgb, LantavoImageDataFormat.Png, 0,
+                new LantavoMillimeterRectangle(), "tiles", -1, -1, new[] { tile }, page.Resolution, null, page.Resolution, null, null, null, null, null, LantavoColorMode.Color, null, null, null, null, 1, 1);
+            _manager.AddCommandFromParameter(tiles);
+
+            Assert.Equal((true, tiles), NextEnd());
+            using (var image = new Bitmap(tile.OutputFileName))
+            {
+                Assert.Equal(new Size(50, 50), image.Size);
+                Assert.Equal(Color.Red.ToArgb(), image.GetPixel(5, 5).ToArgb());
             }
         }
 
