@@ -540,8 +540,8 @@ namespace De.Lantavo.Server
 
                         LantavoAccountingTierEntry lastEntry = availableEntries.Last().DeepClone();
                         // The last tier keeps its own maximum and only its minimum moves. With no
-                        // boundaries it starts at 100, even for a colour group.
-                        lastEntry.MinimumCoverage = newEntry?.MaximumCoverage ?? 100;
+                        // boundaries it starts at 0.
+                        lastEntry.MinimumCoverage = newEntry?.MaximumCoverage ?? lastBoundary;
 
                         var savedLastEntry = AddUpdatePresetInternal(lastEntry);
                         doChange |= savedLastEntry.Item1;
