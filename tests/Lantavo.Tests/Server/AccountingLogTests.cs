@@ -63,6 +63,11 @@ namespace Lantavo.Tests.Server
                 Assert.Equal("BW Line 3", Areas(log.GetAccumulatedAccountingTierInfos()).First());
                 Assert.Equal(7, log.GetAccountingTierEntries(true).Count());
 
+                // A job accounted while running adds to its month and to the totals.
+                log.Account(new LantavoPrintAccountingDataEntry { JobType = LantavoJobTypes.PrintMono, Area = 1, CoverageTotal = 5, MonochromeColorant = LantavoColorantColor.Black, FinishedAt = new DateTime(2024, 3, 20) });
+                Assert.Equal("BW Line 3", Areas(log.GetAccountingTierInfo(new DateTime(2024, 3, 1))).First());
+                Assert.Equal("BW Line 4", Areas(log.GetAccumulatedAccountingTierInfos()).First());
+
                 client.RetrieveAndResetChanges();
                 Assert.True(log.ApplyTierChanges(new LantavoAccountingTiersChanges { BoundaryChanges = { AccountingTierTests.Boundaries(true, LantavoColorantColor.Black, 40, 60) } }));
                 Assert.True(client.RetrieveAndResetChanges().HasFlag(LantavoChanges.AccountingTierInfo));
@@ -121,6 +126,11 @@ namespace Lantavo.Tests.Server
                 Directory.CreateDirectory(StatInfoDirectory);
                 UpdateAccumulatedTierInfo();
                 Initialized = true;
+            }
+
+            public void Account(params LantavoPrintAccountingDataEntry[] entries)
+            {
+                UpdateAccountingTierInfo(entries);
             }
         }
 
