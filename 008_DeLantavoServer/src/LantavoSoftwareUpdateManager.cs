@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using De.Lantavo.Common;
-using De.Lantavo.Common.ProcessingGraph;
 using System.Threading;
 using System.IO;
 using Ninject;

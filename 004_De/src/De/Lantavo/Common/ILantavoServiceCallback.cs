@@ -87,6 +87,12 @@ namespace De.Lantavo.Common
         [OperationContract]
         void ServiceCallbackVerifyUpdate(Guid requestId, string updatePackageLocation);
 
+        /// <summary>Tells the client that sent an update package whether it was verified.</summary>
+        /// <param name="requestId">The update package.</param>
+        /// <param name="updatePackageStatus">The result of the verification.</param>
+        [OperationContract]
+        void ServiceCallbackNotifyUpdatePackageStatus(Guid requestId, LantavoUpdatePackageStatus updatePackageStatus);
+
         /// <summary>Tells the update client to shut the system down.</summary>
         [OperationContract]
         void ServiceCallbackTriggerShutdown();

@@ -18,6 +18,7 @@ namespace De.Lantavo.Common.Model
             Feeders = new List<LantavoFeeder>();
             ExitTray = new List<LantavoExitTray>();
             MediaSizes = new LantavoMediaSizeList();
+            PrinterSpecific = new LantavoPrinterStatePrinterSpecific();
         }
 
         /// <summary>
@@ -49,5 +50,11 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public LantavoFinishingDevice Folder { get; set; }
+
+        /// <summary>
+        /// The state only some kinds of printer report.
+        /// </summary>
+        [DataMember]
+        public LantavoPrinterStatePrinterSpecific PrinterSpecific { get; set; }
     }
 }

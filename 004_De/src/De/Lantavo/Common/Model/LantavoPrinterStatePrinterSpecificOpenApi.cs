@@ -1,14 +1,23 @@
 namespace De.Lantavo.Common.Model
 {
     using System;
+    using System.Collections.Generic;
+    using System.Runtime.Serialization;
     using System.Security.Cryptography;
     using System.Text;
 
     /// <summary>
     /// The state an OpenApi printer reports beyond the common printer state.
     /// </summary>
+    [DataContract]
     public class LantavoPrinterStatePrinterSpecificOpenApi
     {
+        /// <summary>
+        /// The ids of the scanners the printer supports.
+        /// </summary>
+        [DataMember]
+        public List<int> SupportedScannerIds { get; set; } = new List<int>();
+
         /// <summary>
         /// The GUID an OpenApi printer identifies a medium by: the same media type and id always give the same GUID
         /// (a name based GUID over "type/id").
