@@ -3,6 +3,7 @@ namespace De.Lantavo.Common
     using System;
     using System.Collections.Generic;
     using System.ServiceModel;
+    using De.Lantavo.Printer;
 
     /// <summary>
     /// The callback contract of the service: what the server calls on every kind of client over the
@@ -27,6 +28,31 @@ namespace De.Lantavo.Common
         /// <param name="transferNeeded">Whether the client must transfer the file.</param>
         [OperationContract]
         void ServiceCallbackProcessFileInteractionReply(Guid interactionId, Guid? customId, bool transferNeeded);
+
+        /// <summary>Hands a print service a printer to serve.</summary>
+        /// <param name="e">The printer.</param>
+        [OperationContract]
+        void OnServiceAddPrinter(LantavoPrinterChangedEventArgs e);
+
+        /// <summary>Hands a print service the changed printer it serves.</summary>
+        /// <param name="e">The printer.</param>
+        [OperationContract]
+        void OnServiceUpdatePrinter(LantavoPrinterChangedEventArgs e);
+
+        /// <summary>Tells a print service that it no longer serves a printer.</summary>
+        /// <param name="e">The id of the printer.</param>
+        [OperationContract]
+        void OnServiceDeletePrinter(LantavoPrinterDeletedEventArgs e);
+
+        /// <summary>Tells a print service to run a function on the host printer.</summary>
+        /// <param name="e">The printer and the function.</param>
+        [OperationContract]
+        void OnServiceExecuteHostPrinterFunction(LantavoHostPrinterFunctionEventArgs e);
+
+        /// <summary>Tells a print service to set the counters of the host printer.</summary>
+        /// <param name="e">The printer and the counters.</param>
+        [OperationContract]
+        void OnServiceExecuteHostPrinterResetCounter(LantavoHostPrinterResetCounterEventArgs e);
 
         /// <summary>Starts saving a file the server sends.</summary>
         /// <param name="interactionId">The interaction.</param>

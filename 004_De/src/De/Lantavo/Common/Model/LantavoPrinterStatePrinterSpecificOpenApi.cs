@@ -19,6 +19,12 @@ namespace De.Lantavo.Common.Model
         public List<int> SupportedScannerIds { get; set; } = new List<int>();
 
         /// <summary>
+        /// The counters the printer reports.
+        /// </summary>
+        [DataMember]
+        public LantavoOpenApiCounters Counter { get; set; } = new LantavoOpenApiCounters();
+
+        /// <summary>
         /// The GUID an OpenApi printer identifies a medium by: the same media type and id always give the same GUID
         /// (a name based GUID over "type/id").
         /// </summary>
