@@ -26,8 +26,8 @@ namespace Lantavo.Tests.Server
 
         public BlockingCollection<LantavoChanges> InformedChanges { get; } = new BlockingCollection<LantavoChanges>();
 
-        /// <summary>Every other callback the server made, by name with its arguments.</summary>
-        public BlockingCollection<(string Name, object[] Args)> Callbacks { get; } = new BlockingCollection<(string Name, object[] Args)>();
+        /// <summary>Every other callback the server made: its name and arguments.</summary>
+        public BlockingCollection<(string name, object[] args)> Callbacks { get; } = new BlockingCollection<(string, object[])>();
 
         public override ILantavoServiceCallback GetCallbackChannel()
         {

@@ -92,8 +92,8 @@ namespace Lantavo.Tests.Server
         private object Callback(string name)
         {
             Assert.True(_printService.Callbacks.TryTake(out var callback, Wait), name + " was not called");
-            Assert.Equal(name, callback.Name);
-            return callback.Args.Single();
+            Assert.Equal(name, callback.name);
+            return callback.args.Single();
         }
 
         private void AssertPrintersChanged()

@@ -103,8 +103,8 @@ namespace Lantavo.Tests.Server
         private static void AssertCallback(FakeSession client, string name, params object[] args)
         {
             Assert.True(client.Callbacks.TryTake(out var callback, Wait), name + " was not called");
-            Assert.Equal(name, callback.Name);
-            Assert.Equal(args, callback.Args);
+            Assert.Equal(name, callback.name);
+            Assert.Equal(args, callback.args);
         }
     }
 }
