@@ -741,7 +741,7 @@ namespace De.Lantavo.Server
                 if (requestCard.ClientId != Guid.Empty)
                 {
                     LantavoFileInfo previewFileInfo = new LantavoFileInfo(outputFilePath, requestCard.FileFingerprint);
-                    this._fileTransferManager.InitiateFileInteraction(requestCard.ClientId, requestCard.CustomId, LantavoInteractionCategory.Preview, previewFileInfo);
+                    this._fileTransferManager.InitiateFileInteraction(requestCard.ClientId, requestCard.CustomId, LantavoInteractionCategory.Preview, previewFileInfo, null, null);
                 }
 
                 this.StoreGffLogFile(commandParameterPreview.LogFile, Path.GetFileName(commandParameterPreview.InputFile), true, requestCard);

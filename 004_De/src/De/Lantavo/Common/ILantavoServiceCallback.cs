@@ -58,6 +58,38 @@ namespace De.Lantavo.Common
         [OperationContract]
         void ServiceCallbackCancelFileDetailDetection(IEnumerable<Guid> interactionIds);
 
+        /// <summary>Asks the client to detect the file detail of a file itself.</summary>
+        /// <param name="interactionId">The interaction.</param>
+        /// <param name="customId">The id the client gave the interaction.</param>
+        /// <param name="fileInfoBasic">The file.</param>
+        /// <param name="offlineWithPrint">Whether the file is printed from an offline client.</param>
+        /// <param name="detectColor">Whether the colors are detected too.</param>
+        [OperationContract]
+        void ServiceCallbackRequestFileDetailDetection(Guid interactionId, Guid? customId, FileSystem.ILantavoFileInfoBasic fileInfoBasic, bool offlineWithPrint, bool detectColor);
+
+        /// <summary>Sends the job file with the file detail as the size detection initialized it.</summary>
+        /// <param name="interactionId">The interaction.</param>
+        /// <param name="customId">The id the client gave the interaction.</param>
+        /// <param name="jobFile">The job file.</param>
+        [OperationContract]
+        void ServiceCallbackHandleFileDetailInitialized(Guid interactionId, Guid? customId, Model.LantavoJobFile jobFile);
+
+        /// <summary>Sends the job file with the file detail when the size detection finished.</summary>
+        /// <param name="interactionId">The interaction.</param>
+        /// <param name="customId">The id the client gave the interaction.</param>
+        /// <param name="jobFile">The job file.</param>
+        [OperationContract]
+        void ServiceCallbackHandleFileDetailFinished(Guid interactionId, Guid? customId, Model.LantavoJobFile jobFile);
+
+        /// <summary>Sends the job page and page detail of a page whose size detection finished.</summary>
+        /// <param name="interactionId">The interaction.</param>
+        /// <param name="customId">The id the client gave the interaction.</param>
+        /// <param name="jobPage">The job page.</param>
+        /// <param name="pageDetail">The page detail.</param>
+        /// <param name="indexWithinPageDetails">The index of the page in the file detail.</param>
+        [OperationContract]
+        void ServiceCallbackHandlePageDetailFinished(Guid interactionId, Guid? customId, Model.LantavoJobPage jobPage, Model.LantavoPageDetail pageDetail, int indexWithinPageDetails);
+
         /// <summary>Reports the result of a test e-mail.</summary>
         /// <param name="requestId">The request.</param>
         /// <param name="smtpResult">The SMTP reply code.</param>

@@ -37,6 +37,25 @@ namespace De.Lantavo.Common
         }
 
         /// <summary>
+        /// Gives a time the database can store (its datetime type holds the years 1753 to 9999): a time
+        /// outside that range, such as the unset time of a file system entry, is traced with the file it
+        /// belongs to and clamped to the range.
+        /// </summary>
+        /// <param name="dateTime">The time.</param>
+        /// <param name="filePath">The file the time belongs to, for the trace.</param>
+        public static DateTime GetEfDateTime(DateTime dateTime, string filePath)
+        {
+            DateTime minimum = new DateTime(1753, 1, 1, 0, 0, 0, dateTime.Kind);
+            DateTime maximum = new DateTime(9999, 12, 31, 23, 59, 59, dateTime.Kind);
+            if (dateTime >= minimum && dateTime <= maximum)
+            {
+                return dateTime;
+            }
+            LantavoTracer.TraceWarning("The time {0} of the file '{1}' cannot be stored; it is clamped.", dateTime, filePath);
+            return dateTime < minimum ? minimum : maximum;
+        }
+
+        /// <summary>
         /// Gives the message of an exception followed by its type, for traces.
         /// </summary>
         /// <param name="exception">The exception.</param>

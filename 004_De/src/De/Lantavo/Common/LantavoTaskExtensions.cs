@@ -19,5 +19,13 @@ namespace De.Lantavo.Common
                 t => LantavoTracer.TraceException(t.Exception, "Task {0} failed.", name),
                 TaskContinuationOptions.OnlyOnFaulted);
         }
+
+        /// <summary>
+        /// Gives a task that has already completed.
+        /// </summary>
+        public static Task CreateCompletedTask()
+        {
+            return Task.FromResult(true);
+        }
     }
 }

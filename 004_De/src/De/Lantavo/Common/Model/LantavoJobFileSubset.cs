@@ -1,5 +1,6 @@
 namespace De.Lantavo.Common.Model
 {
+    using System.Collections.Generic;
     using System.Runtime.Serialization;
 
     /// <summary>
@@ -13,6 +14,7 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         public LantavoJobFileSubset()
         {
+            JobPageSubsets = new List<LantavoJobPageSubset>();
         }
 
         /// <summary>
@@ -38,5 +40,23 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public long FileSizeInBytes { get; set; }
+
+        /// <summary>
+        /// The file's path in the file pool.
+        /// </summary>
+        [DataMember]
+        public string FilePoolFileName { get; set; }
+
+        /// <summary>
+        /// The status of the file's scan.
+        /// </summary>
+        [DataMember]
+        public LantavoProcessingStatuses ScanStatus { get; set; }
+
+        /// <summary>
+        /// The pages of the file.
+        /// </summary>
+        [DataMember]
+        public List<LantavoJobPageSubset> JobPageSubsets { get; set; }
     }
 }

@@ -47,5 +47,41 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public List<LantavoJobFileSubset> JobFileSubsets { get; set; }
+
+        /// <summary>
+        /// The priority of the job in the pending queue.
+        /// </summary>
+        [DataMember]
+        public LantavoPendingJobPriority JobPriority { get; set; }
+
+        /// <summary>
+        /// How the job is held back until its owner releases it.
+        /// </summary>
+        [DataMember]
+        public LantavoSecurePrintingMode SecurePrintingMode { get; set; }
+
+        /// <summary>
+        /// The kind of client that created the job.
+        /// </summary>
+        [DataMember]
+        public LantavoClientTypes JobCreatorType { get; set; }
+
+        /// <summary>
+        /// The SID of the job's owner.
+        /// </summary>
+        [DataMember]
+        public string UserSid { get; set; }
+
+        /// <summary>
+        /// The name of the job's owner.
+        /// </summary>
+        [DataMember]
+        public string JobOwner { get; set; }
+
+        /// <summary>
+        /// How long printing the job takes.
+        /// </summary>
+        [DataMember]
+        public TimeSpan PrintingTime { get; set; }
     }
 }

@@ -20,6 +20,16 @@ namespace De.Lantavo.Common.Model
         }
 
         /// <summary>
+        /// Gives the resolution at which a length in millimetres takes the given number of pixels.
+        /// </summary>
+        /// <param name="millimeter">The length in millimetres.</param>
+        /// <param name="pixel">The number of pixels.</param>
+        public static double FromMillimeterToDpi(this double millimeter, long pixel)
+        {
+            return pixel / (millimeter / MillimeterPerInch);
+        }
+
+        /// <summary>
         /// Converts a length in pixels at a resolution into millimetres.
         /// </summary>
         /// <param name="pixel">The length in pixels.</param>

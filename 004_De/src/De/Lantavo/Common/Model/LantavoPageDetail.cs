@@ -70,6 +70,27 @@ namespace De.Lantavo.Common.Model
         public string PreviewImageFile { get; set; }
 
         /// <summary>
+        /// Takes over what a later detection found out about the same page, so that whoever holds this page
+        /// sees the new data; the file detail the page belongs to stays.
+        /// </summary>
+        /// <param name="pageDetail">The page as the later detection gave it.</param>
+        public virtual void Merge(LantavoPageDetail pageDetail)
+        {
+            if (pageDetail == null)
+            {
+                throw new ArgumentNullException(nameof(pageDetail));
+            }
+
+            PageIndex = pageDetail.PageIndex;
+            Size = pageDetail.Size;
+            ColorMode = pageDetail.ColorMode;
+            ScanPassCache = pageDetail.ScanPassCache;
+            Title = pageDetail.Title;
+            InkedArea = pageDetail.InkedArea;
+            PreviewImageFile = pageDetail.PreviewImageFile;
+        }
+
+        /// <summary>
         /// Runs an action on the page while it is detached from its file detail (so that it can be sent on
         /// its own), and attaches it again afterwards.
         /// </summary>

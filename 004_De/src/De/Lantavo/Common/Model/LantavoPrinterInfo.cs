@@ -20,6 +20,7 @@ namespace De.Lantavo.Common.Model
             MaximumSize = new LantavoMillimeterExtent();
             MinimumSize = new LantavoMillimeterExtent();
             PrinterStateInfo = new LantavoPrinterStateInfo();
+            PrinterDescription = new LantavoPrinterDescription();
         }
 
         /// <summary>
@@ -63,6 +64,12 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public LantavoPrinterStateInfo PrinterStateInfo { get; set; }
+
+        /// <summary>
+        /// What the printer is: its maker, model and name, and whether it prints colour.
+        /// </summary>
+        [DataMember]
+        public LantavoPrinterDescription PrinterDescription { get; set; }
 
         /// <summary>
         /// The placement settings (wastage limit).

@@ -40,5 +40,21 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public LantavoPixelSize SizePixel { get; set; }
+
+        /// <summary>
+        /// Takes over what a later detection found out about the same page, with its raster data.
+        /// </summary>
+        /// <param name="pageDetail">The page as the later detection gave it.</param>
+        public override void Merge(LantavoPageDetail pageDetail)
+        {
+            base.Merge(pageDetail);
+            if (pageDetail is LantavoRasterPageDetail raster)
+            {
+                Resolution = raster.Resolution;
+                ResolutionIsGuessed = raster.ResolutionIsGuessed;
+                BitsPerSample = raster.BitsPerSample;
+                SizePixel = raster.SizePixel;
+            }
+        }
     }
 }

@@ -26,5 +26,11 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public LantavoPsSetting PsSetting { get; set; }
+
+        /// <summary>
+        /// The id of the stamp preset the preview shows; no stamp when no active preset has it.
+        /// </summary>
+        [DataMember]
+        public int StampId { get; set; }
     }
 }
