@@ -26,12 +26,15 @@ namespace Lantavo.Tests.Server
 
         public BlockingCollection<LantavoChanges> InformedChanges { get; } = new BlockingCollection<LantavoChanges>();
 
+        /// <summary>Every other callback the server made: its name and arguments.</summary>
+        public BlockingCollection<(string name, object[] args)> Callbacks { get; } = new BlockingCollection<(string, object[])>();
+
         public override ILantavoServiceCallback GetCallbackChannel()
         {
             return (ILantavoServiceCallback)new CallbackProxy(this).GetTransparentProxy();
         }
 
-        /// <summary>Records the changes the server sends; every other callback does nothing.</summary>
+        /// <summary>Records the changes the server sends and every other callback.</summary>
         private sealed class CallbackProxy : RealProxy
         {
             private readonly FakeSession _session;
@@ -48,6 +51,10 @@ namespace Lantavo.Tests.Server
                 if (call.MethodName == nameof(ILantavoServiceCallback.ServiceInformChanges))
                 {
                     _session.InformedChanges.Add((LantavoChanges)call.Args[0]);
+                }
+                else
+                {
+                    _session.Callbacks.Add((call.MethodName, call.Args));
                 }
                 return new ReturnMessage(null, null, 0, call.LogicalCallContext, call);
             }

@@ -94,7 +94,8 @@ namespace De.Lantavo.Common.Model
         /// Runs an action on the page while it is detached from its file detail (so that it can be sent on
         /// its own), and attaches it again afterwards.
         /// </summary>
-        /// <param name="action">The action; it gets the page and its index among the pages of the file detail (-1 without one).</param>
+        /// <param name="action">The action; it gets the page and its index among the pages of the file detail (its
+        /// <see cref="PageIndex"/> when it is not linked to one, as a page the size detection just added).</param>
         public void ExecuteWithoutParent(Action<LantavoPageDetail, int> action)
         {
             if (action == null)
@@ -103,7 +104,7 @@ namespace De.Lantavo.Common.Model
             }
 
             var parent = FileDetail;
-            int index = parent?.PageDetails?.IndexOf(this) ?? -1;
+            int index = parent?.PageDetails?.IndexOf(this) ?? PageIndex;
             FileDetail = null;
             try
             {
