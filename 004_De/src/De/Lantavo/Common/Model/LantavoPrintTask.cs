@@ -34,5 +34,11 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public bool OverrideMonochromePrinting { get; set; }
+
+        /// <summary>
+        /// The height of the task's output in millimetres.
+        /// </summary>
+        [DataMember]
+        public double Height { get; set; }
     }
 }

@@ -1,6 +1,7 @@
 namespace De.Lantavo.Common.Model
 {
     using System.Collections.Generic;
+    using System.Linq;
     using System.Runtime.Serialization;
 
     /// <summary>
@@ -98,6 +99,22 @@ namespace De.Lantavo.Common.Model
         {
             LantavoMargin margin = PrinterMargin(marginType);
             return margin == null ? null : new LantavoMillimeterBorderPlain { Left = margin.Left, Top = margin.Top, Right = margin.Right, Bottom = margin.Bottom };
+        }
+
+        /// <summary>
+        /// Gives the sizes of the media loaded in the printer's installed feeders of a type.
+        /// </summary>
+        /// <param name="mediaId">Only the feeders holding the media of this id; empty for any media.</param>
+        /// <param name="feederType">The type of the feeders.</param>
+        /// <param name="feederIndex">Only the feeder of this index; -1 for any feeder.</param>
+        public IEnumerable<LantavoMillimeterSizePlain> GetAvailableSizes(string mediaId, LantavoFeederType feederType, int feederIndex)
+        {
+            return (PrinterStateInfo?.Feeders ?? Enumerable.Empty<LantavoFeeder>())
+                .Where(x => x.Type == feederType && x.Installed?.Installed == true && x.LoadedMedia?.MediaSize != null
+                            && (feederIndex == -1 || x.Index == feederIndex)
+                            && (string.IsNullOrEmpty(mediaId) || x.LoadedMedia.MediaIdBidi?.MediaId == mediaId))
+                .Select(x => new LantavoMillimeterSizePlain(x.LoadedMedia.MediaSize.X, x.LoadedMedia.MediaSize.Y))
+                .ToList();
         }
     }
 }
