@@ -2,6 +2,7 @@ namespace De.Lantavo.Common.Model
 {
     using System;
     using System.Collections.Generic;
+    using System.Linq;
     using System.Runtime.Serialization;
 
     /// <summary>
@@ -83,5 +84,38 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public TimeSpan PrintingTime { get; set; }
+
+        /// <summary>
+        /// Gives the areas of all pages of all files of the job.
+        /// </summary>
+        public IEnumerable<LantavoJobAreaSubset> AllJobAreaSubsets()
+        {
+            return JobFileSubsets.SelectMany(x => x.JobPageSubsets).SelectMany(x => x.JobAreaSubsets);
+        }
+
+        /// <summary>
+        /// Gives the objects of all panels of all areas of the job.
+        /// </summary>
+        public IEnumerable<LantavoJobObjectSubset> AllJobObjectSubsets()
+        {
+            return AllJobAreaSubsets().SelectMany(x => x.JobPanelSubsets).SelectMany(x => x.JobObjectSubsets);
+        }
+
+        /// <summary>
+        /// Gives the statuses of the job: those of its files' scans and of its objects combined.
+        /// </summary>
+        public LantavoProcessingStatuses GetStatuses()
+        {
+            return JobFileSubsets.Select(x => x.ScanStatus).Concat(AllJobObjectSubsets().Select(x => x.Status))
+                .Aggregate(LantavoProcessingStatuses.None, (statuses, status) => statuses | status);
+        }
+
+        /// <summary>
+        /// Gives what holds the job back: the waiting reasons of its objects combined.
+        /// </summary>
+        public LantavoWaitingReasons GetWaitingReasons()
+        {
+            return AllJobObjectSubsets().Aggregate(LantavoWaitingReasons.None, (reasons, x) => reasons | x.WaitingReason);
+        }
     }
 }
