@@ -70,10 +70,32 @@ namespace De.Lantavo.Common.Model
         public string PreviewImageFile { get; set; }
 
         /// <summary>
+        /// Takes over what a later detection found out about the same page, so that whoever holds this page
+        /// sees the new data; the file detail the page belongs to stays.
+        /// </summary>
+        /// <param name="pageDetail">The page as the later detection gave it.</param>
+        public virtual void Merge(LantavoPageDetail pageDetail)
+        {
+            if (pageDetail == null)
+            {
+                throw new ArgumentNullException(nameof(pageDetail));
+            }
+
+            PageIndex = pageDetail.PageIndex;
+            Size = pageDetail.Size;
+            ColorMode = pageDetail.ColorMode;
+            ScanPassCache = pageDetail.ScanPassCache;
+            Title = pageDetail.Title;
+            InkedArea = pageDetail.InkedArea;
+            PreviewImageFile = pageDetail.PreviewImageFile;
+        }
+
+        /// <summary>
         /// Runs an action on the page while it is detached from its file detail (so that it can be sent on
         /// its own), and attaches it again afterwards.
         /// </summary>
-        /// <param name="action">The action; it gets the page and its index among the pages of the file detail (-1 without one).</param>
+        /// <param name="action">The action; it gets the page and its index among the pages of the file detail (its
+        /// <see cref="PageIndex"/> when it is not linked to one, as a page the size detection just added).</param>
         public void ExecuteWithoutParent(Action<LantavoPageDetail, int> action)
         {
             if (action == null)
@@ -82,7 +104,7 @@ namespace De.Lantavo.Common.Model
             }
 
             var parent = FileDetail;
-            int index = parent?.PageDetails?.IndexOf(this) ?? -1;
+            int index = parent?.PageDetails?.IndexOf(this) ?? PageIndex;
             FileDetail = null;
             try
             {
