@@ -426,12 +426,10 @@ namespace De.Lantavo.Server
             }
          lock (SyncLock)
             {
-            // KeyValuePair is a struct, so the Equals(null) check is always true and an unknown
-            // Guid yields a default pair with a null Value. The Count check then depends on the
-            // key being present.
+            // An unknown Guid yields a default pair with a null Value.
             var dictionaryItems = _userIdToGroupsDict.FirstOrDefault(x => x.Key.Equals(userPrincipal.Guid));
 
-            if (!dictionaryItems.Equals(null) && 0 < dictionaryItems.Value.Count)
+            if (dictionaryItems.Value != null && 0 < dictionaryItems.Value.Count)
                {
                var groups = dictionaryItems.Value;
                int i = 0;
@@ -1388,7 +1386,7 @@ namespace De.Lantavo.Server
                                  ResultPropertyValueCollection accountValue = user.Properties["SAMACCOUNTNAME"];
                                  if (accountValue.Count > 1)
                                     {
-                                    LantavoTracer.TraceInfo(string.Format("more then one accountValue found ({0}) for {1}. Use first entry", valuePairValue.Count, propertyValue));
+                                    LantavoTracer.TraceInfo(string.Format("more then one accountValue found ({0}) for {1}. Use first entry", accountValue.Count, propertyValue));
                                     }
                                  foundAccountName = accountValue[0] as string;
                                  // The first matching entry that carries a sAMAccountName wins;

@@ -1,0 +1,65 @@
+namespace De.Lantavo.Common
+{
+    using System;
+
+    /// <summary>
+    /// Splits account and server names of the user domain.
+    /// </summary>
+    public static class LantavoCredentialHelper
+    {
+        /// <summary>
+        /// Splits an account name into the user name and the domain name: "DOMAIN\user" and "user@domain" give
+        /// ("user", "DOMAIN") and ("user", "domain"); a name without a domain gives the name and null.
+        /// </summary>
+        /// <param name="accountName">The account name.</param>
+        /// <returns>The user name and the domain name.</returns>
+        /// <exception cref="ArgumentNullException"><paramref name="accountName"/> is null.</exception>
+        public static (string userName, string domainName) GetUserNameAndDomainNameFromAccountName(string accountName)
+        {
+            if (accountName == null)
+            {
+                throw new ArgumentNullException(nameof(accountName));
+            }
+
+            int backslash = accountName.LastIndexOf('\\');
+            if (backslash >= 0)
+            {
+                return (accountName.Substring(backslash + 1), accountName.Substring(0, backslash));
+            }
+            int at = accountName.LastIndexOf('@');
+            if (at >= 0)
+            {
+                return (accountName.Substring(0, at), accountName.Substring(at + 1));
+            }
+            return (accountName, null);
+        }
+
+        /// <summary>
+        /// Splits the DNS name of a domain server into the server name and the container of its domain:
+        /// "dc1.corp.example.com" gives ("dc1.corp.example.com", "DC=corp,DC=example,DC=com"); a name without a
+        /// domain part gives the name and null.
+        /// </summary>
+        /// <param name="connectedServer">The DNS name of the server.</param>
+        /// <returns>The server name and the container.</returns>
+        /// <exception cref="ArgumentNullException"><paramref name="connectedServer"/> is null.</exception>
+        public static (string serverName, string container) DecomposeServerName(string connectedServer)
+        {
+            if (connectedServer == null)
+            {
+                throw new ArgumentNullException(nameof(connectedServer));
+            }
+
+            string[] labels = connectedServer.Split('.');
+            if (labels.Length < 2)
+            {
+                return (connectedServer, null);
+            }
+            string[] domainComponents = new string[labels.Length - 1];
+            for (int i = 1; i < labels.Length; i++)
+            {
+                domainComponents[i - 1] = "DC=" + labels[i];
+            }
+            return (connectedServer, string.Join(",", domainComponents));
+        }
+    }
+}
