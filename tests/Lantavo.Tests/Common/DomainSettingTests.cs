@@ -62,8 +62,8 @@ namespace Lantavo.Tests.Common
             Assert.Equal("S-1-5-21-3623811015-3361044348-30300820-1013", LantavoNewToolsPortable.ConvertSidByteArrayToSidString(sid));
             Assert.Throws<ArgumentException>(() => LantavoNewToolsPortable.ConvertSidByteArrayToSidString(new byte[] { 0x01, 0x05, 0, 0, 0, 0, 0, 0x05, 0x15, 0, 0, 0 }));
 
-            Assert.Equal(("user", "CORP"), LantavoCredentialHelper.GetUserNameAndDomainNameFromAccountName(@"CORP\user"));
-            Assert.Equal(("user", "corp.example.com"), LantavoCredentialHelper.GetUserNameAndDomainNameFromAccountName("user@corp.example.com"));
+            Assert.Equal(("CORP", "user"), LantavoCredentialHelper.GetUserNameAndDomainNameFromAccountName(@"CORP\user"));
+            Assert.Equal(("corp.example.com", "user"), LantavoCredentialHelper.GetUserNameAndDomainNameFromAccountName("user@corp.example.com"));
             Assert.Equal(("dc1.corp.example.com", "DC=corp,DC=example,DC=com"), LantavoCredentialHelper.DecomposeServerName("dc1.corp.example.com"));
         }
 

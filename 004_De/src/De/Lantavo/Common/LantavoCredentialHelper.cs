@@ -8,13 +8,13 @@ namespace De.Lantavo.Common
     public static class LantavoCredentialHelper
     {
         /// <summary>
-        /// Splits an account name into the user name and the domain name: "DOMAIN\user" and "user@domain" give
-        /// ("user", "DOMAIN") and ("user", "domain"); a name without a domain gives the name and null.
+        /// Splits an account name into the domain name and the user name: "DOMAIN\user" and "user@domain" give
+        /// ("DOMAIN", "user") and ("domain", "user"); a name without a domain gives null and the name.
         /// </summary>
         /// <param name="accountName">The account name.</param>
-        /// <returns>The user name and the domain name.</returns>
+        /// <returns>The domain name (Item1) and the user name (Item2).</returns>
         /// <exception cref="ArgumentNullException"><paramref name="accountName"/> is null.</exception>
-        public static (string userName, string domainName) GetUserNameAndDomainNameFromAccountName(string accountName)
+        public static (string domainName, string userName) GetUserNameAndDomainNameFromAccountName(string accountName)
         {
             if (accountName == null)
             {
@@ -24,14 +24,14 @@ namespace De.Lantavo.Common
             int backslash = accountName.LastIndexOf('\\');
             if (backslash >= 0)
             {
-                return (accountName.Substring(backslash + 1), accountName.Substring(0, backslash));
+                return (accountName.Substring(0, backslash), accountName.Substring(backslash + 1));
             }
             int at = accountName.LastIndexOf('@');
             if (at >= 0)
             {
-                return (accountName.Substring(0, at), accountName.Substring(at + 1));
+                return (accountName.Substring(at + 1), accountName.Substring(0, at));
             }
-            return (accountName, null);
+            return (null, accountName);
         }
 
         /// <summary>
