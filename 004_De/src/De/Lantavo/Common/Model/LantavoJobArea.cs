@@ -36,6 +36,12 @@ namespace De.Lantavo.Common.Model
         }
 
         /// <summary>
+        /// The id of the area.
+        /// </summary>
+        [DataMember]
+        public long Id { get; set; }
+
+        /// <summary>
         /// The page the area belongs to.
         /// </summary>
         [DataMember]

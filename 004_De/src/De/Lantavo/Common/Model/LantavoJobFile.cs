@@ -1,5 +1,6 @@
 namespace De.Lantavo.Common.Model
 {
+    using System;
     using System.Collections.Generic;
     using System.Runtime.Serialization;
 
@@ -58,6 +59,18 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public List<LantavoJobPage> JobPages { get; set; }
+
+        /// <summary>
+        /// The processing status of a scan job's file.
+        /// </summary>
+        [DataMember]
+        public LantavoProcessingStatuses ScanStatus { get; set; }
+
+        /// <summary>
+        /// When scanning the file finished; null until then.
+        /// </summary>
+        [DataMember]
+        public DateTime? ScanFinishedAt { get; set; }
 
         /// <summary>
         /// The scan setting of a scan job's file; null for a printed file.

@@ -1,5 +1,6 @@
 namespace De.Lantavo.Common.Model
 {
+    using System.Collections.Generic;
     using System.Runtime.Serialization;
 
     /// <summary>
@@ -9,9 +10,23 @@ namespace De.Lantavo.Common.Model
     public class LantavoJobItem
     {
         /// <summary>
+        /// Creates a job without files.
+        /// </summary>
+        public LantavoJobItem()
+        {
+            JobFiles = new List<LantavoJobFile>();
+        }
+
+        /// <summary>
         /// The id of the job.
         /// </summary>
         [DataMember]
         public long Id { get; set; }
+
+        /// <summary>
+        /// The files of the job.
+        /// </summary>
+        [DataMember]
+        public List<LantavoJobFile> JobFiles { get; set; }
     }
 }

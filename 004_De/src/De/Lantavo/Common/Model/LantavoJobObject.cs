@@ -31,6 +31,12 @@ namespace De.Lantavo.Common.Model
         public LantavoJobPanel JobPanel { get; set; }
 
         /// <summary>
+        /// The processing status of the object's print.
+        /// </summary>
+        [DataMember]
+        public LantavoProcessingStatuses Status { get; set; }
+
+        /// <summary>
         /// Why the object waits instead of being printed.
         /// </summary>
         [DataMember]

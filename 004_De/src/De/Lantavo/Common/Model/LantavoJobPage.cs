@@ -18,6 +18,12 @@ namespace De.Lantavo.Common.Model
         }
 
         /// <summary>
+        /// The id of the page.
+        /// </summary>
+        [DataMember]
+        public long Id { get; set; }
+
+        /// <summary>
         /// The file the page belongs to.
         /// </summary>
         [DataMember]

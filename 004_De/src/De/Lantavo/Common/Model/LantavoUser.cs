@@ -12,6 +12,21 @@ namespace De.Lantavo.Common.Model
     [DataContract]
     public class LantavoUser : IRecognizeCredentials
     {
+        /// <summary>
+        /// The name of the built-in administrator.
+        /// </summary>
+        public const string USERNAME_ADMINISTRATOR = "Administrator";
+
+        /// <summary>
+        /// The name of the guest user.
+        /// </summary>
+        public const string USERNAME_GUEST = "Guest";
+
+        /// <summary>
+        /// The name of the service user, which only the service technicians use.
+        /// </summary>
+        public const string USERNAME_SERVICE = "Service";
+
         private int _id;
         private string _sid;
         private string _displayName;
