@@ -7,7 +7,8 @@ namespace De.Lantavo.Persistence
     using global::Lantavo.Stubs.EntityFramework6.Npgsql;
 
     /// <summary>
-    /// The accounting database: the users, their roles and the features the roles grant.
+    /// The accounting database: the users, their roles and the features the roles grant, and the accounting tags
+    /// with their items.
     /// </summary>
     [DbConfigurationType(typeof(NpgsqlConfiguration))]
     public class LantavoAccountingContext : DbContext
@@ -41,6 +42,16 @@ namespace De.Lantavo.Persistence
         /// The features.
         /// </summary>
         public DbSet<LantavoFeature> DbFeatures { get; set; }
+
+        /// <summary>
+        /// The accounting items.
+        /// </summary>
+        public DbSet<LantavoAccountingItem> DbAccountingItems { get; set; }
+
+        /// <summary>
+        /// The accounting tags.
+        /// </summary>
+        public DbSet<LantavoAccountingTag> DbAccountingTags { get; set; }
 
         /// <summary>
         /// Sets the database the contexts work on.
@@ -93,6 +104,9 @@ namespace De.Lantavo.Persistence
             modelBuilder.Entity<LantavoRole>().ToTable("Roles");
             modelBuilder.Entity<LantavoRole>().HasMany(x => x.Features).WithMany().Map(m => m.ToTable("RoleFeatures"));
             modelBuilder.Entity<LantavoFeature>().ToTable("Features");
+            modelBuilder.Entity<LantavoAccountingTag>().ToTable("AccountingTags");
+            modelBuilder.Entity<LantavoAccountingItem>().ToTable("AccountingItems").Ignore(x => x.Password);
+            modelBuilder.Entity<LantavoAccountingItem>().HasRequired(x => x.AccountingTag).WithMany().HasForeignKey(x => x.AccountingTagId);
         }
     }
 }

@@ -13,8 +13,10 @@ namespace Lantavo.Tests.Persistence
     /// <summary>
     /// The job and accounting databases on the PostgreSQL server of the configuration; each test makes a database
     /// of its own and drops it at its end. The storage's connection strings and cache are static, so the tests
-    /// run one after another.
+    /// run one after another, and apart from the other tests: building EF's models loads the machine enough to
+    /// delay the graphics engine workers those start.
     /// </summary>
+    [Collection(nameof(PersistenceTests))]
     public class PersistenceTests
     {
         [Fact]
@@ -132,7 +134,7 @@ namespace Lantavo.Tests.Persistence
         }
 
         [Fact]
-        public void UsersAndRolesAreStoredAndTheQueriesLeaveOutTheDeletedAndTheServiceUser()
+        public void UsersRolesAndAccountingItemsAreStoredAndTheQueriesLeaveOutTheDeletedAndTheServiceUser()
         {
             var name = "lantavo_accounting_" + Guid.NewGuid().ToString("N");
             LantavoAccountingContext.SetConnectionString(name, null);
@@ -148,6 +150,10 @@ namespace Lantavo.Tests.Persistence
                     context.DbUsers.Add(new LantavoUser { DisplayName = "anna", IsActive = true, Roles = { admin }, ServerAuthenticationSecret = new byte[] { 1, 2, 3 } });
                     context.DbUsers.Add(new LantavoUser { DisplayName = LantavoUser.USERNAME_SERVICE, Roles = { admin } });
                     context.DbUsers.Add(new LantavoUser { DisplayName = "gone", DeletedAt = new DateTime(2020, 1, 1) });
+                    var project = new LantavoAccountingTag { DisplayName = "Project" };
+                    context.DbAccountingItems.Add(new LantavoAccountingItem { DisplayName = "Tunnel", AccountingTag = project });
+                    context.DbAccountingItems.Add(new LantavoAccountingItem { DisplayName = "Bridge", AccountingTag = project });
+                    context.DbAccountingItems.Add(new LantavoAccountingItem { DisplayName = "Other", AccountingTag = new LantavoAccountingTag { DisplayName = "Cost centre" } });
                     context.SaveChanges();
                 }
 
@@ -161,6 +167,11 @@ namespace Lantavo.Tests.Persistence
                     Assert.Equal(LantavoRole.ROLENAME_ADMINISTRATOR, Assert.Single(context.DbRolesQuery().ToList()).DisplayName);
                     Assert.Equal(2, context.DbRolesQuery(true).Count());
                     Assert.True(context.DbUsersQuery().Any(x => x.Roles.Any(r => r.DisplayName == LantavoRole.ROLENAME_ADMINISTRATOR)));
+
+                    var tagId = context.DbAccountingTags.Single(x => x.DisplayName == "Project").Id;
+                    var items = context.DbAccountingItems.Include(x => x.AccountingTag).Where(x => x.AccountingTagId == tagId).OrderBy(x => x.DisplayName).ToList();
+                    Assert.Equal(new[] { "Bridge", "Tunnel" }, items.Select(x => x.DisplayName));
+                    Assert.Equal("Project", items[0].AccountingTag.DisplayName);
                 }
             }
             finally
@@ -221,5 +232,13 @@ namespace Lantavo.Tests.Persistence
                 }
             }
         }
+    }
+
+    /// <summary>
+    /// The persistence tests run alone.
+    /// </summary>
+    [CollectionDefinition(nameof(PersistenceTests), DisableParallelization = true)]
+    public class PersistenceTestsCollection
+    {
     }
 }
