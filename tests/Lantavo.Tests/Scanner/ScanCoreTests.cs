@@ -72,6 +72,13 @@ namespace Lantavo.Tests.Scanner
                 Thread.Sleep(20);
             }
 
+            // The engine's log is moved into the log folder right after the scan ends.
+            while (!Directory.Exists(_fixture.LogFolder) || Directory.GetFiles(_fixture.LogFolder).Length == 0)
+            {
+                Assert.True(watch.Elapsed < TimeSpan.FromSeconds(30), "No log was kept");
+                Thread.Sleep(20);
+            }
+
             string log = Directory.GetFiles(_fixture.LogFolder).Single();
             string text = File.ReadAllText(log);
             File.Delete(log);

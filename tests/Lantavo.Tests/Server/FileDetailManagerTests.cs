@@ -135,5 +135,29 @@ namespace Lantavo.Tests.Server
             Assert.Null(_manager.GetFileDetailByFingerprint(card.FileInfoBasic.Fingerprint));
             Assert.Equal(new[] { nameof(ILantavoJobManager.RetrieveFileDetailByFingerprint) }, JobManagerCalls());
         }
+
+        [Fact]
+        public void AClientsDetectionReachesTheClientPageByPageEvenWhenItsEndOvertakesAPage()
+        {
+            var offline = new LantavoFileDetailManagerOffline(_jobManager.Object, _callbackManager, _settingManager);
+            var card = Card(LantavoInteractionCategory.AddFileWithoutSizeDetection);
+            Guid id = card.InteractionId;
+
+            offline.RequestClientFileSizeDetection(card, _image);
+            Assert.Equal("ServiceCallbackRequestFileDetailDetection", NextCallback().name);
+            offline.ClientFileDetailInit(id, card.CustomId, new LantavoFileDetail { FileType = LantavoFileType.Image, TotalNumberOfPages = 2 });
+            offline.ClientPageDetailDone(id, card.CustomId, new LantavoRasterPageDetail { PageIndex = 0 }, 0);
+            offline.ClientFileDetailDone(id, card.CustomId, new LantavoFileDetail { FileType = LantavoFileType.Image, TotalNumberOfPages = 2 });
+            offline.ClientPageDetailDone(id, card.CustomId, new LantavoRasterPageDetail { PageIndex = 1 }, 1);
+            offline.DownloadComplete(card, _image, true);
+
+            var calls = new[] { NextCallback(), NextCallback(), NextCallback(), NextCallback() };
+            Assert.Equal(new[] { "ServiceCallbackHandleFileDetailInitialized", "ServiceCallbackHandlePageDetailFinished", "ServiceCallbackHandlePageDetailFinished", "ServiceCallbackHandleFileDetailFinished" },
+                calls.Select(x => x.name));
+            Assert.Equal(new object[] { 0, 1 }, new[] { calls[1].args[4], calls[2].args[4] });
+            var detail = ((LantavoJobFile)calls[3].args[2]).FileDetail;
+            Assert.Equal(new[] { 0, 1 }, detail.PageDetails.Select(x => x.PageIndex));
+            Assert.Equal(card.FileInfoBasic.Fingerprint, detail.FileFingerprint);
+        }
     }
 }

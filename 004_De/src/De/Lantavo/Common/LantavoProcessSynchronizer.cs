@@ -10,7 +10,7 @@ namespace De.Lantavo.Common
     /// thread hands them in and in whatever order they arrive: a sub-process runs once every lower order number
     /// has run (sub-processes of one number run in the order they came), and none runs while the process is
     /// paused. The final sub-process ends the process: the completing task runs after it, and sub-processes
-    /// handed in later are refused.
+    /// handed in after that are refused.
     /// </summary>
     /// <typeparam name="T">The type of the key the process is filed under by its owner.</typeparam>
     public class LantavoProcessSynchronizer<T>
@@ -24,7 +24,6 @@ namespace De.Lantavo.Common
         private bool _isProcessPaused;
         private bool _isRunning;
         private bool _isStarted;
-        private bool _isFinalAdded;
         private int _highestOrderNumberRun;
         private long _arrival;
 
@@ -70,17 +69,16 @@ namespace De.Lantavo.Common
         /// <param name="isFinalSubProcess">Whether the sub-process ends the process.</param>
         /// <param name="orderNumber">Its place in the order (1 for the first).</param>
         /// <param name="action">The work.</param>
-        /// <returns><c>false</c> if the process has already been given its final sub-process; the sub-process is dropped then.</returns>
+        /// <returns><c>false</c> if the process has already completed; the sub-process is dropped then.</returns>
         public bool AddSubProcess(bool isFinalSubProcess, int orderNumber, Action action)
         {
             lock (_sync)
             {
-                if (_isFinalAdded)
+                if (IsProcessCompleted)
                 {
                     return false;
                 }
 
-                _isFinalAdded = isFinalSubProcess;
                 _waiting.Add(new SubProcess(isFinalSubProcess, orderNumber, _arrival++, action));
                 RunIfDue();
                 return true;
