@@ -3,7 +3,6 @@ using System.IO;
 using De.Lantavo.Common;
 using De.Lantavo.Common.Annotations;
 using De.Lantavo.Common.FileSystem;
-using De.Lantavo.Common.ObjectStorage;
 using De.Lantavo.Common.Model;
 using Ninject;
 

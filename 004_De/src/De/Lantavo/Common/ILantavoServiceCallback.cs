@@ -29,6 +29,13 @@ namespace De.Lantavo.Common
         [OperationContract]
         void ServiceCallbackProcessFileInteractionReply(Guid interactionId, Guid? customId, bool transferNeeded);
 
+        /// <summary>
+        /// Offers the client a file of the server (or asks it for one of its own); the client answers
+        /// with ServiceProcessFileInteractionReply.
+        /// </summary>
+        [OperationContract]
+        void ServiceCallbackInitiateFileInteraction(Guid interactionId, Guid? customId, LantavoInteractionCategory interactionCategory, FileSystem.LantavoFileInfoBasic fileInfoBasic, FileSystem.LantavoFileDetectionOption fileDetectionOption);
+
         /// <summary>Hands a print service a printer to serve.</summary>
         /// <param name="e">The printer.</param>
         [OperationContract]
