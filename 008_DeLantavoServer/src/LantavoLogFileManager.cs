@@ -77,7 +77,7 @@ namespace De.Lantavo.Server
                 }
                 else
                 {
-                    LantavoTracer.TraceError("Accounting log archive {0} not created.", temporaryFileName);
+                    LantavoTracer.TraceError("System log archive {0} not created.", temporaryFileName);
                     this.NotifyClient(requestId, clientId, false);
                 }
             }

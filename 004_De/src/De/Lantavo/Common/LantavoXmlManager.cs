@@ -94,5 +94,29 @@ namespace De.Lantavo.Common
                 throw new SerializationException(LantavoNewToolsPortable.InvariantFormat("The file {0} holds no {1}.", file, typeof(T).Name), ex);
             }
         }
+
+        /// <summary>
+        /// Copies an XML file that the program ships from its folder into a data folder when the data
+        /// folder lacks it or holds an older copy.
+        /// </summary>
+        /// <param name="fileName">The name of the XML file.</param>
+        /// <param name="sourceFolder">The folder the file is shipped in.</param>
+        /// <param name="targetFolder">The data folder.</param>
+        public static void ReplaceXmlIfNecessary(string fileName, string sourceFolder, string targetFolder)
+        {
+            string source = Path.Combine(sourceFolder, fileName);
+            string target = Path.Combine(targetFolder, fileName);
+            if (!File.Exists(source))
+            {
+                LantavoTracer.TraceWarning("{0} not found.", source);
+                return;
+            }
+
+            if (!File.Exists(target) || File.GetLastWriteTimeUtc(target) < File.GetLastWriteTimeUtc(source))
+            {
+                Directory.CreateDirectory(targetFolder);
+                File.Copy(source, target, true);
+            }
+        }
     }
 }
