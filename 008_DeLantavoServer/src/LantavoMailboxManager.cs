@@ -1,10 +1,8 @@
 using De.Lantavo.Common;
 using De.Lantavo.Common.FileSystem;
 using De.Lantavo.Common.Model;
-using De.Lantavo.Engine.JobDefinition;
 using De.Lantavo.Mailbox;
 using De.Lantavo.Printer;
-using De.Lantavo.Scan;
 using De.Lantavo.Server.Azure.FileTransfer;
 using System;
 using System.Collections.Concurrent;

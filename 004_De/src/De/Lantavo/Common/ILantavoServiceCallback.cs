@@ -141,6 +141,18 @@ namespace De.Lantavo.Common
         [OperationContract]
         void ServiceCallbackHandleMailboxResponseError(Guid requestId, Exception exception);
 
+        /// <summary>
+        /// Answers a mailbox request of the client.
+        /// </summary>
+        [OperationContract]
+        void ServiceCallbackHandleMailboxResponseMailboxObjects(Guid requestId, Mailbox.LantavoMailboxResponse response);
+
+        /// <summary>
+        /// Asks the client to log on to a mailbox at the given address for the request.
+        /// </summary>
+        [OperationContract]
+        void ServiceCallbackHandleMailboxAuthenticationNeeded(Mailbox.LantavoMailboxRequest request, Uri url);
+
         /// <summary>Tells the update client to install an update.</summary>
         /// <param name="requestId">The request.</param>
         [OperationContract]

@@ -59,7 +59,7 @@ namespace De.Lantavo.Mailbox
         /// <param name="fileInfoBasic">The file description; null gives null.</param>
         public static LantavoMailboxObject CreateFrom(ILantavoFileInfoBasic fileInfoBasic)
         {
-            return fileInfoBasic == null ? null : new LantavoMailboxObject(fileInfoBasic.MailboxId ?? LocalFileSystemMailboxId, fileInfoBasic.FullPath, false);
+            return fileInfoBasic == null ? null : new LantavoMailboxObject(fileInfoBasic.MailboxId == 0 ? LocalFileSystemMailboxId : fileInfoBasic.MailboxId, fileInfoBasic.FullPath, false);
         }
     }
 }

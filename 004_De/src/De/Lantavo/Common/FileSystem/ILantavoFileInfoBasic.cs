@@ -27,8 +27,8 @@ namespace De.Lantavo.Common.FileSystem
         string DisplayFullPath { get; }
 
         /// <summary>
-        /// The mailbox the path lies in; null for a path of the file system.
+        /// The mailbox the path lies in; 0 for a path of the file system.
         /// </summary>
-        int? MailboxId { get; }
+        int MailboxId { get; }
     }
 }

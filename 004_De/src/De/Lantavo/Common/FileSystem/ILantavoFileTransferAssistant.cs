@@ -22,7 +22,7 @@ namespace De.Lantavo.Common.FileSystem
 
         /// <summary>
         /// Expects a file of sourceFileSize bytes under the interaction id and saves it to targetFilePath;
-        /// callbackFinishSaveFile tells whether it was saved whole.
+        /// callbackFinishSaveFile tells whether it was saved whole (a negative size: the size is not known).
         /// </summary>
         void HandleInitiateSaveFile(Guid interactionId, Guid? customId, string targetFilePath, long sourceFileSize, Action<bool> callbackFinishSaveFile);
 

@@ -62,9 +62,9 @@ namespace De.Lantavo.Common.FileSystem
         public string DisplayFullPath => FullPath;
 
         /// <summary>
-        /// Always null: the file lies in the file system.
+        /// Always 0: the file lies in the file system.
         /// </summary>
-        public int? MailboxId => null;
+        public int MailboxId => 0;
 
         /// <inheritdoc />
         public long Size => File.Exists(FullPath) ? new FileInfo(FullPath).Length : 0;

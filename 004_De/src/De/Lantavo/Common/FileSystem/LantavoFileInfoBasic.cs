@@ -22,16 +22,16 @@ namespace De.Lantavo.Common.FileSystem
         /// </summary>
         /// <param name="fullPath">The full path of the file.</param>
         public LantavoFileInfoBasic(string fullPath)
-            : this(null, fullPath)
+            : this(0, fullPath)
         {
         }
 
         /// <summary>
         /// Describes a file in a mailbox.
         /// </summary>
-        /// <param name="mailboxId">The id of the mailbox; null for a file outside mailboxes.</param>
+        /// <param name="mailboxId">The id of the mailbox; 0 for a file outside mailboxes.</param>
         /// <param name="fullPath">The full path of the file.</param>
-        public LantavoFileInfoBasic(int? mailboxId, string fullPath)
+        public LantavoFileInfoBasic(int mailboxId, string fullPath)
         {
             MailboxId = mailboxId;
             FullPath = fullPath;
@@ -67,7 +67,7 @@ namespace De.Lantavo.Common.FileSystem
         /// Gets or sets the id of the mailbox that holds the file.
         /// </summary>
         [DataMember]
-        public int? MailboxId { get; set; }
+        public int MailboxId { get; set; }
 
         /// <summary>
         /// Copies any file description into one that can be sent; null stays null.

@@ -137,8 +137,9 @@ namespace De.Lantavo.Common.FileSystem
 
             lock (save)
             {
+                // A negative size means the sender did not tell it; then any file begun counts as whole.
                 long written = save.Stream?.Length ?? -1;
-                bool complete = written == save.SourceFileSize;
+                bool complete = save.SourceFileSize < 0 ? written >= 0 : written == save.SourceFileSize;
                 if (!complete)
                 {
                     LantavoTracer.TraceError("File {0} has {1} bytes, {2} were announced.", save.TargetFilePath, written, save.SourceFileSize);
