@@ -12,7 +12,7 @@ namespace De.Lantavo.Server
     /// </summary>
     /// <typeparam name="T"> List entry derived type. </typeparam>
     public abstract class LantavoJobRetrievalPresetManager<T> : LantavoPresetManager<T>
-        where T : ILantavoListEntry
+        where T : ILantavoUserListEntry
     {
         #region Private fields
 
