@@ -151,7 +151,7 @@ namespace De.Lantavo.Common
         /// Asks the client to log on to a mailbox at the given address for the request.
         /// </summary>
         [OperationContract]
-        void ServiceCallbackHandleMailboxAuthenticationNeeded(Mailbox.LantavoMailboxRequest request, Uri url);
+        void ServiceCallbackHandleMailboxAuthenticationNeeded(LantavoMailboxRequest request, Uri url);
 
         /// <summary>Tells the update client to install an update.</summary>
         /// <param name="requestId">The request.</param>

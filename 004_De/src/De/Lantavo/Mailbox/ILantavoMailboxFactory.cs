@@ -2,6 +2,7 @@ namespace De.Lantavo.Mailbox
 {
     using System;
     using System.Collections.Generic;
+    using De.Lantavo.Common;
 
     /// <summary>
     /// The entry of a mailbox module assembly (type De.Lantavo.Mailbox.LantavoMailboxFactory): the mailbox

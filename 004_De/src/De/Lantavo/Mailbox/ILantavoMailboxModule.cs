@@ -2,6 +2,7 @@ namespace De.Lantavo.Mailbox
 {
     using System;
     using System.Threading.Tasks;
+    using De.Lantavo.Common;
     using De.Lantavo.Common.FileSystem;
 
     /// <summary>

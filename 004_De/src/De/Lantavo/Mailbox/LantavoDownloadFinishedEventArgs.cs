@@ -1,6 +1,7 @@
 namespace De.Lantavo.Mailbox
 {
     using System;
+    using De.Lantavo.Common;
 
     /// <summary>
     /// Tells that a mailbox download has ended.

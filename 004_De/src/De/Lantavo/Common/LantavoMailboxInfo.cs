@@ -1,10 +1,11 @@
-namespace De.Lantavo.Mailbox
+namespace De.Lantavo.Common
 {
     using System;
     using System.Collections.Generic;
     using System.Linq;
     using System.Runtime.Serialization;
     using De.Lantavo.Common.Model;
+    using De.Lantavo.Mailbox;
 
     /// <summary>
     /// A mailbox: a place files are browsed in, taken from and written to, of a mailbox type, with its

@@ -1,8 +1,9 @@
-namespace De.Lantavo.Mailbox
+namespace De.Lantavo.Common
 {
     using System;
     using System.Runtime.Serialization;
     using De.Lantavo.Common.FileSystem;
+    using De.Lantavo.Mailbox;
 
     /// <summary>
     /// A request to a mailbox: browse it, copy a file from or into it, log on or test a path.

@@ -1,4 +1,4 @@
-namespace De.Lantavo.Mailbox
+namespace De.Lantavo.Common
 {
     using System.Runtime.Serialization;
 

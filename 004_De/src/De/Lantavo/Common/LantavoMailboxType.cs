@@ -1,7 +1,8 @@
-namespace De.Lantavo.Mailbox
+namespace De.Lantavo.Common
 {
     using System;
     using System.Runtime.Serialization;
+    using De.Lantavo.Mailbox;
 
     /// <summary>
     /// A kind of mailbox that a mailbox module offers (a folder share, an e-mail account, a cloud store):
