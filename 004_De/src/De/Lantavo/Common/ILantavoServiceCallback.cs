@@ -29,6 +29,13 @@ namespace De.Lantavo.Common
         [OperationContract]
         void ServiceCallbackProcessFileInteractionReply(Guid interactionId, Guid? customId, bool transferNeeded);
 
+        /// <summary>
+        /// Offers the client a file of the server (or asks it for one of its own); the client answers
+        /// with ServiceProcessFileInteractionReply.
+        /// </summary>
+        [OperationContract]
+        void ServiceCallbackInitiateFileInteraction(Guid interactionId, Guid? customId, LantavoInteractionCategory interactionCategory, FileSystem.LantavoFileInfoBasic fileInfoBasic, FileSystem.LantavoFileDetectionOption fileDetectionOption);
+
         /// <summary>Hands a print service a printer to serve.</summary>
         /// <param name="e">The printer.</param>
         [OperationContract]
@@ -133,6 +140,18 @@ namespace De.Lantavo.Common
         /// <param name="exception">The error.</param>
         [OperationContract]
         void ServiceCallbackHandleMailboxResponseError(Guid requestId, Exception exception);
+
+        /// <summary>
+        /// Answers a mailbox request of the client.
+        /// </summary>
+        [OperationContract]
+        void ServiceCallbackHandleMailboxResponseMailboxObjects(Guid requestId, Mailbox.LantavoMailboxResponse response);
+
+        /// <summary>
+        /// Asks the client to log on to a mailbox at the given address for the request.
+        /// </summary>
+        [OperationContract]
+        void ServiceCallbackHandleMailboxAuthenticationNeeded(LantavoMailboxRequest request, Uri url);
 
         /// <summary>Tells the update client to install an update.</summary>
         /// <param name="requestId">The request.</param>
