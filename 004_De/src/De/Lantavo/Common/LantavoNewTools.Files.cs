@@ -1,0 +1,79 @@
+namespace De.Lantavo.Common
+{
+    using System;
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Linq;
+    using System.Xml;
+    using System.Xml.Serialization;
+
+    /// <summary>
+    /// Helpers of files and folders: listing by extension, the header of an XML file, folder copies.
+    /// </summary>
+    public static partial class LantavoNewTools
+    {
+        /// <summary>
+        /// Lists the files of a folder (not its subfolders) whose extension is the given one, in any case.
+        /// </summary>
+        /// <param name="path">The folder.</param>
+        /// <param name="extension">The extension, with or without the leading dot.</param>
+        public static IEnumerable<string> EnumerateFiles(this string path, string extension)
+        {
+            string wanted = "." + extension.TrimStart('.');
+            return Directory.EnumerateFiles(path)
+                .Where(x => string.Equals(Path.GetExtension(x), wanted, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>
+        /// Reads the header (LantavoHeader element below the root) of an XML file; null when the file has none
+        /// or cannot be read.
+        /// </summary>
+        /// <param name="file">The XML file.</param>
+        public static LantavoHeader GetXmlHeader(this string file)
+        {
+            try
+            {
+                using (var reader = XmlReader.Create(file))
+                {
+                    reader.MoveToContent();
+                    while (reader.Read())
+                    {
+                        if (reader.NodeType == XmlNodeType.Element && reader.Depth == 1 && reader.LocalName == nameof(LantavoHeader))
+                        {
+                            var serializer = new XmlSerializer(typeof(LantavoHeader), new XmlRootAttribute(nameof(LantavoHeader)) { Namespace = reader.NamespaceURI });
+                            return (LantavoHeader)serializer.Deserialize(reader.ReadSubtree());
+                        }
+                    }
+                }
+            }
+            catch (Exception e) when (e is IOException || e is XmlException || e is InvalidOperationException || e is UnauthorizedAccessException)
+            {
+                LantavoTracer.TraceExceptionMessageAndType(e, "The header of {0} could not be read.", file);
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Copies a folder into another one, which is created when missing.
+        /// </summary>
+        /// <param name="source">The folder to copy.</param>
+        /// <param name="destination">The folder to copy into.</param>
+        /// <param name="overwrite">Whether existing files are overwritten.</param>
+        /// <param name="recursive">Whether the subfolders are copied too.</param>
+        public static void Copy(this DirectoryInfo source, string destination, bool overwrite, bool recursive)
+        {
+            Directory.CreateDirectory(destination);
+            foreach (FileInfo file in source.GetFiles())
+            {
+                file.CopyTo(Path.Combine(destination, file.Name), overwrite);
+            }
+            if (recursive)
+            {
+                foreach (DirectoryInfo folder in source.GetDirectories())
+                {
+                    folder.Copy(Path.Combine(destination, folder.Name), overwrite, true);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,186 @@
+namespace Lantavo.Tests.Server
+{
+    using System;
+    using System.Collections.Concurrent;
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Linq;
+    using System.Xml.Serialization;
+    using De.Lantavo.Common;
+    using De.Lantavo.Common.Model;
+    using De.Lantavo.Printer;
+    using De.Lantavo.Server;
+    using De.Lantavo.Server.Logic;
+    using Xunit;
+
+    [Collection(ServerData.Collection)]
+    public sealed class TargetManagerTests : IDisposable
+    {
+        private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+        private readonly LantavoSessionManager _sessionManager = new LantavoSessionManager();
+        private readonly LantavoCallbackManager _callbackManager;
+        private readonly LantavoSettingManager _settingManager;
+        private readonly LantavoPrintServiceManager _printServiceManager;
+        private readonly InterfaceFake<ILantavoMediaManager> _mediaManager = new InterfaceFake<ILantavoMediaManager>();
+        private readonly FakeSession _client = new FakeSession(Guid.NewGuid(), LantavoClientTypes.MonitorUser);
+        private readonly List<LantavoTargetManager> _targetManagers = new List<LantavoTargetManager>();
+        private readonly BlockingCollection<LantavoTargetChangedEventArgs> _changes = new BlockingCollection<LantavoTargetChangedEventArgs>();
+
+        public TargetManagerTests()
+        {
+            ServerData.Reset();
+            _sessionManager.Initialize();
+            _callbackManager = new LantavoCallbackManager(_sessionManager);
+            _settingManager = ServerData.NewSettingManager(_sessionManager, new LantavoProviders());
+            _printServiceManager = new LantavoPrintServiceManager(_sessionManager);
+            _sessionManager.LogOn(_client);
+            var subset = new LantavoMediaInfoSubset();
+            subset.Identifier.MediaId = 42;
+            _mediaManager.Answer(nameof(ILantavoMediaManager.GetMediaInfoSubsetsByMediaGroupId), args => new[] { subset });
+
+            Directory.CreateDirectory(_settingManager.ServerSetting.PrinterDirectory);
+            string package = Path.Combine(_settingManager.ServerSetting.StaticPrinterDirectory, "plotter");
+            Directory.CreateDirectory(Path.Combine(package, "media"));
+            var definition = new LantavoPrinterInfo { GffSetup = "/port=(/file=p.cfg)" };
+            definition.PrinterDescription.Vendor = "DORRELOR";
+            definition.PrinterDescription.Model = "P100;P200";
+            definition.PrinterDescription.DisplayName = "Plotter";
+            definition.Template.Id = Guid.NewGuid();
+            definition.Template.MediaPath = "media";
+            definition.LantavoHeader.XmlFile.Version = "1.0";
+            definition.Connections.Folder.Add(new LantavoConnectionFolder { FolderName = Path.Combine(ServerData.Directory, "out") });
+            using (var stream = File.Create(Path.Combine(package, "plotter.xml")))
+            {
+                new XmlSerializer(typeof(LantavoPrinterInfo), new[] { typeof(LantavoPrinterStatePrinterSpecificOpenApi) }).Serialize(stream, definition);
+            }
+        }
+
+        public void Dispose()
+        {
+            _targetManagers.ForEach(x => x.Dispose());
+            _settingManager.Dispose();
+            _callbackManager.Dispose();
+            _sessionManager.Dispose();
+        }
+
+        [Fact]
+        public void TheHostPrinterIsInstalledForItsModelSavedAndReadAgainAfterARestart()
+        {
+            var targetManager = Start();
+            Assert.Null(targetManager.HostPrinter);
+            Assert.Equal("Plotter", targetManager.AvailablePrinterInfos.Single().PrinterDescription.DisplayName);
+
+            targetManager.InitializeHostPrinter("P200", null);
+
+            LantavoInstalledPrinter printer = targetManager.HostPrinter;
+            Assert.Equal((42L, 42L), (printer.DefaultColorMediaId, printer.DefaultMonoMediaId));
+            Assert.IsType<LantavoConnectionFolder>(printer.ActiveConnection);
+            Assert.Same(printer, targetManager.GetTarget(printer.Id));
+            Assert.Contains(_changes.GetConsumingEnumerable().Take(2), x => x.ChangeType == LantavoTargetChangeTypes.Add && x.TargetId == printer.Id);
+            Assert.True(_client.InformedChanges.TryTake(out LantavoChanges informed, Wait));
+            Assert.True(informed.HasFlag(LantavoChanges.InstalledTargets));
+            Assert.True(File.Exists(Path.Combine(_settingManager.ServerSetting.PrinterDirectory, printer.Id + ".XML")));
+
+            var restarted = Start();
+            Assert.Equal(printer.Id, restarted.HostPrinter.Id);
+            Assert.Equal(_settingManager.NetworkSetting.HostName, restarted.HostPrinter.DisplayName);
+            Assert.False(restarted.HostPrinter.IsAvailable);
+            Assert.IsType<LantavoConnectionFolder>(restarted.HostPrinter.ActiveConnection);
+        }
+
+        [Fact]
+        public void AnUpdatedPrinterKeepsItsReportedStateIsSavedAndTellsWhatChanged()
+        {
+            var targetManager = Start();
+            targetManager.InitializeHostPrinter("P100", null);
+            long id = targetManager.HostPrinter.Id;
+            targetManager.HostPrinter.PrinterStateInfo.State.Errors = LantavoPrinterErrors.CounterMismatch;
+            var update = targetManager.HostPrinter.DeepClone();
+            update.IsPaused = true;
+            update.PrinterStateInfo = new LantavoPrinterStateInfo();
+            while (_changes.TryTake(out _)) { }
+
+            targetManager.UpdateTarget(update);
+
+            Assert.Same(update, targetManager.HostPrinter);
+            Assert.Equal(LantavoPrinterErrors.CounterMismatch, update.PrinterStateInfo.State.Errors);
+            Assert.True(_changes.TryTake(out var change, Wait));
+            Assert.True(change.ChangeType.HasFlag(LantavoTargetChangeTypes.HostPrinterSetting));
+            Assert.True(Start().HostPrinter.IsPaused);
+            Assert.Throws<ArgumentException>(() => targetManager.UpdateTarget(new LantavoInstalledPrinter { Id = id + 1 }));
+        }
+
+        [Fact]
+        public void APrintServiceLoggingOnTakesTheHostPrinterAndMakesItAvailable()
+        {
+            var targetManager = Start();
+            targetManager.InitializeHostPrinter("P100", null);
+            var printService = new FakeSession(Guid.NewGuid(), LantavoClientTypes.PrintService);
+
+            _sessionManager.LogOn(printService);
+
+            Assert.True(SpinWaitFor(() => targetManager.HostPrinter.IsAvailable));
+            Assert.Equal(printService.ClientId, targetManager.GetPrintServiceForPrinter(targetManager.HostPrinter.Id));
+            Assert.Contains(printService.Callbacks.GetConsumingEnumerable().Take(1), x => x.name == nameof(ILantavoServiceCallback.OnServiceAddPrinter));
+
+            _sessionManager.LogOff(printService.ClientId);
+            Assert.True(SpinWaitFor(() => !targetManager.HostPrinter.IsAvailable));
+        }
+
+        [Fact]
+        public void TheOpenApiCounterFollowsThePrinterWithinTwoHundredPagesAndIsAMismatchBeyond()
+        {
+            var targetManager = Start();
+            targetManager.InitializeHostPrinter("P100", null);
+            var printer = targetManager.HostPrinter;
+            printer.PrinterStateInfo.PrinterSpecific.PrinterStatePrinterSpecificOpenApi = new LantavoPrinterStatePrinterSpecificOpenApi();
+
+            targetManager.UpdatePrinterStateInfo(Report(150), printer.Id, LantavoClientTypes.PrintService);
+            Assert.Equal(0, (long)(printer.PrinterStateInfo.State.Errors & LantavoPrinterErrors.CounterMismatch));
+            Assert.Equal(150, LantavoXmlManager.DeserializeFrom<LantavoOpenApiCounters>(Path.Combine(_settingManager.ServerSetting.PrinterDirectory, "hostprinter.ctr")).TotalCounter);
+
+            targetManager.UpdatePrinterStateInfo(Report(1000), printer.Id, LantavoClientTypes.PrintService);
+            Assert.True(printer.PrinterStateInfo.State.Errors.HasFlag(LantavoPrinterErrors.CounterMismatch));
+
+            targetManager.ResetHostPrinterCounter(LantavoHostPrinterCounterReset.OverwriteWithZero);
+            Assert.Equal(0, (long)(printer.PrinterStateInfo.State.Errors & LantavoPrinterErrors.CounterMismatch));
+            Assert.Throws<ArgumentException>(() => targetManager.UpdatePrinterStateInfo(Report(1), printer.Id + 1, null));
+        }
+
+        [Fact]
+        public void WithoutAMatchingModelOrBeforeInitializingThereIsNoHostPrinter()
+        {
+            var targetManager = new LantavoTargetManager(_sessionManager, _printServiceManager, _callbackManager, _settingManager, new LantavoProviders());
+            _targetManagers.Add(targetManager);
+            Assert.Throws<InvalidOperationException>(() => targetManager.GetTarget(1));
+
+            targetManager.MediaManager = _mediaManager.Object;
+            targetManager.Initialize();
+            targetManager.InitializeHostPrinter("X9", null);
+            Assert.Null(targetManager.HostPrinter);
+            Assert.Throws<InvalidOperationException>(() => targetManager.ResetHostPrinterCounter(LantavoHostPrinterCounterReset.ReadFromPrinter));
+        }
+
+        private static LantavoPrinterStateInfo Report(long total)
+        {
+            var report = new LantavoPrinterStateInfo();
+            report.PrinterSpecific.PrinterStatePrinterSpecificOpenApi = new LantavoPrinterStatePrinterSpecificOpenApi { Counter = new LantavoOpenApiCounters { TotalCounter = total } };
+            return report;
+        }
+
+        private static bool SpinWaitFor(Func<bool> condition)
+        {
+            return System.Threading.SpinWait.SpinUntil(condition, Wait);
+        }
+
+        private LantavoTargetManager Start()
+        {
+            var targetManager = new LantavoTargetManager(_sessionManager, _printServiceManager, _callbackManager, _settingManager, new LantavoProviders());
+            _targetManagers.Add(targetManager);
+            targetManager.MediaManager = _mediaManager.Object;
+            targetManager.TargetChanged += (sender, e) => _changes.Add(e);
+            targetManager.Initialize();
+            return targetManager;
+        }
+    }
+}
