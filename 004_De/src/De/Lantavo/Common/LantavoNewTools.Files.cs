@@ -8,7 +8,8 @@ namespace De.Lantavo.Common
     using System.Xml.Serialization;
 
     /// <summary>
-    /// Helpers of files and folders: listing by extension, the header of an XML file, folder copies.
+    /// Helpers of files and folders: listing by extension, the header of an XML file, folder copies, deep copies
+    /// with known types.
     /// </summary>
     public static partial class LantavoNewTools
     {
@@ -74,6 +75,18 @@ namespace De.Lantavo.Common
                     folder.Copy(Path.Combine(destination, folder.Name), overwrite, true);
                 }
             }
+        }
+
+        /// <summary>
+        /// Makes a deep copy of an object, telling the serializer the types the object may hold besides its own.
+        /// </summary>
+        /// <typeparam name="T">The type of the object.</typeparam>
+        /// <param name="source">The object; null gives null.</param>
+        /// <param name="knownTypes">The types the object may hold.</param>
+        public static T DeepClone<T>(T source, IEnumerable<Type> knownTypes)
+            where T : class
+        {
+            return LantavoCloneExtensions.DeepClone(source, knownTypes);
         }
     }
 }

@@ -1,6 +1,7 @@
 namespace De.Lantavo.Common.Model
 {
     using System.Runtime.Serialization;
+    using System.Xml.Serialization;
 
     /// <summary>
     /// One version of a print mode of a medium: resolutions and the parameters of dithering.
@@ -99,5 +100,12 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public LantavoPrintModeColorManagementParameter ColorManagementParameter { get; set; }
+
+        /// <summary>
+        /// The id of the version within its print mode.
+        /// </summary>
+        [DataMember]
+        [XmlAttribute]
+        public long Id { get; set; }
     }
 }
