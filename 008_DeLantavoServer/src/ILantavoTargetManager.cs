@@ -76,7 +76,7 @@ namespace De.Lantavo.Server
         /// Merges a printer state report into the printer; a null client type marks an internal change, which is
         /// handed on to the print service.
         /// </summary>
-        void UpdatePrinterStateInfo(LantavoPrinterStateInfo printerStateInfo, long printerId, LantavoClientTypes? clientType);
+        void UpdatePrinterStateInfo(LantavoPrinterStateInfo printerStateInfo, long printerId, LantavoClientTypes? clientType = null);
 
         /// <summary>
         /// Replaces the set-up of an installed printer, keeping its reported state, and saves it.

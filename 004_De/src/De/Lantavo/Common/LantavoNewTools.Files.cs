@@ -1,92 +1,81 @@
 namespace De.Lantavo.Common
 {
     using System;
-    using System.Collections.Generic;
     using System.IO;
-    using System.Linq;
-    using System.Xml;
-    using System.Xml.Serialization;
 
     /// <summary>
-    /// Helpers of files and folders: listing by extension, the header of an XML file, folder copies, deep copies
-    /// with known types.
+    /// Helpers of the server: temporary files and folders.
     /// </summary>
     public static partial class LantavoNewTools
     {
         /// <summary>
-        /// Lists the files of a folder (not its subfolders) whose extension is the given one, in any case.
+        /// Gives a new unique file name with the given extension in the temporary folder.
         /// </summary>
-        /// <param name="path">The folder.</param>
-        /// <param name="extension">The extension, with or without the leading dot.</param>
-        public static IEnumerable<string> EnumerateFiles(this string path, string extension)
+        /// <param name="extension">The extension (without the dot), or the end of the file name.</param>
+        /// <param name="createFile">True to create the file empty (so the name stays taken), false to leave it for the caller to create.</param>
+        public static string GetTempFileName(string extension, bool createFile = true)
         {
-            string wanted = "." + extension.TrimStart('.');
-            return Directory.EnumerateFiles(path)
-                .Where(x => string.Equals(Path.GetExtension(x), wanted, StringComparison.OrdinalIgnoreCase));
+            string fileName = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + "." + extension);
+            if (createFile)
+            {
+                File.WriteAllBytes(fileName, Array.Empty<byte>());
+            }
+
+            return fileName;
         }
 
         /// <summary>
-        /// Reads the header (LantavoHeader element below the root) of an XML file; null when the file has none
-        /// or cannot be read.
+        /// Creates a folder, or deletes everything in it if it exists.
         /// </summary>
-        /// <param name="file">The XML file.</param>
-        public static LantavoHeader GetXmlHeader(this string file)
+        /// <param name="directory">The folder.</param>
+        /// <param name="secure">True to shred the files it held.</param>
+        public static void CreateOrClearDirectory(string directory, bool secure)
         {
-            try
+            var folder = new DirectoryInfo(directory);
+            if (!folder.Exists)
             {
-                using (var reader = XmlReader.Create(file))
-                {
-                    reader.MoveToContent();
-                    while (reader.Read())
-                    {
-                        if (reader.NodeType == XmlNodeType.Element && reader.Depth == 1 && reader.LocalName == nameof(LantavoHeader))
-                        {
-                            var serializer = new XmlSerializer(typeof(LantavoHeader), new XmlRootAttribute(nameof(LantavoHeader)) { Namespace = reader.NamespaceURI });
-                            return (LantavoHeader)serializer.Deserialize(reader.ReadSubtree());
-                        }
-                    }
-                }
+                folder.Create();
+                return;
             }
-            catch (Exception e) when (e is IOException || e is XmlException || e is InvalidOperationException || e is UnauthorizedAccessException)
+
+            foreach (FileInfo file in folder.EnumerateFiles("*", SearchOption.AllDirectories))
             {
-                LantavoTracer.TraceExceptionMessageAndType(e, "The header of {0} could not be read.", file);
+                SecureOrNormalDeleteFile(file.FullName, secure);
             }
-            return null;
+
+            foreach (DirectoryInfo subfolder in folder.EnumerateDirectories())
+            {
+                subfolder.Delete(true);
+            }
         }
 
         /// <summary>
-        /// Copies a folder into another one, which is created when missing.
+        /// Copies the files of a folder into another folder, which is created if missing.
         /// </summary>
-        /// <param name="source">The folder to copy.</param>
-        /// <param name="destination">The folder to copy into.</param>
-        /// <param name="overwrite">Whether existing files are overwritten.</param>
-        /// <param name="recursive">Whether the subfolders are copied too.</param>
-        public static void Copy(this DirectoryInfo source, string destination, bool overwrite, bool recursive)
+        /// <param name="source">The folder copied.</param>
+        /// <param name="targetDirectory">The folder copied to.</param>
+        /// <param name="recursive">True to copy the subfolders too.</param>
+        /// <param name="overwrite">True to replace files of the same name.</param>
+        public static void Copy(this DirectoryInfo source, string targetDirectory, bool recursive, bool overwrite)
         {
-            Directory.CreateDirectory(destination);
-            foreach (FileInfo file in source.GetFiles())
+            if (source == null)
             {
-                file.CopyTo(Path.Combine(destination, file.Name), overwrite);
+                throw new ArgumentNullException(nameof(source));
             }
+
+            Directory.CreateDirectory(targetDirectory);
+            foreach (FileInfo file in source.EnumerateFiles())
+            {
+                file.CopyTo(Path.Combine(targetDirectory, file.Name), overwrite);
+            }
+
             if (recursive)
             {
-                foreach (DirectoryInfo folder in source.GetDirectories())
+                foreach (DirectoryInfo subfolder in source.EnumerateDirectories())
                 {
-                    folder.Copy(Path.Combine(destination, folder.Name), overwrite, true);
+                    Copy(subfolder, Path.Combine(targetDirectory, subfolder.Name), true, overwrite);
                 }
             }
-        }
-
-        /// <summary>
-        /// Makes a deep copy of an object, telling the serializer the types the object may hold besides its own.
-        /// </summary>
-        /// <typeparam name="T">The type of the object.</typeparam>
-        /// <param name="source">The object; null gives null.</param>
-        /// <param name="knownTypes">The types the object may hold.</param>
-        public static T DeepClone<T>(T source, IEnumerable<Type> knownTypes)
-            where T : class
-        {
-            return LantavoCloneExtensions.DeepClone(source, knownTypes);
         }
     }
 }
