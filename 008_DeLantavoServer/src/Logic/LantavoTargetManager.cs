@@ -1537,6 +1537,7 @@ namespace De.Lantavo.Server.Logic
                     _availablePrintersReaderWriterLock.EnterWriteLock();
 
                     availablePrinters = LoadAvailablePrinterFromDirectory(destinationFolder, serializer);
+                    _availablePrinterInfos.AddRange(availablePrinters);
                 }
                 finally
                 {

@@ -39,20 +39,7 @@ namespace Lantavo.Tests.Server
             _mediaManager.Answer(nameof(ILantavoMediaManager.GetMediaInfoSubsetsByMediaGroupId), args => new[] { subset });
 
             Directory.CreateDirectory(_settingManager.ServerSetting.PrinterDirectory);
-            string package = Path.Combine(_settingManager.ServerSetting.StaticPrinterDirectory, "plotter");
-            Directory.CreateDirectory(Path.Combine(package, "media"));
-            var definition = new LantavoPrinterInfo { GffSetup = "/port=(/file=p.cfg)" };
-            definition.PrinterDescription.Vendor = "DORRELOR";
-            definition.PrinterDescription.Model = "P100;P200";
-            definition.PrinterDescription.DisplayName = "Plotter";
-            definition.Template.Id = Guid.NewGuid();
-            definition.Template.MediaPath = "media";
-            definition.LantavoHeader.XmlFile.Version = "1.0";
-            definition.Connections.Folder.Add(new LantavoConnectionFolder { FolderName = Path.Combine(ServerData.Directory, "out") });
-            using (var stream = File.Create(Path.Combine(package, "plotter.xml")))
-            {
-                new XmlSerializer(typeof(LantavoPrinterInfo), new[] { typeof(LantavoPrinterStatePrinterSpecificOpenApi) }).Serialize(stream, definition);
-            }
+            WriteDefinition(Path.Combine(_settingManager.ServerSetting.StaticPrinterDirectory, "plotter"), "plotter", "P100;P200", null);
         }
 
         public void Dispose()
@@ -159,6 +146,51 @@ namespace Lantavo.Tests.Server
             targetManager.InitializeHostPrinter("X9", null);
             Assert.Null(targetManager.HostPrinter);
             Assert.Throws<InvalidOperationException>(() => targetManager.ResetHostPrinterCounter(LantavoHostPrinterCounterReset.ReadFromPrinter));
+        }
+
+        [Fact]
+        public void APrinterPackageIsInstalledAndOneWithoutDefinitionsOrWithAMissingFolderIsRefused()
+        {
+            var targetManager = Start();
+            var added = new BlockingCollection<LantavoAvailablePrinterChangedEventArgs>();
+            targetManager.AvailablePrinterChanged += (sender, e) => added.Add(e);
+            string package = Path.Combine(ServerData.Directory, "package");
+            WriteDefinition(package, "plotter300", "P300", null);
+
+            Assert.True(targetManager.AddOrUpdateAvailablePrinter(package, Serializer));
+
+            Assert.True(added.TryTake(out var e300, Wait));
+            Assert.Equal("P300", e300.NewPrinterInfos.Single().PrinterDescription.Model);
+            Assert.Equal(new[] { "P100;P200", "P300" }, targetManager.AvailablePrinterInfos.Select(x => x.PrinterDescription.Model).OrderBy(x => x));
+            Assert.True(File.Exists(Path.Combine(targetManager.StaticPrinterDirectory, "plotter300", "plotter300.xml")));
+
+            Assert.False(targetManager.AddOrUpdateAvailablePrinter(Directory.CreateDirectory(Path.Combine(ServerData.Directory, "empty")).FullName, Serializer));
+            Assert.Throws<ArgumentException>(() => targetManager.AddOrUpdateAvailablePrinter(Path.Combine(ServerData.Directory, "missing"), Serializer));
+            string withoutBidi = Path.Combine(ServerData.Directory, "bidi");
+            WriteDefinition(withoutBidi, "plotter400", "P400", "bidi");
+            Assert.Throws<DirectoryNotFoundException>(() => targetManager.AddOrUpdateAvailablePrinter(withoutBidi, Serializer));
+            Assert.Equal(2, targetManager.AvailablePrinterInfos.Count());
+        }
+
+        private static XmlSerializer Serializer { get; } = new XmlSerializer(typeof(LantavoPrinterInfo), new[] { typeof(LantavoPrinterStatePrinterSpecificOpenApi) });
+
+        /// <summary>Writes a printer definition of vendor DORRELOR with a folder connection and its media folder.</summary>
+        private static void WriteDefinition(string folder, string name, string models, string bidiPath)
+        {
+            Directory.CreateDirectory(Path.Combine(folder, "media"));
+            var definition = new LantavoPrinterInfo { GffSetup = "/port=(/file=p.cfg)" };
+            definition.PrinterDescription.Vendor = "DORRELOR";
+            definition.PrinterDescription.Model = models;
+            definition.PrinterDescription.DisplayName = "Plotter";
+            definition.Template.Id = Guid.NewGuid();
+            definition.Template.MediaPath = "media";
+            definition.Template.BidiPath = bidiPath;
+            definition.LantavoHeader.XmlFile.Version = "1.0";
+            definition.Connections.Folder.Add(new LantavoConnectionFolder { FolderName = Path.Combine(ServerData.Directory, "out") });
+            using (var stream = File.Create(Path.Combine(folder, name + ".xml")))
+            {
+                Serializer.Serialize(stream, definition);
+            }
         }
 
         private static LantavoPrinterStateInfo Report(long total)
