@@ -1,5 +1,6 @@
 using De.Lantavo.Common;
 using De.Lantavo.Common.FileSystem;
+using De.Lantavo.Common.Helpers;
 using De.Lantavo.Common.Localization;
 using De.Lantavo.Common.Model;
 using De.Lantavo.Printer;
@@ -28,7 +29,7 @@ namespace De.Lantavo.Server.Logic
     ///     So, in case the media xml file changes the corresponding cache entry
     ///     will be removed.
     /// </remarks>
-    public sealed class LantavoMediaManager : ILantavoMediaManager, ILantavoMediaInfoSubsetProvider, IDisposable
+    public sealed partial class LantavoMediaManager : ILantavoMediaManager, ILantavoMediaInfoSubsetProvider, IDisposable
     {
         /// <summary>
         ///     The media cache sliding expiration.

@@ -42,6 +42,46 @@ namespace Lantavo.Tests.Server
             WriteDefinition(Path.Combine(_settingManager.ServerSetting.StaticPrinterDirectory, "plotter"), "plotter", "P100;P200", null);
         }
 
+        [Fact]
+        public void TheMediaManagerGivesThePrintersMediaAndAClonedUserMediaIsSavedAndReadBack()
+        {
+            string mediaFolder = Path.Combine(_settingManager.ServerSetting.StaticPrinterDirectory, "plotter", "media");
+            var media = new LantavoMediaInfo { MediaId = 100, DisplayName = "Bond", PhysicalPath = Path.Combine(mediaFolder, "bond.xml") };
+            var version = new LantavoMediaInfoVersion { Id = 1 };
+            version.MediaType.MediaTypeParameter = "BOND";
+            var printMode = new LantavoPrintMode { Id = 1 };
+            printMode.PrintModeVersions.Add(new LantavoPrintModeVersion { Id = 1, IsActive = true, DisplayName = "Normal", ResolutionX = 600, ResolutionY = 600 });
+            version.MediaColorantCompatibilities.Add(new LantavoMediaColorantCompatibility { PrintModes = { printMode } });
+            media.MediaInfoVersions.Add(version);
+            Assert.True(new LantavoMediaStorage().Store(media));
+            var targetManager = new LantavoTargetManager(_sessionManager, _printServiceManager, _callbackManager, _settingManager, new LantavoProviders());
+            _targetManagers.Add(targetManager);
+            var tagManager = new LantavoTagManager(_sessionManager, _settingManager);
+            tagManager.Initialize();
+            var mediaManager = new LantavoMediaManager(new LantavoMediaStorage(), targetManager, _sessionManager, tagManager, _settingManager);
+            targetManager.Initialize();
+            mediaManager.Initialize(new InterfaceFake<ILantavoFileTransferManager>().Object);
+
+            targetManager.InitializeHostPrinter("P100", null);
+
+            long printerId = targetManager.HostPrinter.Id;
+            Assert.Equal(100, targetManager.HostPrinter.DefaultColorMediaId);
+            var bond = mediaManager.GetMediaInfoSubsetsByTargetId(printerId).Single();
+            Assert.Equal(("Bond", 600.0), (bond.DisplayName, bond.PrintModeSubsets.Single().PrintingResolution.HorizontalDpi));
+            Assert.Throws<ArgumentException>(() => mediaManager.DeleteMedia(100, 7));
+
+            long cloneId = mediaManager.CloneMedia(100, 7, "My bond", null, true, 1);
+
+            Assert.Equal(LantavoMediaCreator.User, mediaManager.GetMediaInfo(new LantavoMediaIdentifier { MediaGroupId = 7, MediaId = cloneId }).Creator);
+            Assert.True(SpinWaitFor(() => Directory.GetFiles(mediaFolder).Length == 2));
+            Assert.True(SpinWaitFor(() => new LantavoMediaStorage().FetchAllMediaForPrinter(mediaFolder, 7).Any(x => x.MediaId == cloneId && x.DisplayName == "My bond")));
+            Assert.Equal(new[] { 100L, cloneId }, mediaManager.GetMediaInfoSubsetsByTargetId(printerId).Select(x => x.Identifier.MediaId).OrderBy(x => x));
+            mediaManager.DeleteMedia(cloneId, 7);
+            Assert.Single(Directory.GetFiles(mediaFolder));
+            mediaManager.Dispose();
+            tagManager.Dispose();
+        }
+
         public void Dispose()
         {
             _targetManagers.ForEach(x => x.Dispose());
@@ -184,6 +224,7 @@ namespace Lantavo.Tests.Server
             definition.PrinterDescription.DisplayName = "Plotter";
             definition.Template.Id = Guid.NewGuid();
             definition.Template.MediaPath = "media";
+            definition.Template.MediaGroupId = 7;
             definition.Template.BidiPath = bidiPath;
             definition.LantavoHeader.XmlFile.Version = "1.0";
             definition.Connections.Folder.Add(new LantavoConnectionFolder { FolderName = Path.Combine(ServerData.Directory, "out") });

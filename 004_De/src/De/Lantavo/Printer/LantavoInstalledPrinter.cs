@@ -133,5 +133,10 @@ namespace De.Lantavo.Printer
 
             return changes;
         }
+
+        /// <summary>
+        /// The media type slots the printer has; null when it has no slot information.
+        /// </summary>
+        public IEnumerable<LantavoMediaTypeSlot> AvailableMediaTypeSlots => MediaTypeSlots?.Slots;
     }
 }

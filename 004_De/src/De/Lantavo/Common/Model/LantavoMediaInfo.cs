@@ -2,6 +2,7 @@ namespace De.Lantavo.Common.Model
 {
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
+    using System.Linq;
     using System.Runtime.Serialization;
     using System.Xml.Serialization;
 
@@ -98,5 +99,48 @@ namespace De.Lantavo.Common.Model
         [DataMember]
         [XmlIgnore]
         public string PhysicalPath { get; set; }
+
+        /// <summary>
+        /// Gives the version of the media in use: the one of the highest id; null for a media without versions.
+        /// </summary>
+        public LantavoMediaInfoVersion ActiveMediaInfoVersion()
+        {
+            return MediaInfoVersions?.OrderBy(x => x.Id).LastOrDefault();
+        }
+
+        /// <summary>
+        /// Gives the print mode an identifier names (media version, colorant and print mode); null when the media
+        /// has none such.
+        /// </summary>
+        /// <param name="identifier">The identifier.</param>
+        public LantavoPrintMode PrintModeByIdentifier(LantavoMediaPrintModeIdentifier identifier)
+        {
+            return (MediaInfoVersions ?? new List<LantavoMediaInfoVersion>())
+                .Where(x => x.Id == identifier.MediaVersionId)
+                .SelectMany(x => x.MediaColorantCompatibilities).Where(x => x.ColorantTypes == identifier.ColorantType)
+                .SelectMany(x => x.PrintModes).FirstOrDefault(x => x.Id == identifier.PrintModeId);
+        }
+
+        /// <summary>
+        /// Gives the print mode version an identifier names; null when the media has none such.
+        /// </summary>
+        /// <param name="identifier">The identifier.</param>
+        public LantavoPrintModeVersion PrintModeVersionByIdentifier(LantavoMediaPrintModeIdentifier identifier)
+        {
+            return PrintModeByIdentifier(identifier)?.PrintModeVersions.FirstOrDefault(x => x.Id == identifier.PrintModeVersionId);
+        }
+
+        /// <summary>
+        /// Gives the version in use of the print mode of an id for a colorant in the media version in use; null when
+        /// there is none such.
+        /// </summary>
+        /// <param name="colorantType">The colorant.</param>
+        /// <param name="printModeId">The print mode.</param>
+        public LantavoPrintModeVersion CorrespondingPrintModeVersion(LantavoColorantColor colorantType, long printModeId)
+        {
+            LantavoPrintMode printMode = ActiveMediaInfoVersion()?.MediaColorantCompatibilities
+                .Where(x => x.ColorantTypes == colorantType).SelectMany(x => x.PrintModes).FirstOrDefault(x => x.Id == printModeId);
+            return printMode?.ActivePrintModeVersion();
+        }
     }
 }

@@ -2,6 +2,7 @@ namespace De.Lantavo.Common.Model
 {
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
+    using System.Linq;
     using System.Runtime.Serialization;
     using System.Xml.Serialization;
 
@@ -26,7 +27,7 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         [XmlAttribute]
-        public long Id { get; set; }
+        public int Id { get; set; }
 
         /// <summary>
         /// The versions of the print mode.
@@ -46,5 +47,13 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public ObservableCollection<int> SystemTags { get; set; }
+
+        /// <summary>
+        /// Gives the version in use: the active one, else the one of the highest id; null without versions.
+        /// </summary>
+        public LantavoPrintModeVersion ActivePrintModeVersion()
+        {
+            return PrintModeVersions?.FirstOrDefault(x => x.IsActive) ?? PrintModeVersions?.OrderBy(x => x.Id).LastOrDefault();
+        }
     }
 }
