@@ -138,5 +138,14 @@ namespace De.Lantavo.Printer
         /// The media type slots the printer has; null when it has no slot information.
         /// </summary>
         public IEnumerable<LantavoMediaTypeSlot> AvailableMediaTypeSlots => MediaTypeSlots?.Slots;
+
+        /// <summary>
+        /// Gives the locations of the exit trays the printer reports, as flags; None when it reports none.
+        /// </summary>
+        public LantavoExitTrayLocation GetAvailableExitTrayLocations()
+        {
+            return (PrinterStateInfo?.ExitTray ?? new List<LantavoExitTray>())
+                .Aggregate(LantavoExitTrayLocation.None, (locations, tray) => locations | tray.Location);
+        }
     }
 }
