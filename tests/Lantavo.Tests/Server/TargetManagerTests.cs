@@ -76,6 +76,8 @@ namespace Lantavo.Tests.Server
             Assert.True(SpinWaitFor(() => Directory.GetFiles(mediaFolder).Length == 2));
             Assert.True(SpinWaitFor(() => new LantavoMediaStorage().FetchAllMediaForPrinter(mediaFolder, 7).Any(x => x.MediaId == cloneId && x.DisplayName == "My bond")));
             Assert.Equal(new[] { 100L, cloneId }, mediaManager.GetMediaInfoSubsetsByTargetId(printerId).Select(x => x.Identifier.MediaId).OrderBy(x => x));
+            mediaManager.SetUserMediaTags(cloneId, 7, new[] { 3 });
+            Assert.True(SpinWaitFor(() => new LantavoMediaStorage().FetchAllMediaForPrinter(mediaFolder, 7).Any(x => x.MediaId == cloneId && x.UserTags?.SequenceEqual(new[] { 3 }) == true)));
             mediaManager.DeleteMedia(cloneId, 7);
             Assert.Single(Directory.GetFiles(mediaFolder));
             mediaManager.Dispose();
