@@ -56,7 +56,7 @@ namespace De.Lantavo.Common
         /// <param name="targetDirectory">The folder copied to.</param>
         /// <param name="recursive">True to copy the subfolders too.</param>
         /// <param name="overwrite">True to replace files of the same name.</param>
-        public static void Copy(DirectoryInfo source, string targetDirectory, bool recursive, bool overwrite)
+        public static void Copy(this DirectoryInfo source, string targetDirectory, bool recursive, bool overwrite)
         {
             if (source == null)
             {
