@@ -221,10 +221,8 @@ namespace De.Lantavo.Client.RichClient.ViewModels
                                                            CopyDataFromSettingToViewModel(ref _interlockedGray, FilterGrayPresetAdministrationViewModel.CopyDataFromItemToViewModel, UnitaryPrintQualitySetting?.FilterChainGray);
                                                            CopyDataFromSettingToViewModel(ref _interlockedBlack, FilterBlackPresetAdministrationViewModel.CopyDataFromItemToViewModel, UnitaryPrintQualitySetting?.FilterChainBlack);
 
-                                                           // The ICC copy reads
-                                                           // UnitaryPrintQualitySetting.UnitaryIccSetting
-                                                           // without a null check, unlike the filter chain
-                                                           // copies above.
+                                                           // Like the filter chain copies above, the ICC copy
+                                                           // skips a missing unitary setting.
                                                            CopyDataFromIccSettingToViewModel();
 
                                                            // The Black panel has no preview flag. The other
@@ -339,7 +337,12 @@ namespace De.Lantavo.Client.RichClient.ViewModels
                     // Nullable flags in the unitary setting are replaced with fixed values. The
                     // two colour-management flags fall back to true, and all the others fall back
                     // to false.
-                    var item = UnitaryPrintQualitySetting.UnitaryIccSetting;
+                    var item = UnitaryPrintQualitySetting?.UnitaryIccSetting;
+                    if (item is null)
+                    {
+                        return;
+                    }
+
                     var newIccSetting = new LantavoIccSetting
                                         {
                                             RenderingIntent = item.RenderingIntent,
@@ -702,7 +705,7 @@ namespace De.Lantavo.Client.RichClient.ViewModels
 
                         // A new filter chain is built from the whole child view model on every
                         // change, not only from the property that changed.
-                        CopyDataFromViewModelToSetting(ref _interlockedLab, FilterLabPresetAdministrationViewModel.CopyDataFromViewModelToItem,
+                        CopyDataFromViewModelToSetting<LantavoFilterChain>(ref _interlockedLab, FilterLabPresetAdministrationViewModel.CopyDataFromViewModelToItem,
                                                        filterChain =>
                                                        {
                                                            LantavoJobItemHelperStatic.PropagateUnitaryPrintQualitySettingFilterChainLab(jobAreas, filterChain);
@@ -745,7 +748,7 @@ namespace De.Lantavo.Client.RichClient.ViewModels
                         {
                             if (FilterRgbPresetAdministrationViewModel.RgbBlackIsAdaptive || FilterRgbPresetAdministrationViewModel.RgbWhiteIsAdaptive)
                             {
-                                CopyDataFromViewModelToSetting(ref _interlockedRgb, FilterRgbPresetAdministrationViewModel.CopyDataFromViewModelToItem,
+                                CopyDataFromViewModelToSetting<LantavoFilterChain>(ref _interlockedRgb, FilterRgbPresetAdministrationViewModel.CopyDataFromViewModelToItem,
                                                                filterChain =>
                                                                {
                                                                    LantavoJobItemHelperStatic.PropagateUnitaryPrintQualitySettingFilterChainRgb(SelectedItemsHolder2.SelectedJobAreas, filterChain);
@@ -767,7 +770,7 @@ namespace De.Lantavo.Client.RichClient.ViewModels
                             }
                         }
 
-                        CopyDataFromViewModelToSetting(ref _interlockedRgb, FilterRgbPresetAdministrationViewModel.CopyDataFromViewModelToItem,
+                        CopyDataFromViewModelToSetting<LantavoFilterChain>(ref _interlockedRgb, FilterRgbPresetAdministrationViewModel.CopyDataFromViewModelToItem,
                                                        filterChain =>
                                                        {
                                                            LantavoJobItemHelperStatic.PropagateUnitaryPrintQualitySettingFilterChainRgb(SelectedItemsHolder2.SelectedJobAreas, filterChain);
@@ -807,7 +810,7 @@ namespace De.Lantavo.Client.RichClient.ViewModels
                         {
                             if (FilterGrayPresetAdministrationViewModel.GrayBlackIsAdaptive || FilterGrayPresetAdministrationViewModel.GrayWhiteIsAdaptive)
                             {
-                                CopyDataFromViewModelToSetting(ref _interlockedGray, FilterGrayPresetAdministrationViewModel.CopyDataFromViewModelToItem,
+                                CopyDataFromViewModelToSetting<LantavoFilterChain>(ref _interlockedGray, FilterGrayPresetAdministrationViewModel.CopyDataFromViewModelToItem,
                                                                filterChain =>
                                                                {
                                                                    LantavoJobItemHelperStatic.PropagateUnitaryPrintQualitySettingFilterChainGray(SelectedItemsHolder2.SelectedJobAreas, filterChain);
@@ -824,7 +827,7 @@ namespace De.Lantavo.Client.RichClient.ViewModels
                             }
                         }
 
-                        CopyDataFromViewModelToSetting(ref _interlockedGray, FilterGrayPresetAdministrationViewModel.CopyDataFromViewModelToItem,
+                        CopyDataFromViewModelToSetting<LantavoFilterChain>(ref _interlockedGray, FilterGrayPresetAdministrationViewModel.CopyDataFromViewModelToItem,
                                                        filterChain =>
                                                        {
                                                            LantavoJobItemHelperStatic.PropagateUnitaryPrintQualitySettingFilterChainGray(SelectedItemsHolder2.SelectedJobAreas, filterChain);
@@ -853,7 +856,7 @@ namespace De.Lantavo.Client.RichClient.ViewModels
                 // raises is propagated.
                 var jobAreas = SelectedItemsHolder2.SelectedJobAreas;
 
-                CopyDataFromViewModelToSetting(ref _interlockedBlack, FilterBlackPresetAdministrationViewModel.CopyDataFromViewModelToItem,
+                CopyDataFromViewModelToSetting<LantavoFilterChain>(ref _interlockedBlack, FilterBlackPresetAdministrationViewModel.CopyDataFromViewModelToItem,
                                                filterChain =>
                                                {
                                                    LantavoJobItemHelperStatic.PropagateUnitaryPrintQualitySettingFilterChainBlack(jobAreas, filterChain);

@@ -7,7 +7,7 @@ namespace De.Lantavo.Common.Model
     /// A part of a job page that is printed or written with its own settings.
     /// </summary>
     [DataContract(IsReference = true)]
-    public class LantavoJobArea
+    public class LantavoJobArea : ILantavoJobCreationListItem
     {
         /// <summary>
         /// Creates an area covering nothing.

@@ -8,7 +8,7 @@ namespace De.Lantavo.Common.Model
     /// A file of a job with its pages; a scan job's file also carries the scan setting.
     /// </summary>
     [DataContract(IsReference = true)]
-    public class LantavoJobFile
+    public class LantavoJobFile : ILantavoJobCreationListItem
     {
         /// <summary>
         /// Creates a file without pages.

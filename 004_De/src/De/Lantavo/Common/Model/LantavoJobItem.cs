@@ -1,13 +1,15 @@
 namespace De.Lantavo.Common.Model
 {
+    using System;
     using System.Collections.Generic;
+    using System.Linq;
     using System.Runtime.Serialization;
 
     /// <summary>
     /// A print or scan job.
     /// </summary>
     [DataContract(IsReference = true)]
-    public class LantavoJobItem
+    public class LantavoJobItem : ILantavoJobCreationListItem
     {
         /// <summary>
         /// Creates a job without files.
@@ -15,6 +17,9 @@ namespace De.Lantavo.Common.Model
         public LantavoJobItem()
         {
             JobFiles = new List<LantavoJobFile>();
+            AccountingSetting = new LantavoJobAccountingSetting();
+            IsVisible = true;
+            PrintSetting = new LantavoPrintSetting();
         }
 
         /// <summary>
@@ -24,9 +29,212 @@ namespace De.Lantavo.Common.Model
         public long Id { get; set; }
 
         /// <summary>
+        /// The kind of job.
+        /// </summary>
+        [DataMember]
+        public LantavoJobTypes JobType { get; set; }
+
+        /// <summary>
         /// The files of the job.
         /// </summary>
         [DataMember]
         public List<LantavoJobFile> JobFiles { get; set; }
+
+        /// <summary>
+        /// The kind of client that created the job.
+        /// </summary>
+        [DataMember]
+        public LantavoClientTypes JobCreatorType { get; set; }
+
+        /// <summary>
+        /// The name the job is shown with.
+        /// </summary>
+        [DataMember]
+        public string DisplayName { get; set; }
+
+        /// <summary>
+        /// The name of the job's owner.
+        /// </summary>
+        [DataMember]
+        public string JobOwner { get; set; }
+
+        /// <summary>
+        /// Whether the job is shown in the queues; a hidden job is deleted.
+        /// </summary>
+        [DataMember]
+        public bool IsVisible { get; set; }
+
+        /// <summary>
+        /// When the job was last submitted.
+        /// </summary>
+        [DataMember]
+        public DateTime LastSubmittedAt { get; set; }
+
+        /// <summary>
+        /// The priority of the job in the pending queue.
+        /// </summary>
+        [DataMember]
+        public LantavoPendingJobPriority JobPriority { get; set; }
+
+        /// <summary>
+        /// How the job is released for printing.
+        /// </summary>
+        [DataMember]
+        public LantavoSecurePrintingMode SecurePrintingMode { get; set; }
+
+        /// <summary>
+        /// The token that releases a securely printed job.
+        /// </summary>
+        [DataMember]
+        public string SecurePrintingToken { get; set; }
+
+        /// <summary>
+        /// Who the job is accounted to.
+        /// </summary>
+        [DataMember]
+        public LantavoJobAccountingSetting AccountingSetting { get; set; }
+
+        /// <summary>
+        /// The print (nesting) settings of the whole job.
+        /// </summary>
+        [DataMember]
+        public LantavoPrintSetting PrintSetting { get; set; }
+
+        /// <summary>
+        /// The pages of all files of the job.
+        /// </summary>
+        public IEnumerable<LantavoJobPage> JobPages
+        {
+            get { return AllJobPages(); }
+        }
+
+        /// <summary>
+        /// Gives the pages of all files of the job.
+        /// </summary>
+        public IEnumerable<LantavoJobPage> AllJobPages()
+        {
+            return JobFiles.SelectMany(x => x.JobPages);
+        }
+
+        /// <summary>
+        /// The areas of every page of every file of the job, in order.
+        /// </summary>
+        public IEnumerable<LantavoJobArea> AllJobAreas()
+        {
+            return JobFiles.SelectMany(file => file.JobPages).SelectMany(page => page.JobAreas);
+        }
+
+        /// <summary>
+        /// Gives the objects of all panels of the job.
+        /// </summary>
+        public IEnumerable<LantavoJobObject> AllJobObjects()
+        {
+            return AllJobAreas().SelectMany(x => x.JobPanels).SelectMany(x => x.JobObjects);
+        }
+
+        /// <summary>
+        /// Gives the statuses of the job's scan files and objects, combined.
+        /// </summary>
+        public LantavoProcessingStatuses GetStatuses()
+        {
+            return JobFiles.Select(x => x.ScanStatus).Concat(AllJobObjects().Select(x => x.Status))
+                .Aggregate(LantavoProcessingStatuses.None, (statuses, status) => statuses | status);
+        }
+
+        /// <summary>
+        /// Gives the reasons the job's objects wait for, combined.
+        /// </summary>
+        public LantavoWaitingReasons GetWaitingReasons()
+        {
+            return AllJobObjects().Aggregate(LantavoWaitingReasons.None, (reasons, x) => reasons | x.WaitingReason);
+        }
+
+        /// <summary>
+        /// Sets a status on the job's objects whose status meets a condition.
+        /// </summary>
+        /// <param name="status">The new status.</param>
+        /// <param name="condition">Whether an object's status is to be replaced.</param>
+        public void SetStatuses(LantavoProcessingStatuses status, Func<LantavoProcessingStatuses, bool> condition)
+        {
+            foreach (var jobObject in AllJobObjects().Where(x => condition(x.Status)))
+            {
+                jobObject.Status = status;
+            }
+        }
+
+        /// <summary>
+        /// Opens the waiting objects.
+        /// </summary>
+        public void SetStatusesOpenedFromWaiting()
+        {
+            SetStatuses(LantavoProcessingStatuses.Opened, x => x == LantavoProcessingStatuses.Waiting);
+        }
+
+        /// <summary>
+        /// Lets the opened objects wait for printing.
+        /// </summary>
+        public void SetStatusesWaitingFromOpened()
+        {
+            SetStatuses(LantavoProcessingStatuses.Waiting, x => x == LantavoProcessingStatuses.Opened);
+        }
+
+        /// <summary>
+        /// Pauses the opened objects.
+        /// </summary>
+        public void SetStatusesPausedFromOpened()
+        {
+            SetStatuses(LantavoProcessingStatuses.Paused, x => x == LantavoProcessingStatuses.Opened);
+        }
+
+        /// <summary>
+        /// Opens the objects that wait, are paused or stored, for a client to edit the job.
+        /// </summary>
+        public void SetStatusesOpenedFromForOpen()
+        {
+            SetStatuses(
+                LantavoProcessingStatuses.Opened,
+                x => x == LantavoProcessingStatuses.Waiting || x == LantavoProcessingStatuses.Paused || x == LantavoProcessingStatuses.Stored);
+        }
+
+        /// <summary>
+        /// Stores the objects that are still opened after the print statuses were set: they are not printed.
+        /// </summary>
+        public void SetStatusesDoNotPrintFromOpenedAndDoNotPrint()
+        {
+            SetStatuses(LantavoProcessingStatuses.Stored, x => x == LantavoProcessingStatuses.Opened);
+        }
+
+        /// <summary>
+        /// Gives whether objects wait for printing, which a pause holds back.
+        /// </summary>
+        public bool CanPutOnHold()
+        {
+            return GetStatuses().HasAny(LantavoProcessingStatuses.Waiting);
+        }
+
+        /// <summary>
+        /// Gives whether objects were held back by a pause.
+        /// </summary>
+        public bool CanResume()
+        {
+            return GetStatuses().HasAny(LantavoProcessingStatuses.PauseRequested);
+        }
+
+        /// <summary>
+        /// Gives whether an object is not yet final, so the job can be taken out of the queue.
+        /// </summary>
+        public bool CanRemove()
+        {
+            return !GetStatuses().HasOnly(LantavoProcessingStatuses.SetToRepeatPrintFromApplicationMask);
+        }
+
+        /// <summary>
+        /// Gives whether no object is on its way to the printer or printing, so the job can be deleted at once.
+        /// </summary>
+        public bool CanDelete()
+        {
+            return GetStatuses().HasNo(LantavoProcessingStatuses.StatusWaitingToBeTransferred | LantavoProcessingStatuses.IsSendingToPrinting
+                | LantavoProcessingStatuses.IsSentToPrinting);
+        }
     }
 }

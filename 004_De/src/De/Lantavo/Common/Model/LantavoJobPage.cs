@@ -7,7 +7,7 @@ namespace De.Lantavo.Common.Model
     /// A page of a job file with the areas printed from it.
     /// </summary>
     [DataContract(IsReference = true)]
-    public class LantavoJobPage
+    public class LantavoJobPage : ILantavoJobCreationListItem
     {
         /// <summary>
         /// Creates a page without areas.

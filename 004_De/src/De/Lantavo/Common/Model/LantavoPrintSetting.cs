@@ -1,13 +1,16 @@
 namespace De.Lantavo.Common.Model
 {
+    using System.ComponentModel;
     using System.Runtime.Serialization;
 
     /// <summary>
     /// The print settings of a job area.
     /// </summary>
     [DataContract]
-    public class LantavoPrintSetting
+    public class LantavoPrintSetting : INotifyPropertyChanged
     {
+        private LantavoNestMode _nestingMode;
+
         /// <summary>
         /// Creates the object with its default values.
         /// </summary>
@@ -15,10 +18,24 @@ namespace De.Lantavo.Common.Model
         {
         }
 
+        /// <inheritdoc/>
+        public event PropertyChangedEventHandler PropertyChanged;
+
         /// <summary>
         /// How the job objects are nested.
         /// </summary>
         [DataMember]
-        public LantavoNestMode NestingMode { get; set; }
+        public LantavoNestMode NestingMode
+        {
+            get => _nestingMode;
+            set
+            {
+                if (_nestingMode != value)
+                {
+                    _nestingMode = value;
+                    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(NestingMode)));
+                }
+            }
+        }
     }
 }
