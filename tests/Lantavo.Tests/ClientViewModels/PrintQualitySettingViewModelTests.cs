@@ -27,7 +27,7 @@ namespace Lantavo.Tests.ClientViewModels
                 var areas = job.AllJobAreas().ToList();
                 var rgb = vm.FilterRgbPresetAdministrationViewModel;
                 vm.SelectedItemsHolder2.SelectedItems = new List<object> { areas[0].JobPage, areas[1].JobPage };
-                Assert.True(SpinWait.SpinUntil(() => rgb.PreviewAvailable, 5000));
+                Assert.True(SpinWait.SpinUntil(() => rgb.PreviewAvailable, 5000), "loaded");
                 Assert.Equal(LantavoColorManagementColorSpace.Icc, vm.ColorManagementColorSpace);
                 Assert.True(rgb.RgbWhiteValueColorfullness);
                 // Loading raised the children's PropertyChanged, but nothing went back to the job.
@@ -43,7 +43,7 @@ namespace Lantavo.Tests.ClientViewModels
                 Assert.Equal(-1, areas[1].PrintQualitySetting.FilterChainRgb.BlackWhitePoint.BlackPoint.Value.Value0);
 
                 // The message reloads the children from the job, which sends nothing again.
-                Assert.True(SpinWait.SpinUntil(() => reloads > 0, 5000));
+                Assert.True(SpinWait.SpinUntil(() => reloads > 0, 5000), "reloaded");
                 var message = Assert.Single(jobs.Messages);
                 Assert.Equal(LantavoJobChangeCategory.UnitaryPrintQualityPreset, message.UpdateCategory);
                 vm.Cleanup();
@@ -60,7 +60,12 @@ namespace Lantavo.Tests.ClientViewModels
                 var area = ClientJobs.Job(611, a => { }).AllJobAreas().Single();
                 var gray = vm.FilterGrayPresetAdministrationViewModel;
                 vm.SelectedItemsHolder2.SelectedItems = new List<object> { area };
-                Assert.True(SpinWait.SpinUntil(() => gray.PreviewAvailable, 5000));
+                Assert.True(SpinWait.SpinUntil(() => gray.PreviewAvailable, 5000), "selected");
+                // With nothing selected there is no preview to pick from.
+                vm.SelectedItemsHolder2.SelectedItems = new List<object>();
+                Assert.True(SpinWait.SpinUntil(() => !gray.PreviewAvailable, 5000), "deselected");
+                vm.SelectedItemsHolder2.SelectedItems = new List<object> { area };
+                Assert.True(SpinWait.SpinUntil(() => gray.PreviewAvailable, 5000), "selected again");
 
                 var rectangle = new LantavoMillimeterRectangle(10, 10, 5, 5);
                 gray.CurrentColorPickerMode = LantavoColorPickerMode.White;
@@ -82,9 +87,32 @@ namespace Lantavo.Tests.ClientViewModels
                 var source = Assert.Single(exchange.ColorExchanges).SourceColor;
                 Assert.True(source.ValueEquals(new LantavoLabColorValue(100, 20, -20), true));
 
-                // With nothing selected there is no preview to pick from.
-                vm.SelectedItemsHolder2.SelectedItems = new List<object>();
-                Assert.True(SpinWait.SpinUntil(() => !gray.PreviewAvailable, 5000));
+                vm.Cleanup();
+            }
+        }
+
+        [Fact]
+        public void ApplyingToAllCopiesTheFirstAreasColourManagementAndRecalculatesAdaptivePointsPerArea()
+        {
+            using (var jobs = new ClientJobs(621))
+            {
+                var filterChains = new ClientJobs.FilterChains { Histogram = ClientJobs.Rgb(12, 14, 16) };
+                var vm = new LantavoPrintQualitySettingViewModel(new ClientJobs.Profiles(), new LantavoProviders(), filterChains, new ClientJobs.Features());
+                var job = ClientJobs.Job(621,
+                    a => { a.PrintQualitySetting.ColorManagementColorSpace = LantavoColorManagementColorSpace.Icc; a.PrintQualitySetting.IccSetting.RenderingIntent = LantavoRenderingIntent.Saturation; },
+                    a => { a.PrintQualitySetting.ColorMode = LantavoColorMode.Color; a.PrintQualitySetting.FilterChainRgb.BlackWhitePoint.BlackPoint.IsAdaptive = true; },
+                    a => { a.PrintQualitySetting.ColorMode = LantavoColorMode.Gray; a.PrintQualitySetting.FilterChainRgb.BlackWhitePoint.BlackPoint.IsAdaptive = true; });
+                var areas = job.AllJobAreas().ToList();
+                vm.SelectedItemsHolder2.SelectedItems = new List<object> { areas[0].JobPage };
+
+                vm.ApplyCurrentColorSettingsToAllCommand.Execute(null);
+
+                Assert.All(areas, a => Assert.Equal(LantavoColorManagementColorSpace.Icc, a.PrintQualitySetting.ColorManagementColorSpace));
+                Assert.Equal(LantavoRenderingIntent.Saturation, areas[2].PrintQualitySetting.IccSetting.RenderingIntent);
+                // Only a colour area's adaptive RGB point is calculated from its own histogram.
+                Assert.Equal(12, areas[1].PrintQualitySetting.FilterChainRgb.BlackWhitePoint.BlackPoint.Value.Value0);
+                Assert.Equal(-1, areas[2].PrintQualitySetting.FilterChainRgb.BlackWhitePoint.BlackPoint.Value.Value0);
+                Assert.Contains(jobs.Messages, m => m.UpdateCategory == LantavoJobChangeCategory.UnitaryPrintQualityPreset && m.UpdateRange == LantavoJobChangeRange.All);
                 vm.Cleanup();
             }
         }
