@@ -24,6 +24,12 @@ namespace De.Lantavo.Common.Model
         public long Id { get; set; }
 
         /// <summary>
+        /// The kind of job.
+        /// </summary>
+        [DataMember]
+        public LantavoJobTypes JobType { get; set; }
+
+        /// <summary>
         /// The files of the job.
         /// </summary>
         [DataMember]
