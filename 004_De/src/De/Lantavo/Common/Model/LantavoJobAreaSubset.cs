@@ -1,6 +1,7 @@
 namespace De.Lantavo.Common.Model
 {
     using System.Collections.Generic;
+    using System.Linq;
     using System.Runtime.Serialization;
 
     /// <summary>
@@ -15,6 +16,19 @@ namespace De.Lantavo.Common.Model
         public LantavoJobAreaSubset()
         {
             JobPanelSubsets = new List<LantavoJobPanelSubset>();
+        }
+
+        /// <summary>
+        /// Creates the subset of a job area with the subsets of its panels.
+        /// </summary>
+        /// <param name="jobArea">The job area.</param>
+        /// <param name="jobPageSubset">The subset of the area's page.</param>
+        public LantavoJobAreaSubset(LantavoJobArea jobArea, LantavoJobPageSubset jobPageSubset)
+        {
+            JobPageSubset = jobPageSubset;
+            TargetId = jobArea.TargetId;
+            UsedTargetId = jobArea.UsedTargetId;
+            JobPanelSubsets = jobArea.JobPanels.Select(x => new LantavoJobPanelSubset(x, this)).ToList();
         }
 
         /// <summary>

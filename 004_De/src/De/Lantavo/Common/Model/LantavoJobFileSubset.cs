@@ -1,6 +1,8 @@
 namespace De.Lantavo.Common.Model
 {
+    using System;
     using System.Collections.Generic;
+    using System.Linq;
     using System.Runtime.Serialization;
 
     /// <summary>
@@ -15,6 +17,22 @@ namespace De.Lantavo.Common.Model
         public LantavoJobFileSubset()
         {
             JobPageSubsets = new List<LantavoJobPageSubset>();
+        }
+
+        /// <summary>
+        /// Creates the subset of a job file with the subsets of its pages.
+        /// </summary>
+        /// <param name="jobFile">The job file.</param>
+        /// <param name="jobItemSubset">The subset of the file's job item.</param>
+        public LantavoJobFileSubset(LantavoJobFile jobFile, LantavoJobItemSubset jobItemSubset)
+        {
+            Id = jobFile.Id;
+            JobItemSubset = jobItemSubset;
+            FileFingerprint = jobFile.FileFingerprint;
+            FileSizeInBytes = jobFile.FileDetail?.FileSizeInBytes ?? 0;
+            ScanStatus = jobFile.ScanStatus;
+            ScanFinishedAt = jobFile.ScanFinishedAt;
+            JobPageSubsets = jobFile.JobPages.Select(x => new LantavoJobPageSubset(x, this)).ToList();
         }
 
         /// <summary>
@@ -58,5 +76,11 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public List<LantavoJobPageSubset> JobPageSubsets { get; set; }
+
+        /// <summary>
+        /// When the file's scan finished.
+        /// </summary>
+        [DataMember]
+        public DateTime? ScanFinishedAt { get; set; }
     }
 }

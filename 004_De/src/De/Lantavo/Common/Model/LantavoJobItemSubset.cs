@@ -20,6 +20,23 @@ namespace De.Lantavo.Common.Model
         }
 
         /// <summary>
+        /// Creates the subset of a job item with the subsets of its files.
+        /// </summary>
+        /// <param name="jobItem">The job item.</param>
+        public LantavoJobItemSubset(LantavoJobItem jobItem)
+        {
+            Id = jobItem.Id;
+            JobType = jobItem.JobType;
+            LastSubmittedAt = jobItem.LastSubmittedAt;
+            JobPriority = jobItem.JobPriority;
+            SecurePrintingMode = jobItem.SecurePrintingMode;
+            JobCreatorType = jobItem.JobCreatorType;
+            UserSid = jobItem.AccountingSetting?.UserSid;
+            JobOwner = jobItem.JobOwner;
+            JobFileSubsets = jobItem.JobFiles.Select(x => new LantavoJobFileSubset(x, this)).ToList();
+        }
+
+        /// <summary>
         /// The id of the job item.
         /// </summary>
         [DataMember]

@@ -1,5 +1,6 @@
 namespace De.Lantavo.Common.Model
 {
+    using System;
     using System.Runtime.Serialization;
 
     /// <summary>
@@ -13,6 +14,20 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         public LantavoJobObjectSubset()
         {
+        }
+
+        /// <summary>
+        /// Creates the subset of a job object.
+        /// </summary>
+        /// <param name="jobObject">The job object.</param>
+        /// <param name="jobPanelSubset">The subset of the object's panel.</param>
+        public LantavoJobObjectSubset(LantavoJobObject jobObject, LantavoJobPanelSubset jobPanelSubset)
+        {
+            JobPanelSubset = jobPanelSubset;
+            Id = jobObject.Id;
+            Status = jobObject.Status;
+            WaitingReason = jobObject.WaitingReason;
+            FinishedAt = jobObject.FinishedAt;
         }
 
         /// <summary>
@@ -38,5 +53,26 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public LantavoWaitingReasons WaitingReason { get; set; }
+
+        /// <summary>
+        /// When the object's processing finished.
+        /// </summary>
+        [DataMember]
+        public DateTime? FinishedAt { get; set; }
+
+        /// <summary>
+        /// How far the object's processing has come, from 0 to 1.
+        /// </summary>
+        [DataMember]
+        public double OverallProgress { get; set; }
+
+        /// <summary>
+        /// Sets how far the object's processing has come.
+        /// </summary>
+        /// <param name="progress">The progress, from 0 to 1.</param>
+        public void UpdateOverallProgress(double progress)
+        {
+            OverallProgress = progress;
+        }
     }
 }

@@ -1,6 +1,7 @@
 namespace De.Lantavo.Common.Model
 {
     using System.Collections.Generic;
+    using System.Linq;
     using System.Runtime.Serialization;
 
     /// <summary>
@@ -15,6 +16,17 @@ namespace De.Lantavo.Common.Model
         public LantavoJobPageSubset()
         {
             JobAreaSubsets = new List<LantavoJobAreaSubset>();
+        }
+
+        /// <summary>
+        /// Creates the subset of a job page with the subsets of its areas.
+        /// </summary>
+        /// <param name="jobPage">The job page.</param>
+        /// <param name="jobFileSubset">The subset of the page's file.</param>
+        public LantavoJobPageSubset(LantavoJobPage jobPage, LantavoJobFileSubset jobFileSubset)
+        {
+            JobFileSubset = jobFileSubset;
+            JobAreaSubsets = jobPage.JobAreas.Select(x => new LantavoJobAreaSubset(x, this)).ToList();
         }
 
         /// <summary>

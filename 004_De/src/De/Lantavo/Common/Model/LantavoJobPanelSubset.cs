@@ -1,6 +1,7 @@
 namespace De.Lantavo.Common.Model
 {
     using System.Collections.Generic;
+    using System.Linq;
     using System.Runtime.Serialization;
 
     /// <summary>
@@ -15,6 +16,17 @@ namespace De.Lantavo.Common.Model
         public LantavoJobPanelSubset()
         {
             JobObjectSubsets = new List<LantavoJobObjectSubset>();
+        }
+
+        /// <summary>
+        /// Creates the subset of a job panel with the subsets of its objects.
+        /// </summary>
+        /// <param name="jobPanel">The job panel.</param>
+        /// <param name="jobAreaSubset">The subset of the panel's area.</param>
+        public LantavoJobPanelSubset(LantavoJobPanel jobPanel, LantavoJobAreaSubset jobAreaSubset)
+        {
+            JobAreaSubset = jobAreaSubset;
+            JobObjectSubsets = jobPanel.JobObjects.Select(x => new LantavoJobObjectSubset(x, this)).ToList();
         }
 
         /// <summary>
