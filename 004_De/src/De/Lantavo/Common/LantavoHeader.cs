@@ -1,5 +1,6 @@
 namespace De.Lantavo.Common
 {
+    using System;
     using System.Runtime.Serialization;
 
     /// <summary>
@@ -16,5 +17,11 @@ namespace De.Lantavo.Common
         /// <summary>Gets or sets the module that reads the file; null for none.</summary>
         [DataMember]
         public LantavoHeaderReaderModule ReaderModule { get; set; }
+
+        /// <summary>
+        /// When the file was made or last changed.
+        /// </summary>
+        [DataMember]
+        public DateTime CreationDate { get; set; }
     }
 }

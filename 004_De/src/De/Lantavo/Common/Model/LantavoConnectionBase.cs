@@ -1,6 +1,7 @@
 namespace De.Lantavo.Common.Model
 {
     using System.Runtime.Serialization;
+    using System.Xml.Serialization;
 
     /// <summary>
     /// The connection a printer is reached by.
@@ -8,6 +9,8 @@ namespace De.Lantavo.Common.Model
     [DataContract]
     [KnownType(typeof(LantavoConnectionFolder))]
     [KnownType(typeof(LantavoConnectionOpenApi))]
+    [XmlInclude(typeof(LantavoConnectionFolder))]
+    [XmlInclude(typeof(LantavoConnectionOpenApi))]
     public abstract class LantavoConnectionBase
     {
         /// <summary>
@@ -16,5 +19,11 @@ namespace De.Lantavo.Common.Model
         protected LantavoConnectionBase()
         {
         }
+
+        /// <summary>
+        /// Whether the printer uses this connection.
+        /// </summary>
+        [DataMember]
+        public bool Active { get; set; }
     }
 }

@@ -20,5 +20,11 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public int Index { get; set; }
+
+        /// <summary>
+        /// Where the tray puts the prints.
+        /// </summary>
+        [DataMember]
+        public LantavoExitTrayLocation Location { get; set; }
     }
 }

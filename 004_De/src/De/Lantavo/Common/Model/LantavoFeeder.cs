@@ -53,5 +53,11 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public LantavoFeederState State { get; set; }
+
+        /// <summary>
+        /// The largest size the feeder takes; a height of 0 means no limit.
+        /// </summary>
+        [DataMember]
+        public LantavoMillimeterExtent MaximumSize { get; set; } = new LantavoMillimeterExtent();
     }
 }

@@ -1,6 +1,7 @@
 namespace De.Lantavo.Common.Model
 {
     using System;
+    using System.Collections.Generic;
     using System.ComponentModel;
     using System.Runtime.Serialization;
 
@@ -18,6 +19,7 @@ namespace De.Lantavo.Common.Model
         private LantavoMaximumImageLengthBehavior _maximumImageLengthBehavior;
         private LantavoJobQueueingMode _queueingMode;
         private LantavoHostPrinterMediaSizeMode _mediaSizeMode;
+        private List<LantavoMediaZoom> _mediaZoom;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="LantavoHostPrinterSetting"/> class with its defaults.
@@ -137,6 +139,16 @@ namespace De.Lantavo.Common.Model
         private void OnDeserializing(StreamingContext context)
         {
             SetDefaults();
+        }
+
+        /// <summary>
+        /// Gets or sets the favourite media of the host printer offered in the zoom settings.
+        /// </summary>
+        [DataMember]
+        public List<LantavoMediaZoom> MediaZoom
+        {
+            get { return _mediaZoom ?? (_mediaZoom = new List<LantavoMediaZoom>()); }
+            set { SetValue(ref _mediaZoom, value, nameof(MediaZoom)); }
         }
 
         private void SetDefaults()

@@ -110,11 +110,11 @@ namespace De.Lantavo.Common.Model
         }
 
         /// <summary>
-        /// Gives the areas of all pages of the job.
+        /// The areas of every page of every file of the job, in order.
         /// </summary>
         public IEnumerable<LantavoJobArea> AllJobAreas()
         {
-            return AllJobPages().SelectMany(x => x.JobAreas);
+            return JobFiles.SelectMany(file => file.JobPages).SelectMany(page => page.JobAreas);
         }
 
         /// <summary>

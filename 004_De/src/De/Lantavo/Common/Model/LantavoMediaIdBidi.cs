@@ -20,5 +20,11 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public string MediaId { get; set; }
+
+        /// <summary>
+        /// Who set the value last.
+        /// </summary>
+        [DataMember]
+        public LantavoUpdateMode UpdateMode { get; set; }
     }
 }

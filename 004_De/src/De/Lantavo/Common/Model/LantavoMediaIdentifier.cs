@@ -96,5 +96,14 @@ namespace De.Lantavo.Common.Model
                 && ColorantType == other.ColorantType
                 && (!compareTag || (TagId == other.TagId && TagType == other.TagType));
         }
+
+        /// <summary>
+        /// Tells whether another identifier names the same media (media group and media id).
+        /// </summary>
+        /// <param name="other">The other identifier.</param>
+        public bool IsSameMedia(LantavoMediaIdentifier other)
+        {
+            return other != null && MediaGroupId == other.MediaGroupId && MediaId == other.MediaId;
+        }
     }
 }

@@ -1,6 +1,8 @@
 namespace De.Lantavo.Common.Model
 {
+    using System.Collections.Generic;
     using System.Runtime.Serialization;
+    using System.Xml.Serialization;
 
     /// <summary>
     /// One version of the description of a medium.
@@ -14,6 +16,7 @@ namespace De.Lantavo.Common.Model
         public LantavoMediaInfoVersion()
         {
             MediaType = new LantavoMediaType();
+            MediaColorantCompatibilities = new List<LantavoMediaColorantCompatibility>();
         }
 
         /// <summary>
@@ -33,5 +36,19 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public string LocalizationKey { get; set; }
+
+        /// <summary>
+        /// The id of the version within its media.
+        /// </summary>
+        [DataMember]
+        [XmlAttribute]
+        public long Id { get; set; }
+
+        /// <summary>
+        /// The print modes of the version, by the colorants they print with.
+        /// </summary>
+        [DataMember]
+        [XmlElement]
+        public List<LantavoMediaColorantCompatibility> MediaColorantCompatibilities { get; set; }
     }
 }

@@ -20,5 +20,11 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public string MediaTypeParameter { get; set; }
+
+        /// <summary>
+        /// The media subtype as the printer names it.
+        /// </summary>
+        [DataMember]
+        public string MediaSubTypeParameter { get; set; }
     }
 }

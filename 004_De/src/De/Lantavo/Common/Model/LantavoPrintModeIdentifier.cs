@@ -81,5 +81,15 @@ namespace De.Lantavo.Common.Model
             TagId = other.TagId;
             TagType = other.TagType;
         }
+
+        /// <summary>
+        /// Tells whether another identifier names the same print mode version of the same media version.
+        /// </summary>
+        /// <param name="other">The other identifier.</param>
+        public bool IsSamePrintMode(LantavoPrintModeIdentifier other)
+        {
+            return other != null && MediaGroupId == other.MediaGroupId && MediaId == other.MediaId && MediaVersionId == other.MediaVersionId
+                && PrintModeId == other.PrintModeId && PrintModeVersionId == other.PrintModeVersionId;
+        }
     }
 }

@@ -3,6 +3,8 @@ namespace De.Lantavo.Common.Model
     using System.Collections.Generic;
     using System.Linq;
     using System.Runtime.Serialization;
+    using System.Xml.Serialization;
+    using De.Lantavo.Printer;
 
     /// <summary>
     /// What the graphics engine needs to know of a printer: its connection, setup, template, limits and state.
@@ -10,6 +12,8 @@ namespace De.Lantavo.Common.Model
     [DataContract]
     public class LantavoPrinterInfo
     {
+        private LantavoConnectionBase _activeConnection;
+
         /// <summary>
         /// Creates the object with its default values.
         /// </summary>
@@ -22,13 +26,20 @@ namespace De.Lantavo.Common.Model
             MinimumSize = new LantavoMillimeterExtent();
             PrinterStateInfo = new LantavoPrinterStateInfo();
             PrinterDescription = new LantavoPrinterDescription();
+            Connections = new LantavoPrinterConnections();
+            ExitTrayConfiguration = new LantavoExitTrayConfiguration();
+            LantavoHeader = new LantavoHeader();
         }
 
         /// <summary>
         /// The connection in use.
         /// </summary>
         [DataMember]
-        public LantavoConnectionBase ActiveConnection { get; set; }
+        public LantavoConnectionBase ActiveConnection
+        {
+            get => Connections?.Active ?? _activeConnection;
+            set => _activeConnection = value;
+        }
 
         /// <summary>
         /// The engine setup of the printer's port; may refer to %RESOURCEPATH%.
@@ -82,6 +93,7 @@ namespace De.Lantavo.Common.Model
         /// The printer's margins by kind.
         /// </summary>
         [DataMember]
+        [XmlIgnore]
         public Dictionary<LantavoMarginType, LantavoMargin> Margins { get; set; }
 
         /// <summary>
@@ -115,6 +127,50 @@ namespace De.Lantavo.Common.Model
                             && (string.IsNullOrEmpty(mediaId) || x.LoadedMedia.MediaIdBidi?.MediaId == mediaId))
                 .Select(x => new LantavoMillimeterSizePlain(x.LoadedMedia.MediaSize.X, x.LoadedMedia.MediaSize.Y))
                 .ToList();
+        }
+
+        /// <summary>
+        /// The header of the printer definition file (its version).
+        /// </summary>
+        [DataMember]
+        public LantavoHeader LantavoHeader { get; set; }
+
+        /// <summary>
+        /// The connections the printer can be reached by; the active one is the <see cref="ActiveConnection"/>.
+        /// </summary>
+        [DataMember]
+        public LantavoPrinterConnections Connections { get; set; }
+
+        /// <summary>
+        /// How the printer's exit trays are set up.
+        /// </summary>
+        [DataMember]
+        public LantavoExitTrayConfiguration ExitTrayConfiguration { get; set; }
+
+        /// <summary>
+        /// Makes a printer to install from this definition: a deep copy named like the printer, not yet
+        /// available and without an id.
+        /// </summary>
+        public LantavoInstalledPrinter ToInstalledPrinter()
+        {
+            LantavoPrinterInfo copy = this.DeepClone();
+            return new LantavoInstalledPrinter
+            {
+                ActiveConnection = copy._activeConnection,
+                GffSetup = copy.GffSetup,
+                GffSetupEx = copy.GffSetupEx,
+                Template = copy.Template,
+                MaximumSize = copy.MaximumSize,
+                MinimumSize = copy.MinimumSize,
+                PrinterStateInfo = copy.PrinterStateInfo,
+                PrinterDescription = copy.PrinterDescription,
+                Placement = copy.Placement,
+                Margins = copy.Margins,
+                LantavoHeader = copy.LantavoHeader,
+                Connections = copy.Connections,
+                ExitTrayConfiguration = copy.ExitTrayConfiguration,
+                DisplayName = copy.PrinterDescription?.DisplayName,
+            };
         }
     }
 }

@@ -20,5 +20,17 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public double MaximumWastage { get; set; }
+
+        /// <summary>
+        /// Takes over the settings of another placement setting.
+        /// </summary>
+        /// <param name="source">The setting to take over; null leaves this one as it is.</param>
+        public void Merge(LantavoPrinterPlacementSetting source)
+        {
+            if (source != null)
+            {
+                MaximumWastage = source.MaximumWastage;
+            }
+        }
     }
 }

@@ -12,6 +12,7 @@ namespace De.Lantavo.Common.Model
     {
         private LantavoPrinterErrors _errors;
         private LantavoPrinterActivities _activities;
+        private LantavoPrinterWarnings _warnings;
 
         /// <summary>
         /// Creates the object with no errors.
@@ -43,6 +44,16 @@ namespace De.Lantavo.Common.Model
             set => SetField(ref _activities, value);
         }
 
+        /// <summary>
+        /// The warnings the printer reports.
+        /// </summary>
+        [DataMember]
+        public LantavoPrinterWarnings Warnings
+        {
+            get => _warnings;
+            set => SetField(ref _warnings, value);
+        }
+
         private void SetField<TValue>(ref TValue field, TValue value, [CallerMemberName] string propertyName = null)
         {
             if (!Equals(field, value))
@@ -51,5 +62,6 @@ namespace De.Lantavo.Common.Model
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
             }
         }
+
     }
 }

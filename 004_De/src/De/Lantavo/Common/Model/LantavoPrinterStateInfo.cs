@@ -1,6 +1,7 @@
 namespace De.Lantavo.Common.Model
 {
     using System.Collections.Generic;
+    using System.Linq;
     using System.Runtime.Serialization;
 
     /// <summary>
@@ -56,5 +57,112 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public LantavoPrinterStatePrinterSpecific PrinterSpecific { get; set; }
+
+        /// <summary>
+        /// Takes over the state another report gives. A reset takes everything; the other modes keep what the
+        /// report leaves empty (no feeders, no exit trays, no flags). The media values taken over are marked with
+        /// the mode, so it is known who set them.
+        /// </summary>
+        /// <param name="source">The state reported.</param>
+        /// <param name="updateMode">Who reports it.</param>
+        public void Merge(LantavoPrinterStateInfo source, LantavoUpdateMode updateMode)
+        {
+            if (source == null)
+            {
+                return;
+            }
+
+            bool reset = updateMode == LantavoUpdateMode.Reset;
+            if (reset || (source.Feeders != null && source.Feeders.Any()))
+            {
+                Feeders = (source.Feeders ?? new List<LantavoFeeder>()).DeepClone();
+                foreach (LantavoLoadedMedia media in Feeders.Select(x => x.LoadedMedia).Where(x => x != null))
+                {
+                    media.MediaIdBidi.UpdateMode = updateMode;
+                    media.MediaTypeBidi.UpdateMode = updateMode;
+                }
+            }
+
+            if (reset || (source.ExitTray != null && source.ExitTray.Any()))
+            {
+                ExitTray = (source.ExitTray ?? new List<LantavoExitTray>()).DeepClone();
+            }
+
+            MediaSizes = source.MediaSizes?.DeepClone() ?? (reset ? null : MediaSizes);
+            Folder = source.Folder?.DeepClone() ?? (reset ? null : Folder);
+            if (source.PrinterSpecific?.PrinterStatePrinterSpecificOpenApi != null || reset)
+            {
+                PrinterSpecific = source.PrinterSpecific?.DeepClone() ?? new LantavoPrinterStatePrinterSpecific();
+            }
+
+            if (reset || source.State.Errors != 0)
+            {
+                State.Errors = source.State.Errors;
+            }
+
+            if (reset || source.State.Warnings != 0)
+            {
+                State.Warnings = source.State.Warnings;
+            }
+
+            if (reset || source.State.Activities != 0)
+            {
+                State.Activities = source.State.Activities;
+            }
+        }
+
+        /// <summary>
+        /// Forgets what the printer reported: the loaded media of the feeders, the errors and the warnings. The
+        /// feeders themselves, the exit trays and the counters stay.
+        /// </summary>
+        /// <param name="updateMode">Who resets the state.</param>
+        public void ResetContent(LantavoUpdateMode updateMode)
+        {
+            foreach (LantavoFeeder feeder in Feeders)
+            {
+                feeder.LoadedMedia = new LantavoLoadedMedia();
+                feeder.LoadedMedia.MediaIdBidi.UpdateMode = updateMode;
+                feeder.LoadedMedia.MediaTypeBidi.UpdateMode = updateMode;
+            }
+
+            State.Errors = 0;
+            State.Warnings = 0;
+        }
+
+        /// <summary>
+        /// Tells what a new report changes against this state: the loaded media of the feeders
+        /// (<see cref="LantavoTargetChangeTypes.Feeder"/>) and the errors, warnings and activities
+        /// (<see cref="LantavoTargetChangeTypes.HostPrinterStateChanged"/>).
+        /// </summary>
+        /// <param name="other">The new report.</param>
+        public LantavoTargetChangeTypes ChangesBetweenPrinterStates(LantavoPrinterStateInfo other)
+        {
+            var changes = LantavoTargetChangeTypes.None;
+            if (other == null)
+            {
+                return changes;
+            }
+
+            bool feedersEqual = Feeders.Count == other.Feeders.Count && Feeders.All(x =>
+            {
+                LantavoFeeder y = other.Feeders.FirstOrDefault(z => z.Index == x.Index);
+                return y != null && x.Installed?.Installed == y.Installed?.Installed
+                    && x.LoadedMedia?.MediaIdBidi?.MediaId == y.LoadedMedia?.MediaIdBidi?.MediaId
+                    && (x.LoadedMedia?.MediaTypeBidi?.ValueEquals(y.LoadedMedia?.MediaTypeBidi) ?? y.LoadedMedia?.MediaTypeBidi == null)
+                    && x.LoadedMedia?.MediaSize?.X == y.LoadedMedia?.MediaSize?.X
+                    && x.LoadedMedia?.MediaSize?.Y == y.LoadedMedia?.MediaSize?.Y;
+            });
+            if (!feedersEqual)
+            {
+                changes |= LantavoTargetChangeTypes.Feeder;
+            }
+
+            if (State.Errors != other.State.Errors || State.Warnings != other.State.Warnings || State.Activities != other.State.Activities)
+            {
+                changes |= LantavoTargetChangeTypes.HostPrinterStateChanged;
+            }
+
+            return changes;
+        }
     }
 }

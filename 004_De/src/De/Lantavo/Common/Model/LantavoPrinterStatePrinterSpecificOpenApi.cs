@@ -40,5 +40,11 @@ namespace De.Lantavo.Common.Model
                 return new Guid(hash);
             }
         }
+
+        /// <summary>
+        /// The settings the server hands to the printer.
+        /// </summary>
+        [DataMember]
+        public LantavoPrinterStateOpenApiSetting Setting { get; set; } = new LantavoPrinterStateOpenApiSetting();
     }
 }

@@ -33,5 +33,29 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public long MediaGroupId { get; set; }
+
+        /// <summary>
+        /// The folder the printer definition was read from.
+        /// </summary>
+        [DataMember]
+        public string BasePath { get; set; }
+
+        /// <summary>
+        /// The folder of the bidirectional communication files; empty when not used.
+        /// </summary>
+        [DataMember]
+        public string BidiPath { get; set; }
+
+        /// <summary>
+        /// The folder of the printer's media files.
+        /// </summary>
+        [DataMember]
+        public string MediaPath { get; set; }
+
+        /// <summary>
+        /// The folder of the media templates; empty when not used.
+        /// </summary>
+        [DataMember]
+        public string MediaTemplatesPath { get; set; }
     }
 }
