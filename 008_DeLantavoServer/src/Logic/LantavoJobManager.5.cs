@@ -9,10 +9,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
 using De.Lantavo.Common;
-using De.Lantavo.Common.EventArgs;
 using De.Lantavo.Common.Exceptions;
 using De.Lantavo.Common.Model;
-using De.Lantavo.Common.Settings;
 using De.Lantavo.Persistence;
 using De.Lantavo.Printer;
 
@@ -497,8 +495,8 @@ namespace De.Lantavo.Server.Logic
         {
           // Only a change to the maximum image length or its behavior re-checks pending jobs
           // against the host printer.
-          case nameof(LantavoPrinterSetting.MaximumImageLength):
-          case nameof(LantavoPrinterSetting.MaximumImageLengthBehavior):
+          case nameof(LantavoHostPrinterSetting.MaximumImageLength):
+          case nameof(LantavoHostPrinterSetting.MaximumImageLengthBehavior):
             int count = 0;
             LantavoInstalledPrinter hostPrinter = _targetManager.HostPrinter;
             if (hostPrinter != null)
@@ -573,7 +571,7 @@ namespace De.Lantavo.Server.Logic
         // client mapping is removed in every case.
         if (!clientType.HasFlag(LantavoClientTypes.AdministrationDesktopApp))
         {
-          UpdateStoredJobItem(jobItemId, UndoOpenJobItemUpdater, out _, out LantavoJobItem _, saveWaitingReasons: true);
+          UpdateStoredJobItem(jobItemId, UndoOpenJobItemUpdater, out _, out LantavoJobItem _, adjustNext: true);
         }
 
         _openingClientIdByJobId.TryRemove(jobItemId, out Guid _);

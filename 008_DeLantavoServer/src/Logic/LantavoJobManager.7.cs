@@ -115,7 +115,7 @@ namespace De.Lantavo.Server.Logic
             return jobItemSubset.JobFileSubsets
                                 .SelectMany(jf => jf.JobPageSubsets
                                                     .SelectMany(jp => jp.JobAreaSubsets
-                                                                        .Where(ja => IsTargetIdMatching(ja.TargetId, printerId))
+                                                                        .Where(ja => IsMatchingTargetId(ja.TargetId, printerId))
                                                                         .SelectMany(ja => ja.JobPanelSubsets.SelectMany(jq => jq.JobObjectSubsets.Where(jo => jo.Status == LantavoProcessingStatuses.WaitingForDevice && jo.WaitingReason == LantavoWaitingReasons.NoWaitingReason))
                                                     )))
                                 .Any();
@@ -189,7 +189,7 @@ namespace De.Lantavo.Server.Logic
             return new Tuple<IEnumerable<long>, IEnumerable<long>>(updatedJobItemIds, notFoundJobItemIds);
         }
 
-        private void UpdateStoredJobItem(long jobItemId, Func<LantavoJobItem, bool> updateFunction, out bool updateResult, out LantavoJobItem jobItem, bool? doUpdateDatabase, bool informPending, bool adjustNext)
+        private void UpdateStoredJobItem(long jobItemId, Func<LantavoJobItem, bool> updateFunction, out bool updateResult, out LantavoJobItem jobItem, bool? doUpdateDatabase = null, bool informPending = true, bool adjustNext = false)
         {
             Func<LantavoJobItem, bool, bool> updateDatabase;
             // Maps the tri-state flag to a database delegate: null writes only when the update

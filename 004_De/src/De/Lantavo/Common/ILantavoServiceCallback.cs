@@ -159,5 +159,19 @@ namespace De.Lantavo.Common
         /// <returns>The time in UTC.</returns>
         [OperationContract]
         DateTime ServiceCallbackRequestLastActivityDateTime();
+
+        /// <summary>Hands a client the job item it asked for, with the template it was built from.</summary>
+        /// <param name="result">How the request ended.</param>
+        /// <param name="customId">The id the client gave the request.</param>
+        /// <param name="jobItem">The job item; null when the request failed.</param>
+        /// <param name="templateId">The id of the template; empty when there is none.</param>
+        /// <param name="templateJobItem">The job item of the working template; null when none was made.</param>
+        [OperationContract]
+        void ServiceCallbackHandleJobItemResult(Model.LantavoJobItemResult result, Guid? customId, Model.LantavoJobItem jobItem, Guid templateId, Model.LantavoJobItem templateJobItem);
+
+        /// <summary>Tells a print service to interrupt the printing of a job.</summary>
+        /// <param name="e">The job and how it is interrupted.</param>
+        [OperationContract]
+        void OnServiceInterruptPrintJobProcessing(Model.LantavoPrintJobInterruptedEventArgs e);
     }
 }

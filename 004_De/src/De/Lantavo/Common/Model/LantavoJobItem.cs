@@ -141,5 +141,93 @@ namespace De.Lantavo.Common.Model
         {
             return AllJobObjects().Aggregate(LantavoWaitingReasons.None, (reasons, x) => reasons | x.WaitingReason);
         }
+
+        /// <summary>
+        /// Sets a status on the job's objects whose status meets a condition.
+        /// </summary>
+        /// <param name="status">The new status.</param>
+        /// <param name="condition">Whether an object's status is to be replaced.</param>
+        public void SetStatuses(LantavoProcessingStatuses status, Func<LantavoProcessingStatuses, bool> condition)
+        {
+            foreach (var jobObject in AllJobObjects().Where(x => condition(x.Status)))
+            {
+                jobObject.Status = status;
+            }
+        }
+
+        /// <summary>
+        /// Opens the waiting objects.
+        /// </summary>
+        public void SetStatusesOpenedFromWaiting()
+        {
+            SetStatuses(LantavoProcessingStatuses.Opened, x => x == LantavoProcessingStatuses.Waiting);
+        }
+
+        /// <summary>
+        /// Lets the opened objects wait for printing.
+        /// </summary>
+        public void SetStatusesWaitingFromOpened()
+        {
+            SetStatuses(LantavoProcessingStatuses.Waiting, x => x == LantavoProcessingStatuses.Opened);
+        }
+
+        /// <summary>
+        /// Pauses the opened objects.
+        /// </summary>
+        public void SetStatusesPausedFromOpened()
+        {
+            SetStatuses(LantavoProcessingStatuses.Paused, x => x == LantavoProcessingStatuses.Opened);
+        }
+
+        /// <summary>
+        /// Opens the objects that wait, are paused or stored, for a client to edit the job.
+        /// </summary>
+        public void SetStatusesOpenedFromForOpen()
+        {
+            SetStatuses(
+                LantavoProcessingStatuses.Opened,
+                x => x == LantavoProcessingStatuses.Waiting || x == LantavoProcessingStatuses.Paused || x == LantavoProcessingStatuses.Stored);
+        }
+
+        /// <summary>
+        /// Stores the objects that are still opened after the print statuses were set: they are not printed.
+        /// </summary>
+        public void SetStatusesDoNotPrintFromOpenedAndDoNotPrint()
+        {
+            SetStatuses(LantavoProcessingStatuses.Stored, x => x == LantavoProcessingStatuses.Opened);
+        }
+
+        /// <summary>
+        /// Gives whether objects wait for printing, which a pause holds back.
+        /// </summary>
+        public bool CanPutOnHold()
+        {
+            return GetStatuses().HasAny(LantavoProcessingStatuses.Waiting);
+        }
+
+        /// <summary>
+        /// Gives whether objects were held back by a pause.
+        /// </summary>
+        public bool CanResume()
+        {
+            return GetStatuses().HasAny(LantavoProcessingStatuses.PauseRequested);
+        }
+
+        /// <summary>
+        /// Gives whether an object is not yet final, so the job can be taken out of the queue.
+        /// </summary>
+        public bool CanRemove()
+        {
+            return !GetStatuses().HasOnly(LantavoProcessingStatuses.SetToRepeatPrintFromApplicationMask);
+        }
+
+        /// <summary>
+        /// Gives whether no object is on its way to the printer or printing, so the job can be deleted at once.
+        /// </summary>
+        public bool CanDelete()
+        {
+            return GetStatuses().HasNo(LantavoProcessingStatuses.StatusWaitingToBeTransferred | LantavoProcessingStatuses.IsSendingToPrinting
+                | LantavoProcessingStatuses.IsSentToPrinting);
+        }
     }
 }
