@@ -238,5 +238,17 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public string TechnicalLabelPresetUserSid { get; set; }
+
+        /// <summary>
+        /// The number the area is shown with on its page, from 1.
+        /// </summary>
+        [DataMember]
+        public int DisplayNumber { get; set; }
+
+        /// <summary>
+        /// The name the area is shown with.
+        /// </summary>
+        [DataMember]
+        public string DisplayName { get; set; }
     }
 }

@@ -33,6 +33,7 @@ namespace De.Lantavo.Common.Model
             JobCreatorType = jobItem.JobCreatorType;
             UserSid = jobItem.AccountingSetting?.UserSid;
             JobOwner = jobItem.JobOwner;
+            SecurePrintingToken = jobItem.SecurePrintingToken;
             JobFileSubsets = jobItem.JobFiles.Select(x => new LantavoJobFileSubset(x, this)).ToList();
         }
 
@@ -134,5 +135,10 @@ namespace De.Lantavo.Common.Model
         {
             return AllJobObjectSubsets().Aggregate(LantavoWaitingReasons.None, (reasons, x) => reasons | x.WaitingReason);
         }
+
+        /// <summary>
+        /// The token that releases the securely printed job; kept on the server, not sent to clients.
+        /// </summary>
+        public string SecurePrintingToken { get; set; }
     }
 }

@@ -46,5 +46,8 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public LantavoPrinterStateOpenApiSetting Setting { get; set; } = new LantavoPrinterStateOpenApiSetting();
+
+        [DataMember]
+        public LantavoPrinterStateOpenApiServerStatus ServerStatus { get; set; } = new LantavoPrinterStateOpenApiServerStatus();
     }
 }

@@ -51,5 +51,11 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public LantavoFileFormatOutputSetting FileFormatOutputSetting { get; set; }
+
+        /// <summary>
+        /// The status of the scan this setting made.
+        /// </summary>
+        [DataMember]
+        public LantavoProcessingStatuses ScanStatus { get; set; }
     }
 }
