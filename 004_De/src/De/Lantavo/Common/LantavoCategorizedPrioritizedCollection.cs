@@ -8,8 +8,8 @@ namespace De.Lantavo.Common
 
     /// <summary>
     /// A list kept in the order of its items' priorities (the highest first; items of one priority in the order
-    /// they came), which each category walks through on its own: a category keeps the position of its next item,
-    /// and <see cref="TryGetNextForCategory"/> gives the next item that belongs to the category from there on.
+    /// they came), which each category walks through on its own: <see cref="TryGetNextForCategory"/> gives the
+    /// first item of the category that the category has not passed yet, and the category passes it.
     /// </summary>
     /// <typeparam name="T">The items.</typeparam>
     /// <typeparam name="TPriority">The priority of an item.</typeparam>
@@ -17,7 +17,7 @@ namespace De.Lantavo.Common
     public class LantavoCategorizedPrioritizedCollection<T, TPriority, TCategory> : IEnumerable<T>, INotifyCollectionChanged
     {
         private readonly List<T> _items = new List<T>();
-        private readonly Dictionary<TCategory, int> _nextIndexByCategory = new Dictionary<TCategory, int>();
+        private readonly Dictionary<TCategory, HashSet<T>> _passedByCategory = new Dictionary<TCategory, HashSet<T>>();
         private readonly Func<int, T, TPriority, TCategory, bool> _isInCategory;
         private readonly Func<T, TPriority> _getPriority;
         private readonly Comparison<TPriority> _comparePriority;
@@ -49,7 +49,7 @@ namespace De.Lantavo.Common
         }
 
         /// <summary>
-        /// Gets an item, or replaces it so that the categories that have passed it give it again.
+        /// Gets an item, or replaces it by one that no category has passed.
         /// </summary>
         /// <param name="index">The index of the item.</param>
         public T this[int index]
@@ -63,12 +63,10 @@ namespace De.Lantavo.Common
             {
                 var old = _items[index];
                 _items[index] = value;
-                foreach (var category in _nextIndexByCategory.Keys.ToList())
+                foreach (var passed in _passedByCategory.Values)
                 {
-                    if (_nextIndexByCategory[category] > index)
-                    {
-                        _nextIndexByCategory[category] = index;
-                    }
+                    passed.Remove(old);
+                    passed.Remove(value);
                 }
 
                 OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, value, old, index));
@@ -88,7 +86,7 @@ namespace De.Lantavo.Common
         /// Adds an item behind the items of its priority and of higher ones.
         /// </summary>
         /// <param name="item">The item.</param>
-        /// <param name="adjustNext">True to let the categories that have passed its place give it next.</param>
+        /// <param name="adjustNext">True to let the categories that have passed its place give it still; otherwise they pass it too.</param>
         public void Include(T item, bool adjustNext)
         {
             var priority = _getPriority(item);
@@ -103,7 +101,7 @@ namespace De.Lantavo.Common
         }
 
         /// <summary>
-        /// Replaces an item; the categories keep their positions.
+        /// Replaces an item by one that counts as passed where the old one was.
         /// </summary>
         /// <param name="index">The index of the item.</param>
         /// <param name="item">The new item.</param>
@@ -111,6 +109,14 @@ namespace De.Lantavo.Common
         {
             var old = _items[index];
             _items[index] = item;
+            foreach (var passed in _passedByCategory.Values)
+            {
+                if (passed.Remove(old))
+                {
+                    passed.Add(item);
+                }
+            }
+
             OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, item, old, index));
         }
 
@@ -168,7 +174,7 @@ namespace De.Lantavo.Common
 
         /// <summary>
         /// Moves items, keeping their order among each other: to an index, or by a number of places (negative:
-        /// towards the start). Items not in the collection are left out.
+        /// towards the start). Items not in the collection are left out; the categories keep what they passed.
         /// </summary>
         /// <param name="items">The items.</param>
         /// <param name="value">The index, or the number of places.</param>
@@ -183,26 +189,23 @@ namespace De.Lantavo.Common
 
             foreach (var entry in moved.OrderByDescending(x => x.Item2))
             {
-                RemoveAt(entry.Item2);
+                _items.RemoveAt(entry.Item2);
             }
 
             var target = relative ? moved.Min(x => x.Item2) + value : value;
             target = Math.Max(0, Math.Min(target, _items.Count));
-            foreach (var entry in moved.OrderBy(x => x.Item2))
-            {
-                Insert(target++, entry.Item1, false);
-            }
+            _items.InsertRange(target, moved.OrderBy(x => x.Item2).Select(x => x.Item1));
 
             OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
         /// <summary>
-        /// Adds a category, or sets it back to the first item.
+        /// Adds a category, or lets it start again at the first item.
         /// </summary>
         /// <param name="category">The category.</param>
         public void AddOrResetCategory(TCategory category)
         {
-            _nextIndexByCategory[category] = 0;
+            _passedByCategory[category] = new HashSet<T>();
         }
 
         /// <summary>
@@ -211,7 +214,7 @@ namespace De.Lantavo.Common
         /// <param name="category">The category.</param>
         public bool ContainsCategory(TCategory category)
         {
-            return _nextIndexByCategory.ContainsKey(category);
+            return _passedByCategory.ContainsKey(category);
         }
 
         /// <summary>
@@ -220,30 +223,34 @@ namespace De.Lantavo.Common
         /// <param name="category">The category.</param>
         public void RemoveCategory(TCategory category)
         {
-            _nextIndexByCategory.Remove(category);
+            _passedByCategory.Remove(category);
         }
 
         /// <summary>
-        /// Gives the next item of a category and moves the category past it.
+        /// Gives the first item of a category that the category has not passed, and passes it.
         /// </summary>
         /// <param name="category">The category.</param>
         /// <param name="item">The item; the default when there is none.</param>
         /// <returns>True when there was a next item.</returns>
         public bool TryGetNextForCategory(TCategory category, out T item)
         {
-            _nextIndexByCategory.TryGetValue(category, out var index);
-            for (; index < _items.Count; index++)
+            if (!_passedByCategory.TryGetValue(category, out var passed))
+            {
+                passed = new HashSet<T>();
+                _passedByCategory[category] = passed;
+            }
+
+            for (var index = 0; index < _items.Count; index++)
             {
                 var candidate = _items[index];
-                if (_isInCategory(index, candidate, _getPriority(candidate), category))
+                if (!passed.Contains(candidate) && _isInCategory(index, candidate, _getPriority(candidate), category))
                 {
-                    _nextIndexByCategory[category] = index + 1;
+                    passed.Add(candidate);
                     item = candidate;
                     return true;
                 }
             }
 
-            _nextIndexByCategory[category] = _items.Count;
             item = default(T);
             return false;
         }
@@ -263,26 +270,27 @@ namespace De.Lantavo.Common
 
         private void Insert(int index, T item, bool adjustNext)
         {
-            _items.Insert(index, item);
-            foreach (var category in _nextIndexByCategory.Keys.ToList())
+            if (!adjustNext)
             {
-                var next = _nextIndexByCategory[category];
-                if (next > index)
+                foreach (var passed in _passedByCategory.Values)
                 {
-                    _nextIndexByCategory[category] = adjustNext ? index : next + 1;
+                    if (_items.Skip(index).Any(passed.Contains))
+                    {
+                        passed.Add(item);
+                    }
                 }
             }
+
+            _items.Insert(index, item);
         }
 
         private void RemoveAt(int index)
         {
+            var item = _items[index];
             _items.RemoveAt(index);
-            foreach (var category in _nextIndexByCategory.Keys.ToList())
+            foreach (var passed in _passedByCategory.Values)
             {
-                if (_nextIndexByCategory[category] > index)
-                {
-                    _nextIndexByCategory[category]--;
-                }
+                passed.Remove(item);
             }
         }
 
