@@ -250,5 +250,11 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public string DisplayName { get; set; }
+
+        /// <summary>
+        /// The providers (targets, page sizes, user accounting, workflow settings) the area's settings are worked
+        /// out with; kept on the server, not sent or stored.
+        /// </summary>
+        public ILantavoProviders Providers { get; set; }
     }
 }

@@ -2,6 +2,7 @@ namespace De.Lantavo.Common.Model
 {
     using System;
     using System.Collections.Generic;
+    using System.Linq;
     using System.Runtime.Serialization;
 
     /// <summary>
@@ -77,5 +78,17 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public LantavoScanSetting ScanSetting { get; set; }
+
+        /// <summary>
+        /// Hands the providers to every area of the file's pages.
+        /// </summary>
+        /// <param name="providers">The providers.</param>
+        public void SetProvidersRecursively(ILantavoProviders providers)
+        {
+            foreach (var jobArea in JobPages.SelectMany(x => x.JobAreas))
+            {
+                jobArea.Providers = providers;
+            }
+        }
     }
 }

@@ -229,5 +229,17 @@ namespace De.Lantavo.Common.Model
             return GetStatuses().HasNo(LantavoProcessingStatuses.StatusWaitingToBeTransferred | LantavoProcessingStatuses.IsSendingToPrinting
                 | LantavoProcessingStatuses.IsSentToPrinting);
         }
+
+        /// <summary>
+        /// Hands the providers to every area of the job.
+        /// </summary>
+        /// <param name="providers">The providers.</param>
+        public void SetProvidersRecursively(ILantavoProviders providers)
+        {
+            foreach (var jobFile in JobFiles)
+            {
+                jobFile.SetProvidersRecursively(providers);
+            }
+        }
     }
 }
