@@ -20,6 +20,24 @@ namespace De.Lantavo.Common.Model
         }
 
         /// <summary>
+        /// Creates the subset of a job item with the subsets of its files.
+        /// </summary>
+        /// <param name="jobItem">The job item.</param>
+        public LantavoJobItemSubset(LantavoJobItem jobItem)
+        {
+            Id = jobItem.Id;
+            JobType = jobItem.JobType;
+            LastSubmittedAt = jobItem.LastSubmittedAt;
+            JobPriority = jobItem.JobPriority;
+            SecurePrintingMode = jobItem.SecurePrintingMode;
+            JobCreatorType = jobItem.JobCreatorType;
+            UserSid = jobItem.AccountingSetting?.UserSid;
+            JobOwner = jobItem.JobOwner;
+            SecurePrintingToken = jobItem.SecurePrintingToken;
+            JobFileSubsets = jobItem.JobFiles.Select(x => new LantavoJobFileSubset(x, this)).ToList();
+        }
+
+        /// <summary>
         /// The id of the job item.
         /// </summary>
         [DataMember]
@@ -117,5 +135,10 @@ namespace De.Lantavo.Common.Model
         {
             return AllJobObjectSubsets().Aggregate(LantavoWaitingReasons.None, (reasons, x) => reasons | x.WaitingReason);
         }
+
+        /// <summary>
+        /// The token that releases the securely printed job; kept on the server, not sent to clients.
+        /// </summary>
+        public string SecurePrintingToken { get; set; }
     }
 }
