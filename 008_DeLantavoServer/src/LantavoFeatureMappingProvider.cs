@@ -10,6 +10,11 @@ namespace De.Lantavo.Server
     public class LantavoFeatureMappingProvider : ILantavoMappingProvider<string, int>
     {
         /// <summary>
+        /// The name of the feature of the service mode, which only the service technicians get.
+        /// </summary>
+        public const string FEATURE_SERVICE_MODE = "ServiceMode";
+
+        /// <summary>
         /// Returns the index of the feature in case of that the feature is found.
         /// Otherwise return -1
         /// </summary>

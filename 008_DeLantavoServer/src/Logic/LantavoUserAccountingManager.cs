@@ -404,7 +404,7 @@ namespace De.Lantavo.Server.Logic
                     // An external client may hold several authentications in one session. For
                     // every other client type, earlier authentications are dropped so that each
                     // session has exactly one.
-                    if (currentSession.ClientType != LantavoClientType.ExternalClient)
+                    if (currentSession.ClientType != LantavoClientTypes.ExternalClient)
                     {
                         // Keep sessions unique (except ExternalClient)
                         currentSession.ClearAuthentications();
@@ -789,7 +789,7 @@ namespace De.Lantavo.Server.Logic
                     // A derived class suppresses the client notification, so it can send its own.
                     if (!derived)
                     {
-                        _ = SessionManager.AddChangeInfoToAllClients(LantavoChanges.ChangeRole);
+                        SessionManager.AddChangeInfoToAllClients(LantavoChanges.ChangeRole);
                     }
                 }
             }
@@ -843,7 +843,7 @@ namespace De.Lantavo.Server.Logic
 
                 if (isSaveAny)
                 {
-                    _ = SessionManager.AddChangeInfoToAllClients(LantavoChanges.ChangeRole);
+                    SessionManager.AddChangeInfoToAllClients(LantavoChanges.ChangeRole);
                 }
             }
 
@@ -903,7 +903,7 @@ namespace De.Lantavo.Server.Logic
 
                 if (isSaveAny)
                 {
-                    _ = SessionManager.AddChangeInfoToAllClients(LantavoChanges.ChangeRole);
+                    SessionManager.AddChangeInfoToAllClients(LantavoChanges.ChangeRole);
                 }
             }
 
@@ -984,7 +984,7 @@ namespace De.Lantavo.Server.Logic
                 if (settingHasChange || isRenameSetting || limitChanged)
                 {
                     this.OnSettingChanged();
-                    _ = SessionManager.AddChangeInfoToAllClients(LantavoChanges.ChangeRole);
+                    SessionManager.AddChangeInfoToAllClients(LantavoChanges.ChangeRole);
                 }
 
                 // A restriction correction on its own does not count as a change in the return
@@ -1062,7 +1062,7 @@ namespace De.Lantavo.Server.Logic
         {
             try
             {
-                _ = SessionManager.AddChangeInfoToAllClients(LantavoChanges.ChangeSessionSalt);
+                SessionManager.AddChangeInfoToAllClients(LantavoChanges.ChangeSessionSalt);
                 LantavoTracer.TraceInfo("Session salt has been changed.");
             }
             catch (Exception ex)
@@ -2001,7 +2001,7 @@ namespace De.Lantavo.Server.Logic
 
             if (deletedAny)
             {
-                _ = SessionManager.AddChangeInfoToAllClients(LantavoChanges.ChangeRole);
+                SessionManager.AddChangeInfoToAllClients(LantavoChanges.ChangeRole);
             }
         }
 

@@ -13,7 +13,7 @@ using System.Linq;
 
 namespace De.Lantavo.Server.Logic
 {
-    public sealed class LantavoUserAccountingManager2 : LantavoUserAccountingManager, De.Lantavo.Common.Model.ILantavoUserAccountingProvider
+    public sealed class LantavoUserAccountingManager2 : LantavoUserAccountingManager, De.Lantavo.Common.Model.ILantavoUserAccountingProvider, ILantavoUserAccountingManager
     {
         private const int UPDATE_DOMAIN_USERS_TIMER_INTERVAL = 3600000;
 

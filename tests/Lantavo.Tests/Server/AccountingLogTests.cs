@@ -136,7 +136,7 @@ namespace Lantavo.Tests.Server
 
         private sealed class NoUsers : ILantavoUserAccountingProvider
         {
-            public ILantavoMasterSecretDecryptionProvider MasterSecretServerProvider => throw new NotSupportedException();
+            public LantavoMasterSecretServerProvider MasterSecretServerProvider => throw new NotSupportedException();
 
             public LantavoUser GetUserBySid(string sid)
             {

@@ -58,7 +58,11 @@ namespace Lantavo.Tests.Server
 
         private class NoUsers : ILantavoUserAccountingManagerBase
         {
+            public LantavoMasterSecretServerProvider MasterSecretServerProvider => null;
+
             public LantavoUser GetAuthenticatedUser(ILantavoCredential credential) => null;
+
+            public LantavoAccountingItem GetAccountingItemById(int id) => null;
         }
 
         private class Decryption : ILantavoMasterSecretDecryptionProvider

@@ -89,6 +89,8 @@ namespace De.Lantavo.Common
         Configuration = 1L << 37,
         /// <summary>The server itself.</summary>
         Server = 1L << 38,
+        /// <summary>A client of another vendor's system that may hold several user authentications in one session.</summary>
+        ExternalClient = 1L << 39,
 
         /// <summary>The touch clients.</summary>
         Touch = TouchClient | TouchGuestClient,
@@ -97,7 +99,7 @@ namespace De.Lantavo.Common
         /// <summary>The web clients.</summary>
         Web = WebClient | WebToPrint | WebApi | WebAccess,
         /// <summary>Every client.</summary>
-        All = (1L << 39) - 1,
+        All = (1L << 40) - 1,
         /// <summary>The clients that do not run on the controller.</summary>
         Remote = All & ~(MonitorServer | PrintService | PrintServiceInServerProcess | PrintWorker | ScanService | Touch | UpdateClient | MailboxService | CrossInformer | Server),
         /// <summary>The clients that submit jobs on behalf of an authenticated user.</summary>

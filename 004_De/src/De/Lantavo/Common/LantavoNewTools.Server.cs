@@ -227,5 +227,30 @@ namespace De.Lantavo.Common
                 return null;
             }
         }
+
+        /// <summary>
+        /// Gives the relative id of an account (the last part of its SID) in the domain of the given base SID.
+        /// </summary>
+        /// <param name="sid">The SID of the account.</param>
+        /// <param name="baseSid">The SID of the domain; null takes the account's own domain.</param>
+        /// <returns>The relative id, <see cref="int.MaxValue"/> when it is larger; 0 when the account is not of that domain.</returns>
+        public static int GetRelativeIdFromSid(System.Security.Principal.SecurityIdentifier sid, string baseSid)
+        {
+            if (sid == null)
+            {
+                throw new ArgumentNullException(nameof(sid));
+            }
+
+            var value = sid.Value;
+            var separator = value.LastIndexOf('-');
+            if (separator < 0 || baseSid != null && !string.Equals(value.Substring(0, separator), baseSid, StringComparison.OrdinalIgnoreCase))
+            {
+                return 0;
+            }
+
+            return long.TryParse(value.Substring(separator + 1), System.Globalization.NumberStyles.None, System.Globalization.CultureInfo.InvariantCulture, out var relativeId)
+                ? (int)Math.Min(relativeId, int.MaxValue)
+                : 0;
+        }
     }
 }

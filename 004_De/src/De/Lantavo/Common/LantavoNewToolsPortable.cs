@@ -66,9 +66,32 @@ namespace De.Lantavo.Common
         /// <param name="handler">The event.</param>
         /// <param name="sender">The sender.</param>
         /// <param name="e">The event data.</param>
-        public static void Raise<TEventArgs>(this EventHandler<TEventArgs> handler, object sender, TEventArgs e)
+        /// <returns>Whether the event had handlers.</returns>
+        public static bool Raise<TEventArgs>(this EventHandler<TEventArgs> handler, object sender, TEventArgs e)
         {
             handler?.Invoke(sender, e);
+            return handler != null;
+        }
+
+        /// <summary>
+        /// Splits a person's name into first and last name: "Last, First" or "First Last" (the last word is the
+        /// last name); a single word is the last name.
+        /// </summary>
+        /// <param name="name">The name.</param>
+        /// <returns>The first name (null when there is none) and the last name.</returns>
+        public static Tuple<string, string> NameToFirstAndLastName(string name)
+        {
+            var trimmed = name?.Trim() ?? string.Empty;
+            var comma = trimmed.IndexOf(',');
+            if (comma >= 0)
+            {
+                return Tuple.Create(trimmed.Substring(comma + 1).Trim(), trimmed.Substring(0, comma).Trim());
+            }
+
+            var space = trimmed.LastIndexOf(' ');
+            return space < 0
+                ? Tuple.Create((string)null, trimmed)
+                : Tuple.Create(trimmed.Substring(0, space).Trim(), trimmed.Substring(space + 1));
         }
     }
 }

@@ -11,7 +11,7 @@ namespace De.Lantavo.Common.Model
         /// <summary>
         /// Gets what decrypts secrets that were encrypted for the master key of the server.
         /// </summary>
-        ILantavoMasterSecretDecryptionProvider MasterSecretServerProvider { get; }
+        LantavoMasterSecretServerProvider MasterSecretServerProvider { get; }
 
         /// <summary>
         /// Finds a user by its security id.

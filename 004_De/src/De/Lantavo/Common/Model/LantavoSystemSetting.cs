@@ -24,6 +24,7 @@ namespace De.Lantavo.Common.Model
         private LantavoDealerInfoSetting _dealerInfoSetting;
         private LantavoTouchClientSetting _touchClientSetting;
         private LantavoCardReaderSetting _cardReaderSetting;
+        private LantavoWpdSetting _wpdSetting;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="LantavoSystemSetting"/> class with its defaults.
@@ -169,6 +170,17 @@ namespace De.Lantavo.Common.Model
         }
 
         /// <summary>
+        /// Gets or sets the setting of the Windows printer driver path; the server sets it from the licence, so
+        /// <see cref="Merge"/> does not take it over.
+        /// </summary>
+        [DataMember]
+        public LantavoWpdSetting WpdSetting
+        {
+            get { return _wpdSetting; }
+            set { _wpdSetting = value; }
+        }
+
+        /// <summary>
         /// Takes over the values of the given setting (the nested settings are merged, the file format setting is taken over whole).
         /// </summary>
         /// <param name="setting">The setting to take the values from; null changes nothing.</param>
@@ -229,6 +241,7 @@ namespace De.Lantavo.Common.Model
             _dealerInfoSetting = new LantavoDealerInfoSetting();
             _touchClientSetting = new LantavoTouchClientSetting();
             _cardReaderSetting = new LantavoCardReaderSetting();
+            _wpdSetting = new LantavoWpdSetting();
         }
 
         private void SetValue<T>(ref T field, T value, string propertyName)

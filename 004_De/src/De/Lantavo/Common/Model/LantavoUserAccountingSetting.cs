@@ -21,5 +21,29 @@ namespace De.Lantavo.Common.Model
         /// <summary>Gets or sets how the items of each accounting field are chosen, by tag id.</summary>
         [DataMember]
         public Dictionary<int, LantavoAccountingFieldRestriction> FieldRestriction { get; set; } = new Dictionary<int, LantavoAccountingFieldRestriction>();
+
+        /// <summary>
+        /// Gets or sets whether the accounting fields are cleared after a print job is submitted.
+        /// </summary>
+        [DataMember]
+        public bool ClearAccountingAfterSubmitPrint { get; set; }
+
+        /// <summary>
+        /// Gets or sets whether the accounting fields are cleared after a copy job is submitted.
+        /// </summary>
+        [DataMember]
+        public bool ClearAccountingAfterSubmitCopy { get; set; }
+
+        /// <summary>
+        /// Gets or sets whether the accounting fields are cleared after a scan job is submitted.
+        /// </summary>
+        [DataMember]
+        public bool ClearAccountingAfterSubmitScan { get; set; }
+
+        /// <summary>
+        /// Gets or sets how the server reaches the user domain; null leaves it as it is.
+        /// </summary>
+        [DataMember]
+        public LantavoDomainSetting DomainSetting { get; set; }
     }
 }

@@ -1,0 +1,227 @@
+namespace Lantavo.Tests.Server
+{
+    using System;
+    using System.Collections.ObjectModel;
+    using System.IO;
+    using System.Linq;
+    using De.Lantavo.Common;
+    using De.Lantavo.Common.Crypto;
+    using De.Lantavo.Common.Model;
+    using De.Lantavo.Persistence;
+    using De.Lantavo.Server;
+    using De.Lantavo.Server.Logic;
+    using Xunit;
+
+    /// <summary>
+    /// The user accounting on a fresh accounting database (seeded with the built-in users and roles it expects):
+    /// users, roles and accounting items saved and read, the log on of a local user, the setting and the licence.
+    /// It runs through the base class: the derived manager creates the domain provider, whose Active Directory
+    /// types Mono lacks. The accounting context's connection is static, so it runs with the persistence tests.
+    /// </summary>
+    [Collection(nameof(Lantavo.Tests.Persistence.PersistenceTests))]
+    public sealed class UserAccountingManagerTests : IDisposable
+    {
+        private readonly string _database = "lantavo_accounting_" + Guid.NewGuid().ToString("N");
+        private readonly string _directory = Path.Combine(Path.GetTempPath(), "lantavo-uam-" + Guid.NewGuid().ToString("N"));
+        private readonly LantavoSessionManager _sessionManager = new LantavoSessionManager();
+        private readonly FakeSession _client = new FakeSession(Guid.NewGuid(), LantavoClientTypes.MonitorUser);
+        private readonly LantavoLicenseManager _licenseManager = new LantavoLicenseManager();
+        private readonly LantavoServerSetting _serverSetting;
+        private readonly LantavoFeature _serviceMode = new LantavoFeature { Key = "SERVICE", DisplayName = LantavoFeatureMappingProvider.FEATURE_SERVICE_MODE, IsActive = true };
+        private readonly LantavoFeature _print = new LantavoFeature { Key = "PRINT", DisplayName = "Print", IsActive = true };
+        private readonly LantavoFeature _jobs = new LantavoFeature { Key = "JOBS", DisplayName = "Jobs", IsActive = true, IsReassignable = true };
+        private LantavoUserAccountingManager _manager;
+        private int _tagId;
+
+        public UserAccountingManagerTests()
+        {
+            Directory.CreateDirectory(_directory);
+            _serverSetting = new LantavoServerSetting { DatabaseDirectory = _directory };
+            _sessionManager.Initialize();
+            _sessionManager.LogOn(_client);
+            LantavoAccountingContext.SetConnectionString(_database, null);
+            LantavoDatabaseManagement.InitializeAccountingDatabase(_database, null);
+            using (var context = new LantavoAccountingContext())
+            {
+                var admin = new LantavoRole { DisplayName = LantavoRole.ROLENAME_ADMINISTRATOR, Features = { _print, _jobs } };
+                var guest = new LantavoRole { DisplayName = LantavoRole.ROLENAME_GUEST, Features = { _print } };
+                var service = new LantavoRole { DisplayName = LantavoRole.ROLENAME_SERVICETECHNICIAN, Features = { _serviceMode } };
+                context.DbFeatures.Add(_serviceMode);
+                context.DbUsers.Add(new LantavoUser { DisplayName = LantavoUser.USERNAME_ADMINISTRATOR, IsActive = true, IsLocal = true, Roles = { admin } });
+                context.DbUsers.Add(new LantavoUser { DisplayName = LantavoUser.USERNAME_GUEST, IsActive = true, IsLocal = true, Roles = { guest } });
+                context.DbUsers.Add(new LantavoUser { DisplayName = LantavoUser.USERNAME_SERVICE, IsActive = true, IsLocal = true, Roles = { service } });
+                var tag = new LantavoAccountingTag { DisplayName = "Project" };
+                context.DbAccountingTags.Add(tag);
+                context.SaveChanges();
+                _tagId = tag.Id;
+            }
+
+            _manager = NewManager();
+        }
+
+        public void Dispose()
+        {
+            _manager.Dispose();
+            _sessionManager.Dispose();
+            using (var context = new LantavoAccountingContext())
+            {
+                context.Database.Delete();
+            }
+
+            Directory.Delete(_directory, true);
+        }
+
+        [Fact]
+        public void ALocalUserSavedWithAPasswordLogsOnWithItAndGetsATokenInTheSession()
+        {
+            var admin = _manager.GetRoles(x => x.DisplayName == LantavoRole.ROLENAME_ADMINISTRATOR).Single();
+            Assert.True(_manager.SaveUsers(new[] { new LantavoUser { DisplayName = "anna", IsActive = true, IsLocal = true, Password = "pw", Roles = { admin } } }, null, null));
+
+            var anna = _manager.GetUserByName("anna");
+            Assert.Null(anna.Password);
+            Assert.True(_manager.ValidateUser(anna, "pw"));
+            Assert.Equal(new[] { "Administrator", "anna", "Guest", "Service" }, _manager.GetUsers(null).Select(x => x.DisplayName).OrderBy(x => x).ToArray());
+
+            var session = new FakeSession(Guid.NewGuid(), LantavoClientTypes.MonitorUser);
+            var result = _manager.AuthenticateUser(Credential("anna", "pw"), session);
+            Assert.Equal(anna.Id, result.User.Id);
+            Assert.Equal(anna.Id, Assert.Single(session.Authentications).User.Id);
+
+            // A wrong password gives no user; the session holds only the guest's authentication then.
+            Assert.Null(_manager.AuthenticateUser(Credential("anna", "wrong"), session));
+            Assert.Null(Assert.Single(session.Authentications).User);
+            Assert.Null(_manager.GetAuthenticatedUser(Credential("nobody", "pw")));
+        }
+
+        [Fact]
+        public void UsersAreUpdatedAndDeletedButTheBuiltInAccountsAndTheLastAdministratorStay()
+        {
+            var admin = _manager.GetRoles(x => x.DisplayName == LantavoRole.ROLENAME_ADMINISTRATOR).Single();
+            _manager.SaveUsers(new[] { new LantavoUser { DisplayName = "bert", IsActive = true, IsLocal = true, Roles = { admin } } }, null, null);
+            var bert = _manager.GetUserByName("bert");
+
+            // A second user of the same name (regardless of case) is refused.
+            _manager.SaveUsers(new[] { new LantavoUser { DisplayName = "BERT", IsLocal = true } }, null, null);
+            Assert.Single(_manager.GetUsers(x => x.DisplayName.ToUpper() == "BERT"));
+
+            // The built-in administrator keeps its name and is not deleted; deactivating it while bert is an administrator holds.
+            var administrator = _manager.GetUserByName(LantavoUser.USERNAME_ADMINISTRATOR);
+            administrator.DisplayName = "root";
+            administrator.IsDeleted = true;
+            administrator.DeactivatedAt = DateTime.Now;
+            var detailed = new Collection<(int Id, bool HasBeenSaved)>();
+            Assert.True(_manager.SaveUsers(new[] { administrator }, detailed, null));
+            Assert.Equal((administrator.Id, true), Assert.Single(detailed));
+            Assert.NotNull(_manager.GetUserByName(LantavoUser.USERNAME_ADMINISTRATOR).DeactivatedAt);
+            Assert.Equal(LantavoChanges.ChangeRole, _client.InformedChanges.Take());
+
+            // Deleting bert leaves no active administrator: the built-in one is active again.
+            bert.IsDeleted = true;
+            _manager.SaveUsers(new[] { bert }, null, null);
+            Assert.Null(_manager.GetUserByName("bert"));
+            Assert.Null(_manager.GetUserByName(LantavoUser.USERNAME_ADMINISTRATOR).DeactivatedAt);
+        }
+
+        [Fact]
+        public void ANewRoleGetsTheFixedFeaturesExceptTheServiceModeAndProtectedRolesKeepTheirNames()
+        {
+            _manager.SaveRoles(new[] { new LantavoRole { DisplayName = "Operator", AllowRename = true, AllowDelete = true, Features = { new LantavoFeature { Id = _jobs.Id } } } }, null);
+            var role = _manager.GetRoles(x => x.DisplayName == "Operator").Single();
+            Assert.Equal(new[] { "Jobs", "Print" }, role.Features.Select(x => x.DisplayName).OrderBy(x => x).ToArray());
+
+            // Renamed to an existing name: refused; a role that may not be renamed keeps its name.
+            role.DisplayName = LantavoRole.ROLENAME_GUEST.ToLowerInvariant();
+            _manager.SaveRoles(new[] { role }, null);
+            Assert.Single(_manager.GetRoles(x => x.DisplayName == "Operator"));
+            var guest = _manager.LoadGuestRole();
+            guest.DisplayName = "Visitor";
+            _manager.SaveRoles(new[] { guest }, null);
+            Assert.NotNull(_manager.LoadGuestRole());
+
+            role.DisplayName = "Operator";
+            role.IsDeleted = true;
+            _manager.SaveRoles(new[] { role }, null);
+            Assert.Empty(_manager.GetRoles(x => x.DisplayName == "Operator"));
+        }
+
+        [Fact]
+        public void AccountingItemsAreFieldsOfTheirTagAndOneWithAPasswordIsCheckedByIt()
+        {
+            _manager.SaveAccountingItems(new[] { new LantavoAccountingItem { DisplayName = "Tunnel", Password = "t" }, new LantavoAccountingItem { DisplayName = "Bridge" }, new LantavoAccountingItem { DisplayName = "bridge" } }, _tagId, null);
+            var field = Assert.Single(_manager.RetrieveAllAccountingFields());
+            Assert.Equal(new[] { "Bridge", "Tunnel" }, field.Items.Select(x => x.DisplayName));
+            var tunnel = field.Items[1];
+
+            var service = _manager.AccountingItemAuthenticationService;
+            Assert.Equal(tunnel.Id, service.Authenticate(new LantavoCredential { Identifier = tunnel.Id.ToString(), Password = "t" }).Id);
+            Assert.Null(service.Authenticate(new LantavoCredential { Identifier = tunnel.Id.ToString(), Password = "x" }));
+            Assert.Equal(field.Items[0].Id, service.Authenticate(new LantavoCredential { Identifier = field.Items[0].Id.ToString() }).Id);
+
+            tunnel.IsDeleted = true;
+            _manager.SaveAccountingItems(new[] { tunnel }, _tagId, null);
+            Assert.Equal("Bridge", Assert.Single(_manager.RetrieveAccountingField(_tagId).Items).DisplayName);
+        }
+
+        [Fact]
+        public void TheSettingRenamesFieldsRefusesMultiSelectionWithoutItemsAndIsReadBackAtTheNextStart()
+        {
+            var setting = _manager.Setting;
+            setting.FieldNames[_tagId] = "Cost centre";
+            setting.FieldRestriction[_tagId] = LantavoAccountingFieldRestriction.MultiSelectionOnServer;
+            setting.ClearAccountingAfterSubmitScan = true;
+            Assert.True(_manager.SaveSetting(setting));
+            Assert.Equal(LantavoAccountingFieldRestriction.SingleSelectionOnServer, _manager.Setting.FieldRestriction[_tagId]);
+            Assert.Equal("Cost centre", _manager.RetrieveAccountingField(_tagId).DisplayName);
+
+            _manager.Dispose();
+            _manager = NewManager();
+            Assert.True(_manager.ClearAccountingAfterSubmitScan);
+        }
+
+        [Fact]
+        public void EnforcedSecurePrintDeactivatesTheGuestAndActivatingTheGuestEndsIt()
+        {
+            var setting = _manager.Setting;
+            setting.EnforceSecuredPrint = true;
+            _manager.SaveSetting(setting);
+            Assert.True(_manager.EnforceSecuredPrint);
+            Assert.False(_manager.GetUserByName(LantavoUser.USERNAME_GUEST).IsActive);
+
+            var guest = _manager.GetUserByName(LantavoUser.USERNAME_GUEST);
+            guest.IsActive = true;
+            _manager.SaveUsers(new[] { guest }, null, null);
+            Assert.False(_manager.EnforceSecuredPrint);
+        }
+
+        [Fact]
+        public void ALicenceChangeSetsPostScriptFromTheLicenceAndTellsTheClients()
+        {
+            _serverSetting.SystemSetting.WpdSetting.PostscriptEnabled = true;
+            while (_client.InformedChanges.TryTake(out _))
+            {
+            }
+
+            _licenseManager.UpdateLicense("ANY-KEY");
+
+            Assert.False(_serverSetting.SystemSetting.WpdSetting.PostscriptEnabled);
+            Assert.True(_client.InformedChanges.Take().HasFlag(LantavoChanges.ChangeLicense));
+        }
+
+        private LantavoUserAccountingManager NewManager()
+        {
+            var settingManager = new InterfaceFake<ILantavoSettingManager>()
+                .Answer("get_ServerDataDirectory", _ => _directory)
+                .Answer("get_ServerSetting", _ => _serverSetting)
+                .Answer("get_ServerType", _ => LantavoServerType.OnlineWithPrint);
+            var manager = new LantavoUserAccountingManager(settingManager.Object, _sessionManager, _licenseManager, new LantavoProviders(), new LantavoSaltGenerator(), true);
+            manager.Initialize();
+            return manager;
+        }
+
+        private LantavoCredential Credential(string name, string password)
+        {
+            var (publicKey, encrypted, salt, nonce) = new LantavoMasterSecretClientProvider(new LantavoSaltGenerator(), null, _manager.PublicServerMasterKey).Encrypt(password);
+            return new LantavoCredential { Identifier = name, PasswordEncrypted = encrypted, PasswordPublicKey = publicKey, PasswordSalt = salt, PasswordNonce = nonce };
+        }
+    }
+}
