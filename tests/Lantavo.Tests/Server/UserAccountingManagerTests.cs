@@ -108,18 +108,18 @@ namespace Lantavo.Tests.Server
             var administrator = _manager.GetUserByName(LantavoUser.USERNAME_ADMINISTRATOR);
             administrator.DisplayName = "root";
             administrator.IsDeleted = true;
-            administrator.DeactivatedAt = DateTime.Now;
+            administrator.IsActive = false;
             var detailed = new Collection<(int Id, bool HasBeenSaved)>();
             Assert.True(_manager.SaveUsers(new[] { administrator }, detailed, null));
             Assert.Equal((administrator.Id, true), Assert.Single(detailed));
-            Assert.NotNull(_manager.GetUserByName(LantavoUser.USERNAME_ADMINISTRATOR).DeactivatedAt);
+            Assert.False(_manager.GetUserByName(LantavoUser.USERNAME_ADMINISTRATOR).IsActive);
             Assert.Equal(LantavoChanges.ChangeRole, _client.InformedChanges.Take());
 
             // Deleting bert leaves no active administrator: the built-in one is active again.
             bert.IsDeleted = true;
             _manager.SaveUsers(new[] { bert }, null, null);
             Assert.Null(_manager.GetUserByName("bert"));
-            Assert.Null(_manager.GetUserByName(LantavoUser.USERNAME_ADMINISTRATOR).DeactivatedAt);
+            Assert.True(_manager.GetUserByName(LantavoUser.USERNAME_ADMINISTRATOR).IsActive);
         }
 
         [Fact]

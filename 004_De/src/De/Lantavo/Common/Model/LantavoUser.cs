@@ -33,7 +33,6 @@ namespace De.Lantavo.Common.Model
         private string _lastName;
         private string _email;
         private string _distinguishedName;
-        private bool _isActive;
         private bool _isLocal;
         private string _cardNumber;
         private bool _allowAuthenticateByCard;
@@ -111,13 +110,14 @@ namespace De.Lantavo.Common.Model
         }
 
         /// <summary>
-        /// Gets or sets whether the user may log on.
+        /// Gets or sets whether the user may log on: whether <see cref="DeactivatedAt"/> is unset (clearing it
+        /// marks the user deactivated now, unless it already is).
         /// </summary>
         [DataMember]
         public bool IsActive
         {
-            get { return _isActive; }
-            set { _isActive = value; }
+            get { return _deactivatedAt == null; }
+            set { _deactivatedAt = value ? (DateTime?)null : _deactivatedAt ?? DateTime.Now; }
         }
 
         /// <summary>
@@ -248,7 +248,6 @@ namespace De.Lantavo.Common.Model
             LastName = other.LastName;
             Email = other.Email;
             DistinguishedName = other.DistinguishedName;
-            IsActive = other.IsActive;
             IsLocal = other.IsLocal;
             CardNumber = other.CardNumber;
             AllowAuthenticateByCard = other.AllowAuthenticateByCard;
@@ -280,7 +279,6 @@ namespace De.Lantavo.Common.Model
             _lastName = null;
             _email = null;
             _distinguishedName = null;
-            _isActive = false;
             _isLocal = false;
             _cardNumber = null;
             _allowAuthenticateByCard = false;
