@@ -207,13 +207,29 @@ namespace Lantavo.Tests.Server
             Assert.True(_client.InformedChanges.Take().HasFlag(LantavoChanges.ChangeLicense));
         }
 
-        private LantavoUserAccountingManager NewManager()
+        [Fact]
+        public void AnOfflineServerWithoutLicenceManagerSeedsAFieldsItemsOnceFromItsCsvFile()
+        {
+            var file = Path.Combine(_directory, "accounting_items" + _tagId + ".csv");
+            File.WriteAllLines(file, new[] { "Tunnel,t", "Bridge", "," });
+            _manager.SaveAccountingItems(new[] { new LantavoAccountingItem { DisplayName = "Old" } }, _tagId, null);
+            _manager.Dispose();
+
+            _manager = NewManager(LantavoServerType.OfflineWithPrint);
+
+            var items = _manager.RetrieveAccountingField(_tagId).Items;
+            Assert.Equal(new[] { "Bridge", "Tunnel" }, items.Select(x => x.DisplayName));
+            Assert.NotNull(items[1].ServerAuthenticationSecret);
+            Assert.False(File.Exists(file));
+        }
+
+        private LantavoUserAccountingManager NewManager(LantavoServerType serverType = LantavoServerType.OnlineWithPrint)
         {
             var settingManager = new InterfaceFake<ILantavoSettingManager>()
                 .Answer("get_ServerDataDirectory", _ => _directory)
                 .Answer("get_ServerSetting", _ => _serverSetting)
-                .Answer("get_ServerType", _ => LantavoServerType.OnlineWithPrint);
-            var manager = new LantavoUserAccountingManager(settingManager.Object, _sessionManager, _licenseManager, new LantavoProviders(), new LantavoSaltGenerator(), true);
+                .Answer("get_ServerType", _ => serverType);
+            var manager = new LantavoUserAccountingManager(settingManager.Object, _sessionManager, serverType.IsOffline() ? null : _licenseManager, new LantavoProviders(), new LantavoSaltGenerator(), true);
             manager.Initialize();
             return manager;
         }
