@@ -1,4 +1,5 @@
 using De.Lantavo.Common;
+using De.Lantavo.Common.Model;
 using System;
 
 namespace De.Lantavo.Server
@@ -6,7 +7,7 @@ namespace De.Lantavo.Server
     /// <summary>
     /// Tracks and changes the printer power state and the last activity time.
     /// </summary>
-    public interface ILantavoPowerSaveManager
+    public interface ILantavoPowerSaveManager : IDisposable
     {
         /// <summary>
         /// Power state as last known.

@@ -96,7 +96,7 @@ namespace De.Lantavo.Server
         /// <summary>
         /// Has the print service run a function on the host printer.
         /// </summary>
-        void ExecuteHostPrinterAction(LantavoOpenApiExecuteFunction openApiExecuteFunction, int additionalParameter);
+        void ExecuteHostPrinterAction(LantavoOpenApiExecuteFunction openApiExecuteFunction, int additionalParameter = 0);
 
         /// <summary>
         /// Brings the server's counter of the host printer back in line with the printer's counter.

@@ -13,22 +13,6 @@ using Ninject;
 namespace De.Lantavo.Server
 {
     /// <summary>
-    /// Interface for the power save manager. Defines the minimal methods to use it in other places.
-    /// </summary>
-    public interface ILantavoPowerSaveManager : IDisposable
-    {
-        /// <summary>
-        /// Initialize the ILantavoPowerSaveManager
-        /// </summary>
-        void Initialize();
-
-        void PowerSaveTimerReset();
-        void InformPowerModeChanged(LantavoPowerMode mode);
-        void ChangePrinterPowerStateRequest(LantavoPrinterPowerState printerPowerState);
-        void SetLastActivityDateTime(DateTime lastActivityDatTime);
-    }
-
-    /// <summary>
     /// Implements power save logic for the printer
     /// </summary>
     public sealed class LantavoPowerSaveManager : ILantavoPowerSaveManager
@@ -215,10 +199,10 @@ namespace De.Lantavo.Server
             // subscribe wake up printer event
             _targetManager.WakeUpPrinterNeeded += TargetManager_WakeUpPrinterNeeded;
 
+            _printerPowerStateSubManager = new LantavoPrinterPowerStateSubManager(targetManager, callbackManager);
+
             // register for printer update events
             RegisterPrinter(_targetManager.HostPrinter);
-
-            _printerPowerStateSubManager = new LantavoPrinterPowerStateSubManager(targetManager, callbackManager);
 
             // store power save setting
             _powerSaveSetting = _settingManager.ServerSetting.SystemSetting.PowerSaveSetting;
@@ -418,6 +402,8 @@ namespace De.Lantavo.Server
 
         private void DoSetPowerState(LantavoPrinterPowerState intendedPowerState)
         {
+            // The idle timer's Idle and Warm are what the printer reports as Ready and WarmSleep.
+            intendedPowerState = intendedPowerState == LantavoPrinterPowerState.Idle ? LantavoPrinterPowerState.Ready : intendedPowerState == LantavoPrinterPowerState.Warm ? LantavoPrinterPowerState.WarmSleep : intendedPowerState;
             _intendedPowerState = intendedPowerState;
 
             _printerPowerStateSubManager.SetPrinterPowerState(intendedPowerState);
@@ -442,7 +428,7 @@ namespace De.Lantavo.Server
 
             // Only an error-to-no-error edge while Warm leaves Warm. A printer that was already
             // error-free stays Warm.
-            if (_printerPowerStateSubManager.PrinterPowerState == LantavoPrinterPowerState.Warm
+            if (_printerPowerStateSubManager.PrinterPowerState == LantavoPrinterPowerState.WarmSleep
                 && _hostPrinterErrors != LantavoPrinterErrors.NoError
                 && hostPrinterErrors == LantavoPrinterErrors.NoError)
             {
@@ -705,8 +691,6 @@ namespace De.Lantavo.Server
 
             try
             {
-                // Printer activity is checked inside this loop, so with no client ids it is never
-                // consulted.
                 foreach (var clientId in _callbackManager.GetClientIds(LantavoClientTypes.All))
                 {
                     try
@@ -735,15 +719,15 @@ namespace De.Lantavo.Server
                         // from being asked.
                         LantavoTracer.TraceExceptionMessageAndType(ex);
                     }
+                }
 
-                    if (_hostPrinter != null)
+                if (_hostPrinter != null)
+                {
+                    if (_hostPrinter.PrinterStateInfo.State.Activities.HasAny(PRINTER_ACTIVITIES_INDICATING_NOT_IDLE))
                     {
-                        if (_hostPrinter.PrinterStateInfo.State.Activities.HasAny(PRINTER_ACTIVITIES_INDICATING_NOT_IDLE))
-                        {
-                            // Printing, warming or testing counts as activity now, overriding
-                            // older client times.
-                            latestTime = DateTime.Now;
-                        }
+                        // Printing, warming or testing counts as activity now, overriding
+                        // older client times.
+                        latestTime = DateTime.Now;
                     }
                 }
             }

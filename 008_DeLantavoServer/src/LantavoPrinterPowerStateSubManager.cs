@@ -258,7 +258,7 @@ namespace De.Lantavo.Server
         {
             try
             {
-                if (e.PropertyName == nameof(LantavoPrinterStateInfo.Activities))
+                if (e.PropertyName == nameof(LantavoPrinterStateBidi.Activities))
                 {
                     PrinterPowerState = CalculatePrinterPowerState();
                 }

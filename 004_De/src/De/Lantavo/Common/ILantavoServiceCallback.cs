@@ -178,5 +178,10 @@ namespace De.Lantavo.Common
         /// <returns>The time in UTC.</returns>
         [OperationContract]
         DateTime ServiceCallbackRequestLastActivityDateTime();
+
+        /// <summary>Tells the client that the host printer's power state changed.</summary>
+        /// <param name="printerPowerState">The new power state.</param>
+        [OperationContract]
+        void ServiceCallbackPrinterPowerStateChanged(Model.LantavoPrinterPowerState printerPowerState);
     }
 }

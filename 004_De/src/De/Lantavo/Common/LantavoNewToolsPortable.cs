@@ -70,5 +70,16 @@ namespace De.Lantavo.Common
         {
             handler?.Invoke(sender, e);
         }
+
+        /// <summary>
+        /// Raises a property change when it has handlers.
+        /// </summary>
+        /// <param name="handler">The event.</param>
+        /// <param name="sender">The sender.</param>
+        /// <param name="e">The event data.</param>
+        public static void Raise(this System.ComponentModel.PropertyChangedEventHandler handler, object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            handler?.Invoke(sender, e);
+        }
     }
 }

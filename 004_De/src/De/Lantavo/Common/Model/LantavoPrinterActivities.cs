@@ -35,10 +35,10 @@ namespace De.Lantavo.Common.Model
         /// <summary>The print service is not running.</summary>
         PrintServiceDown = 128,
 
-        /// <summary>The activities that count as errors.</summary>
-        ErrorStates = ItNotResponding | PrintServiceDown,
+        /// <summary>The printer reports an error state.</summary>
+        ErrorStates = 256,
 
-        /// <summary>The activities of a printer that is sleeping or waking.</summary>
-        WarmSleepStates = Warming | SleepMode,
+        /// <summary>The printer reports that it is in warm sleep.</summary>
+        WarmSleepStates = 512,
     }
 }

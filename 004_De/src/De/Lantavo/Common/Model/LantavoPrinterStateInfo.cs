@@ -16,6 +16,8 @@ namespace De.Lantavo.Common.Model
         public LantavoPrinterStateInfo()
         {
             State = new LantavoPrinterStateBidi();
+            BidiState = new LantavoBidiStateInfo();
+            ProductInfo = new LantavoProductInfo();
             Feeders = new List<LantavoFeeder>();
             ExitTray = new List<LantavoExitTray>();
             MediaSizes = new LantavoMediaSizeList();
@@ -43,6 +45,18 @@ namespace De.Lantavo.Common.Model
         /// <summary>
         /// The printer's errors and activities.
         /// </summary>
+        /// <summary>
+        /// Gets or sets whether the printer answers on its bidirectional connection.
+        /// </summary>
+        [DataMember]
+        public LantavoBidiStateInfo BidiState { get; set; }
+
+        /// <summary>
+        /// Gets or sets what the printer reports about itself (its serial number).
+        /// </summary>
+        [DataMember]
+        public LantavoProductInfo ProductInfo { get; set; }
+
         [DataMember]
         public LantavoPrinterStateBidi State { get; set; }
 
@@ -108,6 +122,16 @@ namespace De.Lantavo.Common.Model
             if (reset || source.State.Activities != 0)
             {
                 State.Activities = source.State.Activities;
+            }
+
+            if (reset || (source.BidiState != null && source.BidiState.State != LantavoBidiState.Unknown))
+            {
+                BidiState.State = source.BidiState?.State ?? LantavoBidiState.Unknown;
+            }
+
+            if (reset || !string.IsNullOrEmpty(source.ProductInfo?.SerialNumber))
+            {
+                ProductInfo = source.ProductInfo?.DeepClone() ?? new LantavoProductInfo();
             }
         }
 
