@@ -2,6 +2,7 @@ namespace De.Lantavo.Server
 {
     using De.Lantavo.Client.Common.Controllers;
     using De.Lantavo.Common;
+    using De.Lantavo.Common.Model;
     using De.Lantavo.Printer;
     using System;
     using System.Collections.Concurrent;
