@@ -188,11 +188,14 @@ namespace De.Lantavo.Server
                         return;
                     }
 
-                    // The timer may fire a little early; the phase is taken just after the event time.
-                    var now = DateTime.Now;
-                    newState = StateAt(now.AddMilliseconds(1));
-                    _actualUpDownState = newState;
-                    RestartInternal(now.AddMilliseconds(1));
+                    // A timer that fires a little early finds the phase unchanged and waits again.
+                    var oldState = _actualUpDownState;
+                    RestartInternal(DateTime.Now);
+                    newState = _actualUpDownState;
+                    if (newState == oldState)
+                    {
+                        return;
+                    }
                 }
 
                 // Raised outside Lock: the handlers take their own lock first and Lock after it.
