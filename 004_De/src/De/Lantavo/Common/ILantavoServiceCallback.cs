@@ -192,5 +192,9 @@ namespace De.Lantavo.Common
         /// <param name="e">The job and how it is interrupted.</param>
         [OperationContract]
         void OnServiceInterruptPrintJobProcessing(Model.LantavoPrintJobInterruptedEventArgs e);
+        /// <summary>Tells the client that the host printer's power state changed.</summary>
+        /// <param name="printerPowerState">The new power state.</param>
+        [OperationContract]
+        void ServiceCallbackPrinterPowerStateChanged(Model.LantavoPrinterPowerState printerPowerState);
     }
 }

@@ -93,5 +93,16 @@ namespace De.Lantavo.Common
                 ? Tuple.Create((string)null, trimmed)
                 : Tuple.Create(trimmed.Substring(0, space).Trim(), trimmed.Substring(space + 1));
         }
+
+        /// <summary>
+        /// Raises a property change when it has handlers.
+        /// </summary>
+        /// <param name="handler">The event.</param>
+        /// <param name="sender">The sender.</param>
+        /// <param name="e">The event data.</param>
+        public static void Raise(this System.ComponentModel.PropertyChangedEventHandler handler, object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            handler?.Invoke(sender, e);
+        }
     }
 }
