@@ -99,7 +99,7 @@ namespace De.Lantavo.Persistence
         /// <inheritdoc />
         protected override void OnModelCreating(DbModelBuilder modelBuilder)
         {
-            modelBuilder.Entity<LantavoUser>().ToTable("Users").Ignore(x => x.Password);
+            modelBuilder.Entity<LantavoUser>().ToTable("Users").Ignore(x => x.Password).Ignore(x => x.IsDeleted).Ignore(x => x.IsActive);
             modelBuilder.Entity<LantavoUser>().HasMany(x => x.Roles).WithMany().Map(m => m.ToTable("UserRoles"));
             modelBuilder.Entity<LantavoRole>().ToTable("Roles");
             modelBuilder.Entity<LantavoRole>().HasMany(x => x.Features).WithMany().Map(m => m.ToTable("RoleFeatures"));

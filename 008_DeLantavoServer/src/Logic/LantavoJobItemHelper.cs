@@ -406,7 +406,7 @@ namespace De.Lantavo.Server.Logic {
                     // get recommended print mode
                     var printModeSubset = mediaInfoSubset.PrintModeSubsets.FirstOrDefault(
                             x => x.Identifier.TagId == printModeTagId &&
-                                 x.Identifier.TagType != LantavoPrintModeTag.TagType.Invalid) ??
+                                 x.Identifier.TagType != LantavoTagType.Invalid) ??
                         mediaInfoSubset.PrintModeSubsets.First();
 
                     // update target, media and print mode in job area

@@ -4,11 +4,8 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 
-using De.Lantavo.Client.Model;
 using De.Lantavo.Common;
 using De.Lantavo.Common.Model;
-using De.Lantavo.Engine.Job;
-using De.Lantavo.JobDefinition.EngineDefinition;
 using De.Lantavo.Persistence;
 
 namespace De.Lantavo.Server.Logic

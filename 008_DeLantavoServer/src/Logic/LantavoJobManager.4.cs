@@ -5,7 +5,6 @@ namespace De.Lantavo.Server.Logic
     using System.Linq;
 
     using De.Lantavo.Common;
-    using De.Lantavo.Common.Logic;
     using De.Lantavo.Common.Model;
     using System;
     using System.Collections.Generic;

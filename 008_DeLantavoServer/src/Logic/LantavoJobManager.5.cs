@@ -9,7 +9,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
 using De.Lantavo.Common;
-using De.Lantavo.Common.Exceptions;
 using De.Lantavo.Common.Model;
 using De.Lantavo.Persistence;
 using De.Lantavo.Printer;

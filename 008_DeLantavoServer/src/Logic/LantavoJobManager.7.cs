@@ -7,7 +7,6 @@ using System.Linq;
 using System.Runtime.Serialization;
 
 using De.Lantavo.Common;
-using De.Lantavo.Common.Extensions;
 using De.Lantavo.Common.Model;
 using De.Lantavo.Persistence;
 using System.Xml.Linq;

@@ -1,6 +1,4 @@
 using De.Lantavo.Common;
-using De.Lantavo.Common.Event;
-using De.Lantavo.Common.Extensions;
 using De.Lantavo.Common.Model;
 using De.Lantavo.Persistence;
 using Ninject;

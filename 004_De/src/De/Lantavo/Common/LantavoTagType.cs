@@ -9,6 +9,9 @@ namespace De.Lantavo.Common
     [DataContract]
     public enum LantavoTagType
     {
+        /// <summary>No valid entry (an identifier that points at none).</summary>
+        [EnumMember]
+        Invalid = -1,
         /// <summary>No tag.</summary>
         [EnumMember]
         None = 0,

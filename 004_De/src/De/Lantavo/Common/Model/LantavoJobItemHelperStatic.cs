@@ -227,5 +227,339 @@ namespace De.Lantavo.Common.Model
                 return Convert.ToBase64String(stream.ToArray());
             }
         }
+
+        /// <summary>
+        /// Creates an empty job item: no files, the default accounting and print setting, visible.
+        /// </summary>
+        /// <returns>The new job item.</returns>
+        public static LantavoJobItem CreateJobItemStructure()
+        {
+            return new LantavoJobItem();
+        }
+
+        /// <summary>
+        /// Creates the job file of a file of the file pool, named after its original file name, with one page
+        /// for each of its pages made after the first page of the given template file.
+        /// </summary>
+        /// <param name="fileDetail">The file's details.</param>
+        /// <param name="templateJobFile">The job file of a template the defaults are taken from.</param>
+        /// <returns>The new job file.</returns>
+        public static LantavoJobFile CreateJobFileStructure(LantavoFileDetail fileDetail, LantavoJobFile templateJobFile)
+        {
+            return CreateJobFileStructure(fileDetail, fileDetail?.OriginalFileName, templateJobFile);
+        }
+
+        /// <summary>
+        /// Creates the job file of a file of the file pool, named after the given path, with one page for each
+        /// of its pages made after the first page of the given template file.
+        /// </summary>
+        /// <param name="fileDetail">The file's details.</param>
+        /// <param name="filePath">The path (or name) of the file as the client gave it.</param>
+        /// <param name="templateJobFile">The job file of a template the defaults are taken from.</param>
+        /// <returns>The new job file.</returns>
+        public static LantavoJobFile CreateJobFileStructure(LantavoFileDetail fileDetail, string filePath, LantavoJobFile templateJobFile)
+        {
+            if (fileDetail == null)
+            {
+                throw new ArgumentNullException(nameof(fileDetail));
+            }
+            if (templateJobFile == null)
+            {
+                throw new ArgumentNullException(nameof(templateJobFile));
+            }
+
+            var fileName = string.IsNullOrEmpty(filePath) ? fileDetail.OriginalFileName : Path.GetFileName(filePath);
+            var jobFile = new LantavoJobFile
+            {
+                DisplayName = fileName,
+                OriginalFileName = fileDetail.OriginalFileName ?? fileName,
+                FileFingerprint = fileDetail.FileFingerprint,
+                FileDetail = fileDetail,
+                ScanSetting = templateJobFile.ScanSetting?.DeepClone(),
+            };
+
+            var templateJobPage = templateJobFile.JobPages.First();
+            foreach (var pageDetail in fileDetail.PageDetails ?? new List<LantavoPageDetail>())
+            {
+                var jobPage = CreateJobPageStructure(pageDetail, templateJobPage);
+                jobPage.JobFile = jobFile;
+                jobFile.JobPages.Add(jobPage);
+            }
+
+            return jobFile;
+        }
+
+        /// <summary>
+        /// Creates the job page of a page of a file after a page of a template: its areas, panels and objects
+        /// with the template's settings, unsaved (no ids) and not yet processed, each area covering the page.
+        /// </summary>
+        /// <param name="pageDetail">The page's number and the file it is in.</param>
+        /// <param name="templateJobPage">The page of a template the defaults are taken from.</param>
+        /// <returns>The new job page.</returns>
+        public static LantavoJobPage CreateJobPageStructure(LantavoPageDetail pageDetail, LantavoJobPage templateJobPage)
+        {
+            if (pageDetail == null)
+            {
+                throw new ArgumentNullException(nameof(pageDetail));
+            }
+            if (templateJobPage == null)
+            {
+                throw new ArgumentNullException(nameof(templateJobPage));
+            }
+
+            var jobPage = CloneDetached(templateJobPage);
+            jobPage.PageIndex = pageDetail.PageIndex;
+            jobPage.DisplayNumber = pageDetail.PageIndex + 1;
+            jobPage.DisplayName = LantavoNewToolsPortable.InvariantFormat("Page {0}", jobPage.DisplayNumber);
+            jobPage.Title = pageDetail.Title;
+            foreach (var jobArea in jobPage.JobAreas)
+            {
+                if (pageDetail.Size != null)
+                {
+                    jobArea.AbsoluteRectangle = new LantavoMillimeterRectangle(0.0, 0.0, pageDetail.Size.Width, pageDetail.Size.Height);
+                }
+                foreach (var jobObject in jobArea.JobPanels.SelectMany(x => x.JobObjects))
+                {
+                    ResetJobObject(jobObject);
+                }
+            }
+
+            return jobPage;
+        }
+
+        /// <summary>
+        /// Creates an unsaved copy of a stored job item (no ids, nothing attached to a printer or a print task),
+        /// to be submitted again; with <paramref name="onlyNotPrintedItems"/> the objects already printed are
+        /// left out.
+        /// </summary>
+        /// <param name="jobItem">The stored job item.</param>
+        /// <param name="onlyNotPrintedItems">Whether only the objects not yet printed are copied.</param>
+        /// <returns>The copy.</returns>
+        public static LantavoJobItem CreateJobItemStructureFromExisting(LantavoJobItem jobItem, bool onlyNotPrintedItems)
+        {
+            if (jobItem == null)
+            {
+                throw new ArgumentNullException(nameof(jobItem));
+            }
+
+            var newJobItem = jobItem.DeepClone();
+            newJobItem.Id = 0;
+            foreach (var jobFile in newJobItem.JobFiles)
+            {
+                jobFile.Id = 0;
+                foreach (var jobPage in jobFile.JobPages)
+                {
+                    jobPage.Id = 0;
+                    foreach (var jobArea in jobPage.JobAreas)
+                    {
+                        jobArea.Id = 0;
+                        foreach (var jobPanel in jobArea.JobPanels)
+                        {
+                            jobPanel.Id = 0;
+                            if (onlyNotPrintedItems)
+                            {
+                                jobPanel.JobObjects.RemoveAll(x => x.Status.HasAny(LantavoProcessingStatuses.Complete));
+                            }
+                            foreach (var jobObject in jobPanel.JobObjects)
+                            {
+                                jobObject.Id = 0;
+                                jobObject.FinishedAt = null;
+                                jobObject.PrintTaskId = 0;
+                                jobObject.AttachedTargetId = 0;
+                            }
+                        }
+                    }
+                }
+            }
+
+            return newJobItem;
+        }
+
+        /// <summary>
+        /// Constructs one job object, not yet processed and not waiting for anything.
+        /// </summary>
+        /// <returns>The new job object.</returns>
+        public static LantavoJobObject ConstructOneJobObject()
+        {
+            return new LantavoJobObject
+            {
+                Status = LantavoProcessingStatuses.Undefined,
+                WaitingReason = LantavoWaitingReasons.None,
+            };
+        }
+
+        /// <summary>
+        /// Gives every panel one object for each set of the job (<see cref="LantavoPrintSetting.SetCount"/>) and
+        /// each of its copies, numbered by set and copy; an object added takes the status and waiting reason
+        /// of the panel's first object. Objects beyond the sets and copies are kept as they are.
+        /// </summary>
+        /// <param name="jobItem">The job item.</param>
+        public static void ConsolidateJobObjects(this LantavoJobItem jobItem)
+        {
+            if (jobItem == null)
+            {
+                throw new ArgumentNullException(nameof(jobItem));
+            }
+
+            var setCount = Math.Max(1, jobItem.PrintSetting?.SetCount ?? 1);
+            foreach (var jobPanel in jobItem.AllJobAreas().SelectMany(x => x.JobPanels))
+            {
+                var first = jobPanel.JobObjects.FirstOrDefault();
+                var order = jobPanel.JobObjects.Count == 0 ? 0 : jobPanel.JobObjects.Max(x => x.Order);
+                for (var setNumber = 0; setNumber < setCount; setNumber++)
+                {
+                    for (var copyNumber = 0; copyNumber < Math.Max(1, jobPanel.Copies); copyNumber++)
+                    {
+                        if (jobPanel.JobObjects.Any(x => x.SetNumber == setNumber && x.CopyNumber == copyNumber))
+                        {
+                            continue;
+                        }
+
+                        var jobObject = ConstructOneJobObject();
+                        jobObject.SetNumber = setNumber;
+                        jobObject.CopyNumber = copyNumber;
+                        jobObject.Order = ++order;
+                        if (first != null)
+                        {
+                            jobObject.Status = first.Status;
+                            jobObject.WaitingReason = first.WaitingReason;
+                        }
+                        jobObject.JobPanel = jobPanel;
+                        jobPanel.JobObjects.Add(jobObject);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Puts the panels of every area in order: each panel and object knows its parent, the panels are
+        /// numbered, and each panel's output rectangle is worked out from its share of the area, the area's
+        /// rectangle and the scaling factor. With <paramref name="recreatePanels"/> the panels of an area
+        /// are first made again from its panel setting: as many strips of equal width as the setting
+        /// counts where panels are made, otherwise one panel, each with the first panel's copies.
+        /// </summary>
+        /// <param name="jobItem">The job item.</param>
+        /// <param name="targetProvider">The targets (their host printer's width limits the panel width).</param>
+        /// <param name="recreatePanels">Whether the panels are made again from the panel setting.</param>
+        public static void ConsolidateJobPanels(this LantavoJobItem jobItem, ILantavoTargetProvider targetProvider, bool recreatePanels)
+        {
+            if (jobItem == null)
+            {
+                throw new ArgumentNullException(nameof(jobItem));
+            }
+
+            foreach (var jobArea in jobItem.AllJobAreas())
+            {
+                if (recreatePanels)
+                {
+                    var panelSetting = jobArea.PanelSetting;
+                    var count = panelSetting != null && (panelSetting.HorizontalPanelMode == LantavoPanelMode.Act || panelSetting.HorizontalPanelMode == LantavoPanelMode.Manual)
+                        ? Math.Max(1, panelSetting.HorizontalCount)
+                        : 1;
+                    var copies = jobArea.JobPanels.FirstOrDefault()?.Copies ?? 1;
+                    jobArea.JobPanels.Clear();
+                    for (var index = 0; index < count; index++)
+                    {
+                        var jobPanel = new LantavoJobPanel
+                        {
+                            Copies = copies,
+                            Rectangle = new LantavoMillimeterRectangle((double)index / count, 0.0, 1.0 / count, 1.0),
+                        };
+                        for (var copyNumber = 0; copyNumber < copies; copyNumber++)
+                        {
+                            var jobObject = ConstructOneJobObject();
+                            jobObject.CopyNumber = copyNumber;
+                            jobPanel.JobObjects.Add(jobObject);
+                        }
+                        jobArea.JobPanels.Add(jobPanel);
+                    }
+                }
+
+                var areaRectangle = jobArea.AbsoluteRectangle ?? new LantavoMillimeterRectangle();
+                var factor = jobArea.EffectiveScalingPlacement?.ScalingFactor ?? 1.0;
+                var displayNumber = 0;
+                foreach (var jobPanel in jobArea.JobPanels)
+                {
+                    jobPanel.JobArea = jobArea;
+                    jobPanel.DisplayNumber = ++displayNumber;
+                    jobPanel.DisplayName = LantavoNewToolsPortable.InvariantFormat("Panel {0}", jobPanel.DisplayNumber);
+                    var rectangle = jobPanel.Rectangle ?? new LantavoMillimeterRectangle(0.0, 0.0, 1.0, 1.0);
+                    jobPanel.ScaledAbsoluteOutputRectangle = new LantavoMillimeterRectangle(
+                        areaRectangle.Size.Width * rectangle.Position.Left * factor,
+                        areaRectangle.Size.Height * rectangle.Position.Top * factor,
+                        areaRectangle.Size.Width * rectangle.Size.Width * factor,
+                        areaRectangle.Size.Height * rectangle.Size.Height * factor);
+                    foreach (var jobObject in jobPanel.JobObjects)
+                    {
+                        jobObject.JobPanel = jobPanel;
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Takes the job-wide settings of a template's job item into a job item: its type, priority, secure
+        /// printing mode, accounting and print setting (copies of them); the files stay the job's own.
+        /// </summary>
+        /// <param name="jobItem">The job item.</param>
+        /// <param name="templateJobItem">The job item of the template.</param>
+        public static void FillJobItemFromJobTemplate(this LantavoJobItem jobItem, LantavoJobItem templateJobItem)
+        {
+            if (jobItem == null)
+            {
+                throw new ArgumentNullException(nameof(jobItem));
+            }
+            if (templateJobItem == null)
+            {
+                throw new ArgumentNullException(nameof(templateJobItem));
+            }
+
+            jobItem.JobType = templateJobItem.JobType;
+            jobItem.JobPriority = templateJobItem.JobPriority;
+            jobItem.SecurePrintingMode = templateJobItem.SecurePrintingMode;
+            jobItem.AccountingSetting = templateJobItem.AccountingSetting?.DeepClone() ?? new LantavoJobAccountingSetting();
+            jobItem.PrintSetting = templateJobItem.PrintSetting?.DeepClone() ?? new LantavoPrintSetting();
+        }
+
+        private static LantavoJobPage CloneDetached(LantavoJobPage jobPage)
+        {
+            // The clone follows the references: without its file the page's clone takes nothing of the job.
+            var jobFile = jobPage.JobFile;
+            jobPage.JobFile = null;
+            try
+            {
+                var clone = jobPage.DeepClone();
+                clone.Id = 0;
+                foreach (var jobArea in clone.JobAreas)
+                {
+                    jobArea.Id = 0;
+                    jobArea.JobPage = clone;
+                    foreach (var jobPanel in jobArea.JobPanels)
+                    {
+                        jobPanel.Id = 0;
+                        jobPanel.JobArea = jobArea;
+                        foreach (var jobObject in jobPanel.JobObjects)
+                        {
+                            jobObject.JobPanel = jobPanel;
+                        }
+                    }
+                }
+                return clone;
+            }
+            finally
+            {
+                jobPage.JobFile = jobFile;
+            }
+        }
+
+        private static void ResetJobObject(LantavoJobObject jobObject)
+        {
+            jobObject.Id = 0;
+            jobObject.Status = LantavoProcessingStatuses.Undefined;
+            jobObject.WaitingReason = LantavoWaitingReasons.None;
+            jobObject.FinishedAt = null;
+            jobObject.PrintTaskId = 0;
+            jobObject.AttachedTargetId = 0;
+        }
     }
 }

@@ -66,5 +66,30 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public List<LantavoJobObject> JobObjects { get; set; }
+
+        /// <summary>
+        /// Whether the panel can be printed under the host printer's setting: it has an output size, and where
+        /// images longer than the setting's maximum length are held back (<see cref="LantavoMaximumImageLengthBehavior.Minimize"/>),
+        /// its length along the feed (its width when turned a quarter) is not beyond that maximum.
+        /// </summary>
+        /// <param name="hostPrinterSetting">The setting of the host printer.</param>
+        /// <returns>True if the panel can be printed.</returns>
+        public bool IsPrintable(LantavoHostPrinterSetting hostPrinterSetting)
+        {
+            var rectangle = ScaledAbsoluteOutputRectangle;
+            if (rectangle == null || rectangle.Area == default(double))
+            {
+                return false;
+            }
+
+            if (hostPrinterSetting != null && hostPrinterSetting.MaximumImageLength > 0 && hostPrinterSetting.MaximumImageLengthBehavior == LantavoMaximumImageLengthBehavior.Minimize)
+            {
+                var rotation = JobArea?.EffectiveScalingPlacement?.OutputRotation;
+                var imageLength = rotation == LantavoRotation.Deg90 || rotation == LantavoRotation.Deg270 ? rectangle.Size.Width : rectangle.Size.Height;
+                return imageLength <= hostPrinterSetting.MaximumImageLength;
+            }
+
+            return true;
+        }
     }
 }

@@ -39,5 +39,18 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public LantavoMillimeterBorder Border { get; set; }
+
+        /// <summary>
+        /// Sets the placement back to its defaults: positioned as in the file, anchored left, no white border,
+        /// not cropped on the printer margins.
+        /// </summary>
+        /// <param name="pageSizeId">The id of the page size the placement goes with (the placement keeps none).</param>
+        public void Initialize(int pageSizeId)
+        {
+            PlacementMode = LantavoPlacementMode.ExPosition;
+            AnchorRoll = LantavoAnchorRoll.Left;
+            DoCropOnPrinterMargins = false;
+            Border = new LantavoMillimeterBorder();
+        }
     }
 }

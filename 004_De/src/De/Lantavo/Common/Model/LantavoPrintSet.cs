@@ -1,5 +1,6 @@
 namespace De.Lantavo.Common.Model
 {
+    using System;
     using System.Collections.Generic;
     using System.Runtime.Serialization;
 
@@ -34,5 +35,11 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public List<LantavoPrintTask> PrintTasks { get; set; }
+
+        /// <summary>
+        /// The pause the printer makes between two sets of the job.
+        /// </summary>
+        [DataMember]
+        public TimeSpan DelayBetweenSets { get; set; }
     }
 }

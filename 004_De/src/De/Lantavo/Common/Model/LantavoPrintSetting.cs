@@ -10,6 +10,7 @@ namespace De.Lantavo.Common.Model
     public class LantavoPrintSetting : INotifyPropertyChanged
     {
         private LantavoNestMode _nestingMode;
+        private int _setCount = 1;
 
         /// <summary>
         /// Creates the object with its default values.
@@ -34,6 +35,23 @@ namespace De.Lantavo.Common.Model
                 {
                     _nestingMode = value;
                     PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(NestingMode)));
+                }
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets how many sets of the job are printed (each set holds every panel's copies once).
+        /// </summary>
+        [DataMember]
+        public int SetCount
+        {
+            get => _setCount;
+            set
+            {
+                if (_setCount != value)
+                {
+                    _setCount = value;
+                    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(SetCount)));
                 }
             }
         }

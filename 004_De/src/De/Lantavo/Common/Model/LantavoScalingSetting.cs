@@ -33,5 +33,16 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public int PageSizeId { get; set; }
+
+        /// <summary>
+        /// Sets the scaling back to the original size (factor 1) for the given page size.
+        /// </summary>
+        /// <param name="pageSizeId">The id of the page size the scaling refers to.</param>
+        public void Initialize(int pageSizeId)
+        {
+            ScaleBy = LantavoScaleBy.OriginalSize;
+            Factor = 1;
+            PageSizeId = pageSizeId;
+        }
     }
 }

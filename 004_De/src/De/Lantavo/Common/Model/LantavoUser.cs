@@ -10,7 +10,7 @@ namespace De.Lantavo.Common.Model
     /// A user of the system, local or from the domain. The roles, the accounting tag and the secrets come with the user accounting.
     /// </summary>
     [DataContract]
-    public class LantavoUser : IRecognizeCredentials
+    public class LantavoUser : LantavoPasswordAccountingBase
     {
         /// <summary>
         /// The name of the built-in administrator.
@@ -29,12 +29,10 @@ namespace De.Lantavo.Common.Model
 
         private int _id;
         private string _sid;
-        private string _displayName;
         private string _firstName;
         private string _lastName;
         private string _email;
         private string _distinguishedName;
-        private bool _isActive;
         private bool _isLocal;
         private string _cardNumber;
         private bool _allowAuthenticateByCard;
@@ -69,16 +67,6 @@ namespace De.Lantavo.Common.Model
         {
             get { return _sid; }
             set { _sid = value; }
-        }
-
-        /// <summary>
-        /// Gets or sets the name shown (the account name).
-        /// </summary>
-        [DataMember]
-        public string DisplayName
-        {
-            get { return _displayName; }
-            set { _displayName = value; }
         }
 
         /// <summary>
@@ -122,13 +110,14 @@ namespace De.Lantavo.Common.Model
         }
 
         /// <summary>
-        /// Gets or sets whether the user may log on.
+        /// Gets or sets whether the user may log on: whether <see cref="DeactivatedAt"/> is unset (clearing it
+        /// marks the user deactivated now, unless it already is).
         /// </summary>
         [DataMember]
         public bool IsActive
         {
-            get { return _isActive; }
-            set { _isActive = value; }
+            get { return _deactivatedAt == null; }
+            set { _deactivatedAt = value ? (DateTime?)null : _deactivatedAt ?? DateTime.Now; }
         }
 
         /// <summary>
@@ -217,35 +206,63 @@ namespace De.Lantavo.Common.Model
         }
 
         /// <summary>
-        /// Gets or sets the password in plain text, as a client gives it to set it; the user accounting
-        /// makes the secrets from it and clears it.
+        /// Gets a comparer of users by their id.
+        /// </summary>
+        public static IEqualityComparer<LantavoUser> IdComparer { get; } = new LantavoUserIdComparer();
+
+        /// <summary>
+        /// Gets or sets whether the user is deleted: whether <see cref="DeletedAt"/> is set (setting it marks
+        /// the user deleted now, unless it already is).
         /// </summary>
         [DataMember]
-        public string Password { get; set; }
+        public bool IsDeleted
+        {
+            get { return _deletedAt != null; }
+            set { _deletedAt = value ? _deletedAt ?? DateTime.Now : (DateTime?)null; }
+        }
 
         /// <summary>
-        /// Gets or sets the salt of the secret the server checks the password with; never sent.
+        /// Gets or sets the language of the user's clients (a culture name); empty for the server's.
         /// </summary>
-        [IgnoreDataMember]
-        public byte[] ServerAuthenticationSalt { get; set; }
+        [DataMember]
+        public string Language { get; set; }
 
         /// <summary>
-        /// Gets or sets the secret the server checks the password with; never sent.
+        /// Takes over the content of another user: its values and, unless they are kept, its salts and secrets.
+        /// Not its id nor its roles, which the user accounting sets from the database; a user has no content
+        /// beyond these, so a deep and a shallow copy are the same.
         /// </summary>
-        [IgnoreDataMember]
-        public byte[] ServerAuthenticationSecret { get; set; }
+        /// <param name="other">The user to copy from.</param>
+        /// <param name="deep">Whether referenced content is taken over too.</param>
+        /// <param name="keepSecureData">Whether this user keeps its own salts and secrets.</param>
+        public void CopyContentFrom(LantavoUser other, bool deep, bool keepSecureData = false)
+        {
+            if (other == null)
+            {
+                throw new ArgumentNullException(nameof(other));
+            }
 
-        /// <summary>
-        /// Gets or sets the salt of the client's secret of the password; never sent.
-        /// </summary>
-        [IgnoreDataMember]
-        public byte[] ClientAuthenticationSalt { get; set; }
-
-        /// <summary>
-        /// Gets or sets the client's secret of the password; never sent.
-        /// </summary>
-        [IgnoreDataMember]
-        public byte[] ClientAuthenticationSecret { get; set; }
+            Sid = other.Sid;
+            DisplayName = other.DisplayName;
+            FirstName = other.FirstName;
+            LastName = other.LastName;
+            Email = other.Email;
+            DistinguishedName = other.DistinguishedName;
+            IsLocal = other.IsLocal;
+            CardNumber = other.CardNumber;
+            AllowAuthenticateByCard = other.AllowAuthenticateByCard;
+            Language = other.Language;
+            CreatedAt = other.CreatedAt ?? CreatedAt;
+            DeactivatedAt = other.DeactivatedAt;
+            DeletedAt = other.DeletedAt;
+            if (!keepSecureData)
+            {
+                ServerAuthenticationSalt = other.ServerAuthenticationSalt;
+                ServerAuthenticationSecret = other.ServerAuthenticationSecret;
+                ClientAuthenticationSalt = other.ClientAuthenticationSalt;
+                ClientAuthenticationSecret = other.ClientAuthenticationSecret;
+            }
+        }
 
         [OnDeserializing]
         private void OnDeserializing(StreamingContext context)
@@ -257,12 +274,11 @@ namespace De.Lantavo.Common.Model
         {
             _id = 0;
             _sid = null;
-            _displayName = null;
+            DisplayName = null;
             _firstName = null;
             _lastName = null;
             _email = null;
             _distinguishedName = null;
-            _isActive = false;
             _isLocal = false;
             _cardNumber = null;
             _allowAuthenticateByCard = false;
@@ -270,6 +286,19 @@ namespace De.Lantavo.Common.Model
             _deactivatedAt = null;
             _deletedAt = null;
             _roles = new List<LantavoRole>();
+        }
+
+        private sealed class LantavoUserIdComparer : IEqualityComparer<LantavoUser>
+        {
+            public bool Equals(LantavoUser x, LantavoUser y)
+            {
+                return ReferenceEquals(x, y) || x != null && y != null && x.Id == y.Id;
+            }
+
+            public int GetHashCode(LantavoUser obj)
+            {
+                return obj?.Id ?? 0;
+            }
         }
     }
 }
