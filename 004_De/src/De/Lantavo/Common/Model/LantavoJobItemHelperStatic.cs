@@ -229,12 +229,12 @@ namespace De.Lantavo.Common.Model
         }
 
         /// <summary>
-        /// Creates an empty job item: no files, the default accounting and print setting, visible.
+        /// Creates an empty job item with a new id: no files, the default accounting and print setting, visible.
         /// </summary>
         /// <returns>The new job item.</returns>
         public static LantavoJobItem CreateJobItemStructure()
         {
-            return new LantavoJobItem();
+            return new LantavoJobItem { Id = LantavoIdGenerator.NextInt64() };
         }
 
         /// <summary>
@@ -271,6 +271,7 @@ namespace De.Lantavo.Common.Model
             var fileName = string.IsNullOrEmpty(filePath) ? fileDetail.OriginalFileName : Path.GetFileName(filePath);
             var jobFile = new LantavoJobFile
             {
+                Id = LantavoIdGenerator.NextInt64(),
                 DisplayName = fileName,
                 OriginalFileName = fileDetail.OriginalFileName ?? fileName,
                 FileFingerprint = fileDetail.FileFingerprint,
@@ -291,7 +292,7 @@ namespace De.Lantavo.Common.Model
 
         /// <summary>
         /// Creates the job page of a page of a file after a page of a template: its areas, panels and objects
-        /// with the template's settings, unsaved (no ids) and not yet processed, each area covering the page.
+        /// with the template's settings and new ids, not yet processed, each area covering the page.
         /// </summary>
         /// <param name="pageDetail">The page's number and the file it is in.</param>
         /// <param name="templateJobPage">The page of a template the defaults are taken from.</param>
@@ -328,7 +329,7 @@ namespace De.Lantavo.Common.Model
         }
 
         /// <summary>
-        /// Creates an unsaved copy of a stored job item (no ids, nothing attached to a printer or a print task),
+        /// Creates a copy of a stored job item with new ids (nothing attached to a printer or a print task),
         /// to be submitted again; with <paramref name="onlyNotPrintedItems"/> the objects already printed are
         /// left out.
         /// </summary>
@@ -343,26 +344,26 @@ namespace De.Lantavo.Common.Model
             }
 
             var newJobItem = jobItem.DeepClone();
-            newJobItem.Id = 0;
+            newJobItem.Id = LantavoIdGenerator.NextInt64();
             foreach (var jobFile in newJobItem.JobFiles)
             {
-                jobFile.Id = 0;
+                jobFile.Id = LantavoIdGenerator.NextInt64();
                 foreach (var jobPage in jobFile.JobPages)
                 {
-                    jobPage.Id = 0;
+                    jobPage.Id = LantavoIdGenerator.NextInt64();
                     foreach (var jobArea in jobPage.JobAreas)
                     {
-                        jobArea.Id = 0;
+                        jobArea.Id = LantavoIdGenerator.NextInt64();
                         foreach (var jobPanel in jobArea.JobPanels)
                         {
-                            jobPanel.Id = 0;
+                            jobPanel.Id = LantavoIdGenerator.NextInt64();
                             if (onlyNotPrintedItems)
                             {
                                 jobPanel.JobObjects.RemoveAll(x => x.Status.HasAny(LantavoProcessingStatuses.Complete));
                             }
                             foreach (var jobObject in jobPanel.JobObjects)
                             {
-                                jobObject.Id = 0;
+                                jobObject.Id = LantavoIdGenerator.NextInt64();
                                 jobObject.FinishedAt = null;
                                 jobObject.PrintTaskId = 0;
                                 jobObject.AttachedTargetId = 0;
@@ -376,13 +377,14 @@ namespace De.Lantavo.Common.Model
         }
 
         /// <summary>
-        /// Constructs one job object, not yet processed and not waiting for anything.
+        /// Constructs one job object with a new id, not yet processed and not waiting for anything.
         /// </summary>
         /// <returns>The new job object.</returns>
         public static LantavoJobObject ConstructOneJobObject()
         {
             return new LantavoJobObject
             {
+                Id = LantavoIdGenerator.NextInt64(),
                 Status = LantavoProcessingStatuses.Undefined,
                 WaitingReason = LantavoWaitingReasons.None,
             };
@@ -462,6 +464,7 @@ namespace De.Lantavo.Common.Model
                     {
                         var jobPanel = new LantavoJobPanel
                         {
+                            Id = LantavoIdGenerator.NextInt64(),
                             Copies = copies,
                             Rectangle = new LantavoMillimeterRectangle((double)index / count, 0.0, 1.0 / count, 1.0),
                         };
@@ -529,14 +532,14 @@ namespace De.Lantavo.Common.Model
             try
             {
                 var clone = jobPage.DeepClone();
-                clone.Id = 0;
+                clone.Id = LantavoIdGenerator.NextInt64();
                 foreach (var jobArea in clone.JobAreas)
                 {
-                    jobArea.Id = 0;
+                    jobArea.Id = LantavoIdGenerator.NextInt64();
                     jobArea.JobPage = clone;
                     foreach (var jobPanel in jobArea.JobPanels)
                     {
-                        jobPanel.Id = 0;
+                        jobPanel.Id = LantavoIdGenerator.NextInt64();
                         jobPanel.JobArea = jobArea;
                         foreach (var jobObject in jobPanel.JobObjects)
                         {
@@ -554,7 +557,7 @@ namespace De.Lantavo.Common.Model
 
         private static void ResetJobObject(LantavoJobObject jobObject)
         {
-            jobObject.Id = 0;
+            jobObject.Id = LantavoIdGenerator.NextInt64();
             jobObject.Status = LantavoProcessingStatuses.Undefined;
             jobObject.WaitingReason = LantavoWaitingReasons.None;
             jobObject.FinishedAt = null;
