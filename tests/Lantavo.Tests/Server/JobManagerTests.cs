@@ -57,6 +57,106 @@ namespace Lantavo.Tests.Server
             }
         }
 
+        [Fact]
+        public void AJobTicketIsExportedWithItsFileAndCustomStampAndImportedIntoThePendingQueue()
+        {
+            using (var server = new Server(x => x.JobTicketImportDirectory = Path.Combine(x.DatabaseDirectory, "import")))
+            {
+                Directory.CreateDirectory(server.Setting.JobTicketDebugDirectory);
+                var stamp = new LantavoStampPreset { Id = 7, DisplayName = "Logo", TagType = LantavoTagType.Custom };
+                server.Stamps.Answer("get_Presets", _ => new[] { stamp }.ToList().AsReadOnly());
+                string addedName = null;
+                server.Stamps.Answer("AddUpdatePresets", args =>
+                {
+                    var added = ((IEnumerable<LantavoStampPreset>)args[0]).Single();
+                    addedName = added.DisplayName;
+                    added.Id = 9;
+                    return new[] { ("Logo", 0, true) };
+                });
+                var jobItem = Job(1, 1);
+                jobItem.AllJobAreas().Single().StampId = 7;
+                jobItem.JobFiles[0].FileDetail.FilePoolFileName = Path.Combine(server.Directory, "plan.pdf");
+                File.WriteAllText(jobItem.JobFiles[0].FileDetail.FilePoolFileName, "pdf");
+
+                // With the debug folder present the ticket, the file and the custom stamp are written out, nothing is stored.
+                server.Manager.StoreSubmittedJobItem(jobItem, LantavoSubmissionMode.SubmitToQueue, server.Authentication);
+                var exported = Path.Combine(server.Setting.JobTicketDebugDirectory, jobItem.Id.ToString());
+                Assert.True(File.Exists(Path.Combine(exported, jobItem.Id + ".xml")));
+                Assert.True(File.Exists(Path.Combine(exported, "plan.pdf")));
+                Assert.True(File.Exists(Path.Combine(exported, "CustomStamps", "7.xml")));
+                Assert.Empty(server.Manager.RetrievePendingJobs());
+
+                // The import timer takes the folder in: the file goes to the pool, the stamp gets its local id.
+                File.Delete(jobItem.JobFiles[0].FileDetail.FilePoolFileName);
+                Directory.Move(server.Setting.JobTicketDebugDirectory, server.Setting.JobTicketImportDirectory);
+                Assert.True(SpinWait.SpinUntil(() => server.Manager.RetrievePendingJobs().Any(), TimeSpan.FromSeconds(30)));
+                var imported = server.Manager.GetJobItem(jobItem.Id);
+                Assert.Equal(9, imported.AllJobAreas().Single().StampId);
+                Assert.Equal("Logo " + jobItem.Id, addedName);
+                Assert.True(File.Exists(Path.Combine(server.Directory, "plan.pdf")));
+                Assert.True(SpinWait.SpinUntil(() => !Directory.Exists(Path.Combine(server.Setting.JobTicketImportDirectory, jobItem.Id.ToString())), TimeSpan.FromSeconds(10)));
+            }
+        }
+
+        [Fact]
+        public void ForcedSecurePrintingHoldsEveryObjectForTheCommandAndTheJobModeOnlyWhileEnforced()
+        {
+            using (var server = new Server())
+            {
+                var forced = Job(2, 1);
+                forced.SecurePrintingMode = LantavoSecurePrintingMode.ForceSecurePrinting;
+                var jobMode = Job(1, 1);
+                jobMode.SecurePrintingMode = LantavoSecurePrintingMode.DependsOnJobMode;
+                server.Manager.StoreSubmittedJobItem(forced, LantavoSubmissionMode.SubmitToQueue, server.Authentication);
+                server.Manager.StoreSubmittedJobItem(jobMode, LantavoSubmissionMode.SubmitToQueue, server.Authentication);
+
+                var forcedObjects = server.Manager.GetJobItemSubset(forced.Id).AllJobObjectSubsets().ToList();
+                Assert.Equal(2, forcedObjects.Count);
+                Assert.All(forcedObjects, x => Assert.True(x.WaitingReason.HasFlag(LantavoWaitingReasons.WaitingForSecurePrintCommand)));
+                Assert.All(server.Manager.GetJobItemSubset(jobMode.Id).AllJobObjectSubsets(), x =>
+                {
+                    Assert.False(x.WaitingReason.HasFlag(LantavoWaitingReasons.WaitingForSecurePrintCommand));
+                    Assert.False(x.WaitingReason.HasFlag(LantavoWaitingReasons.NoUserAuthenticationInsecurePrint));
+                    Assert.False(x.WaitingReason.HasFlag(LantavoWaitingReasons.NoUserAuthenticationResult));
+                });
+            }
+        }
+
+        [Fact]
+        public void StorageFailuresComeAsStorageExceptionsAndWriteOnlyIsRefusedWhileShredding()
+        {
+            using (var server = new Server())
+            {
+                // A file detail without its key (the fingerprint) cannot be stored.
+                Assert.Throws<LantavoStorageException>(() => server.Manager.StoreFileDetail(new LantavoFileDetail { FileSizeInBytes = 1 }));
+
+                server.Setting.SystemSetting.HistoryQueueSetting.SecureFileShredding = true;
+                Assert.Throws<InvalidOperationException>(() => server.Manager.StoreSubmittedJobItem(Job(1, 1), LantavoSubmissionMode.WriteOnly, server.Authentication));
+                Assert.Empty(server.Manager.RetrievePendingJobs());
+            }
+        }
+
+        [Fact]
+        public void RestartingOnlyTheNewPartsCopiesTheJobWithoutItsPrintedObjects()
+        {
+            using (var server = new Server())
+            {
+                var jobItem = Job(2, 1);
+                server.Manager.StoreSubmittedJobItem(jobItem, LantavoSubmissionMode.SubmitToQueue, server.Authentication);
+                var printedId = server.Manager.GetJobItem(jobItem.Id).AllJobObjects().First().Id;
+                server.Manager.UpdateJobObjectStatus(printedId, LantavoProcessingStatuses.Printed, DateTime.Now);
+                Assert.True(SpinWait.SpinUntil(() => server.Manager.GetJobItem(jobItem.Id).AllJobObjects().Any(x => x.Status == LantavoProcessingStatuses.Printed), TimeSpan.FromSeconds(20)));
+
+                server.Manager.ModifyJobStatus(new[] { jobItem.Id }, LantavoJobItemModification.RestartNew, server.Authentication);
+                var copy = Assert.Single(server.Manager.RetrievePendingJobs(), x => x.Id != jobItem.Id);
+                var copied = server.Manager.GetJobItem(copy.Id);
+                var jobObject = Assert.Single(copied.AllJobObjects());
+                Assert.NotEqual(printedId, jobObject.Id);
+                Assert.Equal(1, jobObject.CopyNumber);
+                Assert.Equal(LantavoProcessingStatuses.Waiting, jobObject.Status);
+            }
+        }
+
         private static LantavoJobItem Job(int copies, int sets)
         {
             var jobItem = LantavoJobItemHelperStatic.CreateJobItemStructure();
@@ -105,8 +205,8 @@ namespace Lantavo.Tests.Server
                     .Answer("get_ServerType", _ => LantavoServerType.OnlineWithPrint);
                 var printer = new LantavoInstalledPrinter { Id = 1 };
                 var targets = new InterfaceFake<ILantavoTargetManager>().Answer("get_HostPrinter", _ => printer);
-                Media = new InterfaceFake<ILantavoMediaManager>().Answer("GetMediaInfoSubsetsByTargetId", _ => new List<LantavoMediaInfoSubset>());
-                Stamps = new InterfaceFake<ILantavoStampPresetManager>();
+                Media = new InterfaceFake<ILantavoMediaManager>().Answer("GetMediaInfoSubsetsByTargetId", _ => new List<LantavoMediaInfoSubset> { new LantavoMediaInfoSubset() });
+                Stamps = new InterfaceFake<ILantavoStampPresetManager>().Answer("get_Presets", _ => new List<LantavoStampPreset>().AsReadOnly());
                 var users = new InterfaceFake<ILantavoUserAccountingManager>().Answer("get_UserSidGuest", _ => "guest");
                 Manager = new LantavoJobManager(new InterfaceFake<ILantavoSessionManager>().Object, settings.Object, Stamps.Object,
                     new InterfaceFake<ILantavoTemplateManager>().Object, new InterfaceFake<ILantavoCallbackManager<ILantavoServiceCallback>>().Object,

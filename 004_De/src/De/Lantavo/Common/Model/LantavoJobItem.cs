@@ -163,11 +163,11 @@ namespace De.Lantavo.Common.Model
         }
 
         /// <summary>
-        /// Opens the waiting objects.
+        /// Opens the waiting objects and those not yet processed (a restarted job's objects are set back to undefined).
         /// </summary>
         public void SetStatusesOpenedFromWaiting()
         {
-            SetStatuses(LantavoProcessingStatuses.Opened, x => x == LantavoProcessingStatuses.Waiting);
+            SetStatuses(LantavoProcessingStatuses.Opened, x => x == LantavoProcessingStatuses.Waiting || x == LantavoProcessingStatuses.Undefined);
         }
 
         /// <summary>

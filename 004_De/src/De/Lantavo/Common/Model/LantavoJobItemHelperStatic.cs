@@ -391,9 +391,10 @@ namespace De.Lantavo.Common.Model
         }
 
         /// <summary>
-        /// Gives every panel one object for each set of the job (<see cref="LantavoPrintSetting.SetCount"/>) and
-        /// each of its copies, numbered by set and copy; an object added takes the status and waiting reason
-        /// of the panel's first object. Objects beyond the sets and copies are kept as they are.
+        /// Gives every panel its objects of the further sets of the job (<see cref="LantavoPrintSetting.SetCount"/>):
+        /// a set of which the panel has no object yet gets a copy of each object of the first set (set 0, one
+        /// object for each copy the client gave), with its copy number, status and waiting reason. A set
+        /// that has objects is kept as it is, so consolidating again changes nothing.
         /// </summary>
         /// <param name="jobItem">The job item.</param>
         public static void ConsolidateJobObjects(this LantavoJobItem jobItem)
@@ -403,29 +404,26 @@ namespace De.Lantavo.Common.Model
                 throw new ArgumentNullException(nameof(jobItem));
             }
 
-            var setCount = Math.Max(1, jobItem.PrintSetting?.SetCount ?? 1);
+            var setCount = jobItem.PrintSetting?.SetCount ?? 1;
             foreach (var jobPanel in jobItem.AllJobAreas().SelectMany(x => x.JobPanels))
             {
-                var first = jobPanel.JobObjects.FirstOrDefault();
+                var firstSet = jobPanel.JobObjects.Where(x => x.SetNumber == 0).OrderBy(x => x.CopyNumber).ToList();
                 var order = jobPanel.JobObjects.Count == 0 ? 0 : jobPanel.JobObjects.Max(x => x.Order);
-                for (var setNumber = 0; setNumber < setCount; setNumber++)
+                for (var setNumber = 1; setNumber < setCount; setNumber++)
                 {
-                    for (var copyNumber = 0; copyNumber < Math.Max(1, jobPanel.Copies); copyNumber++)
+                    if (jobPanel.JobObjects.Any(x => x.SetNumber == setNumber))
                     {
-                        if (jobPanel.JobObjects.Any(x => x.SetNumber == setNumber && x.CopyNumber == copyNumber))
-                        {
-                            continue;
-                        }
+                        continue;
+                    }
 
+                    foreach (var template in firstSet)
+                    {
                         var jobObject = ConstructOneJobObject();
                         jobObject.SetNumber = setNumber;
-                        jobObject.CopyNumber = copyNumber;
+                        jobObject.CopyNumber = template.CopyNumber;
                         jobObject.Order = ++order;
-                        if (first != null)
-                        {
-                            jobObject.Status = first.Status;
-                            jobObject.WaitingReason = first.WaitingReason;
-                        }
+                        jobObject.Status = template.Status;
+                        jobObject.WaitingReason = template.WaitingReason;
                         jobObject.JobPanel = jobPanel;
                         jobPanel.JobObjects.Add(jobObject);
                     }
