@@ -25,6 +25,7 @@ namespace Lantavo.Tests.Server
         {
             using (var server = new Server())
             {
+                server.Setting.SystemSetting.WorkflowSetting.DelayBetweenSets = TimeSpan.FromSeconds(30);
                 var jobItem = Job(1, 2);
                 server.Manager.StoreSubmittedJobItem(jobItem, LantavoSubmissionMode.SubmitToQueue, server.Authentication);
 
@@ -34,7 +35,10 @@ namespace Lantavo.Tests.Server
                 var stored = server.Manager.GetJobItem(jobItem.Id);
                 Assert.Equal(new[] { 0, 1 }, stored.AllJobObjects().Select(x => x.SetNumber).OrderBy(x => x));
                 Assert.All(stored.AllJobObjects(), x => Assert.Equal(LantavoProcessingStatuses.Waiting, x.Status));
-                Assert.Equal(LantavoProcessingStatuses.Waiting, server.Manager.GetJobItemSubset(jobItem.Id).GetStatuses());
+                var subset = server.Manager.GetJobItemSubset(jobItem.Id);
+                Assert.Equal(LantavoProcessingStatuses.Waiting, subset.GetStatuses());
+                // Timed on the host printer: the panel covers its A4 area, and the two sets make one pause between them.
+                Assert.Equal(TimeSpan.FromSeconds(30), subset.PrintingTime);
 
                 server.Manager.ModifyJobStatus(new[] { jobItem.Id }, LantavoJobItemModification.Pause, server.Authentication);
                 Assert.All(server.Manager.GetJobItem(jobItem.Id).AllJobObjects(), x => Assert.Equal(LantavoProcessingStatuses.PauseRequested, x.Status));
