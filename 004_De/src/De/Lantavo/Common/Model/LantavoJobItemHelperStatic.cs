@@ -227,5 +227,340 @@ namespace De.Lantavo.Common.Model
                 return Convert.ToBase64String(stream.ToArray());
             }
         }
+
+        /// <summary>
+        /// Creates an empty job item with a new id: no files, the default accounting and print setting, visible.
+        /// </summary>
+        /// <returns>The new job item.</returns>
+        public static LantavoJobItem CreateJobItemStructure()
+        {
+            return new LantavoJobItem { Id = LantavoIdGenerator.NextInt64() };
+        }
+
+        /// <summary>
+        /// Creates the job file of a file of the file pool, named after its original file name, with one page
+        /// for each of its pages made after the first page of the given template file.
+        /// </summary>
+        /// <param name="fileDetail">The file's details.</param>
+        /// <param name="templateJobFile">The job file of a template the defaults are taken from.</param>
+        /// <returns>The new job file.</returns>
+        public static LantavoJobFile CreateJobFileStructure(LantavoFileDetail fileDetail, LantavoJobFile templateJobFile)
+        {
+            return CreateJobFileStructure(fileDetail, fileDetail?.OriginalFileName, templateJobFile);
+        }
+
+        /// <summary>
+        /// Creates the job file of a file of the file pool, named after the given path, with one page for each
+        /// of its pages made after the first page of the given template file.
+        /// </summary>
+        /// <param name="fileDetail">The file's details.</param>
+        /// <param name="filePath">The path (or name) of the file as the client gave it.</param>
+        /// <param name="templateJobFile">The job file of a template the defaults are taken from.</param>
+        /// <returns>The new job file.</returns>
+        public static LantavoJobFile CreateJobFileStructure(LantavoFileDetail fileDetail, string filePath, LantavoJobFile templateJobFile)
+        {
+            if (fileDetail == null)
+            {
+                throw new ArgumentNullException(nameof(fileDetail));
+            }
+            if (templateJobFile == null)
+            {
+                throw new ArgumentNullException(nameof(templateJobFile));
+            }
+
+            var fileName = string.IsNullOrEmpty(filePath) ? fileDetail.OriginalFileName : Path.GetFileName(filePath);
+            var jobFile = new LantavoJobFile
+            {
+                Id = LantavoIdGenerator.NextInt64(),
+                DisplayName = fileName,
+                OriginalFileName = fileDetail.OriginalFileName ?? fileName,
+                FileFingerprint = fileDetail.FileFingerprint,
+                FileDetail = fileDetail,
+                ScanSetting = templateJobFile.ScanSetting?.DeepClone(),
+            };
+
+            var templateJobPage = templateJobFile.JobPages.First();
+            foreach (var pageDetail in fileDetail.PageDetails ?? new List<LantavoPageDetail>())
+            {
+                var jobPage = CreateJobPageStructure(pageDetail, templateJobPage);
+                jobPage.JobFile = jobFile;
+                jobFile.JobPages.Add(jobPage);
+            }
+
+            return jobFile;
+        }
+
+        /// <summary>
+        /// Creates the job page of a page of a file after a page of a template: its areas, panels and objects
+        /// with the template's settings and new ids, not yet processed, each area covering the page.
+        /// </summary>
+        /// <param name="pageDetail">The page's number and the file it is in.</param>
+        /// <param name="templateJobPage">The page of a template the defaults are taken from.</param>
+        /// <returns>The new job page.</returns>
+        public static LantavoJobPage CreateJobPageStructure(LantavoPageDetail pageDetail, LantavoJobPage templateJobPage)
+        {
+            if (pageDetail == null)
+            {
+                throw new ArgumentNullException(nameof(pageDetail));
+            }
+            if (templateJobPage == null)
+            {
+                throw new ArgumentNullException(nameof(templateJobPage));
+            }
+
+            var jobPage = CloneDetached(templateJobPage);
+            jobPage.PageIndex = pageDetail.PageIndex;
+            jobPage.DisplayNumber = pageDetail.PageIndex + 1;
+            jobPage.DisplayName = LantavoNewToolsPortable.InvariantFormat("Page {0}", jobPage.DisplayNumber);
+            jobPage.Title = pageDetail.Title;
+            foreach (var jobArea in jobPage.JobAreas)
+            {
+                if (pageDetail.Size != null)
+                {
+                    jobArea.AbsoluteRectangle = new LantavoMillimeterRectangle(0.0, 0.0, pageDetail.Size.Width, pageDetail.Size.Height);
+                }
+                foreach (var jobObject in jobArea.JobPanels.SelectMany(x => x.JobObjects))
+                {
+                    ResetJobObject(jobObject);
+                }
+            }
+
+            return jobPage;
+        }
+
+        /// <summary>
+        /// Creates a copy of a stored job item with new ids (nothing attached to a printer or a print task),
+        /// to be submitted again; with <paramref name="onlyNotPrintedItems"/> the objects already printed are
+        /// left out.
+        /// </summary>
+        /// <param name="jobItem">The stored job item.</param>
+        /// <param name="onlyNotPrintedItems">Whether only the objects not yet printed are copied.</param>
+        /// <returns>The copy.</returns>
+        public static LantavoJobItem CreateJobItemStructureFromExisting(LantavoJobItem jobItem, bool onlyNotPrintedItems)
+        {
+            if (jobItem == null)
+            {
+                throw new ArgumentNullException(nameof(jobItem));
+            }
+
+            var newJobItem = jobItem.DeepClone();
+            newJobItem.Id = LantavoIdGenerator.NextInt64();
+            foreach (var jobFile in newJobItem.JobFiles)
+            {
+                jobFile.Id = LantavoIdGenerator.NextInt64();
+                foreach (var jobPage in jobFile.JobPages)
+                {
+                    jobPage.Id = LantavoIdGenerator.NextInt64();
+                    foreach (var jobArea in jobPage.JobAreas)
+                    {
+                        jobArea.Id = LantavoIdGenerator.NextInt64();
+                        foreach (var jobPanel in jobArea.JobPanels)
+                        {
+                            jobPanel.Id = LantavoIdGenerator.NextInt64();
+                            if (onlyNotPrintedItems)
+                            {
+                                jobPanel.JobObjects.RemoveAll(x => x.Status.HasAny(LantavoProcessingStatuses.Complete));
+                            }
+                            foreach (var jobObject in jobPanel.JobObjects)
+                            {
+                                jobObject.Id = LantavoIdGenerator.NextInt64();
+                                jobObject.FinishedAt = null;
+                                jobObject.PrintTaskId = 0;
+                                jobObject.AttachedTargetId = 0;
+                            }
+                        }
+                    }
+                }
+            }
+
+            return newJobItem;
+        }
+
+        /// <summary>
+        /// Constructs one job object with a new id, not yet processed and not waiting for anything.
+        /// </summary>
+        /// <returns>The new job object.</returns>
+        public static LantavoJobObject ConstructOneJobObject()
+        {
+            return new LantavoJobObject
+            {
+                Id = LantavoIdGenerator.NextInt64(),
+                Status = LantavoProcessingStatuses.Undefined,
+                WaitingReason = LantavoWaitingReasons.None,
+            };
+        }
+
+        /// <summary>
+        /// Gives every panel its objects of the further sets of the job (<see cref="LantavoPrintSetting.SetCount"/>):
+        /// a set of which the panel has no object yet gets a copy of each object of the first set (set 0, one
+        /// object for each copy the client gave), with its copy number, status and waiting reason. A set
+        /// that has objects is kept as it is, so consolidating again changes nothing.
+        /// </summary>
+        /// <param name="jobItem">The job item.</param>
+        public static void ConsolidateJobObjects(this LantavoJobItem jobItem)
+        {
+            if (jobItem == null)
+            {
+                throw new ArgumentNullException(nameof(jobItem));
+            }
+
+            var setCount = jobItem.PrintSetting?.SetCount ?? 1;
+            foreach (var jobPanel in jobItem.AllJobAreas().SelectMany(x => x.JobPanels))
+            {
+                var firstSet = jobPanel.JobObjects.Where(x => x.SetNumber == 0).OrderBy(x => x.CopyNumber).ToList();
+                var order = jobPanel.JobObjects.Count == 0 ? 0 : jobPanel.JobObjects.Max(x => x.Order);
+                for (var setNumber = 1; setNumber < setCount; setNumber++)
+                {
+                    if (jobPanel.JobObjects.Any(x => x.SetNumber == setNumber))
+                    {
+                        continue;
+                    }
+
+                    foreach (var template in firstSet)
+                    {
+                        var jobObject = ConstructOneJobObject();
+                        jobObject.SetNumber = setNumber;
+                        jobObject.CopyNumber = template.CopyNumber;
+                        jobObject.Order = ++order;
+                        jobObject.Status = template.Status;
+                        jobObject.WaitingReason = template.WaitingReason;
+                        jobObject.JobPanel = jobPanel;
+                        jobPanel.JobObjects.Add(jobObject);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Puts the panels of every area in order: each panel and object knows its parent, the panels are
+        /// numbered, and each panel's output rectangle is worked out from its share of the area, the area's
+        /// rectangle and the scaling factor. With <paramref name="recreatePanels"/> the panels of an area
+        /// are first made again from its panel setting: as many strips of equal width as the setting
+        /// counts where panels are made, otherwise one panel, each with the first panel's copies.
+        /// </summary>
+        /// <param name="jobItem">The job item.</param>
+        /// <param name="targetProvider">The targets (their host printer's width limits the panel width).</param>
+        /// <param name="recreatePanels">Whether the panels are made again from the panel setting.</param>
+        public static void ConsolidateJobPanels(this LantavoJobItem jobItem, ILantavoTargetProvider targetProvider, bool recreatePanels)
+        {
+            if (jobItem == null)
+            {
+                throw new ArgumentNullException(nameof(jobItem));
+            }
+
+            foreach (var jobArea in jobItem.AllJobAreas())
+            {
+                if (recreatePanels)
+                {
+                    var panelSetting = jobArea.PanelSetting;
+                    var count = panelSetting != null && (panelSetting.HorizontalPanelMode == LantavoPanelMode.Act || panelSetting.HorizontalPanelMode == LantavoPanelMode.Manual)
+                        ? Math.Max(1, panelSetting.HorizontalCount)
+                        : 1;
+                    var copies = jobArea.JobPanels.FirstOrDefault()?.Copies ?? 1;
+                    jobArea.JobPanels.Clear();
+                    for (var index = 0; index < count; index++)
+                    {
+                        var jobPanel = new LantavoJobPanel
+                        {
+                            Id = LantavoIdGenerator.NextInt64(),
+                            Copies = copies,
+                            Rectangle = new LantavoMillimeterRectangle((double)index / count, 0.0, 1.0 / count, 1.0),
+                        };
+                        for (var copyNumber = 0; copyNumber < copies; copyNumber++)
+                        {
+                            var jobObject = ConstructOneJobObject();
+                            jobObject.CopyNumber = copyNumber;
+                            jobPanel.JobObjects.Add(jobObject);
+                        }
+                        jobArea.JobPanels.Add(jobPanel);
+                    }
+                }
+
+                var areaRectangle = jobArea.AbsoluteRectangle ?? new LantavoMillimeterRectangle();
+                var factor = jobArea.EffectiveScalingPlacement?.ScalingFactor ?? 1.0;
+                var displayNumber = 0;
+                foreach (var jobPanel in jobArea.JobPanels)
+                {
+                    jobPanel.JobArea = jobArea;
+                    jobPanel.DisplayNumber = ++displayNumber;
+                    jobPanel.DisplayName = LantavoNewToolsPortable.InvariantFormat("Panel {0}", jobPanel.DisplayNumber);
+                    var rectangle = jobPanel.Rectangle ?? new LantavoMillimeterRectangle(0.0, 0.0, 1.0, 1.0);
+                    jobPanel.ScaledAbsoluteOutputRectangle = new LantavoMillimeterRectangle(
+                        areaRectangle.Size.Width * rectangle.Position.Left * factor,
+                        areaRectangle.Size.Height * rectangle.Position.Top * factor,
+                        areaRectangle.Size.Width * rectangle.Size.Width * factor,
+                        areaRectangle.Size.Height * rectangle.Size.Height * factor);
+                    foreach (var jobObject in jobPanel.JobObjects)
+                    {
+                        jobObject.JobPanel = jobPanel;
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Takes the job-wide settings of a template's job item into a job item: its type, priority, secure
+        /// printing mode, accounting and print setting (copies of them); the files stay the job's own.
+        /// </summary>
+        /// <param name="jobItem">The job item.</param>
+        /// <param name="templateJobItem">The job item of the template.</param>
+        public static void FillJobItemFromJobTemplate(this LantavoJobItem jobItem, LantavoJobItem templateJobItem)
+        {
+            if (jobItem == null)
+            {
+                throw new ArgumentNullException(nameof(jobItem));
+            }
+            if (templateJobItem == null)
+            {
+                throw new ArgumentNullException(nameof(templateJobItem));
+            }
+
+            jobItem.JobType = templateJobItem.JobType;
+            jobItem.JobPriority = templateJobItem.JobPriority;
+            jobItem.SecurePrintingMode = templateJobItem.SecurePrintingMode;
+            jobItem.AccountingSetting = templateJobItem.AccountingSetting?.DeepClone() ?? new LantavoJobAccountingSetting();
+            jobItem.PrintSetting = templateJobItem.PrintSetting?.DeepClone() ?? new LantavoPrintSetting();
+        }
+
+        private static LantavoJobPage CloneDetached(LantavoJobPage jobPage)
+        {
+            // The clone follows the references: without its file the page's clone takes nothing of the job.
+            var jobFile = jobPage.JobFile;
+            jobPage.JobFile = null;
+            try
+            {
+                var clone = jobPage.DeepClone();
+                clone.Id = LantavoIdGenerator.NextInt64();
+                foreach (var jobArea in clone.JobAreas)
+                {
+                    jobArea.Id = LantavoIdGenerator.NextInt64();
+                    jobArea.JobPage = clone;
+                    foreach (var jobPanel in jobArea.JobPanels)
+                    {
+                        jobPanel.Id = LantavoIdGenerator.NextInt64();
+                        jobPanel.JobArea = jobArea;
+                        foreach (var jobObject in jobPanel.JobObjects)
+                        {
+                            jobObject.JobPanel = jobPanel;
+                        }
+                    }
+                }
+                return clone;
+            }
+            finally
+            {
+                jobPage.JobFile = jobFile;
+            }
+        }
+
+        private static void ResetJobObject(LantavoJobObject jobObject)
+        {
+            jobObject.Id = LantavoIdGenerator.NextInt64();
+            jobObject.Status = LantavoProcessingStatuses.Undefined;
+            jobObject.WaitingReason = LantavoWaitingReasons.None;
+            jobObject.FinishedAt = null;
+            jobObject.PrintTaskId = 0;
+            jobObject.AttachedTargetId = 0;
+        }
     }
 }
