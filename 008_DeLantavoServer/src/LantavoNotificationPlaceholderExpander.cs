@@ -1,5 +1,6 @@
 using De.Lantavo.Common;
 using De.Lantavo.Common.Components;
+using De.Lantavo.Common.Helpers;
 using De.Lantavo.Common.Localization;
 using De.Lantavo.Common.Model;
 using De.Lantavo.Printer;

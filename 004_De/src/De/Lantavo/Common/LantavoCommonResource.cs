@@ -92,6 +92,36 @@ namespace De.Lantavo.Common
         /// <summary>Gets the description of the printer-name placeholder.</summary>
         public static string CommonPlaceholder_PrinterName_Description => GetString(nameof(CommonPlaceholder_PrinterName_Description));
 
+        /// <summary>Gets the name of the printer-serial-number placeholder.</summary>
+        public static string CommonPlaceholder_PrinterSerialNumber_Name => GetString(nameof(CommonPlaceholder_PrinterSerialNumber_Name));
+
+        /// <summary>Gets the description of the printer-serial-number placeholder.</summary>
+        public static string CommonPlaceholder_PrinterSerialNumber_Description => GetString(nameof(CommonPlaceholder_PrinterSerialNumber_Description));
+
+        /// <summary>Gets the name of the event-message placeholder.</summary>
+        public static string NotificationPlaceholder_EventMessage_Name => GetString(nameof(NotificationPlaceholder_EventMessage_Name));
+
+        /// <summary>Gets the description of the event-message placeholder.</summary>
+        public static string NotificationPlaceholder_EventMessage_Description => GetString(nameof(NotificationPlaceholder_EventMessage_Description));
+
+        /// <summary>Gets the name of the dealer-name placeholder.</summary>
+        public static string NotificationPlaceholder_DealerName_Name => GetString(nameof(NotificationPlaceholder_DealerName_Name));
+
+        /// <summary>Gets the description of the dealer-name placeholder.</summary>
+        public static string NotificationPlaceholder_DealerName_Description => GetString(nameof(NotificationPlaceholder_DealerName_Description));
+
+        /// <summary>Gets the name of the dealer-phone placeholder.</summary>
+        public static string NotificationPlaceholder_DealerPhone_Name => GetString(nameof(NotificationPlaceholder_DealerPhone_Name));
+
+        /// <summary>Gets the description of the dealer-phone placeholder.</summary>
+        public static string NotificationPlaceholder_DealerPhone_Description => GetString(nameof(NotificationPlaceholder_DealerPhone_Description));
+
+        /// <summary>Gets the name of the accounting-tier placeholder.</summary>
+        public static string NotificationPlaceholder_TierInfo_Name => GetString(nameof(NotificationPlaceholder_TierInfo_Name));
+
+        /// <summary>Gets the description of the accounting-tier placeholder.</summary>
+        public static string NotificationPlaceholder_TierInfo_Description => GetString(nameof(NotificationPlaceholder_TierInfo_Description));
+
         private static string GetString(string name)
         {
             return ResourceManager.GetString(name, Culture);

@@ -16,7 +16,10 @@ namespace De.Lantavo.Common.Model
         public LantavoPrinterStateInfo()
         {
             State = new LantavoPrinterStateBidi();
+            BidiState = new LantavoBidiStateInfo();
+            ProductInfo = new LantavoProductInfo();
             Feeders = new List<LantavoFeeder>();
+            ColorantCartridges = new List<LantavoColorantCartridge>();
             ExitTray = new List<LantavoExitTray>();
             MediaSizes = new LantavoMediaSizeList();
             PrinterSpecific = new LantavoPrinterStatePrinterSpecific();
@@ -27,6 +30,12 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public List<LantavoFeeder> Feeders { get; set; }
+
+        /// <summary>
+        /// Gets or sets the printer's colorant cartridges.
+        /// </summary>
+        [DataMember]
+        public List<LantavoColorantCartridge> ColorantCartridges { get; set; }
 
         /// <summary>
         /// The exit trays.
@@ -43,6 +52,18 @@ namespace De.Lantavo.Common.Model
         /// <summary>
         /// The printer's errors and activities.
         /// </summary>
+        /// <summary>
+        /// Gets or sets whether the printer answers on its bidirectional connection.
+        /// </summary>
+        [DataMember]
+        public LantavoBidiStateInfo BidiState { get; set; }
+
+        /// <summary>
+        /// Gets or sets what the printer reports about itself (its serial number).
+        /// </summary>
+        [DataMember]
+        public LantavoProductInfo ProductInfo { get; set; }
+
         [DataMember]
         public LantavoPrinterStateBidi State { get; set; }
 
@@ -108,6 +129,16 @@ namespace De.Lantavo.Common.Model
             if (reset || source.State.Activities != 0)
             {
                 State.Activities = source.State.Activities;
+            }
+
+            if (reset || (source.BidiState != null && source.BidiState.State != LantavoBidiState.Unknown))
+            {
+                BidiState.State = source.BidiState?.State ?? LantavoBidiState.Unknown;
+            }
+
+            if (reset || !string.IsNullOrEmpty(source.ProductInfo?.SerialNumber))
+            {
+                ProductInfo = source.ProductInfo?.DeepClone() ?? new LantavoProductInfo();
             }
         }
 

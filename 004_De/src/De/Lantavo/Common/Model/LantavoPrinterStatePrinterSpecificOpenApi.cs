@@ -49,5 +49,11 @@ namespace De.Lantavo.Common.Model
 
         [DataMember]
         public LantavoPrinterStateOpenApiServerStatus ServerStatus { get; set; } = new LantavoPrinterStateOpenApiServerStatus();
+
+        /// <summary>
+        /// Gets or sets the machine status the printer reports.
+        /// </summary>
+        [DataMember]
+        public LantavoOpenApiMachineStatus Status { get; set; } = new LantavoOpenApiMachineStatus();
     }
 }
