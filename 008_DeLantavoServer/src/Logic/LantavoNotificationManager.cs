@@ -4,8 +4,6 @@ using De.Lantavo.Common.Helpers;
 using De.Lantavo.Common.Localization;
 using De.Lantavo.Common.Model;
 using De.Lantavo.Printer;
-using De.Lantavo.Server.Services;
-using De.Lantavo.Server.Storage.Services;
 using PdfSharp.Pdf;
 using System;
 using System.Collections.Generic;
@@ -63,7 +61,7 @@ namespace De.Lantavo.Server.Logic
 		private bool _isInMediaConfiguration = false;
 		private DeviceMessageKinds _alreadySentMessageKind = (DeviceMessageKinds)0;
 		private long _lastPrintCountSent = 0;
-		private int _lastScanCountSent = 0;
+		private long _lastScanCountSent = 0;
 
 		public ReadOnlyCollection<LantavoNotificationPlaceholder> Placeholders
 		{
@@ -304,7 +302,7 @@ namespace De.Lantavo.Server.Logic
 							}
 							else if (lastWarnings != newWarnings)
 							{
-								DoNotify(LantavoNotificationTypes.TonerUnstable, cartridgeIndex);
+								DoNotify(LantavoNotificationTypes.TonerInstable, cartridgeIndex);
 							}
 							_persistentData.LastCartridgeWarnings[cartridgeIndex] = newWarnings;
 						}
@@ -1263,6 +1261,7 @@ namespace De.Lantavo.Server.Logic
 				_persistentData.LastCartridgeWarnings.Clear();
 				_persistentData.LastFeederErrors.Clear();
 				_persistentData.LastFeederWarnings.Clear();
+				_persistentData.HostPrinterId = printer.Id;
 				// The baselines are seeded from the current state so that the mere change of
 				// printer raises no notifications.
 				_persistentData.LastPrinterStateError = _hostPrinter.PrinterStateInfo.State.Errors;

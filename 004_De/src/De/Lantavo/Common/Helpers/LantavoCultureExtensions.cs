@@ -50,7 +50,17 @@ namespace De.Lantavo.Common.Helpers
         /// <param name="culture">The culture.</param>
         public static string CurrentInfoToFontName(this CultureInfo culture)
         {
-            switch (culture?.TwoLetterISOLanguageName)
+            return (culture?.TwoLetterISOLanguageName).TwoLetterISOLanguageNameToFontName();
+        }
+
+        /// <summary>
+        /// Gives the font family that writes the script of a language given by its two-letter ISO name: a font with
+        /// the East Asian characters for Chinese, Japanese and Korean, Arial for the others.
+        /// </summary>
+        /// <param name="twoLetterIsoLanguageName">The language's two-letter ISO name.</param>
+        public static string TwoLetterISOLanguageNameToFontName(this string twoLetterIsoLanguageName)
+        {
+            switch (twoLetterIsoLanguageName)
             {
                 case "zh":
                 case "ja":

@@ -22,7 +22,7 @@ namespace De.Lantavo.Common.Model
         /// The printer's index of the feeder.
         /// </summary>
         [DataMember]
-        public int Index { get; set; }
+        public uint Index { get; set; }
 
         /// <summary>
         /// The kind of feeder.

@@ -68,47 +68,47 @@ namespace De.Lantavo.Common.Model
         /// <summary>A toner cartridge's state changed in another way.</summary>
         TonerInstable = 1L << 18,
 
-        /// <summary>No media is left.</summary>
-        NoPapers = 1L << 19,
+        /// <summary>No media is left (the name the messages use for FeederEmpty).</summary>
+        NoPapers = FeederEmpty,
 
-        /// <summary>A colorant is not known.</summary>
-        UnknownColorant = 1L << 20,
+        /// <summary>A colorant is not known (the name the messages use for TonerEmpty).</summary>
+        UnknownColorant = TonerEmpty,
 
         /// <summary>The waste toner box is full.</summary>
-        WasteTonerBoxIsFull = 1L << 21,
+        WasteTonerBoxIsFull = 1L << 19,
 
-        /// <summary>The web cartridge needs a new web.</summary>
-        WebCartridgeNewWebNeeded = 1L << 22,
+        /// <summary>The web cartridge needs a new web (the name the messages use for WebStateWarning).</summary>
+        WebCartridgeNewWebNeeded = WebStateWarning,
 
-        /// <summary>Inks are low.</summary>
-        LowOnInks = 1L << 23,
+        /// <summary>Inks are low (the name the messages use for TonerLow).</summary>
+        LowOnInks = TonerLow,
 
-        /// <summary>The web cartridge is out of web.</summary>
-        WebCartridgeOutOfWeb = 1L << 24,
+        /// <summary>The web cartridge is out of web (the name the messages use for WebStateEmpty).</summary>
+        WebCartridgeOutOfWeb = WebStateEmpty,
 
         /// <summary>Media jammed.</summary>
-        PaperJam = 1L << 25,
+        PaperJam = 1L << 20,
 
-        /// <summary>A general error.</summary>
-        GeneralError = 1L << 26,
+        /// <summary>A general error (the name the messages use for PrinterError).</summary>
+        GeneralError = PrinterError,
 
-        /// <summary>The meter report.</summary>
-        MeterReport = 1L << 27,
+        /// <summary>The meter report (the name the messages use for Metered).</summary>
+        MeterReport = Metered,
 
-        /// <summary>Maintenance is due.</summary>
-        MaintenanceDue = 1L << 28,
+        /// <summary>Maintenance is due (the name the messages use for Counter).</summary>
+        MaintenanceDue = Counter,
 
         /// <summary>A hardware error.</summary>
-        HardwareError = 1L << 29,
+        HardwareError = 1L << 21,
 
-        /// <summary>A new job was received.</summary>
-        NewJobReceived = 1L << 30,
+        /// <summary>A new job was received (the name the messages use for PrintOrScanFinishedProcessing).</summary>
+        NewJobReceived = PrintOrScanFinishedProcessing,
 
-        /// <summary>A job was printed.</summary>
-        JobPrintFinish = 1L << 31,
+        /// <summary>A job was printed (the name the messages use for PrintOrScanFinishedAtPrinter).</summary>
+        JobPrintFinish = PrintOrScanFinishedAtPrinter,
 
         /// <summary>A job could not be printed.</summary>
-        JobPrintError = 1L << 32,
+        JobPrintError = 1L << 22,
 
         /// <summary>The events that concern a job.</summary>
         JobRelated = PrintOrScanFinishedProcessing | PrintOrScanFinishedSpool | PrintOrScanFinishedAtPrinter,

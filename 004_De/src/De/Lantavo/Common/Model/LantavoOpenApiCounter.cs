@@ -47,5 +47,11 @@ namespace De.Lantavo.Common.Model
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(UnitInfo)));
             }
         }
+
+        /// <summary>
+        /// Gets or sets the code of the unit the printer reports for the counter.
+        /// </summary>
+        [DataMember]
+        public int Unit { get; set; }
     }
 }

@@ -1,6 +1,7 @@
 namespace De.Lantavo.Common.Model
 {
     using System;
+    using System.Collections.Generic;
     using System.Runtime.Serialization;
 
     /// <summary>
@@ -65,6 +66,10 @@ namespace De.Lantavo.Common.Model
         /// <summary>Counter G; null when the printer has none.</summary>
         [DataMember]
         public LantavoOpenApiCounter CounterG { get; set; }
+
+        /// <summary>The preventive maintenance counters.</summary>
+        [DataMember]
+        public List<LantavoOpenApiPmCounter> PreventiveMaintenance { get; set; } = new List<LantavoOpenApiPmCounter>();
 
         /// <summary>
         /// Gives the letter that names a counter.

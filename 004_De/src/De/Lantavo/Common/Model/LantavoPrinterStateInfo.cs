@@ -1,6 +1,7 @@
 namespace De.Lantavo.Common.Model
 {
     using System.Collections.Generic;
+    using System.Collections.ObjectModel;
     using System.Linq;
     using System.Runtime.Serialization;
 
@@ -20,6 +21,7 @@ namespace De.Lantavo.Common.Model
             ProductInfo = new LantavoProductInfo();
             Feeders = new List<LantavoFeeder>();
             ColorantCartridges = new List<LantavoColorantCartridge>();
+            ExtraCartridges = new ObservableCollection<LantavoExtraCartridge>();
             ExitTray = new List<LantavoExitTray>();
             MediaSizes = new LantavoMediaSizeList();
             PrinterSpecific = new LantavoPrinterStatePrinterSpecific();
@@ -36,6 +38,12 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public List<LantavoColorantCartridge> ColorantCartridges { get; set; }
+
+        /// <summary>
+        /// Gets or sets the printer's other cartridges (the web cleaner).
+        /// </summary>
+        [DataMember]
+        public ObservableCollection<LantavoExtraCartridge> ExtraCartridges { get; set; }
 
         /// <summary>
         /// The exit trays.

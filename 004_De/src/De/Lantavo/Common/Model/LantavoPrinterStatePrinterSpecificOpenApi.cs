@@ -55,5 +55,11 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public LantavoOpenApiMachineStatus Status { get; set; } = new LantavoOpenApiMachineStatus();
+
+        /// <summary>
+        /// Gets or sets the folder the printer has attached.
+        /// </summary>
+        [DataMember]
+        public LantavoOpenApiFolder Folder { get; set; } = new LantavoOpenApiFolder();
     }
 }

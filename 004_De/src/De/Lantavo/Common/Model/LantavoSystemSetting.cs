@@ -22,6 +22,7 @@ namespace De.Lantavo.Common.Model
         private LantavoHistoryQueueSetting _historyQueueSetting;
         private LantavoPowerSaveSetting _powerSaveSetting;
         private LantavoDealerInfoSetting _dealerInfoSetting;
+        private LantavoSmtpSetting _smtpSetting;
         private LantavoTouchClientSetting _touchClientSetting;
         private LantavoCardReaderSetting _cardReaderSetting;
 
@@ -149,6 +150,16 @@ namespace De.Lantavo.Common.Model
         }
 
         /// <summary>
+        /// Gets or sets the mail server notifications are sent through.
+        /// </summary>
+        [DataMember]
+        public LantavoSmtpSetting SmtpSetting
+        {
+            get { return _smtpSetting; }
+            set { _smtpSetting = value; }
+        }
+
+        /// <summary>
         /// Gets or sets the settings of the touch client.
         /// </summary>
         [DataMember]
@@ -190,6 +201,7 @@ namespace De.Lantavo.Common.Model
             HistoryQueueSetting.Merge(setting.HistoryQueueSetting);
             PowerSaveSetting.Merge(setting.PowerSaveSetting);
             DealerInfoSetting.Merge(setting.DealerInfoSetting);
+            SmtpSetting = setting.SmtpSetting ?? SmtpSetting;
             TouchClientSetting.Merge(setting.TouchClientSetting);
             CardReaderSetting.Merge(setting.CardReaderSetting, LantavoCardReaderSettingMergeMode.Simple);
         }
@@ -227,6 +239,7 @@ namespace De.Lantavo.Common.Model
             _historyQueueSetting = new LantavoHistoryQueueSetting();
             _powerSaveSetting = new LantavoPowerSaveSetting();
             _dealerInfoSetting = new LantavoDealerInfoSetting();
+            _smtpSetting = new LantavoSmtpSetting();
             _touchClientSetting = new LantavoTouchClientSetting();
             _cardReaderSetting = new LantavoCardReaderSetting();
         }
