@@ -13,6 +13,8 @@ namespace Lantavo.Tests.Server
             var printer = new LantavoInstalledPrinter { DisplayName = "Plotter 1", PrinterStateInfo = new LantavoPrinterStateInfo() };
             printer.PrinterStateInfo.ProductInfo.SerialNumber = "55012345";
             printer.PrinterStateInfo.ColorantCartridges.Add(new LantavoColorantCartridge { Index = 2, Name = "Black" });
+            printer.PrinterStateInfo.PrinterSpecific.PrinterStatePrinterSpecificOpenApi = new LantavoPrinterStatePrinterSpecificOpenApi();
+            printer.PrinterStateInfo.PrinterSpecific.PrinterStatePrinterSpecificOpenApi.Counter.TotalCounter = 1234;
             return printer;
         }
 
@@ -25,7 +27,7 @@ namespace Lantavo.Tests.Server
         {
             Assert.Equal("Plotter 1 (55012345): The toner Black is nearly empty. Call Dealer Ltd at 111. [Unknown]",
                 Expand(Printer(), LantavoNotificationTypes.LowOnInks, 2, "[Printer name] ([Serial number]): [Event] Call [Dealer] at [Dealer phone]. [Tier info][Unknown]"));
-            Assert.Equal("222 Media jammed in the printer.", Expand(Printer(), LantavoNotificationTypes.PaperJam, 0, "[Dealer phone] [Event]"));
+            Assert.Equal("222 Media jammed in the printer. 1234 0", Expand(Printer(), LantavoNotificationTypes.PaperJam, 0, "[Dealer phone] [Event] [Total counter] [Counter A]"));
             Assert.Equal("The toner unknown toner is nearly empty.", Expand(Printer(), LantavoNotificationTypes.LowOnInks, 7, "[Event]"));
         }
 
@@ -33,7 +35,6 @@ namespace Lantavo.Tests.Server
         public void AGeneralErrorNamesTheOpenApiCodesAndFallsBackToTheGenericText()
         {
             LantavoInstalledPrinter printer = Printer();
-            printer.PrinterStateInfo.PrinterSpecific.PrinterStatePrinterSpecificOpenApi = new LantavoPrinterStatePrinterSpecificOpenApi();
             printer.PrinterStateInfo.PrinterSpecific.PrinterStatePrinterSpecificOpenApi.Status.CodeError = 1234;
             Assert.Equal("The printer reports an error: E1234", Expand(printer, LantavoNotificationTypes.GeneralError, 0, "[Event]"));
             Assert.Equal("The printer reports a hardware error.", Expand(null, LantavoNotificationTypes.HardwareError, 0, "[Event]"));

@@ -10,7 +10,7 @@ namespace De.Lantavo.Common.Components
     /// <summary>
     /// Replaces the placeholders of a text with their values. A placeholder stands in the text as its name in square
     /// brackets (<c>[Current date]</c>); the values are worked out when a text is expanded. This base fills the
-    /// placeholders every expander knows (date, time, printer); subclasses add their own.
+    /// placeholders every expander knows (date, time, printer, its counters, the scan count); subclasses add their own.
     /// </summary>
     public abstract class LantavoBasePlaceholderExpander
     {
@@ -81,6 +81,27 @@ namespace De.Lantavo.Common.Components
             ExpandedPlaceholders[LantavoCommonResource.CommonPlaceholder_CurrentTime_Name] = dateTimeNow.ToString("t", CurrentCulture);
             ExpandedPlaceholders[LantavoCommonResource.CommonPlaceholder_PrinterName_Name] = Printer?.DisplayName ?? string.Empty;
             ExpandedPlaceholders[LantavoCommonResource.CommonPlaceholder_PrinterSerialNumber_Name] = Printer?.PrinterStateInfo?.ProductInfo?.SerialNumber ?? string.Empty;
+            ExpandedPlaceholders[LantavoCommonResource.CommonPlaceholder_DateTime_Name] = dateTimeNow.ToString("g", CurrentCulture);
+            ExpandedPlaceholders[LantavoCommonResource.CommonPlaceholder_PrinterIp_Name] = NetworkSetting?.IpAddress ?? string.Empty;
+            ExpandedPlaceholders[LantavoCommonResource.NotificationPlaceholder_ScanCount_Name] = ScanCounter?.Count.ToString(CurrentCulture) ?? string.Empty;
+
+            LantavoOpenApiCounters counters = Printer?.PrinterStateInfo?.PrinterSpecific?.PrinterStatePrinterSpecificOpenApi?.Counter;
+            ExpandedPlaceholders[LantavoCommonResource.CommonPlaceholder_TotalRun_Name] = counters?.TotalCounter.ToString(CurrentCulture) ?? string.Empty;
+            var letters = new[]
+            {
+                (counters?.CounterA, LantavoCommonResource.CommonPlaceholder_CounterA_Name, LantavoCommonResource.CommonPlaceholder_CounterAUnit_Name),
+                (counters?.CounterB, LantavoCommonResource.CommonPlaceholder_CounterB_Name, LantavoCommonResource.CommonPlaceholder_CounterBUnit_Name),
+                (counters?.CounterC, LantavoCommonResource.CommonPlaceholder_CounterC_Name, LantavoCommonResource.CommonPlaceholder_CounterCUnit_Name),
+                (counters?.CounterD, LantavoCommonResource.CommonPlaceholder_CounterD_Name, LantavoCommonResource.CommonPlaceholder_CounterDUnit_Name),
+                (counters?.CounterE, LantavoCommonResource.CommonPlaceholder_CounterE_Name, LantavoCommonResource.CommonPlaceholder_CounterEUnit_Name),
+                (counters?.CounterF, LantavoCommonResource.CommonPlaceholder_CounterF_Name, LantavoCommonResource.CommonPlaceholder_CounterFUnit_Name),
+                (counters?.CounterG, LantavoCommonResource.CommonPlaceholder_CounterG_Name, LantavoCommonResource.CommonPlaceholder_CounterGUnit_Name),
+            };
+            foreach ((LantavoOpenApiCounter counter, string valueName, string unitName) in letters)
+            {
+                ExpandedPlaceholders[valueName] = counter?.Value.ToString(CurrentCulture) ?? string.Empty;
+                ExpandedPlaceholders[unitName] = counter?.UnitInfo?.AccountingLogString ?? string.Empty;
+            }
         }
     }
 }
