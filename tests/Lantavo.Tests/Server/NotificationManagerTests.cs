@@ -81,7 +81,9 @@ namespace Lantavo.Tests.Server
             LantavoNotificationManager manager = Start(printer);
             manager.AddUpdatePresets(new[] { Entry(LantavoNotificationTypes.TonerEmpty | LantavoNotificationTypes.PrintOrScanFinishedProcessing) });
 
-            printer.PrinterStateInfo.ColorantCartridges[0].State.Errors = LantavoCartridgeErrors.Empty;
+            var reported = new LantavoPrinterStateInfo();
+            reported.ColorantCartridges.Add(new LantavoColorantCartridge { Index = 1, Name = "Black", State = { Errors = LantavoCartridgeErrors.Empty } });
+            printer.PrinterStateInfo.Merge(reported, LantavoUpdateMode.InternalWithPlus);
             MimeMessage mail = WaitForMessages(1).Single();
             Assert.Equal("Plotter 1: The toner Black is empty.", mail.Subject);
             Assert.Equal("anna@lantavo.test", mail.To.Mailboxes.Single().Address);

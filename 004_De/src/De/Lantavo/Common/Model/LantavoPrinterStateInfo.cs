@@ -46,6 +46,16 @@ namespace De.Lantavo.Common.Model
         public ObservableCollection<LantavoExtraCartridge> ExtraCartridges { get; set; }
 
         /// <summary>
+        /// Gives a state read from data without cartridges empty cartridge lists, as the constructor does.
+        /// </summary>
+        [OnDeserializing]
+        private void OnDeserializing(StreamingContext context)
+        {
+            ColorantCartridges = new List<LantavoColorantCartridge>();
+            ExtraCartridges = new ObservableCollection<LantavoExtraCartridge>();
+        }
+
+        /// <summary>
         /// The exit trays.
         /// </summary>
         [DataMember]
@@ -110,6 +120,34 @@ namespace De.Lantavo.Common.Model
                     media.MediaIdBidi.UpdateMode = updateMode;
                     media.MediaTypeBidi.UpdateMode = updateMode;
                 }
+            }
+
+            // The cartridges are updated in place, so whoever watches a cartridge's state hears its changes.
+            foreach (LantavoColorantCartridge reported in source.ColorantCartridges ?? new List<LantavoColorantCartridge>())
+            {
+                LantavoColorantCartridge cartridge = ColorantCartridges.FirstOrDefault(x => x.Index == reported.Index);
+                if (cartridge == null)
+                {
+                    ColorantCartridges.Add(cartridge = new LantavoColorantCartridge { Index = reported.Index });
+                }
+
+                cartridge.Name = reported.Name;
+                cartridge.Color = reported.Color ?? cartridge.Color;
+                cartridge.Level = reported.Level ?? cartridge.Level;
+                cartridge.State.Errors = reported.State?.Errors ?? cartridge.State.Errors;
+                cartridge.State.Warnings = reported.State?.Warnings ?? cartridge.State.Warnings;
+            }
+
+            foreach (LantavoExtraCartridge reported in source.ExtraCartridges ?? new ObservableCollection<LantavoExtraCartridge>())
+            {
+                LantavoExtraCartridge cartridge = ExtraCartridges.FirstOrDefault(x => x.Type == reported.Type);
+                if (cartridge == null)
+                {
+                    ExtraCartridges.Add(cartridge = new LantavoExtraCartridge { Type = reported.Type });
+                }
+
+                cartridge.State.Errors = reported.State?.Errors ?? cartridge.State.Errors;
+                cartridge.State.Warnings = reported.State?.Warnings ?? cartridge.State.Warnings;
             }
 
             if (reset || (source.ExitTray != null && source.ExitTray.Any()))
