@@ -53,7 +53,7 @@ namespace Lantavo.Tests.Server
         {
             var targets = new InterfaceFake<ILantavoTargetManager>().Answer("get_HostPrinter", _ => printer);
             var manager = new LantavoNotificationManager(_sessionManager, _settingManager, targets.Object, _jobs.Object,
-                new InterfaceFake<ILantavoAccountingLogManager>().Object, new InterfaceFake<ILantavoCallbackManager<ILantavoServiceCallback>>().Object,
+                new InterfaceFake<ILantavoAccountingLogManager>().Object, new LantavoCallbackManager(_sessionManager),
                 new InterfaceFake<ILantavoUserAccountingProvider>().Object, new LantavoEmailSender(), new InterfaceFake<ILantavoLicenseManager>().Object,
                 new InterfaceFake<ILantavoDorrelorConnectManager>().Object);
             _managers.Add(manager);
@@ -116,6 +116,26 @@ namespace Lantavo.Tests.Server
             counter.TotalCounter = 4000;
             Assert.Equal(2, WaitForMessages(3, 2).Length);
             Assert.True(File.Exists(Path.Combine(_settingManager.ServerSetting.DatabaseDirectory, LantavoNotificationManager.SENT_NOTIFICATIONS_FILE_NAME)));
+        }
+
+        [Fact]
+        public void ATestOfANotificationReportsTheMailServersAnswerToTheClient()
+        {
+            var client = new FakeSession(Guid.NewGuid(), LantavoClientTypes.MonitorUser);
+            _sessionManager.LogOn(client);
+            LantavoNotificationManager manager = Start(Printer());
+            LantavoNotificationEntry entry = Entry(LantavoNotificationTypes.TonerEmpty);
+            Guid interaction = Guid.NewGuid();
+
+            manager.SendTestNotificationEmail(client.ClientId, interaction, entry);
+            Assert.True(client.Callbacks.TryTake(out var sent, 15000));
+            entry.Recipients = new List<string> { "nobody@lantavo.test" };
+            manager.SendTestNotificationEmail(client.ClientId, interaction, entry);
+            Assert.True(client.Callbacks.TryTake(out var refused, 15000));
+
+            Assert.Equal(("ServiceCallbackReportTestEmailResult", interaction, 250), (sent.name, (Guid)sent.args[0], (int)sent.args[1]));
+            Assert.Equal(550, (int)refused.args[1]);
+            Assert.Equal("Plotter 1: The toner unknown toner is empty.", WaitForMessages(1).Single().Subject);
         }
     }
 }
