@@ -1,6 +1,7 @@
 namespace De.Lantavo.Common.Model
 {
     using System.Collections.Generic;
+    using System.Collections.ObjectModel;
     using System.Linq;
     using System.Runtime.Serialization;
 
@@ -19,6 +20,8 @@ namespace De.Lantavo.Common.Model
             BidiState = new LantavoBidiStateInfo();
             ProductInfo = new LantavoProductInfo();
             Feeders = new List<LantavoFeeder>();
+            ColorantCartridges = new List<LantavoColorantCartridge>();
+            ExtraCartridges = new ObservableCollection<LantavoExtraCartridge>();
             ExitTray = new List<LantavoExitTray>();
             MediaSizes = new LantavoMediaSizeList();
             PrinterSpecific = new LantavoPrinterStatePrinterSpecific();
@@ -29,6 +32,28 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public List<LantavoFeeder> Feeders { get; set; }
+
+        /// <summary>
+        /// Gets or sets the printer's colorant cartridges.
+        /// </summary>
+        [DataMember]
+        public List<LantavoColorantCartridge> ColorantCartridges { get; set; }
+
+        /// <summary>
+        /// Gets or sets the printer's other cartridges (the web cleaner).
+        /// </summary>
+        [DataMember]
+        public ObservableCollection<LantavoExtraCartridge> ExtraCartridges { get; set; }
+
+        /// <summary>
+        /// Gives a state read from data without cartridges empty cartridge lists, as the constructor does.
+        /// </summary>
+        [OnDeserializing]
+        private void OnDeserializing(StreamingContext context)
+        {
+            ColorantCartridges = new List<LantavoColorantCartridge>();
+            ExtraCartridges = new ObservableCollection<LantavoExtraCartridge>();
+        }
 
         /// <summary>
         /// The exit trays.
@@ -95,6 +120,34 @@ namespace De.Lantavo.Common.Model
                     media.MediaIdBidi.UpdateMode = updateMode;
                     media.MediaTypeBidi.UpdateMode = updateMode;
                 }
+            }
+
+            // The cartridges are updated in place, so whoever watches a cartridge's state hears its changes.
+            foreach (LantavoColorantCartridge reported in source.ColorantCartridges ?? new List<LantavoColorantCartridge>())
+            {
+                LantavoColorantCartridge cartridge = ColorantCartridges.FirstOrDefault(x => x.Index == reported.Index);
+                if (cartridge == null)
+                {
+                    ColorantCartridges.Add(cartridge = new LantavoColorantCartridge { Index = reported.Index });
+                }
+
+                cartridge.Name = reported.Name;
+                cartridge.Color = reported.Color ?? cartridge.Color;
+                cartridge.Level = reported.Level ?? cartridge.Level;
+                cartridge.State.Errors = reported.State?.Errors ?? cartridge.State.Errors;
+                cartridge.State.Warnings = reported.State?.Warnings ?? cartridge.State.Warnings;
+            }
+
+            foreach (LantavoExtraCartridge reported in source.ExtraCartridges ?? new ObservableCollection<LantavoExtraCartridge>())
+            {
+                LantavoExtraCartridge cartridge = ExtraCartridges.FirstOrDefault(x => x.Type == reported.Type);
+                if (cartridge == null)
+                {
+                    ExtraCartridges.Add(cartridge = new LantavoExtraCartridge { Type = reported.Type });
+                }
+
+                cartridge.State.Errors = reported.State?.Errors ?? cartridge.State.Errors;
+                cartridge.State.Warnings = reported.State?.Warnings ?? cartridge.State.Warnings;
             }
 
             if (reset || (source.ExitTray != null && source.ExitTray.Any()))
