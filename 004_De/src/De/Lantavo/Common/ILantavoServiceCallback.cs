@@ -107,6 +107,13 @@ namespace De.Lantavo.Common
         [OperationContract]
         void ServiceCallbackHandleFileDetailInitialized(Guid interactionId, Guid? customId, Model.LantavoJobFile jobFile);
 
+        /// <summary>Sends the job file the server constructed for a file the client adds.</summary>
+        /// <param name="interactionId">The interaction.</param>
+        /// <param name="customId">The id the client gave the interaction.</param>
+        /// <param name="jobFile">The job file.</param>
+        [OperationContract]
+        void ServiceCallbackHandleJobFileConstructed(Guid interactionId, Guid? customId, Model.LantavoJobFile jobFile);
+
         /// <summary>Sends the job file with the file detail when the size detection finished.</summary>
         /// <param name="interactionId">The interaction.</param>
         /// <param name="customId">The id the client gave the interaction.</param>
