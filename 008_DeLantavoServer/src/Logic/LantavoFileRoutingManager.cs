@@ -224,9 +224,8 @@ namespace De.Lantavo.Server.Logic
             Task.Run(() =>
             {
                 // Path.GetFileName keeps only the last part of the name the client sent, so the
-                // download always lands directly in the temp directory. The name is also passed as
-                // a format string, so braces in it can make string.Format throw.
-                var updatePackageFullPath = Path.Combine(LantavoNewTools.GetTempPath(), Path.GetFileName(string.Format(CultureInfo.InvariantCulture, fileName)));
+                // download always lands directly in the temp directory.
+                var updatePackageFullPath = Path.Combine(LantavoNewTools.GetTempPath(), Path.GetFileName(fileName));
                 this.RequestDownload(interactionCard, updatePackageFullPath);
             }).WaitNot("HandleUpdatePackage");
         }

@@ -352,9 +352,7 @@ namespace De.Lantavo.Server.Logic
         {
             if (interactionCard.InteractionCategory != LantavoInteractionCategory.RequestImageTransfer)
             {
-                // The message names RequestFileTransferWithoutClientFileSizeDetection as the
-                // expected category even though this branch checks for RequestImageTransfer.
-                throw new ArgumentException(InteractionCategoryMessage(interactionCard.InteractionCategory, LantavoInteractionCategory.RequestFileTransferWithoutClientFileSizeDetection), "interactionCard");
+                throw new ArgumentException(InteractionCategoryMessage(interactionCard.InteractionCategory, LantavoInteractionCategory.RequestImageTransfer), "interactionCard");
             }
 
             string fileName = this.MailboxManager.GetFileName(interactionCard.FileInfoBasic);

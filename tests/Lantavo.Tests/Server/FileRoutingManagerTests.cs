@@ -99,18 +99,18 @@ namespace Lantavo.Tests.Server
         }
 
         [Fact]
-        public void AnUpdatePackageIsNumberedPastTheOnesThereAndHandedOverForVerification()
+        public void AnUpdatePackageIsNumberedPastTheOnesThereAndHandedOverForVerificationWhateverItsName()
         {
-            File.WriteAllText(Path.Combine(_updateFolder, "pkg.zip"), "old");
-            var card = Card(LantavoInteractionCategory.UpdatePackage, "/client/updates/pkg.zip");
+            File.WriteAllText(Path.Combine(_updateFolder, "pkg{1}.zip"), "old");
+            var card = Card(LantavoInteractionCategory.UpdatePackage, "/client/updates/pkg{1}.zip");
 
             Send(card, new byte[] { 4, 5 });
 
             object[] received = Call(_updates, nameof(ILantavoSoftwareUpdateManager.ReceivedUpdateForVerification));
-            string moved = Path.Combine(_updateFolder, "pkg00001.zip");
+            string moved = Path.Combine(_updateFolder, "pkg{1}00001.zip");
             Assert.Equal(new object[] { card.CustomId.Value, _client.ClientId, moved }, received);
             Assert.Equal(new byte[] { 4, 5 }, File.ReadAllBytes(moved));
-            Assert.Equal("old", File.ReadAllText(Path.Combine(_updateFolder, "pkg.zip")));
+            Assert.Equal("old", File.ReadAllText(Path.Combine(_updateFolder, "pkg{1}.zip")));
         }
 
         [Fact]
