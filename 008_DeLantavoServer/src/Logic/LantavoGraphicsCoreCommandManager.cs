@@ -406,6 +406,18 @@ namespace De.Lantavo.Server.Logic
                             OutputSizeToCurrentSizeRatio = tiles.OutputSizeToCurrentSizeRatio,
                             Scaling = tiles.Scaling,
                         };
+                    case LantavoGffCommandParameterScanProcessing scanProcessing:
+                        return new LantavoIpcCommandScanProcessing
+                        {
+                            InputFile = scanProcessing.InputFile,
+                            JobFile = scanProcessing.JobFile,
+                            OutputFile = scanProcessing.OutputFile,
+                            ExtractedIccProfileFileName = scanProcessing.ExtractedIccProfileFileName,
+                            StampSetting = scanProcessing.StampSetting,
+                            DoDemoStamp = scanProcessing.DoDemoStamp,
+                            AdditionalBorder = scanProcessing.AdditionalBorder,
+                            DoAppend = scanProcessing.DoAppend,
+                        };
                     default:
                         return null;
                 }

@@ -6,7 +6,6 @@ using System.Threading;
 using Ninject;
 using De.Lantavo.Common;
 using De.Lantavo.Common.Components;
-using De.Lantavo.Common.CryptoService;
 using De.Lantavo.Common.FileSystem;
 using De.Lantavo.Common.Model;
 using De.Lantavo.GraphicsEngine;

@@ -28,6 +28,7 @@ namespace De.Lantavo.Common
         private string _cloudServicesProxyAddress;
         private string _localCallbackAddress;
         private Uri _directAuthorizationCompletedCallbackUrl;
+        private LantavoEmailAddressMode _emailRecipientMode;
 
         /// <summary>
         /// Creates an empty mailbox (for serialization).
@@ -188,6 +189,14 @@ namespace De.Lantavo.Common
         {
             get { return _directAuthorizationCompletedCallbackUrl; }
             set { SetValue(ref _directAuthorizationCompletedCallbackUrl, value, nameof(DirectAuthorizationCompletedCallbackUrl)); }
+        }
+
+        /// <summary>Gets or sets where an e-mail mailbox takes the recipient of a scan from.</summary>
+        [DataMember]
+        public LantavoEmailAddressMode EmailRecipientMode
+        {
+            get { return _emailRecipientMode; }
+            set { SetValue(ref _emailRecipientMode, value, nameof(EmailRecipientMode)); }
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 namespace De.Lantavo.Common
 {
+    using System;
     using System.Threading.Tasks;
 
     /// <summary>
@@ -26,6 +27,24 @@ namespace De.Lantavo.Common
         public static Task CreateCompletedTask()
         {
             return Task.FromResult(true);
+        }
+
+        /// <summary>
+        /// Turns an action into a task function that runs the action and gives a completed task.
+        /// </summary>
+        /// <param name="action">The action.</param>
+        public static Func<Task> CreateCompletedTaskFunction(this Action action)
+        {
+            if (action == null)
+            {
+                throw new ArgumentNullException(nameof(action));
+            }
+
+            return () =>
+            {
+                action();
+                return CreateCompletedTask();
+            };
         }
     }
 }

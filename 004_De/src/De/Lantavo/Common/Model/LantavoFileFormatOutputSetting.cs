@@ -181,6 +181,11 @@ namespace De.Lantavo.Common.Model
         }
 
         /// <summary>
+        /// The extension (without the dot) of files written in the format.
+        /// </summary>
+        public string DefaultExtension => GraphicsEngineIdentifier;
+
+        /// <summary>
         /// The kind of page a scan in the given colour mode gives.
         /// </summary>
         /// <param name="colorMode">The colour mode of the scan.</param>

@@ -80,6 +80,14 @@ namespace De.Lantavo.Common.Model
         public LantavoScanSetting ScanSetting { get; set; }
 
         /// <summary>
+        /// Gives the objects of all pages of the file.
+        /// </summary>
+        public IEnumerable<LantavoJobObject> AllJobObjects()
+        {
+            return JobPages.SelectMany(x => x.JobAreas).SelectMany(x => x.JobPanels).SelectMany(x => x.JobObjects);
+        }
+
+        /// <summary>
         /// Hands the providers to every area of the file's pages.
         /// </summary>
         /// <param name="providers">The providers.</param>

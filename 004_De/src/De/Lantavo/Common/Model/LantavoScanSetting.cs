@@ -14,6 +14,7 @@ namespace De.Lantavo.Common.Model
         public LantavoScanSetting()
         {
             FileFormatOutputSetting = new LantavoFileFormatOutputSetting();
+            ScanSize = new LantavoMillimeterSize();
         }
 
         /// <summary>
@@ -57,5 +58,59 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public LantavoProcessingStatuses ScanStatus { get; set; }
+
+        /// <summary>
+        /// The id of the stamp preset put on the scan.
+        /// </summary>
+        [DataMember]
+        public int StampId { get; set; }
+
+        /// <summary>
+        /// The label above the scan.
+        /// </summary>
+        [DataMember]
+        public string TopLabel { get; set; }
+
+        /// <summary>
+        /// The size of the scanned area.
+        /// </summary>
+        [DataMember]
+        public LantavoMillimeterSize ScanSize { get; set; }
+
+        /// <summary>
+        /// The e-mail address the scan is sent to.
+        /// </summary>
+        [DataMember]
+        public string RecipientEmail { get; set; }
+
+        /// <summary>
+        /// The name of the output file, without its extension.
+        /// </summary>
+        [DataMember]
+        public string FileName { get; set; }
+
+        /// <summary>
+        /// The folder in the mailbox the output file is uploaded to.
+        /// </summary>
+        [DataMember]
+        public string FileDestinationFolder { get; set; }
+
+        /// <summary>
+        /// The id of the mailbox the output file is uploaded to; 0 for no upload.
+        /// </summary>
+        [DataMember]
+        public int FileMailboxId { get; set; }
+
+        /// <summary>
+        /// Whether the scans are written into one file of several pages.
+        /// </summary>
+        [DataMember]
+        public bool DoMultipage { get; set; }
+
+        /// <summary>
+        /// Whether the file name is numbered on instead of overwriting a file of the same name.
+        /// </summary>
+        [DataMember]
+        public bool DoIncrementFileName { get; set; }
     }
 }
