@@ -175,9 +175,7 @@ namespace De.Lantavo.Server.Logic
                     {
                         case LantavoEmailAddressMode.ChooseOnDevice:
                             {
-                                // Here the copy runs the other way: the address held on the
-                                // request is written back into the scan setting.
-                                jobFile.ScanSetting.RecipientEmail = request.CurrentRecipientEmailAddress;
+                                request.CurrentRecipientEmailAddress = jobFile.ScanSetting.RecipientEmail;
                                 break;
                             }
                         case LantavoEmailAddressMode.LoggedInUsersEmail:

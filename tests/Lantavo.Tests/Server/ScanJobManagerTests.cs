@@ -51,10 +51,11 @@ namespace Lantavo.Tests.Server
             _jobManager.Answer(nameof(ILantavoJobManager.RetrieveNextJobItemForScan), a => _pending.TryDequeue(out var job) ? job : null)
                 .Answer(nameof(ILantavoJobManager.UpdateScanStatus), a => Report("status", a))
                 .Answer(nameof(ILantavoJobManager.UpdateScanFileSize), a => Report("size", a));
-            var mailbox = new LantavoMailboxInfo(1, "Mail", true, LantavoMailboxGroup.Email, string.Empty) { Id = 7, EmailRecipientMode = LantavoEmailAddressMode.LoggedInUsersEmail };
-            _mailboxes.Answer("get_Presets", a => new ReadOnlyCollection<LantavoMailboxInfo>(new[] { mailbox }))
+            var toUser = new LantavoMailboxInfo(1, "Mail", true, LantavoMailboxGroup.Email, string.Empty) { Id = 7, EmailRecipientMode = LantavoEmailAddressMode.LoggedInUsersEmail };
+            var chosen = new LantavoMailboxInfo(1, "Mail", true, LantavoMailboxGroup.Email, string.Empty) { Id = 9, EmailRecipientMode = LantavoEmailAddressMode.ChooseOnDevice };
+            _mailboxes.Answer("get_Presets", a => new ReadOnlyCollection<LantavoMailboxInfo>(new[] { toUser, chosen }))
                 .Answer("add_UploadFinished", a => { _uploadFinished = (EventHandler<LantavoUploadFinishedEventArgs>)a[0]; return null; })
-                .Answer(nameof(ILantavoMailboxManager.FileUploadPreparations), a => (int)a[3] == 7 ? new LantavoMailboxUploadHelper(_staging, 7, Path.Combine((string)a[0], (string)a[1] + "." + (string)a[2])) : null);
+                .Answer(nameof(ILantavoMailboxManager.FileUploadPreparations), a => (int)a[3] == 7 || (int)a[3] == 9 ? new LantavoMailboxUploadHelper(_staging, (int)a[3], Path.Combine((string)a[0], (string)a[1] + "." + (string)a[2])) : null);
             _stamps.Answer("get_ActiveListEntries", a => new ReadOnlyObservableCollection<LantavoStampPreset>(new ObservableCollection<LantavoStampPreset>()));
             _users.Answer(nameof(ILantavoUserAccountingProvider.GetUserBySid), a => new LantavoUser { Email = "anna@example.com" });
             _manager = new LantavoScanJobManager(_commandManager, _jobManager.Object, _stamps.Object, _mailboxes.Object, new LantavoLicenseManager(),
@@ -91,7 +92,7 @@ namespace Lantavo.Tests.Server
             var jobPage = new LantavoJobPage { JobFile = jobFile };
             jobPage.JobAreas.Add(new LantavoJobArea { AbsoluteRectangle = new LantavoMillimeterRectangle(0, 0, 50.8, 25.4) });
             jobFile.JobPages.Add(jobPage);
-            jobFile.ScanSetting = new LantavoScanSetting { OutputResolution = 50, ColorMode = LantavoColorMode.Rgb24ColorMode, FileName = "scan", FileDestinationFolder = "plans", FileMailboxId = mailboxId };
+            jobFile.ScanSetting = new LantavoScanSetting { OutputResolution = 50, ColorMode = LantavoColorMode.Rgb24ColorMode, FileName = "scan", FileDestinationFolder = "plans", FileMailboxId = mailboxId, RecipientEmail = "bob@example.com" };
             jobFile.ScanSetting.FileFormatOutputSetting.ImageDataFormat = LantavoImageDataOutputFormat.TIFF;
             jobItem.JobFiles.Add(jobFile);
             return jobItem;
@@ -141,10 +142,12 @@ namespace Lantavo.Tests.Server
             Assert.Equal(2, _jobManager.Calls.Count(x => x.name == nameof(ILantavoJobManager.StoreClosedJobItem)));
         }
 
-        [Fact]
-        public void AScanIsUploadedToTheMailboxItsJobNamesAndEndsWithTheUpload()
+        [Theory]
+        [InlineData(7, "anna@example.com")] // the job's user
+        [InlineData(9, "bob@example.com")] // the address chosen on the device
+        public void AScanIsUploadedToTheMailboxItsJobNamesAndEndsWithTheUpload(int mailboxId, string recipient)
         {
-            var job = ScanJob(_image, LantavoJobTypes.ScanJob, 7);
+            var job = ScanJob(_image, LantavoJobTypes.ScanJob, mailboxId);
 
             Schedule(job);
 
@@ -159,9 +162,8 @@ namespace Lantavo.Tests.Server
             }
             while (call.name != nameof(ILantavoMailboxManager.MailboxRequest));
             var request = (LantavoMailboxRequest)call.args[0];
-            Assert.Equal((LantavoMailboxRequestType.Write, _staging, 7, Path.Combine("plans", "scan.tif")), (request.RequestType, request.SourceMailboxObject.FullPath, request.TargetMailboxObject.MailboxId, request.TargetMailboxObject.FullPath));
-            // An e-mail mailbox sends to the job's user.
-            Assert.Equal("anna@example.com", request.CurrentRecipientEmailAddress);
+            Assert.Equal((LantavoMailboxRequestType.Write, _staging, mailboxId, Path.Combine("plans", "scan.tif")), (request.RequestType, request.SourceMailboxObject.FullPath, request.TargetMailboxObject.MailboxId, request.TargetMailboxObject.FullPath));
+            Assert.Equal(recipient, request.CurrentRecipientEmailAddress);
 
             _uploadFinished(_mailboxes.Object, new LantavoUploadFinishedEventArgs(request, false));
 
