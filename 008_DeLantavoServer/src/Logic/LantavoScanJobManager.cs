@@ -6,7 +6,6 @@ using System.Threading;
 using Ninject;
 using De.Lantavo.Common;
 using De.Lantavo.Common.Components;
-using De.Lantavo.Common.CryptoService;
 using De.Lantavo.Common.FileSystem;
 using De.Lantavo.Common.Model;
 using De.Lantavo.GraphicsEngine;
@@ -176,9 +175,7 @@ namespace De.Lantavo.Server.Logic
                     {
                         case LantavoEmailAddressMode.ChooseOnDevice:
                             {
-                                // Here the copy runs the other way: the address held on the
-                                // request is written back into the scan setting.
-                                jobFile.ScanSetting.RecipientEmail = request.CurrentRecipientEmailAddress;
+                                request.CurrentRecipientEmailAddress = jobFile.ScanSetting.RecipientEmail;
                                 break;
                             }
                         case LantavoEmailAddressMode.LoggedInUsersEmail:
