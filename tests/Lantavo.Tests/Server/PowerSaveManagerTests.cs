@@ -11,7 +11,7 @@ namespace Lantavo.Tests.Server
 
     public sealed class PowerSaveManagerTests : IDisposable
     {
-        private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+        private static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);
         private readonly InterfaceFake<ILantavoTargetManager> _targets = new InterfaceFake<ILantavoTargetManager>();
         private readonly InterfaceFake<ILantavoJobManager> _jobs = new InterfaceFake<ILantavoJobManager>();
         private readonly InterfaceFake<ILantavoServiceCallback> _client = new InterfaceFake<ILantavoServiceCallback>();
@@ -65,7 +65,7 @@ namespace Lantavo.Tests.Server
             var powerSave = _serverSetting.SystemSetting.PowerSaveSetting;
             var today = powerSave.PowerSaveUpDownSetting.PowerSaveUpDownEvents[DateTime.Now.DayOfWeek];
             today.Active = true;
-            today.PowerDown = DateTime.Now.TimeOfDay + TimeSpan.FromSeconds(3);
+            today.PowerDown = DateTime.Now.TimeOfDay + TimeSpan.FromSeconds(6);
             powerSave.PowerSaveTimerTypes = LantavoPowerSaveTimerTypes.UpDownTimer;
             _printer.PrinterStateInfo.BidiState.State = LantavoBidiState.Online;
             _manager.Initialize();

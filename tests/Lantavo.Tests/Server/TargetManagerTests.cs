@@ -73,11 +73,16 @@ namespace Lantavo.Tests.Server
             long cloneId = mediaManager.CloneMedia(100, 7, "My bond", null, true, 1);
 
             Assert.Equal(LantavoMediaCreator.User, mediaManager.GetMediaInfo(new LantavoMediaIdentifier { MediaGroupId = 7, MediaId = cloneId }).Creator);
-            Assert.True(SpinWaitFor(() => Directory.GetFiles(mediaFolder).Length == 2));
-            Assert.True(SpinWaitFor(() => new LantavoMediaStorage().FetchAllMediaForPrinter(mediaFolder, 7).Any(x => x.MediaId == cloneId && x.DisplayName == "My bond")));
+            string clonePath = null;
+            Assert.True(SpinWaitFor(() => (clonePath = Directory.GetFiles(mediaFolder).FirstOrDefault(x => Path.GetFileName(x) != "bond.xml")) != null));
+            // The manager stores without waiting; the file is read only once its writing has ended, since a
+            // reader holding it open makes a store that starts meanwhile fail.
+            DateTime written = WaitUntilWritten(clonePath, DateTime.MinValue);
+            Assert.Contains(new LantavoMediaStorage().FetchAllMediaForPrinter(mediaFolder, 7), x => x.MediaId == cloneId && x.DisplayName == "My bond");
             Assert.Equal(new[] { 100L, cloneId }, mediaManager.GetMediaInfoSubsetsByTargetId(printerId).Select(x => x.Identifier.MediaId).OrderBy(x => x));
             mediaManager.SetUserMediaTags(cloneId, 7, new[] { 3 });
-            Assert.True(SpinWaitFor(() => new LantavoMediaStorage().FetchAllMediaForPrinter(mediaFolder, 7).Any(x => x.MediaId == cloneId && x.UserTags?.SequenceEqual(new[] { 3 }) == true)));
+            WaitUntilWritten(clonePath, written);
+            Assert.Contains(new LantavoMediaStorage().FetchAllMediaForPrinter(mediaFolder, 7), x => x.MediaId == cloneId && x.UserTags?.SequenceEqual(new[] { 3 }) == true);
             mediaManager.DeleteMedia(cloneId, 7);
             Assert.Single(Directory.GetFiles(mediaFolder));
             mediaManager.Dispose();
@@ -241,6 +246,21 @@ namespace Lantavo.Tests.Server
             var report = new LantavoPrinterStateInfo();
             report.PrinterSpecific.PrinterStatePrinterSpecificOpenApi = new LantavoPrinterStatePrinterSpecificOpenApi { Counter = new LantavoOpenApiCounters { TotalCounter = total } };
             return report;
+        }
+
+        private static DateTime WaitUntilWritten(string path, DateTime after)
+        {
+            Assert.True(SpinWaitFor(() => File.GetLastWriteTimeUtc(path) > after));
+            DateTime written;
+            long length;
+            do
+            {
+                written = File.GetLastWriteTimeUtc(path);
+                length = new FileInfo(path).Length;
+                System.Threading.Thread.Sleep(300);
+            }
+            while (written != File.GetLastWriteTimeUtc(path) || length != new FileInfo(path).Length);
+            return written;
         }
 
         private static bool SpinWaitFor(Func<bool> condition)
