@@ -88,6 +88,7 @@ namespace De.Lantavo.Persistence
 
             modelBuilder.Entity<LantavoJobItem>().ToTable("JobItems").HasKey(x => x.Id)
                 .Property(x => x.Id).HasDatabaseGeneratedOption(DatabaseGeneratedOption.None);
+            modelBuilder.Entity<LantavoJobItem>().Ignore(x => x.SetCollate).Ignore(x => x.MediaSizeGroup);
             modelBuilder.Entity<LantavoJobItem>().HasMany(x => x.JobFiles).WithRequired(x => x.JobItem).WillCascadeOnDelete(true);
 
             modelBuilder.Entity<LantavoJobFile>().ToTable("JobFiles").HasKey(x => x.Id)
@@ -97,6 +98,7 @@ namespace De.Lantavo.Persistence
 
             modelBuilder.Entity<LantavoJobPage>().ToTable("JobPages").HasKey(x => x.Id)
                 .Property(x => x.Id).HasDatabaseGeneratedOption(DatabaseGeneratedOption.None);
+            modelBuilder.Entity<LantavoJobPage>().Ignore(x => x.IsInkedArea);
             modelBuilder.Entity<LantavoJobPage>().HasMany(x => x.JobAreas).WithRequired(x => x.JobPage).WillCascadeOnDelete(true);
 
             modelBuilder.Entity<LantavoJobArea>().ToTable("JobAreas").HasKey(x => x.Id)

@@ -4,6 +4,7 @@ namespace De.Lantavo.Common.Model
     using System.Collections.Generic;
     using System.Linq;
     using System.Runtime.Serialization;
+    using De.Lantavo.Common.Interfaces;
 
     /// <summary>
     /// A print or scan job.
@@ -20,6 +21,7 @@ namespace De.Lantavo.Common.Model
             AccountingSetting = new LantavoJobAccountingSetting();
             IsVisible = true;
             PrintSetting = new LantavoPrintSetting();
+            SetCollate = true;
         }
 
         /// <summary>
@@ -103,9 +105,39 @@ namespace De.Lantavo.Common.Model
         /// <summary>
         /// The pages of all files of the job.
         /// </summary>
-        public IEnumerable<LantavoJobPage> JobPages
+        public LantavoJobPageCollection JobPages
         {
-            get { return AllJobPages(); }
+            get { return new LantavoJobPageCollection(this); }
+        }
+
+        /// <summary>
+        /// Whether the sets of a job printed more than once are printed one whole set after another.
+        /// </summary>
+        [DataMember]
+        public bool SetCollate { get; set; }
+
+        /// <summary>
+        /// The family of standard sizes the job's page sizes are taken from.
+        /// </summary>
+        [DataMember]
+        public LantavoMediaSizeGroup MediaSizeGroup { get; set; }
+
+        /// <summary>
+        /// Forgets the black and white points calculated from an image for the adaptive filters of every area, so
+        /// they are calculated again for the next image.
+        /// </summary>
+        public void ClearCalculatedAdaptiveValues()
+        {
+            var chains = AllJobAreas().Select(x => x.PrintQualitySetting).Where(x => x != null)
+                .SelectMany(x => new[] { x.FilterChainRgb, x.FilterChainLab, x.FilterChainCmyk, x.FilterChainGray, x.FilterChainBlack })
+                .Where(x => x != null);
+            foreach (var filter in chains.SelectMany(x => new LantavoFilterBlackWhiteBase[] { x.BlackWhitePoint, x.SnapBlackWhite }).Where(x => x != null))
+            {
+                foreach (var point in new[] { filter.BlackPoint, filter.WhitePoint }.Where(x => x != null && x.IsAdaptive))
+                {
+                    point.Value = new LantavoColorQuad(-1, -1, -1, 0);
+                }
+            }
         }
 
         /// <summary>

@@ -522,6 +522,67 @@ namespace De.Lantavo.Common.Model
             jobItem.PrintSetting = templateJobItem.PrintSetting?.DeepClone() ?? new LantavoPrintSetting();
         }
 
+        /// <summary>
+        /// Takes a job's settings into a template: the job's own settings, the scan setting of the reference file
+        /// (the reference page's file, or the job's last file) and the area settings of the reference page (the
+        /// job's last page when none is given) for every area of the template. The template keeps its kind, files and
+        /// targets.
+        /// </summary>
+        /// <param name="templateJobItem">The template's job item.</param>
+        /// <param name="jobItem">The job.</param>
+        /// <param name="referenceFile">The file whose scan setting is taken, or null.</param>
+        /// <param name="referencePage">The page whose area settings are taken, or null.</param>
+        public static void UpdateJobTemplateFromJobItem(LantavoJobItem templateJobItem, LantavoJobItem jobItem, LantavoJobFile referenceFile, LantavoJobPage referencePage)
+        {
+            if (templateJobItem == null)
+            {
+                throw new ArgumentNullException(nameof(templateJobItem));
+            }
+            if (jobItem == null)
+            {
+                throw new ArgumentNullException(nameof(jobItem));
+            }
+
+            templateJobItem.JobPriority = jobItem.JobPriority;
+            templateJobItem.SecurePrintingMode = jobItem.SecurePrintingMode;
+            templateJobItem.SetCollate = jobItem.SetCollate;
+            templateJobItem.AccountingSetting = jobItem.AccountingSetting?.DeepClone() ?? new LantavoJobAccountingSetting();
+            templateJobItem.PrintSetting = jobItem.PrintSetting?.DeepClone() ?? new LantavoPrintSetting();
+
+            referencePage = referencePage ?? jobItem.AllJobPages().LastOrDefault();
+            referenceFile = referenceFile ?? referencePage?.JobFile ?? jobItem.JobFiles.LastOrDefault();
+            if (referenceFile?.ScanSetting != null)
+            {
+                foreach (var jobFile in templateJobItem.JobFiles)
+                {
+                    jobFile.ScanSetting = referenceFile.ScanSetting.DeepClone();
+                }
+            }
+
+            var source = referencePage?.JobAreas.FirstOrDefault();
+            if (source == null)
+            {
+                return;
+            }
+
+            foreach (var jobArea in templateJobItem.AllJobAreas())
+            {
+                jobArea.PrintQualitySetting = source.PrintQualitySetting?.DeepClone();
+                jobArea.PrintSetting = source.PrintSetting?.DeepClone();
+                jobArea.PanelSetting = source.PanelSetting?.DeepClone();
+                jobArea.Finishing = source.Finishing?.DeepClone();
+                jobArea.ScalingSetting = source.ScalingSetting?.DeepClone();
+                jobArea.PlacementSetting = source.PlacementSetting?.DeepClone();
+                jobArea.HpglSetting = source.HpglSetting?.DeepClone();
+                jobArea.PsSetting = source.PsSetting?.DeepClone();
+                jobArea.TechnicalLabel = source.TechnicalLabel?.DeepClone();
+                jobArea.UserRotation = source.UserRotation;
+                jobArea.Mirroring = source.Mirroring;
+                jobArea.ImageEnhancement = source.ImageEnhancement;
+                jobArea.StampId = source.StampId;
+            }
+        }
+
         private static LantavoJobPage CloneDetached(LantavoJobPage jobPage)
         {
             // The clone follows the references: without its file the page's clone takes nothing of the job.

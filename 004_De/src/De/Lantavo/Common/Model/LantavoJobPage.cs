@@ -1,6 +1,7 @@
 namespace De.Lantavo.Common.Model
 {
     using System.Collections.Generic;
+    using System.Linq;
     using System.Runtime.Serialization;
 
     /// <summary>
@@ -58,5 +59,20 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public List<LantavoJobArea> JobAreas { get; set; }
+
+        /// <summary>
+        /// Whether only the inked area of the page is printed.
+        /// </summary>
+        [DataMember]
+        public bool IsInkedArea { get; set; }
+
+        /// <summary>
+        /// Gives the statuses of the objects of the page's areas, combined.
+        /// </summary>
+        public LantavoProcessingStatuses GetStatuses()
+        {
+            return JobAreas.SelectMany(x => x.JobPanels).SelectMany(x => x.JobObjects)
+                .Aggregate(LantavoProcessingStatuses.None, (statuses, x) => statuses | x.Status);
+        }
     }
 }

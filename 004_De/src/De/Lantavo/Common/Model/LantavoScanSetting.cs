@@ -112,5 +112,52 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public bool DoIncrementFileName { get; set; }
+        /// <summary>
+        /// How the scanner cuts the scanned sheet.
+        /// </summary>
+        [DataMember]
+        public LantavoCutMode ScanMode { get; set; }
+
+        /// <summary>
+        /// Whether the scanner finds the height of the original itself.
+        /// </summary>
+        [DataMember]
+        public bool AutomaticHeight { get; set; }
+
+        /// <summary>
+        /// Whether the scanner finds the width of the original itself.
+        /// </summary>
+        [DataMember]
+        public bool AutomaticWidth { get; set; }
+
+        /// <summary>
+        /// Whether a skewed scan is straightened.
+        /// </summary>
+        [DataMember]
+        public bool DoDeskew { get; set; }
+
+        /// <summary>
+        /// Whether the scan is inverted.
+        /// </summary>
+        [DataMember]
+        public bool DoInvert { get; set; }
+
+        /// <summary>
+        /// Whether specks are removed from the scan.
+        /// </summary>
+        [DataMember]
+        public bool DoDespeckle { get; set; }
+
+        /// <summary>
+        /// How the scan is mirrored.
+        /// </summary>
+        [DataMember]
+        public LantavoMirroring Mirroring { get; set; }
+
+        /// <summary>
+        /// The factor the scan is scaled by.
+        /// </summary>
+        [DataMember]
+        public double ScalingFactor { get; set; }
     }
 }
