@@ -16,17 +16,7 @@ using De.Lantavo.Common.Components;
 using De.Lantavo.Common.Helpers;
 using De.Lantavo.Common.Localization;
 using De.Lantavo.Common.Model;
-using De.Lantavo.Engine.JobDefinition;
-using De.Lantavo.Mailbox.EntityFramework2.Repository;
 using De.Lantavo.Printer;
-using De.Lantavo.Server.Logic.Components;
-using De.Lantavo.Server.Logic.Helpers;
-using De.Lantavo.Server.Logic.ViewModels;
-using De.Lantavo.Server.ServiceInterface.SubComponent;
-using De.Lantavo.ServiceInterface;
-using De.Lantavo.ServiceInterface.Base;
-using De.Lantavo.SystemTool;
-using De.Lantavo.Common.SubComponent;
 
 using Ninject;
 

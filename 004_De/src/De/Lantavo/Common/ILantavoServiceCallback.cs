@@ -199,6 +199,19 @@ namespace De.Lantavo.Common
         /// <param name="e">The job and how it is interrupted.</param>
         [OperationContract]
         void OnServiceInterruptPrintJobProcessing(Model.LantavoPrintJobInterruptedEventArgs e);
+
+        /// <summary>Asks a print service whether it takes a print set for a printer now.</summary>
+        /// <param name="e">The printer.</param>
+        /// <returns>True when the print service takes the set.</returns>
+        [OperationContract]
+        bool? OnServiceTestSubmitPrintSet(LantavoPrintSetTestEventArgs e);
+
+        /// <summary>Hands a print service a print set to print.</summary>
+        /// <param name="e">The print set.</param>
+        /// <returns>True when the print service queued the set.</returns>
+        [OperationContract]
+        bool? OnServiceSubmitPrintSet(LantavoPrintSetReceivedEventArgs e);
+
         /// <summary>Tells the client that the host printer's power state changed.</summary>
         /// <param name="printerPowerState">The new power state.</param>
         [OperationContract]

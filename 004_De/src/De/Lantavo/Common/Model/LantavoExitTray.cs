@@ -26,5 +26,11 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public LantavoExitTrayLocation Location { get; set; }
+
+        /// <summary>
+        /// The face the prints lie on in the tray.
+        /// </summary>
+        [DataMember]
+        public LantavoPaperOrder PaperOrder { get; set; }
     }
 }

@@ -79,6 +79,36 @@ namespace De.Lantavo.Common.Model
         public LantavoPrintTask PrintTask { get; set; }
 
         /// <summary>
+        /// The processing status of the job object the print object prints.
+        /// </summary>
+        [DataMember]
+        public LantavoProcessingStatuses Status { get; set; }
+
+        /// <summary>
+        /// What printing the object cost (roll, planes, time), filled in as it is printed.
+        /// </summary>
+        [DataMember]
+        public LantavoCostTrackingData CostTrackingData { get; set; }
+
+        /// <summary>
+        /// The face the prints lie on in the exit tray.
+        /// </summary>
+        [DataMember]
+        public LantavoPaperOrder ExitPaperOrder { get; set; }
+
+        /// <summary>
+        /// Where the exit tray the object leaves the printer through lies.
+        /// </summary>
+        [DataMember]
+        public LantavoExitTrayLocation ExitTrayLocation { get; set; }
+
+        /// <summary>
+        /// The print setting of the job area (nesting and the like).
+        /// </summary>
+        [DataMember]
+        public LantavoPrintSetting PrintSetting { get; set; }
+
+        /// <summary>
         /// The files of the object in the engine's pool.
         /// </summary>
         [DataMember]
