@@ -28,5 +28,11 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public LantavoFinishingDeviceState State { get; set; }
+
+        /// <summary>
+        /// The index of the exit tray the device puts its output in.
+        /// </summary>
+        [DataMember]
+        public int ExitTray { get; set; }
     }
 }

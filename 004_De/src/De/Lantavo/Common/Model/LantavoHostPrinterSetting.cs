@@ -20,6 +20,7 @@ namespace De.Lantavo.Common.Model
         private LantavoJobQueueingMode _queueingMode;
         private LantavoHostPrinterMediaSizeMode _mediaSizeMode;
         private List<LantavoMediaZoom> _mediaZoom;
+        private LantavoColorantColor _monochromeColorant;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="LantavoHostPrinterSetting"/> class with its defaults.
@@ -149,6 +150,16 @@ namespace De.Lantavo.Common.Model
         {
             get { return _mediaZoom ?? (_mediaZoom = new List<LantavoMediaZoom>()); }
             set { SetValue(ref _mediaZoom, value, nameof(MediaZoom)); }
+        }
+
+        /// <summary>
+        /// Gets or sets the colorant the host printer prints monochrome jobs with.
+        /// </summary>
+        [DataMember]
+        public LantavoColorantColor MonochromeColorant
+        {
+            get { return _monochromeColorant; }
+            set { SetValue(ref _monochromeColorant, value, nameof(MonochromeColorant)); }
         }
 
         private void SetDefaults()

@@ -9,10 +9,12 @@ namespace De.Lantavo.Common.Model
     public class LantavoMediaZoom
     {
         /// <summary>
-        /// Creates the object for no media.
+        /// Creates the object for no media, without zoom (factor 1).
         /// </summary>
         public LantavoMediaZoom()
         {
+            ZoomX = 1d;
+            ZoomY = 1d;
         }
 
         /// <summary>
@@ -20,6 +22,7 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         /// <param name="mediaId">The id of the media.</param>
         public LantavoMediaZoom(long mediaId)
+            : this()
         {
             MediaId = mediaId;
         }
@@ -29,5 +32,17 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public long MediaId { get; set; }
+
+        /// <summary>
+        /// The additional scale factor across the media.
+        /// </summary>
+        [DataMember]
+        public double ZoomX { get; set; }
+
+        /// <summary>
+        /// The additional scale factor along the media.
+        /// </summary>
+        [DataMember]
+        public double ZoomY { get; set; }
     }
 }

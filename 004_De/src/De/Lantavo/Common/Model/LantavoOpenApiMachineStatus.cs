@@ -59,5 +59,9 @@ namespace De.Lantavo.Common.Model
         /// <summary>Gets or sets whether the printer waits for a short paper confirmation.</summary>
         [DataMember]
         public bool RequiresShortPaperConfirmation { get; set; }
+
+        /// <summary>Gets or sets how far a print density value may go either side of zero.</summary>
+        [DataMember]
+        public int PrintDensityRange { get; set; }
     }
 }

@@ -13,5 +13,17 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public bool SecureFileShredding { get; set; }
+
+        /// <summary>
+        /// The print density the printer applies to printed (RIP) jobs.
+        /// </summary>
+        [DataMember]
+        public LantavoPrintDensity PrintDensityRip { get; set; }
+
+        /// <summary>
+        /// The print density the printer applies to copies.
+        /// </summary>
+        [DataMember]
+        public LantavoPrintDensity PrintDensityCopy { get; set; }
     }
 }
