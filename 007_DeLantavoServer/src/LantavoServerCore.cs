@@ -217,7 +217,7 @@ namespace De.Lantavo.Server
 			LantavoSessionInfo currentSession = null;
 			// Without a session the login is skipped entirely and the client receives null.
 			var sessionInfoFetched = TryGetCurrentSessionInfo(
-				ref currentSession,
+				out currentSession,
 				null,
 				nameof(ServiceRequestUserAuthenticationAsync));
 

@@ -5,6 +5,7 @@ namespace De.Lantavo.Server
     using System.Collections.ObjectModel;
     using System.Linq.Expressions;
     using De.Lantavo.Common;
+    using De.Lantavo.Common.Crypto;
     using De.Lantavo.Common.Model;
 
     /// <summary>
@@ -18,6 +19,12 @@ namespace De.Lantavo.Server
 
         /// <summary>Gets whether jobs are printed only for a known, logged-on user.</summary>
         bool EnforceSecuredPrint { get; }
+
+        /// <summary>Gets the master secret provider of the server (one provider serves both base interfaces).</summary>
+        new LantavoMasterSecretServerProvider MasterSecretServerProvider { get; }
+
+        /// <summary>Loads the users, roles and setting and starts the domain checks.</summary>
+        void Initialize();
 
         /// <summary>Gets the security id of the guest user.</summary>
         string UserSidGuest { get; }

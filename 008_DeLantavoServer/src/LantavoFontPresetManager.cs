@@ -1,13 +1,19 @@
 namespace De.Lantavo.Server
 {
     using System;
+    using System.Collections.Generic;
+    using System.Collections.ObjectModel;
     using System.IO;
+    using System.Linq;
+    using System.Threading;
     using De.Lantavo.Common;
+    using De.Lantavo.Common.Model;
 
     /// <summary>
-    /// Keeps the fonts that clients send for stamps in the Font folder of the server's resource directory.
+    /// Keeps the fonts that clients send for stamps in the Font folder of the server's resource directory
+    /// and lists them as font presets.
     /// </summary>
-    public class LantavoFontPresetManager : ILantavoFontPresetManager
+    public class LantavoFontPresetManager : ILantavoFontPresetManager, ILantavoPresetManager<LantavoFontEntry>
     {
         /// <summary>The name of the font folder below the resource directory.</summary>
         public const string FontFolder = "Font";
@@ -59,6 +65,43 @@ namespace De.Lantavo.Server
             }
 
             return true;
+        }
+    
+        /// <inheritdoc/>
+        public ReaderWriterLockSlim ReaderWriterLock { get; } = new ReaderWriterLockSlim(LockRecursionPolicy.SupportsRecursion);
+
+        /// <summary>
+        /// The fonts in the font folder, one entry per file, named after it.
+        /// </summary>
+        public ReadOnlyCollection<LantavoFontEntry> Presets
+        {
+            get
+            {
+                var id = 1;
+                return Directory.EnumerateFiles(_resourceFontAbsoluteFolder).OrderBy(x => x, StringComparer.OrdinalIgnoreCase)
+                    .Select(x => new LantavoFontEntry { Id = id++, DisplayName = Path.GetFileName(x), IsActive = true, IsVisible = true, TagType = LantavoTagType.User })
+                    .ToList().AsReadOnly();
+            }
+        }
+
+        /// <inheritdoc/>
+        public void Initialize()
+        {
+            Initialize(true);
+        }
+
+        /// <inheritdoc/>
+        public void Initialize(bool doCheckList)
+        {
+            LantavoNewTools.CheckOrCreateDirectory(_resourceFontAbsoluteFolder);
+        }
+
+        /// <summary>
+        /// Refuses every entry: a font comes to the server as a file (<see cref="AddFontEntry"/>), not as a preset.
+        /// </summary>
+        public IEnumerable<(string name, int index, bool successful)> AddUpdatePresets(IEnumerable<LantavoFontEntry> entries)
+        {
+            return entries.Select(x => (nameof(LantavoFontEntry), x.Id, false)).ToList();
         }
     }
 }

@@ -15,10 +15,8 @@ namespace De.Lantavo.Server
     using De.Lantavo.Common.Crypto;
     using De.Lantavo.Common.FileSystem;
     using De.Lantavo.Common.Helpers;
-    using De.Lantavo.Common.Ipp;
     using De.Lantavo.Common.Model;
     using De.Lantavo.Common.SystemTool;
-    using De.Lantavo.Engine.OpenApi.JobDefinition;
     using De.Lantavo.Printer;
     using De.Lantavo.Server.Logic;
     using Model_NG = Common.Model;
@@ -74,6 +72,105 @@ namespace De.Lantavo.Server
         /// User Accounting Manager.
         /// </summary>
         protected ILantavoUserAccountingManager UserAccountingManager { get; }
+
+        /// <summary>
+        /// Takes the server's managers (created and initialized by the server's start) for the operations of one session.
+        /// </summary>
+        protected LantavoServerCoreBase(
+            ILantavoProviders providers,
+            ILantavoSessionManager sessionManager,
+            ILantavoSettingManager settingManager,
+            ILantavoPresetManager<LantavoScanQualityPreset> scanQualityPresetManager,
+            ILantavoStampPresetManager stampPresetManager,
+            ILantavoStampImageManager stampImageManager,
+            ILantavoImagePresetManager imagePresetManager,
+            ILantavoPresetManager<LantavoFontEntry> fontPresetManager,
+            ILantavoPageSizeManager pageSizeManager,
+            ILantavoTemplateManager templateManager,
+            ILantavoMailboxManager mailboxManager,
+            ILantavoJobManager jobManager,
+            ILantavoFileRoutingManager fileRoutingManager,
+            ILantavoFileTransferManager fileTransferManager,
+            ILantavoFileDetailManagerOffline fileDetailManagerOffline,
+            ILantavoFileDetailManager fileDetailManager,
+            ILantavoPrintServiceManager printServiceManager,
+            ILantavoTargetManager targetManager,
+            ILantavoMediaManager mediaManager,
+            ILantavoLicenseManager licenseManager,
+            ILantavoTagManager tagManager,
+            ILantavoEngineJobManager engineJobManager,
+            ILantavoPreviewManager previewManager,
+            ILantavoPresetManager<LantavoPrintQualityPreset> printQualityPresetManager,
+            ILantavoPresetManager<LantavoFoldingPreset> foldingPresetManager,
+            ILantavoPresetManager<LantavoColorProfile> colorProfileManager,
+            ILantavoPresetManager<LantavoScalingPlacementPreset> scalingPlacementPresetManager,
+            ILantavoPresetManager<LantavoHpglPreset> hpglPresetManager,
+            ILantavoPresetManager<LantavoPsPreset> postscriptPresetManager,
+            ILantavoNotificationManager notificationManager,
+            ILantavoSoftwareUpdateManager softwareUpdateManager,
+            ILantavoScannerManager scannerManager,
+            ILantavoUserAccountingManager userAccountingManager,
+            ILantavoPresetManager<LantavoHotFolderPreset> hotFolderPresetManager,
+            ILantavoPowerSaveManager powerSaveManager,
+            ILantavoPresetManager<LantavoEmailPrintPreset> emailPrintPresetManager,
+            ILantavoGraphicsEngineManager graphicsEngineManager,
+            ILantavoLogFileManager logFileManager,
+            ILantavoAccountingLogManager accountingLogManager,
+            ILantavoPresetManager<LantavoFileFormatOutputPreset> fileFormatOutputPresetManager,
+            ILantavoPresetManager<LantavoTechnicalLabelPreset> technicalLabelPresetManager)
+        {
+            _providers = providers;
+            _sessionManager = sessionManager;
+            _settingManager = settingManager;
+            _scanQualityPresetManager = scanQualityPresetManager;
+            _stampPresetManager = stampPresetManager;
+            _stampImageManager = stampImageManager;
+            _imagePresetManager = imagePresetManager;
+            _fontPresetManager = fontPresetManager;
+            _pageSizeManager = pageSizeManager;
+            _templateManager = templateManager;
+            _mailboxManager = mailboxManager;
+            _jobManager = jobManager;
+            _fileRoutingManager = fileRoutingManager;
+            _fileTransferManager = fileTransferManager;
+            _fileDetailManagerOffline = fileDetailManagerOffline;
+            _fileDetailManager = fileDetailManager;
+            _printServiceManager = printServiceManager;
+            _targetManager = targetManager;
+            _mediaManager = mediaManager;
+            _licenseManager = licenseManager;
+            _tagManager = tagManager;
+            _engineJobManager = engineJobManager;
+            _previewManager = previewManager;
+            _printQualityPresetManager = printQualityPresetManager;
+            _foldingPresetManager = foldingPresetManager;
+            _colorProfileManager = colorProfileManager;
+            _scalingPlacementPresetManager = scalingPlacementPresetManager;
+            _hpglPresetManager = hpglPresetManager;
+            _postscriptPresetManager = postscriptPresetManager;
+            _notificationManager = notificationManager;
+            _softwareUpdateManager = softwareUpdateManager;
+            _scannerManager = scannerManager;
+            UserAccountingManager = userAccountingManager;
+            _hotfolderPresetManager = hotFolderPresetManager;
+            _powerSaveManager = powerSaveManager;
+            _emailPrintPresetManager = emailPrintPresetManager;
+            _graphicsEngineManager = graphicsEngineManager;
+            _logFileManager = logFileManager;
+            _accountingLogManager = accountingLogManager;
+            _fileFormatOutputPresetManager = fileFormatOutputPresetManager;
+            _technicalLabelPresetManager = technicalLabelPresetManager;
+            _serverTypeIsOffline = settingManager.ServerType.IsOffline();
+            _serverTypeIsOfflineWithoutPrint = settingManager.ServerType.IsOfflineWithoutPrint();
+            _OfflineInteractionCategories = new[]
+            {
+                LantavoInteractionCategory.RequestFileTransferWithoutClientFileSizeDetection,
+                LantavoInteractionCategory.RequestFileTransferWithExtendedClientFileSizeDetection,
+                LantavoInteractionCategory.RequestImageTransfer,
+                LantavoInteractionCategory.RequestFontTransfer
+            };
+            TraceSettings();
+        }
 
         private bool NotIsOfflineServer([CallerMemberName] string callerMemberName = null)
         {
@@ -1743,8 +1840,7 @@ namespace De.Lantavo.Server
         {
             try
             {
-                // previewManager is instance of LantavoPrintServiceManagerBase.
-                return _previewManager != null
+                return _printServiceManager != null
                     ? _printServiceManager.GetActivePrintServiceInfos()
                     : Enumerable.Empty<LantavoPrintServiceInfo>();
             }

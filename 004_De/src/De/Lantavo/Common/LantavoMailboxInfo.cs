@@ -29,6 +29,7 @@ namespace De.Lantavo.Common
         private string _localCallbackAddress;
         private Uri _directAuthorizationCompletedCallbackUrl;
         private LantavoEmailAddressMode _emailRecipientMode;
+        private string _userSid;
 
         /// <summary>
         /// Creates an empty mailbox (for serialization).
@@ -197,6 +198,14 @@ namespace De.Lantavo.Common
         {
             get { return _emailRecipientMode; }
             set { SetValue(ref _emailRecipientMode, value, nameof(EmailRecipientMode)); }
+        }
+
+        /// <summary>Gets or sets the SID of the user who created the mailbox ("-1" for the system).</summary>
+        [DataMember]
+        public string UserSid
+        {
+            get { return _userSid; }
+            set { SetValue(ref _userSid, value, nameof(UserSid)); }
         }
 
         /// <summary>
