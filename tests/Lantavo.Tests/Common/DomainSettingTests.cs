@@ -7,8 +7,8 @@ namespace Lantavo.Tests.Common
     using De.Lantavo.Common.Crypto;
     using Xunit;
 
-    // LantavoUserDomainProvider itself cannot be loaded under Mono (no System.DirectoryServices.AccountManagement),
-    // so these tests cover the setting and the helpers it rests on.
+    // LantavoUserDomainProvider reaches no domain here (the stand-in of System.DirectoryServices.AccountManagement
+    // is a machine in no domain), so these tests cover the setting and the helpers it rests on.
     public class DomainSettingTests
     {
         [Fact]

@@ -15,8 +15,8 @@ namespace Lantavo.Tests.Server
     /// <summary>
     /// The user accounting on a fresh accounting database (seeded with the built-in users and roles it expects):
     /// users, roles and accounting items saved and read, the log on of a local user, the setting and the licence.
-    /// It runs through the base class: the derived manager creates the domain provider, whose Active Directory
-    /// types Mono lacks. The accounting context's connection is static, so it runs with the persistence tests.
+    /// It runs through the base class; the server's manager (the derived one, with the domain users) is created on a
+    /// machine in no domain. The accounting context's connection is static, so it runs with the persistence tests.
     /// </summary>
     [Collection(nameof(Lantavo.Tests.Persistence.PersistenceTests))]
     public sealed class UserAccountingManagerTests : IDisposable
@@ -223,13 +223,37 @@ namespace Lantavo.Tests.Server
             Assert.False(File.Exists(file));
         }
 
-        private LantavoUserAccountingManager NewManager(LantavoServerType serverType = LantavoServerType.OnlineWithPrint)
+        [Fact]
+        public void TheServersManagerOnAMachineInNoDomainReachesNoDomainAndKeepsTheLocalUsers()
+        {
+            _manager.Dispose();
+            var manager = (LantavoUserAccountingManager2)(_manager = NewManager(domain: true));
+            Assert.Equal(LantavoConnectionState.Disconnected, manager.ConnectionState);
+            Assert.Empty(manager.DomainGroups);
+            Assert.True(manager.GetUserByName(LantavoUser.USERNAME_ADMINISTRATOR).IsLocal);
+            Assert.Null(manager.GetUserByName("nobody"));
+
+            // A domain server named with a user to bind as: no domain controller answers.
+            var setting = manager.Setting;
+            setting.DomainSetting.ServerName = "127.0.0.1";
+            setting.DomainSetting.UserName = "admin";
+            setting.DomainSetting.Password = "secret";
+            Assert.True(manager.SaveSetting(setting));
+            Assert.Equal(LantavoConnectionState.ConnectionError, manager.ConnectionState);
+            Assert.Empty(manager.DomainGroups);
+            Assert.Null(manager.GetUserByName("nobody"));
+        }
+
+        private LantavoUserAccountingManager NewManager(LantavoServerType serverType = LantavoServerType.OnlineWithPrint, bool domain = false)
         {
             var settingManager = new InterfaceFake<ILantavoSettingManager>()
                 .Answer("get_ServerDataDirectory", _ => _directory)
                 .Answer("get_ServerSetting", _ => _serverSetting)
                 .Answer("get_ServerType", _ => serverType);
-            var manager = new LantavoUserAccountingManager(settingManager.Object, _sessionManager, serverType.IsOffline() ? null : _licenseManager, new LantavoProviders(), new LantavoSaltGenerator(), true);
+            var licenseManager = serverType.IsOffline() ? null : _licenseManager;
+            var manager = domain
+                ? new LantavoUserAccountingManager2(settingManager.Object, _sessionManager, licenseManager, new LantavoProviders(), new LantavoSaltGenerator(), true)
+                : new LantavoUserAccountingManager(settingManager.Object, _sessionManager, licenseManager, new LantavoProviders(), new LantavoSaltGenerator(), true);
             manager.Initialize();
             return manager;
         }
