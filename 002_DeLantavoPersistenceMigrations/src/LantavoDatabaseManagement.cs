@@ -4,6 +4,7 @@ namespace De.Lantavo.Persistence
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
     using System.Data.Entity;
+    using System.Globalization;
     using System.Data.Entity.Infrastructure;
     using System.Data.Entity.Migrations;
     using System.Linq;
@@ -68,8 +69,10 @@ namespace De.Lantavo.Persistence
         }
 
         /// <summary>
-        /// Creates the accounting database with its tables when it is missing. The connection string must have been
-        /// set (<see cref="LantavoAccountingContext.SetConnectionString"/>).
+        /// Creates the accounting database with its tables when it is missing, holding the built-in users the user
+        /// accounting expects: <see cref="LantavoUser.USERNAME_ADMINISTRATOR"/>, <see cref="LantavoUser.USERNAME_GUEST"/>
+        /// and <see cref="LantavoUser.USERNAME_SERVICE"/>, each with its role and without a password. The connection
+        /// string must have been set (<see cref="LantavoAccountingContext.SetConnectionString"/>).
         /// </summary>
         /// <param name="databaseName">The name of the accounting database.</param>
         /// <param name="databaseDirectory">The server's database folder (not used by the database server).</param>
@@ -78,7 +81,10 @@ namespace De.Lantavo.Persistence
             LantavoTracer.TraceInfo("Initializing the accounting database {0}.", databaseName);
             using (var context = new LantavoAccountingContext())
             {
-                CreateIfMissing(context);
+                if (CreateIfMissing(context))
+                {
+                    AddBuiltInUsers(context);
+                }
             }
         }
 
@@ -198,12 +204,49 @@ namespace De.Lantavo.Persistence
             return result;
         }
 
-        private static void CreateIfMissing(DbContext context)
+        private static bool CreateIfMissing(DbContext context)
         {
-            if (!context.Database.Exists())
+            if (context.Database.Exists())
             {
-                ((IObjectContextAdapter)context).ObjectContext.CreateDatabase();
+                return false;
             }
+
+            ((IObjectContextAdapter)context).ObjectContext.CreateDatabase();
+            return true;
+        }
+
+        private static void AddBuiltInUsers(LantavoAccountingContext context)
+        {
+            // The roles grant no feature: a new database holds none. The guest is active, as secure print is not
+            // enforced by default; a local user's Sid is its id in decimal.
+            var users = new[]
+            {
+                BuiltInUser(LantavoUser.USERNAME_ADMINISTRATOR, LantavoRole.ROLENAME_ADMINISTRATOR),
+                BuiltInUser(LantavoUser.USERNAME_GUEST, LantavoRole.ROLENAME_GUEST),
+                BuiltInUser(LantavoUser.USERNAME_SERVICE, LantavoRole.ROLENAME_SERVICETECHNICIAN),
+            };
+            context.DbUsers.AddRange(users);
+            context.SaveChanges();
+            foreach (var user in users)
+            {
+                user.Sid = user.Id.ToString(CultureInfo.InvariantCulture);
+            }
+
+            context.SaveChanges();
+            LantavoTracer.TraceInfo("The built-in users and their roles were stored in the new accounting database.");
+        }
+
+        private static LantavoUser BuiltInUser(string userName, string roleName)
+        {
+            return new LantavoUser
+            {
+                DisplayName = userName,
+                IsLocal = true,
+                IsActive = true,
+                Language = string.Empty,
+                CreatedAt = DateTime.Now,
+                Roles = { new LantavoRole { DisplayName = roleName, AllowRename = false, AllowDelete = false } },
+            };
         }
     }
 }

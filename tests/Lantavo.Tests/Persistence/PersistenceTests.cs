@@ -144,11 +144,10 @@ namespace Lantavo.Tests.Persistence
                 using (var context = new LantavoAccountingContext())
                 {
                     var print = new LantavoFeature { Key = "PRINT", DisplayName = "Print", IsActive = true };
-                    var admin = new LantavoRole { DisplayName = LantavoRole.ROLENAME_ADMINISTRATOR, Features = { print } };
-                    context.DbRoles.Add(admin);
+                    var admin = context.DbRolesQuery().Single(x => x.DisplayName == LantavoRole.ROLENAME_ADMINISTRATOR);
+                    admin.Features.Add(print);
                     context.DbRoles.Add(new LantavoRole { DisplayName = "Old", IsDeleted = true });
                     context.DbUsers.Add(new LantavoUser { DisplayName = "anna", IsActive = true, Roles = { admin }, ServerAuthenticationSecret = new byte[] { 1, 2, 3 } });
-                    context.DbUsers.Add(new LantavoUser { DisplayName = LantavoUser.USERNAME_SERVICE, Roles = { admin } });
                     context.DbUsers.Add(new LantavoUser { DisplayName = "gone", DeletedAt = new DateTime(2020, 1, 1) });
                     var project = new LantavoAccountingTag { DisplayName = "Project" };
                     context.DbAccountingItems.Add(new LantavoAccountingItem { DisplayName = "Tunnel", AccountingTag = project });
@@ -159,13 +158,16 @@ namespace Lantavo.Tests.Persistence
 
                 using (var context = new LantavoAccountingContext())
                 {
-                    var anna = Assert.Single(context.DbUsersQuery().ToList());
+                    // The new database holds the built-in users Administrator, Guest and Service.
+                    var users = context.DbUsersQuery().ToList();
+                    Assert.Equal(new[] { "Administrator", "Guest", "anna" }, users.Select(x => x.DisplayName).OrderBy(x => x, StringComparer.Ordinal));
+                    var anna = users.Single(x => x.DisplayName == "anna");
                     Assert.Equal(new byte[] { 1, 2, 3 }, anna.ServerAuthenticationSecret);
                     Assert.Equal("PRINT", Assert.Single(anna.GetFeatures()).Key);
-                    Assert.Equal(2, context.DbUsersQuery(false, includeServiceUser: true).Count());
-                    Assert.Equal(new[] { "anna", "gone" }, context.DbUsersQuery(true).Select(x => x.DisplayName).OrderBy(x => x).ToArray());
-                    Assert.Equal(LantavoRole.ROLENAME_ADMINISTRATOR, Assert.Single(context.DbRolesQuery().ToList()).DisplayName);
-                    Assert.Equal(2, context.DbRolesQuery(true).Count());
+                    Assert.Equal(4, context.DbUsersQuery(false, includeServiceUser: true).Count());
+                    Assert.Equal(1, context.DbUsersQuery(true).Count(x => x.DisplayName == "gone"));
+                    Assert.Equal(3, context.DbRolesQuery().Count());
+                    Assert.Equal(4, context.DbRolesQuery(true).Count());
                     Assert.True(context.DbUsersQuery().Any(x => x.Roles.Any(r => r.DisplayName == LantavoRole.ROLENAME_ADMINISTRATOR)));
 
                     var tagId = context.DbAccountingTags.Single(x => x.DisplayName == "Project").Id;

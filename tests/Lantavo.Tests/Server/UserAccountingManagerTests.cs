@@ -13,7 +13,7 @@ namespace Lantavo.Tests.Server
     using Xunit;
 
     /// <summary>
-    /// The user accounting on a fresh accounting database (seeded with the built-in users and roles it expects):
+    /// The user accounting on a new accounting database (holding the built-in users and roles; the tests give the roles features):
     /// users, roles and accounting items saved and read, the log on of a local user, the setting and the licence.
     /// It runs through the base class: the derived manager creates the domain provider, whose Active Directory
     /// types Mono lacks. The accounting context's connection is static, so it runs with the persistence tests.
@@ -43,13 +43,11 @@ namespace Lantavo.Tests.Server
             LantavoDatabaseManagement.InitializeAccountingDatabase(_database, null);
             using (var context = new LantavoAccountingContext())
             {
-                var admin = new LantavoRole { DisplayName = LantavoRole.ROLENAME_ADMINISTRATOR, Features = { _print, _jobs } };
-                var guest = new LantavoRole { DisplayName = LantavoRole.ROLENAME_GUEST, Features = { _print } };
-                var service = new LantavoRole { DisplayName = LantavoRole.ROLENAME_SERVICETECHNICIAN, Features = { _serviceMode } };
-                context.DbFeatures.Add(_serviceMode);
-                context.DbUsers.Add(new LantavoUser { DisplayName = LantavoUser.USERNAME_ADMINISTRATOR, IsActive = true, IsLocal = true, Roles = { admin } });
-                context.DbUsers.Add(new LantavoUser { DisplayName = LantavoUser.USERNAME_GUEST, IsActive = true, IsLocal = true, Roles = { guest } });
-                context.DbUsers.Add(new LantavoUser { DisplayName = LantavoUser.USERNAME_SERVICE, IsActive = true, IsLocal = true, Roles = { service } });
+                var roles = context.DbRolesQuery().ToDictionary(x => x.DisplayName);
+                roles[LantavoRole.ROLENAME_ADMINISTRATOR].Features.Add(_print);
+                roles[LantavoRole.ROLENAME_ADMINISTRATOR].Features.Add(_jobs);
+                roles[LantavoRole.ROLENAME_GUEST].Features.Add(_print);
+                roles[LantavoRole.ROLENAME_SERVICETECHNICIAN].Features.Add(_serviceMode);
                 var tag = new LantavoAccountingTag { DisplayName = "Project" };
                 context.DbAccountingTags.Add(tag);
                 context.SaveChanges();
@@ -91,6 +89,27 @@ namespace Lantavo.Tests.Server
             Assert.Null(_manager.AuthenticateUser(Credential("anna", "wrong"), session));
             Assert.Null(Assert.Single(session.Authentications).User);
             Assert.Null(_manager.GetAuthenticatedUser(Credential("nobody", "pw")));
+        }
+
+        [Fact]
+        public void TheAdministratorOfANewDatabaseGetsItsFirstPasswordAndAWrongOneGetsTheGuestToken()
+        {
+            var users = _manager.GetUsers(null).OrderBy(x => x.DisplayName).ToList();
+            Assert.Equal(new[] { "Administrator:Administrator", "Guest:Guest", "Service:ServiceTechnician" }, users.Select(x => x.DisplayName + ":" + x.Roles.Single().DisplayName));
+            Assert.All(users, x => Assert.True(x.IsActive && x.IsLocal && x.ServerAuthenticationSecret == null && x.Sid == x.Id.ToString()));
+            Assert.Equal(users[1].Sid, _manager.UserSidGuest);
+
+            // Saved with its first password and deactivated: as the only administrator, it is the fallback and active again.
+            var administrator = users[0];
+            administrator.Password = "first";
+            administrator.IsActive = false;
+            Assert.True(_manager.SaveUsers(new[] { administrator }, null, null));
+            Assert.True(_manager.GetUserByName("Administrator").IsActive);
+            var session = new FakeSession(Guid.NewGuid(), LantavoClientTypes.MonitorUser);
+            Assert.Equal(administrator.Id, _manager.AuthenticateUser(Credential("Administrator", "first"), session).User.Id);
+
+            Assert.Null(_manager.AuthenticateUser(Credential("Administrator", "wrong"), session));
+            Assert.Null(Assert.Single(session.Authentications).User);
         }
 
         [Fact]
