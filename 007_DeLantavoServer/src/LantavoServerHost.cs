@@ -92,10 +92,26 @@ namespace De.Lantavo.Server
 			Kernel.Dispose();
 		}
 
+		/// <summary>
+		/// Creates the folders of the data folder, as the server's installation does, and initializes the managers.
+		/// </summary>
 		private void InitializeManagers()
 		{
 			Kernel.Get<ILantavoSessionManager>().Initialize();
-			LantavoLogFileManager.TryCreateProgramDataFiles(Kernel.Get<ILantavoSettingManager>().ServerDataDirectory);
+			var settingManager = Kernel.Get<ILantavoSettingManager>();
+			LantavoLogFileManager.TryCreateProgramDataFiles(settingManager.ServerDataDirectory);
+			var setting = settingManager.ServerSetting;
+			foreach (var directory in new[]
+			{
+				setting.FilePoolDirectory, setting.SheetDirectory, setting.PreviewDirectory, setting.GraphicsEngineDataPath, setting.GraphicsEngineDebugPath,
+				setting.JobDataDirectory, setting.PrinterDirectory, setting.StaticPrinterDirectory, setting.ScannerDirectory, setting.StaticScannerDirectory,
+				setting.UpdateRepository, setting.PluginDirectory, setting.DatabaseDirectory, setting.ResourceDirectory, setting.AccountingLogDirectory,
+				setting.MailboxDirectory
+			})
+			{
+				LantavoNewTools.CheckOrCreateDirectory(directory);
+			}
+
 			Kernel.Get<ILantavoTargetManager>().Initialize();
 			Kernel.Get<ILantavoTagManager>().Initialize();
 			Kernel.Get<ILantavoMediaManager>().Initialize(Kernel.Get<ILantavoFileTransferManager>());
@@ -112,13 +128,13 @@ namespace De.Lantavo.Server
 			Kernel.Get<ILantavoPresetManager<LantavoTechnicalLabelPreset>>().Initialize();
 			Kernel.Get<ILantavoPresetManager<LantavoScalingPlacementPreset>>().Initialize();
 			Kernel.Get<ILantavoPresetManager<LantavoColorProfile>>().Initialize();
+			Kernel.Get<ILantavoTemplateManager>().Initialize();
+			Kernel.Get<ILantavoJobManager>().Initialize();
 			Kernel.Get<ILantavoUserAccountingManager>().Initialize();
 			Kernel.Get<ILantavoPresetManager<LantavoHotFolderPreset>>().Initialize();
 			Kernel.Get<ILantavoPresetManager<LantavoEmailPrintPreset>>().Initialize();
 			Kernel.Get<ILantavoMailboxManager>().Initialize();
 			Kernel.Get<ILantavoAccountingTierEntryManager>().Initialize();
-			Kernel.Get<ILantavoTemplateManager>().Initialize();
-			Kernel.Get<ILantavoJobManager>().Initialize();
 			Kernel.Get<ILantavoFilePoolManager>().Initialize();
 			Kernel.Get<ILantavoPreviewManager>().Initialize();
 			Kernel.Get<ILantavoGraphicsEngineManager>().Initialize();

@@ -1,0 +1,109 @@
+namespace Lantavo.Tests.Server
+{
+    using System;
+    using System.Collections.Concurrent;
+    using System.Collections.Generic;
+    using System.ServiceModel;
+    using De.Lantavo.Common;
+    using De.Lantavo.Common.Model;
+    using De.Lantavo.Printer;
+
+    /// <summary>A client of the server over net.tcp: its channel, and its callbacks recorded by name with their arguments.</summary>
+    [CallbackBehavior(ConcurrencyMode = ConcurrencyMode.Multiple, UseSynchronizationContext = false)]
+    internal sealed class ServiceClient : ILantavoServiceCallback, IDisposable
+    {
+        private readonly DuplexChannelFactory<ILantavoService> _factory;
+
+        public ServiceClient(Uri address)
+        {
+            var binding = new NetTcpBinding(SecurityMode.None) { MaxReceivedMessageSize = int.MaxValue, MaxBufferSize = int.MaxValue };
+            binding.ReaderQuotas.MaxArrayLength = int.MaxValue;
+            binding.ReaderQuotas.MaxStringContentLength = int.MaxValue;
+            _factory = new DuplexChannelFactory<ILantavoService>(new InstanceContext(this), binding, new EndpointAddress(address));
+            Channel = _factory.CreateChannel();
+        }
+
+        public ILantavoService Channel { get; }
+
+        public BlockingCollection<(string name, object[] args)> Callbacks { get; } = new BlockingCollection<(string, object[])>();
+
+        /// <summary>What the test-submit and submit callbacks answer (a print service accepts with true).</summary>
+        public Func<string, object[], bool?> Answer { get; set; } = (name, args) => null;
+
+        /// <summary>Waits for the next callback of that name and gives its arguments.</summary>
+        public object[] Next(string name, int milliseconds = 30000)
+        {
+            var until = DateTime.UtcNow.AddMilliseconds(milliseconds);
+            while (Callbacks.TryTake(out var callback, Math.Max(0, (int)(until - DateTime.UtcNow).TotalMilliseconds)))
+            {
+                if (callback.name == name)
+                {
+                    return callback.args;
+                }
+            }
+
+            throw new TimeoutException(name);
+        }
+
+        public void Dispose()
+        {
+            try
+            {
+                _factory.Close();
+            }
+            catch (CommunicationException)
+            {
+                _factory.Abort();
+            }
+        }
+
+        public void ServiceInformChanges(LantavoChanges changes) => Record(nameof(ServiceInformChanges), new object[] { changes });
+        public void ServiceCallbackInformAboutServerShutdown(LantavoShutdownReason reason) => Record(nameof(ServiceCallbackInformAboutServerShutdown), new object[] { reason });
+        public void ServiceCallbackProcessFileInteractionReply(Guid interactionId, Guid? customId, bool transferNeeded) => Record(nameof(ServiceCallbackProcessFileInteractionReply), new object[] { interactionId, customId, transferNeeded });
+        public void ServiceCallbackInitiateFileInteraction(Guid interactionId, Guid? customId, LantavoInteractionCategory interactionCategory, De.Lantavo.Common.FileSystem.LantavoFileInfoBasic fileInfoBasic, De.Lantavo.Common.FileSystem.LantavoFileDetectionOption fileDetectionOption) => Record(nameof(ServiceCallbackInitiateFileInteraction), new object[] { interactionId, customId, interactionCategory, fileInfoBasic, fileDetectionOption });
+        public void OnServiceAddPrinter(LantavoPrinterChangedEventArgs e) => Record(nameof(OnServiceAddPrinter), new object[] { e });
+        public void OnServiceUpdatePrinter(LantavoPrinterChangedEventArgs e) => Record(nameof(OnServiceUpdatePrinter), new object[] { e });
+        public void OnServiceDeletePrinter(LantavoPrinterDeletedEventArgs e) => Record(nameof(OnServiceDeletePrinter), new object[] { e });
+        public void OnServiceExecuteHostPrinterFunction(LantavoHostPrinterFunctionEventArgs e) => Record(nameof(OnServiceExecuteHostPrinterFunction), new object[] { e });
+        public void OnServiceExecuteHostPrinterResetCounter(LantavoHostPrinterResetCounterEventArgs e) => Record(nameof(OnServiceExecuteHostPrinterResetCounter), new object[] { e });
+        public void ServiceCallbackBeginSaveFile(Guid interactionId, Guid? customId) => Record(nameof(ServiceCallbackBeginSaveFile), new object[] { interactionId, customId });
+        public void ServiceCallbackSaveFilePackage(Guid interactionId, Guid? customId, byte[] package) => Record(nameof(ServiceCallbackSaveFilePackage), new object[] { interactionId, customId, package });
+        public void ServiceCallbackEndSaveFile(Guid interactionId, Guid? customId) => Record(nameof(ServiceCallbackEndSaveFile), new object[] { interactionId, customId });
+        public void ServiceCallbackCancelSaveFile(Guid interactionId, Guid? customId) => Record(nameof(ServiceCallbackCancelSaveFile), new object[] { interactionId, customId });
+        public void ServiceCallbackCancelFileDetailDetection(IEnumerable<Guid> interactionIds) => Record(nameof(ServiceCallbackCancelFileDetailDetection), new object[] { interactionIds });
+        public void ServiceCallbackRequestFileDetailDetection(Guid interactionId, Guid? customId, De.Lantavo.Common.FileSystem.ILantavoFileInfoBasic fileInfoBasic, bool offlineWithPrint, bool detectColor) => Record(nameof(ServiceCallbackRequestFileDetailDetection), new object[] { interactionId, customId, fileInfoBasic, offlineWithPrint, detectColor });
+        public void ServiceCallbackHandleFileDetailInitialized(Guid interactionId, Guid? customId, De.Lantavo.Common.Model.LantavoJobFile jobFile) => Record(nameof(ServiceCallbackHandleFileDetailInitialized), new object[] { interactionId, customId, jobFile });
+        public void ServiceCallbackHandleJobFileConstructed(Guid interactionId, Guid? customId, De.Lantavo.Common.Model.LantavoJobFile jobFile) => Record(nameof(ServiceCallbackHandleJobFileConstructed), new object[] { interactionId, customId, jobFile });
+        public void ServiceCallbackHandleFileDetailFinished(Guid interactionId, Guid? customId, De.Lantavo.Common.Model.LantavoJobFile jobFile) => Record(nameof(ServiceCallbackHandleFileDetailFinished), new object[] { interactionId, customId, jobFile });
+        public void ServiceCallbackHandlePageDetailFinished(Guid interactionId, Guid? customId, De.Lantavo.Common.Model.LantavoJobPage jobPage, De.Lantavo.Common.Model.LantavoPageDetail pageDetail, int indexWithinPageDetails) => Record(nameof(ServiceCallbackHandlePageDetailFinished), new object[] { interactionId, customId, jobPage, pageDetail, indexWithinPageDetails });
+        public void ServiceCallbackReportTestEmailResult(Guid requestId, int smtpResult) => Record(nameof(ServiceCallbackReportTestEmailResult), new object[] { requestId, smtpResult });
+        public void ServiceCallbackHandleServerFileUpload(Guid requestId, bool success) => Record(nameof(ServiceCallbackHandleServerFileUpload), new object[] { requestId, success });
+        public void ServiceCallbackHandleMailboxResponseError(Guid requestId, Exception exception) => Record(nameof(ServiceCallbackHandleMailboxResponseError), new object[] { requestId, exception });
+        public void ServiceCallbackHandleMailboxResponseMailboxObjects(Guid requestId, De.Lantavo.Mailbox.LantavoMailboxResponse response) => Record(nameof(ServiceCallbackHandleMailboxResponseMailboxObjects), new object[] { requestId, response });
+        public void ServiceCallbackHandleMailboxAuthenticationNeeded(LantavoMailboxRequest request, Uri url) => Record(nameof(ServiceCallbackHandleMailboxAuthenticationNeeded), new object[] { request, url });
+        public void ServiceCallbackTriggerUpdate(Guid requestId) => Record(nameof(ServiceCallbackTriggerUpdate), new object[] { requestId });
+        public void ServiceCallbackVerifyUpdate(Guid requestId, string updatePackageLocation) => Record(nameof(ServiceCallbackVerifyUpdate), new object[] { requestId, updatePackageLocation });
+        public void ServiceCallbackNotifyUpdatePackageStatus(Guid requestId, LantavoUpdatePackageStatus updatePackageStatus) => Record(nameof(ServiceCallbackNotifyUpdatePackageStatus), new object[] { requestId, updatePackageStatus });
+        public void ServiceCallbackTriggerShutdown() => Record(nameof(ServiceCallbackTriggerShutdown), Array.Empty<object>());
+        public DateTime ServiceCallbackRequestLastActivityDateTime() => DateTime.UtcNow;
+        public void ServiceCallbackHandleJobItemResult(Model.LantavoJobItemResult result, Guid? customId, De.Lantavo.Common.Model.LantavoJobItem jobItem, Guid templateId, De.Lantavo.Common.Model.LantavoJobItem templateJobItem) => Record(nameof(ServiceCallbackHandleJobItemResult), new object[] { result, customId, jobItem, templateId, templateJobItem });
+        public void OnServiceInterruptPrintJobProcessing(Model.LantavoPrintJobInterruptedEventArgs e) => Record(nameof(OnServiceInterruptPrintJobProcessing), new object[] { e });
+        public bool? OnServiceTestSubmitPrintSet(LantavoPrintSetTestEventArgs e) => AnswerAndRecord(nameof(OnServiceTestSubmitPrintSet), new object[] { e });
+        public bool? OnServiceSubmitPrintSet(LantavoPrintSetReceivedEventArgs e) => AnswerAndRecord(nameof(OnServiceSubmitPrintSet), new object[] { e });
+        public void ServiceCallbackPrinterPowerStateChanged(Model.LantavoPrinterPowerState printerPowerState) => Record(nameof(ServiceCallbackPrinterPowerStateChanged), new object[] { printerPowerState });
+
+        private void Record(string name, object[] args)
+        {
+            if (name != nameof(ServiceInformChanges))
+            {
+                Callbacks.Add((name, args));
+            }
+        }
+
+        private bool? AnswerAndRecord(string name, object[] args)
+        {
+            Record(name, args);
+            return Answer(name, args);
+        }
+    }
+}
