@@ -58,8 +58,8 @@ namespace De.Lantavo.Server.Logic
         private readonly LantavoTaskExecutionHelper _executorSendJobsForPrinters;
 
         /// <summary>
-        /// Default polling period in milliseconds. The timer is built with this value in the
-        /// constructor, before Initialize reads JobManagerPollingInterval.
+        /// Polling period in milliseconds (30000 by default). The constructor takes
+        /// JobManagerPollingInterval of the server setting before it builds the timer.
         /// </summary>
         private int _jobManagerPollingInterval = 30000;
 
@@ -169,6 +169,7 @@ namespace De.Lantavo.Server.Logic
             this._providers = providers ?? throw new ArgumentNullException(nameof(providers));
             this._sheetManager = sheetManager ?? throw new ArgumentNullException(nameof(sheetManager));
 
+            _jobManagerPollingInterval = _serverSetting.JobManagerPollingInterval;
             // The timer name ends with the hash code, so each instance gets its own name. Each
             // tick only enqueues the host printer for scheduling and sending.
             _timerScheduleJobsForPrinters = new LantavoTimer(string.Format(CultureInfo.InvariantCulture, "EngineJobManager-ScheduleJobs{0}", GetHashCode()), _jobManagerPollingInterval, _jobManagerPollingInterval, false, ScheduleJobsForPrintersTimerDoWork);
@@ -1229,6 +1230,7 @@ namespace De.Lantavo.Server.Logic
                     while (currentJobItem != null)
                     {
                         _currentlyProcessedJobId = currentJobItem.Id;
+                        _cancelCurrentJob = false;
                         // Every visited job item is recorded here, processed or not. All of them
                         // are passed to StoreClosedJobItem after the loop.
                         skippedJobItems.Add(currentJobItem);
@@ -1973,7 +1975,6 @@ namespace De.Lantavo.Server.Logic
                 throw new System.ObjectDisposedException(this.GetType().FullName);
             }
 
-            _jobManagerPollingInterval = _serverSetting.JobManagerPollingInterval;
             // The timer starts before the event handlers are attached.
             _timerScheduleJobsForPrinters.Start();
 

@@ -15,6 +15,11 @@ namespace De.Lantavo.Server.Logic
     public static class LantavoEngineJobManagerStatic
     {
         /// <summary>
+        /// The resolution (dpi) a print object of a page without a resolution of its own is laid out at.
+        /// </summary>
+        public const int DefaultPrintResolution = 600;
+
+        /// <summary>
         /// Creates the print object of a job object of a panel for a printer: its numbers, its page, the
         /// area's and the panel's output rectangles, rotation, mirroring and placement.
         /// </summary>
@@ -56,6 +61,54 @@ namespace De.Lantavo.Server.Logic
             };
 
             return printObject;
+        }
+
+        /// <summary>
+        /// Gives a print object the layout of its job object: its page, the area's and the panel's output rectangles
+        /// (the panel's position is where it is printed), rotation, scaling and anchor, the placement's white border
+        /// and the print resolution (a raster page's own, otherwise <see cref="DefaultPrintResolution"/>).
+        /// </summary>
+        /// <param name="printObject">The print object.</param>
+        /// <param name="jobObject">The job object it is made of.</param>
+        /// <param name="jobPanel">The panel laid out; null for the job object's own panel.</param>
+        /// <param name="printer">The printer.</param>
+        /// <param name="hostPrinterSetting">The setting of the host printer.</param>
+        /// <param name="updateJobObjectStatus">Sets a job object's status (id, status, finish time).</param>
+        /// <exception cref="ArgumentException">The panel has no output rectangle; the job object is then set to failed.</exception>
+        public static void SetScalingPlacementToPrintObject(LantavoPrintObject printObject, LantavoJobObject jobObject, LantavoJobPanel jobPanel, LantavoInstalledPrinter printer, LantavoHostPrinterSetting hostPrinterSetting, Action<long, LantavoProcessingStatuses, DateTime?> updateJobObjectStatus)
+        {
+            if (printObject == null)
+            {
+                throw new ArgumentNullException(nameof(printObject));
+            }
+            if (jobObject == null)
+            {
+                throw new ArgumentNullException(nameof(jobObject));
+            }
+
+            var layout = CreatePrintObject(jobObject, jobPanel ?? jobObject.JobPanel, printer, hostPrinterSetting)
+                ?? throw new ArgumentNullException(nameof(jobPanel));
+            if (layout.PanelRectangle == null || layout.PanelRectangle.Area == default(double))
+            {
+                updateJobObjectStatus?.Invoke(jobObject.Id, LantavoProcessingStatuses.StatusFailed, DateTime.Now);
+                throw new ArgumentException("The panel of job object {0} has no output rectangle".ExceptionFormat(jobObject.Id));
+            }
+
+            printObject.JobPanelId = layout.JobPanelId;
+            printObject.PageIndex = layout.PageIndex;
+            printObject.PanelRectangle = layout.PanelRectangle;
+            printObject.AreaRectangle = layout.AreaRectangle;
+            printObject.PrintPosition = layout.PanelRectangle.Position;
+            printObject.EffectiveRotation = layout.EffectiveRotation;
+            printObject.Scaling = layout.Scaling;
+            printObject.AnchorRoll = layout.AnchorRoll;
+            printObject.WhiteBorder = (jobPanel ?? jobObject.JobPanel).JobArea?.PlacementSetting?.Border ?? printObject.WhiteBorder;
+
+            var jobPage = (jobPanel ?? jobObject.JobPanel).JobArea?.JobPage;
+            var rasterPageDetail = jobPage?.PageDetail as LantavoRasterPageDetail;
+            printObject.PrintResolution = rasterPageDetail?.Resolution != null && rasterPageDetail.Resolution.HorizontalDpi > 0
+                ? rasterPageDetail.Resolution
+                : new LantavoResolution(DefaultPrintResolution);
         }
 
         /// <summary>

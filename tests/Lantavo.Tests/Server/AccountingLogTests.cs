@@ -138,6 +138,8 @@ namespace Lantavo.Tests.Server
         {
             public LantavoMasterSecretServerProvider MasterSecretServerProvider => throw new NotSupportedException();
 
+            public System.Collections.Generic.IEnumerable<LantavoAccountingTag> Tags => throw new NotSupportedException();
+
             public LantavoUser GetUserBySid(string sid)
             {
                 throw new NotSupportedException();

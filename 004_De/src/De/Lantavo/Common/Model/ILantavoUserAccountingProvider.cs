@@ -1,5 +1,6 @@
 namespace De.Lantavo.Common.Model
 {
+    using System.Collections.Generic;
     using De.Lantavo.Common.Crypto;
 
     /// <summary>
@@ -12,6 +13,11 @@ namespace De.Lantavo.Common.Model
         /// Gets what decrypts secrets that were encrypted for the master key of the server.
         /// </summary>
         LantavoMasterSecretServerProvider MasterSecretServerProvider { get; }
+
+        /// <summary>
+        /// Gets the accounting tags (the accounting fields a job is accounted with).
+        /// </summary>
+        IEnumerable<LantavoAccountingTag> Tags { get; }
 
         /// <summary>
         /// Finds a user by its security id.

@@ -1,6 +1,8 @@
 namespace De.Lantavo.Common.Model
 {
+    using System;
     using System.Collections.Generic;
+    using System.Linq;
     using System.Runtime.Serialization;
 
     /// <summary>
@@ -256,5 +258,95 @@ namespace De.Lantavo.Common.Model
         /// out with; kept on the server, not sent or stored.
         /// </summary>
         public ILantavoProviders Providers { get; set; }
+
+        /// <summary>
+        /// Gives the colour mode the area is printed in: the one its print quality asks for, or for
+        /// <see cref="LantavoColorMode.Automatic"/> the one detected on its page (colour when the page gives none).
+        /// </summary>
+        /// <returns>The colour mode, never Automatic.</returns>
+        public LantavoColorMode CalculateEffectiveColorMode()
+        {
+            var colorMode = PrintQualitySetting?.ColorMode ?? LantavoColorMode.Automatic;
+            if (colorMode != LantavoColorMode.Automatic)
+            {
+                return colorMode;
+            }
+
+            var pageColorMode = JobPage?.PageDetail?.ColorMode ?? LantavoColorMode.Automatic;
+            return pageColorMode != LantavoColorMode.Automatic ? pageColorMode : LantavoColorMode.Color;
+        }
+
+        /// <summary>
+        /// Works out the scaling and placement the area ends up with (<see cref="EffectiveScalingPlacement"/>) from its
+        /// settings: the factor of its scaling (1 for the original size, the factor for direct scaling, the factor that
+        /// fits the area into the page size the page size provider gives for a page size; a factor that cannot be
+        /// worked out stays as it was) and the user's rotation as the output rotation (an undefined one leaves it).
+        /// The folding program and its delay stay as they are.
+        /// </summary>
+        /// <param name="layOutPanels">Whether the panels' output rectangles are laid out again with the new factor.</param>
+        public void CalculateEffectiveScalingPlacement(bool layOutPanels)
+        {
+            EffectiveScalingPlacement = EffectiveScalingPlacement ?? new LantavoEffectiveScalingPlacement();
+            var factor = CalculateScalingFactor();
+            if (factor > 0)
+            {
+                EffectiveScalingPlacement.ScalingFactor = factor;
+            }
+
+            if (UserRotation != LantavoRotation.Undefined)
+            {
+                EffectiveScalingPlacement.OutputRotation = UserRotation;
+            }
+
+            if (layOutPanels)
+            {
+                var areaRectangle = AbsoluteRectangle ?? new LantavoMillimeterRectangle();
+                factor = EffectiveScalingPlacement.ScalingFactor;
+                foreach (var jobPanel in JobPanels)
+                {
+                    var rectangle = jobPanel.Rectangle ?? new LantavoMillimeterRectangle(0.0, 0.0, 1.0, 1.0);
+                    jobPanel.ScaledAbsoluteOutputRectangle = new LantavoMillimeterRectangle(
+                        areaRectangle.Size.Width * rectangle.Position.Left * factor,
+                        areaRectangle.Size.Height * rectangle.Position.Top * factor,
+                        areaRectangle.Size.Width * rectangle.Size.Width * factor,
+                        areaRectangle.Size.Height * rectangle.Size.Height * factor);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Works out the scaling and placement of an area the server lays out itself (a separator sheet's, after its
+        /// settings and <see cref="Providers"/> are set) as <see cref="CalculateEffectiveScalingPlacement"/> does.
+        /// </summary>
+        /// <param name="layOutPanels">Whether the panels' output rectangles are laid out again with the new factor.</param>
+        public void CalculateEffectiveScalingPlacement2(bool layOutPanels)
+        {
+            CalculateEffectiveScalingPlacement(layOutPanels);
+        }
+
+        private double CalculateScalingFactor()
+        {
+            switch (ScalingSetting?.ScaleBy)
+            {
+                case LantavoScaleBy.OriginalSize:
+                    return 1.0;
+                case LantavoScaleBy.DirectScaling:
+                    return ScalingSetting.Factor;
+                case LantavoScaleBy.PageSize:
+                    var pageSize = Providers?.PageSizeProvider?.PageSizeHelperProvider?.ActiveListEntries.FirstOrDefault(x => x.Id == ScalingSetting.PageSizeId);
+                    var size = AbsoluteRectangle?.Size;
+                    if (pageSize == null || size == null || size.Width <= 0 || size.Height <= 0)
+                    {
+                        return 0;
+                    }
+
+                    // The longer side of the area goes along the longer side of the page.
+                    return Math.Min(
+                        Math.Max(pageSize.Width, pageSize.Height) / Math.Max(size.Width, size.Height),
+                        Math.Min(pageSize.Width, pageSize.Height) / Math.Min(size.Width, size.Height));
+                default:
+                    return 0;
+            }
+        }
     }
 }

@@ -123,6 +123,41 @@ namespace De.Lantavo.Common.Model
         public LantavoMediaSizeGroup MediaSizeGroup { get; set; }
 
         /// <summary>
+        /// Whether the sets of the job are printed side by side rather than one after another; no set
+        /// separators are printed between them.
+        /// </summary>
+        [DataMember]
+        public bool ConcurrentPrint { get; set; }
+
+        /// <summary>
+        /// Whether a separator sheet is printed after each set of a job printed in collated sets.
+        /// </summary>
+        [DataMember]
+        public bool DoPrintSetSeparator { get; set; }
+
+        /// <summary>
+        /// Whether a separator sheet is printed after the job.
+        /// </summary>
+        [DataMember]
+        public bool DoPrintJobSeparator { get; set; }
+
+        /// <summary>
+        /// How many sets of the job are printed (<see cref="LantavoPrintSetting.SetCount"/>; 1 without a print setting).
+        /// </summary>
+        public int SetCount
+        {
+            get { return PrintSetting?.SetCount ?? 1; }
+        }
+
+        /// <summary>
+        /// The title the job is printed and accounted with: the name it is shown with.
+        /// </summary>
+        public string JobTitle
+        {
+            get { return DisplayName; }
+        }
+
+        /// <summary>
         /// Forgets the black and white points calculated from an image for the adaptive filters of every area, so
         /// they are calculated again for the next image.
         /// </summary>

@@ -329,6 +329,63 @@ namespace De.Lantavo.Common.Model
         }
 
         /// <summary>
+        /// Creates a template after a page of a job: a job item with new ids that has the job's kind, creator,
+        /// priority, secure printing mode, collation, accounting and print setting (copies of them) and one file (with
+        /// the scan setting of the page's file) holding a copy of the page, each of its panels with one object (set 0,
+        /// copy 0, not yet processed).
+        /// </summary>
+        /// <param name="jobItem">The job.</param>
+        /// <param name="jobPage">The page of the job the template's page is made after.</param>
+        /// <returns>The template's job item.</returns>
+        public static LantavoJobItem CreateTemplateFromJobPage(LantavoJobItem jobItem, LantavoJobPage jobPage)
+        {
+            if (jobItem == null)
+            {
+                throw new ArgumentNullException(nameof(jobItem));
+            }
+            if (jobPage == null)
+            {
+                throw new ArgumentNullException(nameof(jobPage));
+            }
+
+            var templateJobItem = CreateJobItemStructure();
+            templateJobItem.JobType = jobItem.JobType;
+            templateJobItem.JobCreatorType = jobItem.JobCreatorType;
+            templateJobItem.JobPriority = jobItem.JobPriority;
+            templateJobItem.SecurePrintingMode = jobItem.SecurePrintingMode;
+            templateJobItem.SetCollate = jobItem.SetCollate;
+            templateJobItem.AccountingSetting = jobItem.AccountingSetting?.DeepClone() ?? new LantavoJobAccountingSetting();
+            templateJobItem.PrintSetting = jobItem.PrintSetting?.DeepClone() ?? new LantavoPrintSetting();
+
+            var templateJobFile = new LantavoJobFile
+            {
+                Id = LantavoIdGenerator.NextInt64(),
+                JobItem = templateJobItem,
+                DisplayName = string.Empty,
+                OriginalFileName = string.Empty,
+                FileFingerprint = string.Empty,
+                ScanSetting = jobPage.JobFile?.ScanSetting?.DeepClone(),
+            };
+            templateJobItem.JobFiles.Add(templateJobFile);
+
+            var templateJobPage = CloneDetached(jobPage);
+            templateJobPage.JobFile = templateJobFile;
+            templateJobFile.JobPages.Add(templateJobPage);
+            foreach (var jobPanel in templateJobPage.JobAreas.SelectMany(x => x.JobPanels))
+            {
+                var jobObject = jobPanel.JobObjects.FirstOrDefault() ?? ConstructOneJobObject();
+                ResetJobObject(jobObject);
+                jobObject.SetNumber = 0;
+                jobObject.CopyNumber = 0;
+                jobObject.JobPanel = jobPanel;
+                jobPanel.JobObjects.Clear();
+                jobPanel.JobObjects.Add(jobObject);
+            }
+
+            return templateJobItem;
+        }
+
+        /// <summary>
         /// Creates a copy of a stored job item with new ids (nothing attached to a printer or a print task),
         /// to be submitted again; with <paramref name="onlyNotPrintedItems"/> the objects already printed are
         /// left out.

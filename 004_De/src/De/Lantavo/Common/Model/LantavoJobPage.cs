@@ -67,6 +67,23 @@ namespace De.Lantavo.Common.Model
         public bool IsInkedArea { get; set; }
 
         /// <summary>
+        /// The job the page belongs to, through its file; setting it puts the page's file into that job.
+        /// </summary>
+        public LantavoJobItem JobItem
+        {
+            get { return JobFile?.JobItem; }
+            set { JobFile.JobItem = value; }
+        }
+
+        /// <summary>
+        /// The details of the page as its file's detection found them; null while the file has no details.
+        /// </summary>
+        public LantavoPageDetail PageDetail
+        {
+            get { return JobFile?.FileDetail?.GetPageDetailByIndex(PageIndex); }
+        }
+
+        /// <summary>
         /// Gives the statuses of the objects of the page's areas, combined.
         /// </summary>
         public LantavoProcessingStatuses GetStatuses()

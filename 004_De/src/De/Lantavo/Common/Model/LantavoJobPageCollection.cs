@@ -46,6 +46,27 @@ namespace De.Lantavo.Common.Model
             }
         }
 
+        /// <summary>
+        /// Gives the position of a page among the pages of all files of the job.
+        /// </summary>
+        /// <param name="jobPage">The page.</param>
+        /// <returns>The zero-based position; -1 when the job does not hold the page.</returns>
+        public int IndexOf(LantavoJobPage jobPage)
+        {
+            var index = 0;
+            foreach (var page in _jobItem.AllJobPages())
+            {
+                if (ReferenceEquals(page, jobPage))
+                {
+                    return index;
+                }
+
+                index++;
+            }
+
+            return -1;
+        }
+
         /// <inheritdoc />
         public IEnumerator<LantavoJobPage> GetEnumerator()
         {
