@@ -88,7 +88,7 @@ namespace De.Lantavo.Persistence
 
             modelBuilder.Entity<LantavoJobItem>().ToTable("JobItems").HasKey(x => x.Id)
                 .Property(x => x.Id).HasDatabaseGeneratedOption(DatabaseGeneratedOption.None);
-            modelBuilder.Entity<LantavoJobItem>().Ignore(x => x.SetCollate).Ignore(x => x.MediaSizeGroup);
+            modelBuilder.Entity<LantavoJobItem>().Ignore(x => x.SetCollate).Ignore(x => x.MediaSizeGroup).Ignore(x => x.JobTitle).Ignore(x => x.PresetId);
             modelBuilder.Entity<LantavoJobItem>().HasMany(x => x.JobFiles).WithRequired(x => x.JobItem).WillCascadeOnDelete(true);
 
             modelBuilder.Entity<LantavoJobFile>().ToTable("JobFiles").HasKey(x => x.Id)

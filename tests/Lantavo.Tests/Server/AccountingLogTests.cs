@@ -132,6 +132,11 @@ namespace Lantavo.Tests.Server
             {
                 UpdateAccountingTierInfo(entries);
             }
+
+            protected override LantavoMailboxGroup GetMailboxGroup(int mailboxId)
+            {
+                return LantavoMailboxGroup.None;
+            }
         }
 
         private sealed class NoUsers : ILantavoUserAccountingProvider

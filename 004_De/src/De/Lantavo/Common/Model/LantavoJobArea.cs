@@ -256,5 +256,22 @@ namespace De.Lantavo.Common.Model
         /// out with; kept on the server, not sent or stored.
         /// </summary>
         public ILantavoProviders Providers { get; set; }
+
+        /// <summary>
+        /// Gives the colour mode the area is printed in: the one its print quality setting names, or for
+        /// <see cref="LantavoColorMode.Automatic"/> (or no setting) the one of its page (full colour when the page's is
+        /// not known).
+        /// </summary>
+        public LantavoColorMode CalculateEffectiveColorMode()
+        {
+            var colorMode = PrintQualitySetting?.ColorMode ?? LantavoColorMode.Automatic;
+            if (colorMode == LantavoColorMode.Automatic)
+            {
+                var jobPage = JobPage;
+                colorMode = jobPage?.JobFile?.FileDetail?.GetPageDetailByIndex(jobPage.PageIndex)?.ColorMode ?? LantavoColorMode.Automatic;
+            }
+
+            return colorMode == LantavoColorMode.Automatic ? LantavoColorMode.FullColor : colorMode;
+        }
     }
 }

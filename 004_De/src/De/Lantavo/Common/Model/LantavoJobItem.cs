@@ -123,6 +123,23 @@ namespace De.Lantavo.Common.Model
         public LantavoMediaSizeGroup MediaSizeGroup { get; set; }
 
         /// <summary>
+        /// The title the job was given.
+        /// </summary>
+        [DataMember]
+        public string JobTitle { get; set; }
+
+        /// <summary>
+        /// The id of the hot folder or e-mail print preset that created the job.
+        /// </summary>
+        [DataMember]
+        public int PresetId { get; set; }
+
+        /// <summary>
+        /// How many sets of the job are printed (<see cref="LantavoPrintSetting.SetCount"/>; 1 without print settings).
+        /// </summary>
+        public int SetCount => PrintSetting?.SetCount ?? 1;
+
+        /// <summary>
         /// Forgets the black and white points calculated from an image for the adaptive filters of every area, so
         /// they are calculated again for the next image.
         /// </summary>

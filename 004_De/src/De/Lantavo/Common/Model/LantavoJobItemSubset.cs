@@ -34,6 +34,8 @@ namespace De.Lantavo.Common.Model
             UserSid = jobItem.AccountingSetting?.UserSid;
             JobOwner = jobItem.JobOwner;
             SecurePrintingToken = jobItem.SecurePrintingToken;
+            DisplayName = jobItem.DisplayName;
+            JobTitle = jobItem.JobTitle;
             JobFileSubsets = jobItem.JobFiles.Select(x => new LantavoJobFileSubset(x, this)).ToList();
         }
 
@@ -96,6 +98,24 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public string JobOwner { get; set; }
+
+        /// <summary>
+        /// The name the job is shown with.
+        /// </summary>
+        [DataMember]
+        public string DisplayName { get; set; }
+
+        /// <summary>
+        /// The number the job is shown with.
+        /// </summary>
+        [DataMember]
+        public int DisplayNumber { get; set; }
+
+        /// <summary>
+        /// The title the job was given.
+        /// </summary>
+        [DataMember]
+        public string JobTitle { get; set; }
 
         /// <summary>
         /// How long printing the job takes.

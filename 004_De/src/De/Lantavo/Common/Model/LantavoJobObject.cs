@@ -91,10 +91,10 @@ namespace De.Lantavo.Common.Model
         public long AttachedTargetId { get; set; }
 
         /// <summary>
-        /// The colorant a monochrome print used; null for colour.
+        /// The colorant a monochrome print used.
         /// </summary>
         [DataMember]
-        public LantavoColorantColor? UsedMonochromeColorant { get; set; }
+        public LantavoColorantColor UsedMonochromeColorant { get; set; }
 
         /// <summary>
         /// The rotation the object was printed with.

@@ -49,6 +49,11 @@ namespace De.Lantavo.Common.Model
         public double Height { get; set; }
 
         /// <summary>
+        /// The area in square millimetres.
+        /// </summary>
+        public double Area => Width * Height;
+
+        /// <summary>
         /// The size as "width x height mm".
         /// </summary>
         public override string ToString()
