@@ -141,8 +141,8 @@ namespace De.Lantavo.Server
 			Kernel.Get<ILantavoSoftwareUpdateManager>().Initialize();
 			Kernel.Get<ILantavoScannerManager>().Initialize();
 			Kernel.Get<ILantavoPowerSaveManager>().Initialize();
-			//A1 Kernel.Get<ILantavoAccountingLogManager>().Initialize();
-			//E1 Kernel.Get<ILantavoEngineJobManager>().Initialize();
+			Kernel.Get<ILantavoAccountingLogManager>().Initialize();
+			Kernel.Get<ILantavoEngineJobManager>().Initialize();
 			Kernel.Get<ILantavoScanJobManager>().Initialize();
 			Kernel.Get<ILantavoNotificationManager>().Initialize();
 			Kernel.Get<ILantavoDorrelorConnectManager>();

@@ -96,9 +96,9 @@ namespace De.Lantavo.Server
             Single<ILantavoDorrelorConnectManager, LantavoDorrelorConnectManager>();
             Single<ILantavoNotificationManager, LantavoNotificationManager>(typeof(ILantavoPresetManager<LantavoNotificationEntry>));
             Single<ILantavoAccountingTierEntryManager, LantavoAccountingTierEntryManager>();
-            //A1 Single<ILantavoAccountingLogManager, LantavoAccountingLogManager>();
+            Single<ILantavoAccountingLogManager, LantavoAccountingLogManager>();
             Single<ILantavoLogFileManager, LantavoLogFileManager>();
-            //E1 Single<ILantavoEngineJobManager, LantavoEngineJobManager>();
+            Single<ILantavoEngineJobManager, LantavoEngineJobManager>();
             Single<ILantavoScanJobManager, LantavoScanJobManager>();
         }
 

@@ -86,11 +86,11 @@ namespace Lantavo.Tests.Server
         public void ServiceCallbackNotifyUpdatePackageStatus(Guid requestId, LantavoUpdatePackageStatus updatePackageStatus) => Record(nameof(ServiceCallbackNotifyUpdatePackageStatus), new object[] { requestId, updatePackageStatus });
         public void ServiceCallbackTriggerShutdown() => Record(nameof(ServiceCallbackTriggerShutdown), Array.Empty<object>());
         public DateTime ServiceCallbackRequestLastActivityDateTime() => DateTime.UtcNow;
-        public void ServiceCallbackHandleJobItemResult(Model.LantavoJobItemResult result, Guid? customId, De.Lantavo.Common.Model.LantavoJobItem jobItem, Guid templateId, De.Lantavo.Common.Model.LantavoJobItem templateJobItem) => Record(nameof(ServiceCallbackHandleJobItemResult), new object[] { result, customId, jobItem, templateId, templateJobItem });
-        public void OnServiceInterruptPrintJobProcessing(Model.LantavoPrintJobInterruptedEventArgs e) => Record(nameof(OnServiceInterruptPrintJobProcessing), new object[] { e });
+        public void ServiceCallbackHandleJobItemResult(De.Lantavo.Common.Model.LantavoJobItemResult result, Guid? customId, De.Lantavo.Common.Model.LantavoJobItem jobItem, Guid templateId, De.Lantavo.Common.Model.LantavoJobItem templateJobItem) => Record(nameof(ServiceCallbackHandleJobItemResult), new object[] { result, customId, jobItem, templateId, templateJobItem });
+        public void OnServiceInterruptPrintJobProcessing(De.Lantavo.Common.Model.LantavoPrintJobInterruptedEventArgs e) => Record(nameof(OnServiceInterruptPrintJobProcessing), new object[] { e });
         public bool? OnServiceTestSubmitPrintSet(LantavoPrintSetTestEventArgs e) => AnswerAndRecord(nameof(OnServiceTestSubmitPrintSet), new object[] { e });
         public bool? OnServiceSubmitPrintSet(LantavoPrintSetReceivedEventArgs e) => AnswerAndRecord(nameof(OnServiceSubmitPrintSet), new object[] { e });
-        public void ServiceCallbackPrinterPowerStateChanged(Model.LantavoPrinterPowerState printerPowerState) => Record(nameof(ServiceCallbackPrinterPowerStateChanged), new object[] { printerPowerState });
+        public void ServiceCallbackPrinterPowerStateChanged(De.Lantavo.Common.Model.LantavoPrinterPowerState printerPowerState) => Record(nameof(ServiceCallbackPrinterPowerStateChanged), new object[] { printerPowerState });
 
         private void Record(string name, object[] args)
         {

@@ -158,6 +158,12 @@ namespace De.Lantavo.Common.Model
         }
 
         /// <summary>
+        /// The id of the hot folder or e-mail print preset that created the job.
+        /// </summary>
+        [DataMember]
+        public int PresetId { get; set; }
+
+        /// <summary>
         /// Forgets the black and white points calculated from an image for the adaptive filters of every area, so
         /// they are calculated again for the next image.
         /// </summary>
