@@ -3,7 +3,9 @@ namespace De.Lantavo.Server
 	#region namespaces
 
 	using System;
+	using System.Linq;
 	using System.ServiceModel;
+	using System.ServiceModel.Channels;
 
 	using Ninject;
 
@@ -50,6 +52,22 @@ namespace De.Lantavo.Server
 		{
 			InitializeManagers();
 
+			var binding = CreateBinding(useTransportSecurity);
+			Address = new UriBuilder(Uri.UriSchemeNetTcp, hostName, port, "LantavoServer").Uri;
+			_serviceHost = new ServiceHost(typeof(LantavoServerCore), Address);
+			LantavoTaskOperationBehavior.Apply(_serviceHost.AddServiceEndpoint(typeof(ILantavoService), binding, string.Empty));
+			_serviceHost.Description.Behaviors.Add(new LantavoNinjectServiceBehavior(Kernel));
+			_serviceHost.Open();
+			LantavoTracer.TraceInfo("Server listening on {0}.", Address);
+		}
+
+		/// <summary>
+		/// The net.tcp binding of the service and its clients: messages of any size, no transaction flow (whose
+		/// channels leave a finished transaction scope behind on the thread that opened them under Mono).
+		/// </summary>
+		/// <param name="useTransportSecurity">Whether the channel uses Windows transport security.</param>
+		public static Binding CreateBinding(bool useTransportSecurity)
+		{
 			var binding = new NetTcpBinding(useTransportSecurity ? SecurityMode.Transport : SecurityMode.None)
 			{
 				MaxReceivedMessageSize = int.MaxValue,
@@ -60,13 +78,7 @@ namespace De.Lantavo.Server
 			binding.ReaderQuotas.MaxArrayLength = int.MaxValue;
 			binding.ReaderQuotas.MaxStringContentLength = int.MaxValue;
 			binding.ReaderQuotas.MaxDepth = 256;
-
-			Address = new UriBuilder(Uri.UriSchemeNetTcp, hostName, port, "LantavoServer").Uri;
-			_serviceHost = new ServiceHost(typeof(LantavoServerCore), Address);
-			_serviceHost.AddServiceEndpoint(typeof(ILantavoService), binding, string.Empty);
-			_serviceHost.Description.Behaviors.Add(new LantavoNinjectServiceBehavior(Kernel));
-			_serviceHost.Open();
-			LantavoTracer.TraceInfo("Server listening on {0}.", Address);
+			return new CustomBinding(binding.CreateBindingElements().Where(x => !(x is TransactionFlowBindingElement)));
 		}
 
 		/// <summary>

@@ -38,9 +38,9 @@ namespace Lantavo.Tests.Server
                 var customId = Guid.NewGuid();
                 client.Channel.ServiceConstructNewJobItem(customId, new LantavoTemplateRequestOption { JobType = LantavoJobTypes.LocalPrint });
                 var result = client.Next(nameof(ILantavoServiceCallback.ServiceCallbackHandleJobItemResult));
-                Assert.Equal(LantavoJobItemResult.Success, result[0]);
+                // A new server has no host printer yet, so there is no default template to build the job from.
+                Assert.Equal(LantavoJobItemResult.TemplateNotFound, result[0]);
                 Assert.Equal(customId, result[1]);
-                Assert.NotNull(result[2]);
 
                 client.Channel.ServiceLogOff();
             }
@@ -75,7 +75,7 @@ namespace Lantavo.Tests.Server
             return port;
         }
 
-        /// <summary>The databases of the App.config's names, so that the server starts as a new one.</summary>
+        /// <summary>The databases of the App.config's names, dropped so that the server starts as a new one.</summary>
         private static void DeleteDatabases()
         {
             var setting = LantavoSettingManager.GetStaticValuesFromAppSettings(false);

@@ -7,6 +7,7 @@ namespace Lantavo.Tests.Server
     using De.Lantavo.Common;
     using De.Lantavo.Common.Model;
     using De.Lantavo.Printer;
+    using De.Lantavo.Server;
 
     /// <summary>A client of the server over net.tcp: its channel, and its callbacks recorded by name with their arguments.</summary>
     [CallbackBehavior(ConcurrencyMode = ConcurrencyMode.Multiple, UseSynchronizationContext = false)]
@@ -16,10 +17,8 @@ namespace Lantavo.Tests.Server
 
         public ServiceClient(Uri address)
         {
-            var binding = new NetTcpBinding(SecurityMode.None) { MaxReceivedMessageSize = int.MaxValue, MaxBufferSize = int.MaxValue };
-            binding.ReaderQuotas.MaxArrayLength = int.MaxValue;
-            binding.ReaderQuotas.MaxStringContentLength = int.MaxValue;
-            _factory = new DuplexChannelFactory<ILantavoService>(new InstanceContext(this), binding, new EndpointAddress(address));
+            _factory = new DuplexChannelFactory<ILantavoService>(new InstanceContext(this), LantavoServerHost.CreateBinding(false), new EndpointAddress(address));
+            LantavoTaskOperationBehavior.Apply(_factory.Endpoint);
             Channel = _factory.CreateChannel();
         }
 
