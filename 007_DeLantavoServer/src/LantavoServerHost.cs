@@ -105,7 +105,8 @@ namespace De.Lantavo.Server
 		}
 
 		/// <summary>
-		/// Creates the folders of the data folder, as the server's installation does, and initializes the managers.
+		/// Creates the folders of the data folder, as the server's installation does (the static printers' folder is left to the
+		/// target manager, which fills a new one from the server's folder), and initializes the managers.
 		/// </summary>
 		private void InitializeManagers()
 		{
@@ -116,7 +117,7 @@ namespace De.Lantavo.Server
 			foreach (var directory in new[]
 			{
 				setting.FilePoolDirectory, setting.SheetDirectory, setting.PreviewDirectory, setting.GraphicsEngineDataPath, setting.GraphicsEngineDebugPath,
-				setting.JobDataDirectory, setting.PrinterDirectory, setting.StaticPrinterDirectory, setting.ScannerDirectory, setting.StaticScannerDirectory,
+				setting.JobDataDirectory, setting.PrinterDirectory, setting.ScannerDirectory, setting.StaticScannerDirectory,
 				setting.UpdateRepository, setting.PluginDirectory, setting.DatabaseDirectory, setting.ResourceDirectory, setting.AccountingLogDirectory,
 				setting.MailboxDirectory
 			})

@@ -108,12 +108,23 @@ namespace Lantavo.Stubs.EntityFramework6.Npgsql
             NpgsqlConnection.ClearAllPools();
             OnServer(connection, (server, name) =>
             {
-                using (var command = new NpgsqlCommand("DROP DATABASE " + NpgsqlSqlGenerator.Quote(name) + " WITH (FORCE)", server))
+                // FORCE may not end a session of another role (autovacuum on the database): then it is tried again shortly.
+                for (var attempt = 1; ; attempt++)
                 {
-                    command.ExecuteNonQuery();
-                }
+                    try
+                    {
+                        using (var command = new NpgsqlCommand("DROP DATABASE " + NpgsqlSqlGenerator.Quote(name) + " WITH (FORCE)", server))
+                        {
+                            command.ExecuteNonQuery();
+                        }
 
-                return true;
+                        return true;
+                    }
+                    catch (PostgresException ex) when (ex.SqlState == "42501" && attempt < 50)
+                    {
+                        System.Threading.Thread.Sleep(200);
+                    }
+                }
             });
         }
 

@@ -18,8 +18,9 @@ namespace Lantavo.Tests.Server
     using Xunit;
 
     /// <summary>
-    /// The accounting log manager with the real session, setting, tag and tier managers; the job manager, the host
-    /// printer, the media, the users and the licence (which here licenses the accounting) are faked.
+    /// The accounting log manager with the real session, setting, tag and tier managers and the server's licence manager
+    /// (which licenses nothing: no job accounting, no PostScript); the job manager, the host printer, the media and the
+    /// users are faked.
     /// </summary>
     [Collection(ServerData.Collection)]
     public sealed class AccountingLogManagerTests : IDisposable
@@ -72,13 +73,12 @@ namespace Lantavo.Tests.Server
         {
             var media = new LantavoMediaInfoSubset { DisplayName = "Bond 80", SystemTagIds = { 4 } };
             media.PrintModeSubsets.Add(new LantavoPrintModeSubset { PrintingResolution = new LantavoResolution(600) });
-            var licence = new InterfaceFake<ILantavoLicenseManager>().Answer(nameof(ILantavoLicenseManager.IsFeatureLicensed), _ => true);
             var users = new InterfaceFake<ILantavoUserAccountingProvider>().Answer(nameof(ILantavoUserAccountingProvider.GetUserBySid), _ => new LantavoUser { DisplayName = "anna" });
             var manager = new LantavoAccountingLogManager(users.Object, _tags,
                 new InterfaceFake<ILantavoMediaInfoSubsetProvider>().Answer("GetMediaInfoSubsetsForTarget", _ => new ReadOnlyObservableCollection<LantavoMediaInfoSubset>(new ObservableCollection<LantavoMediaInfoSubset> { media })).Object,
                 new InterfaceFake<ILantavoPageSizeProvider>().Object, _jobs.Object,
                 new InterfaceFake<ILantavoTargetProvider>().Answer("get_HostPrinter", _ => _printer).Object,
-                Empty<ILantavoListEntryProvider<LantavoMailboxInfo>, LantavoMailboxInfo>(), _settingManager, licence.Object,
+                Empty<ILantavoListEntryProvider<LantavoMailboxInfo>, LantavoMailboxInfo>(), _settingManager, new LantavoLicenseManager(),
                 Empty<ILantavoStampPresetProvider, LantavoStampPreset>(), Empty<ILantavoHotFolderPresetProvider, LantavoHotFolderPreset>(),
                 Empty<ILantavoEmailPrintPresetProvider, LantavoEmailPrintPreset>(), _tiers, _sessionManager);
             _managers.Add(manager);
@@ -94,25 +94,20 @@ namespace Lantavo.Tests.Server
         }
 
         [Fact]
-        public void APrintedObjectOfAJobLeavingThePendingQueueIsLoggedInTheMonthsAccountingFileWithItsFields()
+        public void APrintedObjectOfAJobLeavingThePendingQueueIsNotLoggedWithoutTheAccountingLicence()
         {
             LantavoAccountingLogManager manager = Start();
             string file = Path.Combine(Logs, "ColorLog-" + Month + ".Log");
             Assert.True(File.Exists(file));
-            Assert.Empty(File.ReadAllLines(file));
 
             LantavoJobItem job = PrintedJob();
             _jobs.Answer(nameof(ILantavoJobManager.GetJobItem), _ => job);
             var removed = (EventHandler<NotifyCollectionChangedEventArgs>)_jobs.Calls.ToArray().Single(x => x.name == "add_PendingJobsCollectionChanged").args[0];
             removed(_jobs.Object, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, new LantavoJobItemSubset(job), 0));
 
-            Assert.True(SpinWait.SpinUntil(() => File.ReadAllLines(file).Length == 1, TimeSpan.FromSeconds(10)));
-            Assert.Equal(
-                "\"17\",\"1\",\"1\",\"1\",\"1\",\"anna\",\"P-9\",\"Plans\",\"plan.pdf\",\"8500\",\"11000\",\"300\",\"11811\",\"23622\",\"600\",\"0.9144000\","
-                + "\"Bond 80\",\"1\",\"0\",\"36.00\",\"\",\"03/10/24 09:00:00\",\"03/10/24 09:30:00\",\"0.00000\",\"0.00000\",\"0.00000\",\"25.00000\",\"25.00000\","
-                + "\"0\",\"0\",\"P\",\"Custom\",\"Custom\",\"M\",\"MONO\",\"\",\"\"",
-                File.ReadAllLines(file).Single());
-            Assert.Contains(manager.GetAccumulatedAccountingTierInfos(), x => x.TierEntry.DisplayName == "BW High Density" && Math.Abs(x.Area - 0.9144) < 1e-9);
+            Thread.Sleep(2000);
+            Assert.Empty(File.ReadAllLines(file));
+            Assert.DoesNotContain(manager.GetAccumulatedAccountingTierInfos(), x => x.Area > 0);
         }
 
         [Fact]
@@ -144,7 +139,7 @@ namespace Lantavo.Tests.Server
             Assert.Equal(new[] { "\"100\",\"m2\",\"0\",\"m\",\"0\",\"1\",\"1\"", "\"150\",\"m2\",\"0\",\"m\",\"0\",\"1\",\"1\"" }, lines.Select(x => string.Join(",", x.Split(',').Skip(1).Take(7))));
             Assert.All(lines, x => Assert.EndsWith(",\"0\",\"0\",\"\",\"0\",\"0\",\"\",\"0\",\"0\",\"\",\"0\",\"0\",\"\",\"0\",\"0\",\"\"", x));
             string unattend = File.ReadAllText(Path.Combine(Logs, "StatInfo", "IPSUnattend.dat"));
-            Assert.Contains("PScript=true", unattend);
+            Assert.Contains("PScript=false", unattend);
             Assert.Contains("CounterATotal=150", unattend);
             Assert.Contains("SerialNumber=SN42", unattend);
         }

@@ -18,69 +18,29 @@ namespace Lantavo.Tests.Server
     using Xunit;
 
     /// <summary>
-    /// The engine job manager over the job manager as the server joins them: a job submitted for the host printer
-    /// becomes a print set that goes to the print service serving the printer. It runs with the persistence tests
-    /// (the job storage is static), which run alone, so it also has the server's data folder to itself.
+    /// The engine job manager over the job manager as the server's start joins them: a job submitted for the host printer
+    /// becomes a print set that goes to the print service serving the printer (a client session in the server process).
     /// </summary>
     [Collection(nameof(Lantavo.Tests.Persistence.PersistenceTests))]
     public sealed class EngineJobManagerTests : IDisposable
     {
-        // GetNextJobItemForPrinter opens the job's waiting objects (LantavoJobItem.SetStatusesOpenedFromWaiting), and the
-        // engine job manager schedules only objects that still wait, so no print set is made yet.
-        private const string Blocked = "The job manager opens the objects the engine job manager takes only while they wait";
         private static readonly TimeSpan Wait = TimeSpan.FromSeconds(30);
-        private readonly List<IDisposable> _disposables = new List<IDisposable>();
-        private readonly LantavoSessionManager _sessionManager = new LantavoSessionManager();
+        private readonly StartedServer _server = new StartedServer(setting => WritePrinterDefinition(Path.Combine(setting.StaticPrinterDirectory, "plotter")));
         private readonly PrintService _printService = new PrintService();
-        private readonly LantavoSettingManager _settingManager;
-        private readonly LantavoTargetManager _targetManager;
-        private readonly LantavoJobManager _jobManager;
-        private readonly LantavoEngineJobManager _engineJobManager;
+        private readonly ILantavoTargetManager _targetManager;
+        private readonly ILantavoJobManager _jobManager;
+        private readonly ILantavoEngineJobManager _engineJobManager;
         private readonly LantavoSessionAuthenticationInfo _authentication = new LantavoSessionAuthenticationInfo(new LantavoUser { Sid = "S-1", DisplayName = "anna" });
 
         public EngineJobManagerTests()
         {
-            ServerData.Reset();
-            _sessionManager.Initialize();
-            var providers = new LantavoProviders();
-            var callbackManager = new LantavoCallbackManager(_sessionManager);
-            _settingManager = ServerData.NewSettingManager(_sessionManager, providers);
-            var setting = _settingManager.ServerSetting;
-            setting.JobDatabaseName = "lantavo_jobs_" + Guid.NewGuid().ToString("N");
-            setting.AccountingDatabaseName = "lantavo_accounting_" + Guid.NewGuid().ToString("N");
-            setting.JobTicketDebugDirectory = Path.Combine(ServerData.Directory, "no-debug");
-            WritePrinterDefinition(Path.Combine(setting.StaticPrinterDirectory, "plotter"));
-            Directory.CreateDirectory(setting.PrinterDirectory);
-            Directory.CreateDirectory(setting.ResourceDirectory);
-
-            _targetManager = new LantavoTargetManager(_sessionManager, new LantavoPrintServiceManager(_sessionManager), callbackManager, _settingManager, providers);
-            var tagManager = new LantavoTagManager(_sessionManager, _settingManager);
-            tagManager.Initialize();
-            var mediaManager = new LantavoMediaManager(new LantavoMediaStorage(), _targetManager, _sessionManager, tagManager, _settingManager);
-            _targetManager.Initialize();
-            mediaManager.Initialize(new InterfaceFake<ILantavoFileTransferManager>().Object);
+            _targetManager = _server.Get<ILantavoTargetManager>();
+            _jobManager = _server.Get<ILantavoJobManager>();
+            _engineJobManager = _server.Get<ILantavoEngineJobManager>();
             _targetManager.InitializeHostPrinter("P100", null);
-            var stamps = new LantavoStampPresetManager(_sessionManager, _settingManager, new LantavoImagePresetManager(_sessionManager, _settingManager));
-
-            _jobManager = new LantavoJobManager(_sessionManager, _settingManager, stamps, new InterfaceFake<ILantavoTemplateManager>().Object, callbackManager,
-                new InterfaceFake<ILantavoUserAccountingManager>().Answer("get_UserSidGuest", _ => "guest").Object, mediaManager, _targetManager, providers);
-            var initialized = new ManualResetEventSlim();
-            _jobManager.PendingQueueInitialized += (s, e) => initialized.Set();
-            _jobManager.Initialize();
-            Assert.True(initialized.Wait(Wait));
-
-            // The accounting log manager and the user accounting are not in the build: stand-ins give no sender name and no tags.
-            var accountingLog = new InterfaceFake<ILantavoAccountingLogManager>().Answer("get_SenderNames", _ => new Dictionary<LantavoClientTypes, string>());
-            var users = new InterfaceFake<ILantavoUserAccountingProvider>().Answer("get_Tags", _ => new LantavoAccountingTag[0]);
-            _engineJobManager = new LantavoEngineJobManager(mediaManager, _jobManager, _targetManager, callbackManager, stamps, new LantavoLicenseManager(), users.Object,
-                _settingManager, accountingLog.Object, new LantavoHpglPresetManager(_sessionManager, _settingManager), new LantavoPsPresetManager(_sessionManager, _settingManager),
-                new LantavoPrintQualityPresetManager(_sessionManager, _settingManager), new LantavoColorProfileManager(_sessionManager, _settingManager), providers,
-                new LantavoSheetManager(_targetManager, _settingManager, _jobManager));
-            _engineJobManager.Initialize();
-            _disposables.AddRange(new IDisposable[] { _engineJobManager, _jobManager, mediaManager, tagManager, _targetManager, _settingManager, callbackManager, _sessionManager });
 
             // The print service logs on and takes the host printer; it reports a 914 mm roll of the bond.
-            _sessionManager.LogOn(_printService);
+            _server.Get<ILantavoSessionManager>().LogOn(_printService);
             Assert.True(SpinWait.SpinUntil(() => _targetManager.HostPrinter.IsAvailable, Wait));
             _targetManager.HostPrinter.PrinterStateInfo.Feeders = new List<LantavoFeeder>
             {
@@ -95,19 +55,10 @@ namespace Lantavo.Tests.Server
 
         public void Dispose()
         {
-            _disposables.ForEach(x => x.Dispose());
-            LantavoJobStorage.RemoveJobItemsFromCache(null);
-            using (var context = new LantavoJobDefinitionContext())
-            {
-                context.Database.Delete();
-            }
-            using (var context = new LantavoAccountingContext())
-            {
-                context.Database.Delete();
-            }
+            _server.Dispose();
         }
 
-        [Fact(Skip = Blocked)]
+        [Fact]
         public void ASubmittedJobReachesThePrintServiceAfterTheIdleNoticeAsAPrintSetInSendingToThePrinter()
         {
             var jobItem = Job(LantavoJobTypes.Internal, copies: 2, sets: 1);
@@ -123,7 +74,7 @@ namespace Lantavo.Tests.Server
             Assert.True(SpinWait.SpinUntil(() => _jobManager.GetJobItem(jobItem.Id).AllJobObjects().All(x => x.Status == LantavoProcessingStatuses.InSendingToPrinter), Wait));
         }
 
-        [Fact(Skip = Blocked)]
+        [Fact]
         public void APrintServiceThatRefusesLeavesTheObjectsWaitingAndWithoutPrintServiceTheyAreInterrupted()
         {
             _printService.Accept = false;
@@ -141,7 +92,7 @@ namespace Lantavo.Tests.Server
             Assert.True(SpinWait.SpinUntil(() => _jobManager.GetJobItem(refused.Id).AllJobObjects().All(x => x.Status == LantavoProcessingStatuses.StatusInterrupted), Wait));
         }
 
-        [Fact(Skip = Blocked)]
+        [Fact]
         public void AJobOfAnUnlicensedFeatureGetsTheDemoStamp()
         {
             var jobItem = Job(LantavoJobTypes.LocalPrint, copies: 1, sets: 1);
@@ -158,6 +109,7 @@ namespace Lantavo.Tests.Server
             var jobItem = LantavoJobItemHelperStatic.CreateJobItemStructure();
             jobItem.JobType = jobType;
             jobItem.JobCreatorType = LantavoClientTypes.Server;
+            jobItem.AccountingSetting.UserSid = "-1";
             jobItem.DisplayName = "plan";
             jobItem.PrintSetting.SetCount = sets;
             var jobFile = new LantavoJobFile { Id = LantavoIdGenerator.NextInt64(), JobItem = jobItem, OriginalFileName = "plan.tif", FileFingerprint = "fp" + Guid.NewGuid().ToString("N"), DisplayName = "plan.tif" };

@@ -20,7 +20,6 @@ namespace De.Lantavo.Common
     /// in between, 1024 and 4096, are therefore final statuses: printed and printing finished.</item>
     /// <item><see cref="Nominal"/> is the waiting status: pausing turns exactly the nominal objects into
     /// <see cref="PauseRequested"/> and resuming turns them back, so <see cref="Waiting"/>,
-    /// <see cref="StatusWaiting"/> (the objects the engine job manager picks for printing),
     /// <see cref="WaitingForDevice"/> (the ones the job manager counts as jobs for a printer, and the scan
     /// files waiting for the scanner), <see cref="Queued"/> and <see cref="ReadyForPrint"/> are the same bit.</item>
     /// <item>Cancelling (NeedsCancel) is due when an object is ready, waiting, interrupted or printing:
@@ -66,8 +65,10 @@ namespace De.Lantavo.Common
         /// <summary>No status yet; a copied object starts again from here.</summary>
         Undefined = None,
 
-        /// <summary>The job is opened by a client for editing.</summary>
+        /// <summary>The job is opened: by a client for editing, or by the job manager for the printer that takes it.</summary>
         Opened = 1 << 0,
+        /// <summary>Same as <see cref="Opened"/>: the engine job manager prints the objects of a job the job manager opened for its printer.</summary>
+        StatusWaiting = Opened,
         /// <summary>The job is stored for later use and not printed.</summary>
         Stored = 1 << 1,
         /// <summary>The job is held in the queue.</summary>
@@ -81,8 +82,6 @@ namespace De.Lantavo.Common
 
         /// <summary>The object waits for its device (the printer; a scan file: the scanner).</summary>
         Waiting = 1 << 4,
-        /// <summary>Same as <see cref="Waiting"/>: the engine job manager prints such objects.</summary>
-        StatusWaiting = Waiting,
         /// <summary>Same as <see cref="Waiting"/>.</summary>
         WaitingForDevice = Waiting,
         /// <summary>Same as <see cref="Waiting"/>: the job is in the queue.</summary>

@@ -1,0 +1,71 @@
+namespace Lantavo.Tests.Server
+{
+    using System;
+    using System.Net;
+    using System.Net.Sockets;
+    using System.Threading;
+    using De.Lantavo.Common;
+    using De.Lantavo.Common.Model;
+    using De.Lantavo.Persistence;
+    using De.Lantavo.Server;
+    using Ninject;
+    using Xunit;
+
+    /// <summary>
+    /// The server as its start creates it (kernel, managers, the service on net.tcp at a free port on this machine), on new
+    /// databases of the App.config's names and an empty data folder. The tests that start it run alone (the persistence
+    /// tests' collection): the job storage is static and the data folder is shared.
+    /// </summary>
+    internal sealed class StartedServer : IDisposable
+    {
+        public StartedServer(Action<LantavoServerSetting> prepareDataFolder = null)
+        {
+            ServerData.Reset();
+            DeleteDatabases();
+            prepareDataFolder?.Invoke(LantavoSettingManager.GetStaticValuesFromAppSettings(false));
+            Host = new LantavoServerHost(LantavoServerType.OnlineWithPrint, true);
+            Host.Start("localhost", FreePort(), false);
+            Assert.True(SpinWait.SpinUntil(() => Get<ILantavoJobManager>().IsPendingQueueInitialized, TimeSpan.FromSeconds(30)));
+        }
+
+        public LantavoServerHost Host { get; }
+
+        public T Get<T>()
+        {
+            return Host.Kernel.Get<T>();
+        }
+
+        public void Dispose()
+        {
+            Host.Dispose();
+            LantavoJobStorage.RemoveJobItemsFromCache(null);
+            DeleteDatabases();
+            ServerData.Reset();
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        private static void DeleteDatabases()
+        {
+            var setting = LantavoSettingManager.GetStaticValuesFromAppSettings(false);
+            LantavoJobDefinitionContext.SetConnectionString(setting.JobDatabaseName, setting.DatabaseDirectory);
+            LantavoAccountingContext.SetConnectionString(setting.AccountingDatabaseName, setting.DatabaseDirectory);
+            using (var context = new LantavoJobDefinitionContext())
+            {
+                context.Database.Delete();
+            }
+
+            using (var context = new LantavoAccountingContext())
+            {
+                context.Database.Delete();
+            }
+        }
+    }
+}
