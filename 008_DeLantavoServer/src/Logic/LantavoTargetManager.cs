@@ -359,7 +359,7 @@ namespace De.Lantavo.Server.Logic
             {
                 return;
             }
-            var machineCounter = _hostPrinter.PrinterStateInfo.PrinterSpecific.PrinterStatePrinterSpecificOpenApi.Counter;
+            var machineCounter = _hostPrinter.PrinterStateInfo.PrinterSpecific.PrinterStatePrinterSpecificOpenApi?.Counter;
             if (machineCounter == null)
             {
                 return;

@@ -11,6 +11,11 @@ namespace De.Lantavo.Common
     {
         /// <summary>A job file whose size the server detects.</summary>
         [EnumMember] Job,
+        /// <summary>
+        /// Same as <see cref="Job"/>: the file routing takes a file to add into the file pool under this name and the
+        /// file detail manager detects its size as a job file.
+        /// </summary>
+        [EnumMember] FileForAdd = Job,
         /// <summary>A stored file whose detail is already in the database.</summary>
         [EnumMember] Stored,
         /// <summary>A job file whose size the client detects.</summary>
@@ -19,8 +24,6 @@ namespace De.Lantavo.Common
         [EnumMember] AddFileWithoutSizeDetection,
         /// <summary>A file of an offline server that prints; the client detects its size.</summary>
         [EnumMember] OfflineWithPrint,
-        /// <summary>A file added to a job.</summary>
-        [EnumMember] FileForAdd,
         /// <summary>A file whose size is detected with the extended detection.</summary>
         [EnumMember] ExtendedFileSizeDetection,
         /// <summary>A file pushed to the client's own folder after its release.</summary>

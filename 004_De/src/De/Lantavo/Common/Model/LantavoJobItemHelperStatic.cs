@@ -253,34 +253,31 @@ namespace De.Lantavo.Common.Model
         /// Creates the job file of a file of the file pool, named after the given path, with one page for each
         /// of its pages made after the first page of the given template file.
         /// </summary>
-        /// <param name="fileDetail">The file's details.</param>
+        /// <param name="fileDetail">The file's details; null before they are known (a file the client is about to send),
+        /// which gives a job file without pages.</param>
         /// <param name="filePath">The path (or name) of the file as the client gave it.</param>
         /// <param name="templateJobFile">The job file of a template the defaults are taken from.</param>
         /// <returns>The new job file.</returns>
         public static LantavoJobFile CreateJobFileStructure(LantavoFileDetail fileDetail, string filePath, LantavoJobFile templateJobFile)
         {
-            if (fileDetail == null)
-            {
-                throw new ArgumentNullException(nameof(fileDetail));
-            }
             if (templateJobFile == null)
             {
                 throw new ArgumentNullException(nameof(templateJobFile));
             }
 
-            var fileName = string.IsNullOrEmpty(filePath) ? fileDetail.OriginalFileName : Path.GetFileName(filePath);
+            var fileName = string.IsNullOrEmpty(filePath) ? fileDetail?.OriginalFileName : Path.GetFileName(filePath);
             var jobFile = new LantavoJobFile
             {
                 Id = LantavoIdGenerator.NextInt64(),
                 DisplayName = fileName,
-                OriginalFileName = fileDetail.OriginalFileName ?? fileName,
-                FileFingerprint = fileDetail.FileFingerprint,
+                OriginalFileName = fileDetail?.OriginalFileName ?? fileName,
+                FileFingerprint = fileDetail?.FileFingerprint,
                 FileDetail = fileDetail,
                 ScanSetting = templateJobFile.ScanSetting?.DeepClone(),
             };
 
             var templateJobPage = templateJobFile.JobPages.First();
-            foreach (var pageDetail in fileDetail.PageDetails ?? new List<LantavoPageDetail>())
+            foreach (var pageDetail in fileDetail?.PageDetails ?? new List<LantavoPageDetail>())
             {
                 var jobPage = CreateJobPageStructure(pageDetail, templateJobPage);
                 jobPage.JobFile = jobFile;
