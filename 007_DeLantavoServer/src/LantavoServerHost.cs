@@ -63,7 +63,9 @@ namespace De.Lantavo.Server
 
 		/// <summary>
 		/// The net.tcp binding of the service and its clients: messages of any size, no transaction flow (whose
-		/// channels leave a finished transaction scope behind on the thread that opened them under Mono).
+		/// channels leave a finished transaction scope behind on the thread that opened them under Mono), and the
+		/// service's session channels sorting the replies to callbacks from the client's requests
+		/// (<see cref="LantavoCallbackReplyBindingElement"/>).
 		/// </summary>
 		/// <param name="useTransportSecurity">Whether the channel uses Windows transport security.</param>
 		public static Binding CreateBinding(bool useTransportSecurity)
@@ -78,7 +80,9 @@ namespace De.Lantavo.Server
 			binding.ReaderQuotas.MaxArrayLength = int.MaxValue;
 			binding.ReaderQuotas.MaxStringContentLength = int.MaxValue;
 			binding.ReaderQuotas.MaxDepth = 256;
-			return new CustomBinding(binding.CreateBindingElements().Where(x => !(x is TransactionFlowBindingElement)));
+			var elements = binding.CreateBindingElements().Where(x => !(x is TransactionFlowBindingElement)).ToList();
+			elements.Insert(0, new LantavoCallbackReplyBindingElement());
+			return new CustomBinding(elements);
 		}
 
 		/// <summary>
