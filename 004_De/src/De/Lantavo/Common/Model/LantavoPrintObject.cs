@@ -8,7 +8,7 @@ namespace De.Lantavo.Common.Model
     /// <summary>
     /// One panel of one page of a job as the graphics engine prints it: what is read, how it is scaled, rotated, coloured and labelled, and where and on what it is printed.
     /// </summary>
-    [DataContract]
+    [DataContract(IsReference = true)]
     public class LantavoPrintObject
     {
         private const double DefaultRasterResolution = 400;

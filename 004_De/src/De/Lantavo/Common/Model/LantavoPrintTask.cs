@@ -6,7 +6,7 @@ namespace De.Lantavo.Common.Model
     /// <summary>
     /// The print objects printed together in one engine call.
     /// </summary>
-    [DataContract]
+    [DataContract(IsReference = true)]
     public class LantavoPrintTask
     {
         /// <summary>
