@@ -12,8 +12,8 @@ namespace Lantavo.Tests.Server
     using Xunit;
 
     /// <summary>
-    /// The server as its start creates it (kernel, managers, the service on net.tcp at a free port on this machine), on new
-    /// databases of the App.config's names and an empty data folder. The tests that start it run alone (the persistence
+    /// The server as its start creates it (kernel, managers, the service on net.tcp at a free port on this machine), on
+    /// databases of its own and an empty data folder. The tests that start it run alone (the persistence
     /// tests' collection): the job storage is static and the data folder is shared.
     /// </summary>
     internal sealed class StartedServer : IDisposable
@@ -21,14 +21,19 @@ namespace Lantavo.Tests.Server
         public StartedServer(Action<LantavoServerSetting> prepareDataFolder = null)
         {
             ServerData.Reset();
-            DeleteDatabases();
             prepareDataFolder?.Invoke(LantavoSettingManager.GetStaticValuesFromAppSettings(false));
             Host = new LantavoServerHost(LantavoServerType.OnlineWithPrint, true);
+            Setting = Get<ILantavoSettingManager>().ServerSetting;
+            Setting.JobDatabaseName = "lantavo_jobs_" + Guid.NewGuid().ToString("N");
+            Setting.AccountingDatabaseName = "lantavo_accounting_" + Guid.NewGuid().ToString("N");
             Host.Start("localhost", FreePort(), false);
             Assert.True(SpinWait.SpinUntil(() => Get<ILantavoJobManager>().IsPendingQueueInitialized, TimeSpan.FromSeconds(30)));
         }
 
         public LantavoServerHost Host { get; }
+
+        /// <summary>The server's setting, with databases of their own.</summary>
+        public LantavoServerSetting Setting { get; }
 
         public T Get<T>()
         {
@@ -52,11 +57,10 @@ namespace Lantavo.Tests.Server
             return port;
         }
 
-        private static void DeleteDatabases()
+        private void DeleteDatabases()
         {
-            var setting = LantavoSettingManager.GetStaticValuesFromAppSettings(false);
-            LantavoJobDefinitionContext.SetConnectionString(setting.JobDatabaseName, setting.DatabaseDirectory);
-            LantavoAccountingContext.SetConnectionString(setting.AccountingDatabaseName, setting.DatabaseDirectory);
+            LantavoJobDefinitionContext.SetConnectionString(Setting.JobDatabaseName, Setting.DatabaseDirectory);
+            LantavoAccountingContext.SetConnectionString(Setting.AccountingDatabaseName, Setting.DatabaseDirectory);
             using (var context = new LantavoJobDefinitionContext())
             {
                 context.Database.Delete();
