@@ -74,6 +74,9 @@ namespace Lantavo.Tests.Server
                 Assert.True(SpinWait.SpinUntil(() => client.Channel.ServiceGetJobsInQueue(LantavoJobQueue.History).Any(x => x.Id == jobItem.Id), Wait), "not in the history");
                 Assert.Equal(LantavoProcessingStatuses.Printed, client.Channel.ServiceGetJobsInQueue(LantavoJobQueue.History).Single(x => x.Id == jobItem.Id).GetStatuses());
                 Assert.Single(Directory.GetFiles(Path.Combine(_folder, "out")));
+
+                // The month's accounting log is there, but without the licence's feature 2 no printed job is logged.
+                Assert.Empty(File.ReadAllLines(Directory.GetFiles(_server.Setting.AccountingLogDirectory, "MonoLog-*.Log").Single()));
             }
         }
     }

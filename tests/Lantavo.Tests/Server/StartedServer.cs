@@ -18,22 +18,20 @@ namespace Lantavo.Tests.Server
     /// </summary>
     internal sealed class StartedServer : IDisposable
     {
+        private readonly string _jobDatabaseName = "lantavo_jobs_" + Guid.NewGuid().ToString("N");
+        private readonly string _accountingDatabaseName = "lantavo_accounting_" + Guid.NewGuid().ToString("N");
+
         public StartedServer(Action<LantavoServerSetting> prepareDataFolder = null)
         {
             ServerData.Reset();
             prepareDataFolder?.Invoke(LantavoSettingManager.GetStaticValuesFromAppSettings(false));
-            Host = new LantavoServerHost(LantavoServerType.OnlineWithPrint, true);
-            Setting = Get<ILantavoSettingManager>().ServerSetting;
-            Setting.JobDatabaseName = "lantavo_jobs_" + Guid.NewGuid().ToString("N");
-            Setting.AccountingDatabaseName = "lantavo_accounting_" + Guid.NewGuid().ToString("N");
-            Host.Start("localhost", FreePort(), false);
-            Assert.True(SpinWait.SpinUntil(() => Get<ILantavoJobManager>().IsPendingQueueInitialized, TimeSpan.FromSeconds(30)));
+            Start();
         }
 
-        public LantavoServerHost Host { get; }
+        public LantavoServerHost Host { get; private set; }
 
         /// <summary>The server's setting, with databases of their own.</summary>
-        public LantavoServerSetting Setting { get; }
+        public LantavoServerSetting Setting { get; private set; }
 
         public T Get<T>()
         {
@@ -46,6 +44,16 @@ namespace Lantavo.Tests.Server
             LantavoJobStorage.RemoveJobItemsFromCache(null);
             DeleteDatabases();
             ServerData.Reset();
+        }
+
+        private void Start()
+        {
+            Host = new LantavoServerHost(LantavoServerType.OnlineWithPrint, true);
+            Setting = Get<ILantavoSettingManager>().ServerSetting;
+            Setting.JobDatabaseName = _jobDatabaseName;
+            Setting.AccountingDatabaseName = _accountingDatabaseName;
+            Host.Start("localhost", FreePort(), false);
+            Assert.True(SpinWait.SpinUntil(() => Get<ILantavoJobManager>().IsPendingQueueInitialized, TimeSpan.FromSeconds(30)));
         }
 
         private static int FreePort()
