@@ -77,6 +77,7 @@ namespace Lantavo.Tests.Server
 
             var anna = _manager.GetUserByName("anna");
             Assert.Null(anna.Password);
+            Assert.Equal(anna.Id, _manager.GetUserBySid(anna.Sid).Id);
             Assert.True(_manager.ValidateUser(anna, "pw"));
             Assert.Equal(new[] { "Administrator", "anna", "Guest", "Service" }, _manager.GetUsers(null).Select(x => x.DisplayName).OrderBy(x => x).ToArray());
 

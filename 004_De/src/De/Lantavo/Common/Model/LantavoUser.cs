@@ -3,6 +3,7 @@ namespace De.Lantavo.Common.Model
     using System;
     using System.Collections.Generic;
     using System.ComponentModel;
+    using System.Globalization;
     using System.Linq;
     using System.Runtime.Serialization;
 
@@ -60,12 +61,13 @@ namespace De.Lantavo.Common.Model
         }
 
         /// <summary>
-        /// Gets or sets the security id of a domain user.
+        /// Gets or sets the security id: a domain user's, or a stored local user's id in decimal (as the user accounting
+        /// looks a local user up by it) where none is set.
         /// </summary>
         [DataMember]
         public string Sid
         {
-            get { return _sid; }
+            get { return _sid ?? (IsLocal && Id > 0 ? Id.ToString(CultureInfo.InvariantCulture) : null); }
             set { _sid = value; }
         }
 
