@@ -3,12 +3,10 @@ namespace Lantavo.Tests.Server
     using System;
     using System.Collections.Concurrent;
     using System.Collections.Generic;
-    using System.IO;
     using System.Linq;
     using System.Runtime.Remoting.Messaging;
     using System.Runtime.Remoting.Proxies;
     using System.Threading;
-    using System.Xml.Serialization;
     using De.Lantavo.Common;
     using De.Lantavo.Common.Model;
     using De.Lantavo.Persistence;
@@ -18,14 +16,15 @@ namespace Lantavo.Tests.Server
     using Xunit;
 
     /// <summary>
-    /// The engine job manager over the job manager as the server's start joins them: a job submitted for the host printer
-    /// becomes a print set that goes to the print service serving the printer (a client session in the server process).
+    /// The engine job manager over the job manager as the server's start joins them, with the host printer of the shipped
+    /// folder printer definition: a job submitted for the host printer becomes a print set that goes to the print service
+    /// serving the printer (a client session in the server process).
     /// </summary>
     [Collection(nameof(Lantavo.Tests.Persistence.PersistenceTests))]
     public sealed class EngineJobManagerTests : IDisposable
     {
         private static readonly TimeSpan Wait = TimeSpan.FromSeconds(30);
-        private readonly StartedServer _server = new StartedServer(setting => WritePrinterDefinition(Path.Combine(setting.StaticPrinterDirectory, "plotter")));
+        private readonly StartedServer _server = new StartedServer();
         private readonly PrintService _printService = new PrintService();
         private readonly ILantavoTargetManager _targetManager;
         private readonly ILantavoJobManager _jobManager;
@@ -37,7 +36,7 @@ namespace Lantavo.Tests.Server
             _targetManager = _server.Get<ILantavoTargetManager>();
             _jobManager = _server.Get<ILantavoJobManager>();
             _engineJobManager = _server.Get<ILantavoEngineJobManager>();
-            _targetManager.InitializeHostPrinter("P100", null);
+            _targetManager.InitializeHostPrinter("FolderPrinter", null);
 
             // The print service logs on and takes the host printer; it reports a 914 mm roll of the bond.
             _server.Get<ILantavoSessionManager>().LogOn(_printService);
@@ -48,7 +47,7 @@ namespace Lantavo.Tests.Server
                 {
                     Type = LantavoFeederType.Roll,
                     Installed = new LantavoFeederInstalled { Installed = true },
-                    LoadedMedia = new LantavoLoadedMedia { MediaSize = new LantavoMediaSize { Id = 3, X = 914 }, MediaIdBidi = new LantavoMediaIdBidi { MediaId = "100" } },
+                    LoadedMedia = new LantavoLoadedMedia { MediaSize = new LantavoMediaSize { Id = 3, X = 914 }, MediaIdBidi = new LantavoMediaIdBidi { MediaId = "1" } },
                 },
             };
         }
@@ -120,7 +119,7 @@ namespace Lantavo.Tests.Server
             jobFile.JobPages.Add(jobPage);
             var jobArea = new LantavoJobArea { Id = LantavoIdGenerator.NextInt64(), JobPage = jobPage, TargetId = _targetManager.HostPrinter.Id, AbsoluteRectangle = new LantavoMillimeterRectangle(0, 0, 210, 297) };
             jobArea.PrintQualitySetting = new LantavoPrintQualitySetting();
-            jobArea.MediaIdentifier = new LantavoMediaIdentifier { TagType = LantavoTagType.Default, MediaGroupId = 7, MediaId = 100, MediaVersionId = 1 };
+            jobArea.MediaIdentifier = new LantavoMediaIdentifier { TagType = LantavoTagType.Default, MediaGroupId = 1, MediaId = 1, MediaVersionId = 1 };
             jobArea.PrintModeIdentifier = new LantavoPrintModeIdentifier { PrintModeId = 1, PrintModeVersionId = 1 };
             jobPage.JobAreas.Add(jobArea);
             var jobPanel = new LantavoJobPanel { Id = LantavoIdGenerator.NextInt64(), JobArea = jobArea, Copies = copies, Rectangle = new LantavoMillimeterRectangle(0, 0, 1, 1) };
@@ -134,33 +133,6 @@ namespace Lantavo.Tests.Server
                 jobPanel.JobObjects.Add(jobObject);
             }
             return jobItem;
-        }
-
-        private static void WritePrinterDefinition(string folder)
-        {
-            string mediaFolder = Path.Combine(folder, "media");
-            Directory.CreateDirectory(mediaFolder);
-            var definition = new LantavoPrinterInfo { GffSetup = "/port=(/file=p.cfg)" };
-            definition.PrinterDescription.Vendor = "DORRELOR";
-            definition.PrinterDescription.Model = "P100";
-            definition.PrinterDescription.DisplayName = "Plotter";
-            definition.Template.Id = Guid.NewGuid();
-            definition.Template.MediaPath = "media";
-            definition.Template.MediaGroupId = 7;
-            definition.LantavoHeader.XmlFile.Version = "1.0";
-            definition.Connections.Folder.Add(new LantavoConnectionFolder { FolderName = Path.Combine(ServerData.Directory, "out") });
-            using (var stream = File.Create(Path.Combine(folder, "plotter.xml")))
-            {
-                new XmlSerializer(typeof(LantavoPrinterInfo), new[] { typeof(LantavoPrinterStatePrinterSpecificOpenApi) }).Serialize(stream, definition);
-            }
-
-            var media = new LantavoMediaInfo { MediaId = 100, DisplayName = "Bond", PhysicalPath = Path.Combine(mediaFolder, "bond.xml") };
-            var version = new LantavoMediaInfoVersion { Id = 1, DisplayName = "Bond" };
-            var printMode = new LantavoPrintMode { Id = 1 };
-            printMode.PrintModeVersions.Add(new LantavoPrintModeVersion { Id = 1, IsActive = true, DisplayName = "Normal", ResolutionX = 600, ResolutionY = 600 });
-            version.MediaColorantCompatibilities.Add(new LantavoMediaColorantCompatibility { PrintModes = { printMode } });
-            media.MediaInfoVersions.Add(version);
-            Assert.True(new LantavoMediaStorage().Store(media));
         }
 
         /// <summary>A print service in the server process whose callback accepts or refuses the print sets it is offered.</summary>
