@@ -4,6 +4,7 @@ namespace De.Lantavo.Server
 
 	using System;
 	using System.Collections.Generic;
+	using System.Linq;
 	using System.ServiceModel;
 	using System.ServiceModel.Channels;
 	using System.Threading;
@@ -88,12 +89,23 @@ namespace De.Lantavo.Server
 		{
 			var awaited = _awaitedReply.Value;
 			_awaitedReply.Value = null;
-			if (!Take(timeout, () => TakeReply(awaited), out var reply))
+			lock (_lock)
 			{
-				throw new TimeoutException("No reply to the callback came within " + timeout + ".");
-			}
+				string key = null;
+				if (!WaitUntil(timeout, () => (key = awaited != null ? (_replies.ContainsKey(awaited) ? awaited : null) : _replies.Keys.FirstOrDefault()) != null || _ended))
+				{
+					throw new TimeoutException("No reply to the callback came within " + timeout + ".");
+				}
 
-			return reply;
+				if (key == null)
+				{
+					throw new CommunicationObjectAbortedException("The session ended before the reply to the callback came.");
+				}
+
+				var reply = _replies[key];
+				_replies.Remove(key);
+				return reply;
+			}
 		}
 
 		public IAsyncResult BeginReceive(AsyncCallback callback, object state)
@@ -116,7 +128,12 @@ namespace De.Lantavo.Server
 		/// </summary>
 		public bool TryReceive(TimeSpan timeout, out Message message)
 		{
-			return Take(timeout, TakeRequest, out message);
+			lock (_lock)
+			{
+				var received = WaitUntil(timeout, () => _requests.Count > 0 || _ended);
+				message = received && _requests.Count > 0 ? _requests.Dequeue() : null;
+				return received;
+			}
 		}
 
 		public IAsyncResult BeginTryReceive(TimeSpan timeout, AsyncCallback callback, object state)
@@ -133,7 +150,10 @@ namespace De.Lantavo.Server
 
 		public bool WaitForMessage(TimeSpan timeout)
 		{
-			return Take(timeout, () => _requests.Count > 0 || _ended ? Tuple.Create<Message>(null) : null, out _);
+			lock (_lock)
+			{
+				return WaitUntil(timeout, () => _requests.Count > 0 || _ended);
+			}
 		}
 
 		public IAsyncResult BeginWaitForMessage(TimeSpan timeout, AsyncCallback callback, object state)
@@ -254,74 +274,24 @@ namespace De.Lantavo.Server
 			}
 		}
 
-		private Tuple<Message> TakeRequest()
-		{
-			if (_requests.Count > 0)
-			{
-				return Tuple.Create(_requests.Dequeue());
-			}
-
-			return _ended ? Tuple.Create<Message>(null) : null;
-		}
-
-		private Tuple<Message> TakeReply(string awaited)
-		{
-			string key = null;
-			if (awaited != null)
-			{
-				key = _replies.ContainsKey(awaited) ? awaited : null;
-			}
-			else
-			{
-				foreach (var any in _replies.Keys)
-				{
-					key = any;
-					break;
-				}
-			}
-
-			if (key == null)
-			{
-				if (_ended)
-				{
-					throw new CommunicationObjectAbortedException("The session ended before the reply to the callback came.");
-				}
-
-				return null;
-			}
-
-			var reply = _replies[key];
-			_replies.Remove(key);
-			return Tuple.Create(reply);
-		}
-
 		/// <summary>
-		/// Waits until <paramref name="take"/> gives something, at most for the timeout.
+		/// Waits, holding the lock, until the condition holds, at most for the timeout; false when it ran out.
 		/// </summary>
-		private bool Take(TimeSpan timeout, Func<Tuple<Message>> take, out Message message)
+		private bool WaitUntil(TimeSpan timeout, Func<bool> condition)
 		{
 			var until = timeout >= TimeSpan.FromDays(1) ? DateTime.MaxValue : DateTime.UtcNow + timeout;
-			lock (_lock)
+			while (!condition())
 			{
-				while (true)
+				var left = until == DateTime.MaxValue ? Timeout.InfiniteTimeSpan : until - DateTime.UtcNow;
+				if (left != Timeout.InfiniteTimeSpan && left <= TimeSpan.Zero)
 				{
-					var taken = take();
-					if (taken != null)
-					{
-						message = taken.Item1;
-						return true;
-					}
-
-					var left = until == DateTime.MaxValue ? Timeout.InfiniteTimeSpan : until - DateTime.UtcNow;
-					if (left != Timeout.InfiniteTimeSpan && left <= TimeSpan.Zero)
-					{
-						message = null;
-						return false;
-					}
-
-					Monitor.Wait(_lock, left);
+					return false;
 				}
+
+				Monitor.Wait(_lock, left);
 			}
+
+			return true;
 		}
 	}
 }
