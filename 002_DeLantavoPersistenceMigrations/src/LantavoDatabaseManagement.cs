@@ -4,7 +4,6 @@ namespace De.Lantavo.Persistence
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
     using System.Data.Entity;
-    using System.Globalization;
     using System.Data.Entity.Infrastructure;
     using System.Data.Entity.Migrations;
     using System.Linq;
@@ -218,7 +217,7 @@ namespace De.Lantavo.Persistence
         private static void AddBuiltInUsers(LantavoAccountingContext context)
         {
             // The roles grant no feature: a new database holds none. The guest is active, as secure print is not
-            // enforced by default; a local user's Sid is its id in decimal.
+            // enforced by default; a local user's Sid is its id in decimal, which LantavoUser gives.
             var users = new[]
             {
                 BuiltInUser(LantavoUser.USERNAME_ADMINISTRATOR, LantavoRole.ROLENAME_ADMINISTRATOR),
@@ -226,12 +225,6 @@ namespace De.Lantavo.Persistence
                 BuiltInUser(LantavoUser.USERNAME_SERVICE, LantavoRole.ROLENAME_SERVICETECHNICIAN),
             };
             context.DbUsers.AddRange(users);
-            context.SaveChanges();
-            foreach (var user in users)
-            {
-                user.Sid = user.Id.ToString(CultureInfo.InvariantCulture);
-            }
-
             context.SaveChanges();
             LantavoTracer.TraceInfo("The built-in users and their roles were stored in the new accounting database.");
         }
