@@ -1,8 +1,6 @@
 namespace Lantavo.Tests.Server
 {
     using System;
-    using System.Net;
-    using System.Net.Sockets;
     using System.Threading;
     using De.Lantavo.Common;
     using De.Lantavo.Common.Model;
@@ -18,20 +16,21 @@ namespace Lantavo.Tests.Server
     /// </summary>
     internal sealed class StartedServer : IDisposable
     {
-        private readonly string _jobDatabaseName = "lantavo_jobs_" + Guid.NewGuid().ToString("N");
-        private readonly string _accountingDatabaseName = "lantavo_accounting_" + Guid.NewGuid().ToString("N");
-
-        public StartedServer(Action<LantavoServerSetting> prepareDataFolder = null)
+        public StartedServer()
         {
             ServerData.Reset();
-            prepareDataFolder?.Invoke(LantavoSettingManager.GetStaticValuesFromAppSettings(false));
-            Start();
+            Host = new LantavoServerHost(LantavoServerType.OnlineWithPrint, true);
+            Setting = Get<ILantavoSettingManager>().ServerSetting;
+            Setting.JobDatabaseName = "lantavo_jobs_" + Guid.NewGuid().ToString("N");
+            Setting.AccountingDatabaseName = "lantavo_accounting_" + Guid.NewGuid().ToString("N");
+            Host.Start("localhost", SmtpServer.FreePort(), false);
+            Assert.True(SpinWait.SpinUntil(() => Get<ILantavoJobManager>().IsPendingQueueInitialized, TimeSpan.FromSeconds(30)));
         }
 
-        public LantavoServerHost Host { get; private set; }
+        public LantavoServerHost Host { get; }
 
         /// <summary>The server's setting, with databases of their own.</summary>
-        public LantavoServerSetting Setting { get; private set; }
+        public LantavoServerSetting Setting { get; }
 
         public T Get<T>()
         {
@@ -44,25 +43,6 @@ namespace Lantavo.Tests.Server
             LantavoJobStorage.RemoveJobItemsFromCache(null);
             DeleteDatabases();
             ServerData.Reset();
-        }
-
-        private void Start()
-        {
-            Host = new LantavoServerHost(LantavoServerType.OnlineWithPrint, true);
-            Setting = Get<ILantavoSettingManager>().ServerSetting;
-            Setting.JobDatabaseName = _jobDatabaseName;
-            Setting.AccountingDatabaseName = _accountingDatabaseName;
-            Host.Start("localhost", FreePort(), false);
-            Assert.True(SpinWait.SpinUntil(() => Get<ILantavoJobManager>().IsPendingQueueInitialized, TimeSpan.FromSeconds(30)));
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         private void DeleteDatabases()
