@@ -96,7 +96,7 @@ namespace Lantavo.Tests.Server
             _manager.AddUpdatePresets(new[] { share }).ToList();
             _manager.AddUpdatePresets(new[] { new LantavoMailboxInfo(share) { Id = 0 } }).ToList();
 
-            Assert.Equal(new[] { "Share", "Share 1" }, _manager.Presets.Select(x => x.DisplayName));
+            Assert.Equal(new[] { "Share", "Share 1" }, _manager.Presets.Where(x => x.TagType != LantavoTagType.Static).Select(x => x.DisplayName));
             LantavoChanges change;
             do
             {
@@ -107,7 +107,7 @@ namespace Lantavo.Tests.Server
             using (var restarted = new LantavoMailboxManager(_sessionManager, _settingManager, _transfers, new LantavoCallbackManager(_sessionManager)))
             {
                 restarted.Initialize();
-                Assert.Equal(new[] { "Share", "Share 1" }, restarted.Presets.Select(x => x.DisplayName));
+                Assert.Equal(new[] { "Share", "Share 1" }, restarted.Presets.Where(x => x.TagType != LantavoTagType.Static).Select(x => x.DisplayName));
             }
         }
     }

@@ -28,12 +28,12 @@ namespace De.Lantavo.Server.Azure.FileTransfer
         /// </summary>
         /// <param name="mailboxInfo">The mailbox.</param>
         /// <param name="rootPath">The folder of the server the mailbox serves; null for the client's file system.</param>
-        /// <param name="fileTransferManager">Receives the files of the client's file system.</param>
+        /// <param name="fileTransferManager">Receives the files of the client's file system; not needed with a root folder.</param>
         public LantavoServerFileSystemModule(LantavoMailboxInfo mailboxInfo, string rootPath, ILantavoFileTransferManager fileTransferManager)
         {
             MailboxInfo = mailboxInfo ?? throw new ArgumentNullException(nameof(mailboxInfo));
             _rootPath = rootPath;
-            _fileTransferManager = fileTransferManager ?? throw new ArgumentNullException(nameof(fileTransferManager));
+            _fileTransferManager = fileTransferManager ?? (rootPath != null ? (ILantavoFileTransferManager)null : throw new ArgumentNullException(nameof(fileTransferManager)));
         }
 
         /// <inheritdoc/>
