@@ -30,11 +30,13 @@ namespace De.Lantavo.Server
 		}
 
 		/// <summary>
-		/// Adds the behavior to every task-based operation of the endpoint that WCF takes for a synchronous one.
+		/// Adds the behavior to every task-based operation of the endpoint that WCF takes for a synchronous one (and the
+		/// known types to the serializers, <see cref="LantavoKnownTypesSerializerBehavior"/>).
 		/// </summary>
 		/// <param name="endpoint">The endpoint of a service host or of a client's channel factory.</param>
 		public static void Apply(ServiceEndpoint endpoint)
 		{
+			LantavoKnownTypesSerializerBehavior.Apply(endpoint);
 			foreach (var operation in endpoint.Contract.Operations)
 			{
 				var method = operation.SyncMethod;

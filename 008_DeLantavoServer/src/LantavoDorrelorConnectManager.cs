@@ -367,9 +367,8 @@ namespace De.Lantavo.Server
         {
             int psn = 0;
 
-            // This reads through the host printer chain without null checks, so a null HostPrinter
-            // here throws to the caller.
-            if (!string.IsNullOrEmpty(_targetManager.HostPrinter.PrinterStateInfo.ProductInfo.SerialNumber))
+            // Without a host printer there is no serial number, so no connector is made.
+            if (!string.IsNullOrEmpty(_targetManager.HostPrinter?.PrinterStateInfo.ProductInfo.SerialNumber))
             {
                 try
                 {

@@ -144,8 +144,9 @@ namespace De.Lantavo.Common
 
         /// <summary>Tells the client that a mailbox request failed.</summary>
         /// <param name="requestId">The request.</param>
-        /// <param name="exception">The error.</param>
+        /// <param name="exception">The error (a <see cref="Mailbox.LantavoMailboxError"/>).</param>
         [OperationContract(IsOneWay = true)]
+        [ServiceKnownType(typeof(Mailbox.LantavoMailboxError))]
         void ServiceCallbackHandleMailboxResponseError(Guid requestId, Exception exception);
 
         /// <summary>

@@ -26,7 +26,7 @@ namespace De.Lantavo.Common.Model
         /// <summary>Changed: check waiting reason for all job.</summary>
         CheckWaitingReasonForAllJob = 1L << 4,
 
-        /// <summary>Changed: clone.</summary>
+        /// <summary>Changed: the host printer was set (installed, exchanged or removed).</summary>
         Clone = 1L << 5,
 
         /// <summary>Changed: counter.</summary>
@@ -65,8 +65,8 @@ namespace De.Lantavo.Common.Model
         /// <summary>Changed: job percentage complete.</summary>
         JobPercentageComplete = 1L << 17,
 
-        /// <summary>Changed: load.</summary>
-        Load = 1L << 18,
+        /// <summary>The host printer was set: the same change as <see cref="Clone"/>.</summary>
+        Load = Clone,
 
         /// <summary>Changed: located printer.</summary>
         LocatedPrinter = 1L << 19,
@@ -101,14 +101,14 @@ namespace De.Lantavo.Common.Model
         /// <summary>Changed: target changed.</summary>
         TargetChanged = 1L << 29,
 
-        /// <summary>Changed: target created.</summary>
-        TargetCreated = 1L << 30,
+        /// <summary>The host printer was set: the same change as <see cref="Clone"/>.</summary>
+        TargetCreated = Clone,
 
-        /// <summary>Changed: target exchanged.</summary>
-        TargetExchanged = 1L << 31,
+        /// <summary>The host printer was set: the same change as <see cref="Clone"/>.</summary>
+        TargetExchanged = Clone,
 
-        /// <summary>Changed: target removed.</summary>
-        TargetRemoved = 1L << 32,
+        /// <summary>The host printer was set: the same change as <see cref="Clone"/>.</summary>
+        TargetRemoved = Clone,
 
         /// <summary>Changed: update target.</summary>
         UpdateTarget = 1L << 33,
