@@ -15,7 +15,8 @@ namespace De.Lantavo.Persistence
     /// </summary>
     /// <remarks>
     /// Job items are kept in a cache once stored or read. An item stored without updating the database stays
-    /// changed in the cache until it is written; reading an item takes the cached one first.
+    /// changed in the cache until it is written; reading an item takes the cached one first. An offline server has no job
+    /// database (<see cref="LantavoDatabaseManagement.ServerType"/>): its items stay in the cache.
     /// </remarks>
     public static class LantavoJobStorage
     {
@@ -103,7 +104,7 @@ namespace De.Lantavo.Persistence
                 _changed.Add(jobItem.Id);
             }
 
-            if (updateDatabase)
+            if (updateDatabase && !LantavoDatabaseManagement.ServerType.IsOffline())
             {
                 RunDatabaseTask(() => WriteJobItem(jobItem));
                 lock (_syncCache)

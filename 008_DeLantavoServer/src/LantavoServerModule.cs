@@ -77,6 +77,7 @@ namespace De.Lantavo.Server
             Single<ILantavoFileDetailManager, LantavoFileDetailManager>(typeof(ILantavoFileDetailManagerOffline));
             if (_serverType.IsOffline())
             {
+                Rebind<ILantavoFileDetailManagerOffline>().To<LantavoFileDetailManagerOffline>().InSingletonScope();
                 Single<ILantavoFileRoutingManager, LantavoFileRoutingManagerOffline>();
             }
             else

@@ -278,8 +278,8 @@ namespace De.Lantavo.Server.Logic
                 return null;
             }
 
-            // In offline mode the items of the stored queue are dropped from the cache and the
-            // pending queue is left untouched.
+            // In offline mode the pending queue is left untouched: the job stays in the storage's
+            // cache, which drops only unchanged items outside the stored queue.
             if (_serverType.IsOffline())
             {
                 LantavoJobStorage.RemoveJobItemsFromCache(_storedQueue.Select(x => x.Id), true);

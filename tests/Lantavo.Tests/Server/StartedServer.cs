@@ -16,15 +16,15 @@ namespace Lantavo.Tests.Server
     /// </summary>
     internal sealed class StartedServer : IDisposable
     {
-        public StartedServer()
+        public StartedServer(LantavoServerType serverType = LantavoServerType.OnlineWithPrint)
         {
             ServerData.Reset();
-            Host = new LantavoServerHost(LantavoServerType.OnlineWithPrint, true);
+            Host = new LantavoServerHost(serverType, true);
             Setting = Get<ILantavoSettingManager>().ServerSetting;
             Setting.JobDatabaseName = "lantavo_jobs_" + Guid.NewGuid().ToString("N");
             Setting.AccountingDatabaseName = "lantavo_accounting_" + Guid.NewGuid().ToString("N");
             Host.Start("localhost", SmtpServer.FreePort(), false);
-            Assert.True(SpinWait.SpinUntil(() => Get<ILantavoJobManager>().IsPendingQueueInitialized, TimeSpan.FromSeconds(30)));
+            Assert.True(SpinWait.SpinUntil(() => serverType.IsOffline() || Get<ILantavoJobManager>().IsPendingQueueInitialized, TimeSpan.FromSeconds(30)));
         }
 
         public LantavoServerHost Host { get; }
@@ -41,6 +41,7 @@ namespace Lantavo.Tests.Server
         {
             Host.Dispose();
             LantavoJobStorage.RemoveJobItemsFromCache(null);
+            LantavoDatabaseManagement.Initialize(LantavoServerType.OnlineWithPrint);
             DeleteDatabases();
             ServerData.Reset();
         }

@@ -22,16 +22,24 @@ namespace De.Lantavo.Common
         [EnumMember] ClientJob,
         /// <summary>A file added to a job without a size detection.</summary>
         [EnumMember] AddFileWithoutSizeDetection,
+        /// <summary>
+        /// A file transfer without a size detection on the client; same as <see cref="AddFileWithoutSizeDetection"/>: the
+        /// offline file routing takes the file into the file pool under this name and the offline file detail manager
+        /// waits for its download.
+        /// </summary>
+        [EnumMember] RequestFileTransferWithoutClientFileSizeDetection = AddFileWithoutSizeDetection,
         /// <summary>A file of an offline server that prints; the client detects its size.</summary>
         [EnumMember] OfflineWithPrint,
+        /// <summary>
+        /// A file transfer with the extended size detection on the client; same as <see cref="OfflineWithPrint"/>: the
+        /// offline file routing has the client detect the file where it is and the offline file detail manager waits for
+        /// no download.
+        /// </summary>
+        [EnumMember] RequestFileTransferWithExtendedClientFileSizeDetection = OfflineWithPrint,
         /// <summary>A file whose size is detected with the extended detection.</summary>
         [EnumMember] ExtendedFileSizeDetection,
         /// <summary>A file pushed to the client's own folder after its release.</summary>
         [EnumMember] PushToOwnFolderAfterRelease,
-        /// <summary>A file transfer without a size detection on the client.</summary>
-        [EnumMember] RequestFileTransferWithoutClientFileSizeDetection,
-        /// <summary>A file transfer with the extended size detection on the client.</summary>
-        [EnumMember] RequestFileTransferWithExtendedClientFileSizeDetection,
         /// <summary>A file sent back to the client.</summary>
         [EnumMember] SendFileBackToClient,
         /// <summary>A preview sent to the client.</summary>
