@@ -125,7 +125,7 @@ namespace De.Lantavo.Server
                 service => service.ServiceCallbackRequestFileDetailDetection(
                     detectionCard.InteractionId,
                     detectionCard.CustomId,
-                    LantavoFileInfoBasic.CreateFrom(detectionCard.FileInfoBasic),
+                    detectionCard.FileInfoBasic,
                     interactionCard.InteractionCategory == LantavoInteractionCategory.OfflineWithPrint,
                     interactionCard.DetectColor));
         }

@@ -185,7 +185,7 @@ namespace Lantavo.Stubs.PrintService
         {
         }
 
-        public void ServiceCallbackRequestFileDetailDetection(Guid interactionId, Guid? customId, LantavoFileInfoBasic fileInfoBasic, bool offlineWithPrint, bool detectColor)
+        public void ServiceCallbackRequestFileDetailDetection(Guid interactionId, Guid? customId, ILantavoFileInfoBasic fileInfoBasic, bool offlineWithPrint, bool detectColor)
         {
         }
 
