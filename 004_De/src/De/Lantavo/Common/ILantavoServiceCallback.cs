@@ -98,6 +98,7 @@ namespace De.Lantavo.Common
         /// <param name="offlineWithPrint">Whether the file is printed from an offline client.</param>
         /// <param name="detectColor">Whether the colors are detected too.</param>
         [OperationContract(IsOneWay = true)]
+        [ServiceKnownType(typeof(FileSystem.LantavoFileInfoBasic))]
         void ServiceCallbackRequestFileDetailDetection(Guid interactionId, Guid? customId, FileSystem.ILantavoFileInfoBasic fileInfoBasic, bool offlineWithPrint, bool detectColor);
 
         /// <summary>Sends the job file with the file detail as the size detection initialized it.</summary>
