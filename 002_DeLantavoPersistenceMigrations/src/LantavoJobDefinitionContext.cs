@@ -88,8 +88,6 @@ namespace De.Lantavo.Persistence
 
             modelBuilder.Entity<LantavoJobItem>().ToTable("JobItems").HasKey(x => x.Id)
                 .Property(x => x.Id).HasDatabaseGeneratedOption(DatabaseGeneratedOption.None);
-            modelBuilder.Entity<LantavoJobItem>().Ignore(x => x.SetCollate).Ignore(x => x.MediaSizeGroup)
-                .Ignore(x => x.ConcurrentPrint).Ignore(x => x.DoPrintSetSeparator).Ignore(x => x.DoPrintJobSeparator).Ignore(x => x.PresetId);
             modelBuilder.Entity<LantavoJobItem>().HasMany(x => x.JobFiles).WithRequired(x => x.JobItem).WillCascadeOnDelete(true);
 
             modelBuilder.Entity<LantavoJobFile>().ToTable("JobFiles").HasKey(x => x.Id)
@@ -99,7 +97,7 @@ namespace De.Lantavo.Persistence
 
             modelBuilder.Entity<LantavoJobPage>().ToTable("JobPages").HasKey(x => x.Id)
                 .Property(x => x.Id).HasDatabaseGeneratedOption(DatabaseGeneratedOption.None);
-            modelBuilder.Entity<LantavoJobPage>().Ignore(x => x.IsInkedArea).Ignore(x => x.JobItem);
+            modelBuilder.Entity<LantavoJobPage>().Ignore(x => x.JobItem);
             modelBuilder.Entity<LantavoJobPage>().HasMany(x => x.JobAreas).WithRequired(x => x.JobPage).WillCascadeOnDelete(true);
 
             modelBuilder.Entity<LantavoJobArea>().ToTable("JobAreas").HasKey(x => x.Id)

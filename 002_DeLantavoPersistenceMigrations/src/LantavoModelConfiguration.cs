@@ -8,7 +8,8 @@ namespace De.Lantavo.Persistence
 
     /// <summary>
     /// What the contexts share in building their models: members whose type is neither a column type nor an
-    /// entity of the model (settings objects, lists of page details) are not stored.
+    /// entity of the model (settings objects, lists of page details) are left out; the job parts and file details
+    /// keep them in their <c>StoredMembers</c> column.
     /// </summary>
     internal static class LantavoModelConfiguration
     {

@@ -11,6 +11,8 @@ namespace De.Lantavo.Common.Model
     [DataContract]
     public class LantavoFileDetail
     {
+        private static readonly string[] StoredMemberNames = { nameof(PageDetails) };
+
         /// <summary>
         /// Creates the object with its default values.
         /// </summary>
@@ -78,6 +80,15 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public List<LantavoPageDetail> PageDetails { get; set; }
+
+        /// <summary>
+        /// The page details as the job database keeps them (<see cref="LantavoStoredMembers"/>); not sent.
+        /// </summary>
+        public string StoredMembers
+        {
+            get { return LantavoStoredMembers.Write(this, StoredMemberNames); }
+            set { LantavoStoredMembers.Read(this, value, StoredMemberNames); }
+        }
 
         /// <summary>
         /// The page with an index; null when it was not found (yet).

@@ -11,6 +11,14 @@ namespace De.Lantavo.Common.Model
     [DataContract(IsReference = true)]
     public class LantavoJobArea : ILantavoJobCreationListItem
     {
+        private static readonly string[] StoredMemberNames =
+        {
+            nameof(AbsoluteRectangle), nameof(PrintQualitySetting), nameof(PrintSetting), nameof(PanelSetting),
+            nameof(EffectiveScalingPlacement), nameof(Finishing), nameof(MediaIdentifier), nameof(UsedMediaIdentifier),
+            nameof(Rectangle), nameof(PrintModeIdentifier), nameof(UsedPrintModeIdentifier), nameof(ScalingSetting),
+            nameof(PlacementSetting), nameof(HpglSetting), nameof(PsSetting), nameof(TechnicalLabel),
+        };
+
         /// <summary>
         /// Creates an area covering nothing.
         /// </summary>
@@ -252,6 +260,15 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public string DisplayName { get; set; }
+
+        /// <summary>
+        /// The settings objects as the job database keeps them (<see cref="LantavoStoredMembers"/>); not sent.
+        /// </summary>
+        public string StoredMembers
+        {
+            get { return LantavoStoredMembers.Write(this, StoredMemberNames); }
+            set { LantavoStoredMembers.Read(this, value, StoredMemberNames); }
+        }
 
         /// <summary>
         /// The providers (targets, page sizes, user accounting, workflow settings) the area's settings are worked

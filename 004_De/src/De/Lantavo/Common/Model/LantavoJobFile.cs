@@ -11,6 +11,8 @@ namespace De.Lantavo.Common.Model
     [DataContract(IsReference = true)]
     public class LantavoJobFile : ILantavoJobCreationListItem
     {
+        private static readonly string[] StoredMemberNames = { nameof(ScanSetting) };
+
         /// <summary>
         /// Creates a file without pages.
         /// </summary>
@@ -78,6 +80,15 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public LantavoScanSetting ScanSetting { get; set; }
+
+        /// <summary>
+        /// The scan setting as the job database keeps it (<see cref="LantavoStoredMembers"/>); not sent.
+        /// </summary>
+        public string StoredMembers
+        {
+            get { return LantavoStoredMembers.Write(this, StoredMemberNames); }
+            set { LantavoStoredMembers.Read(this, value, StoredMemberNames); }
+        }
 
         /// <summary>
         /// Gives the objects of all pages of the file.

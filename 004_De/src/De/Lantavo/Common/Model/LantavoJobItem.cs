@@ -12,6 +12,8 @@ namespace De.Lantavo.Common.Model
     [DataContract(IsReference = true)]
     public class LantavoJobItem : ILantavoJobCreationListItem
     {
+        private static readonly string[] StoredMemberNames = { nameof(AccountingSetting), nameof(PrintSetting) };
+
         /// <summary>
         /// Creates a job without files.
         /// </summary>
@@ -162,6 +164,15 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public int PresetId { get; set; }
+
+        /// <summary>
+        /// The accounting and print settings as the job database keeps them (<see cref="LantavoStoredMembers"/>); not sent.
+        /// </summary>
+        public string StoredMembers
+        {
+            get { return LantavoStoredMembers.Write(this, StoredMemberNames); }
+            set { LantavoStoredMembers.Read(this, value, StoredMemberNames); }
+        }
 
         /// <summary>
         /// Forgets the black and white points calculated from an image for the adaptive filters of every area, so

@@ -9,6 +9,8 @@ namespace De.Lantavo.Common.Model
     [DataContract(IsReference = true)]
     public class LantavoJobObject
     {
+        private static readonly string[] StoredMemberNames = { nameof(CostTrackingData) };
+
         /// <summary>
         /// Creates the object with its default values.
         /// </summary>
@@ -101,5 +103,14 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public LantavoRotation EffectiveRotation { get; set; }
+
+        /// <summary>
+        /// The cost tracking data as the job database keeps it (<see cref="LantavoStoredMembers"/>); not sent.
+        /// </summary>
+        public string StoredMembers
+        {
+            get { return LantavoStoredMembers.Write(this, StoredMemberNames); }
+            set { LantavoStoredMembers.Read(this, value, StoredMemberNames); }
+        }
     }
 }

@@ -9,6 +9,8 @@ namespace De.Lantavo.Common.Model
     [DataContract(IsReference = true)]
     public class LantavoJobPanel
     {
+        private static readonly string[] StoredMemberNames = { nameof(Rectangle), nameof(ScaledAbsoluteOutputRectangle) };
+
         /// <summary>
         /// Creates the object with its default values.
         /// </summary>
@@ -66,6 +68,15 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         [DataMember]
         public List<LantavoJobObject> JobObjects { get; set; }
+
+        /// <summary>
+        /// The rectangles as the job database keeps them (<see cref="LantavoStoredMembers"/>); not sent.
+        /// </summary>
+        public string StoredMembers
+        {
+            get { return LantavoStoredMembers.Write(this, StoredMemberNames); }
+            set { LantavoStoredMembers.Read(this, value, StoredMemberNames); }
+        }
 
         /// <summary>
         /// Whether the panel can be printed under the host printer's setting: it has an output size, and where

@@ -10,12 +10,12 @@ namespace De.Lantavo.Common.Model
     {
         /// <summary>Small (128 x 96).</summary>
         [EnumMember]
-        Small = 0,
+        Small = 1,
         /// <summary>Medium (400 x 300).</summary>
         [EnumMember]
-        Medium = 1,
+        Medium = 2,
         /// <summary>Large (1024 x 768).</summary>
         [EnumMember]
-        Large = 2,
+        Large = 3,
     }
 }
