@@ -110,7 +110,7 @@ namespace De.Lantavo.Persistence
         }
 
         /// <summary>
-        /// Lists the subsets of the templates that match a condition.
+        /// Lists the subsets of the visible templates that match a condition (a deleted template is hidden).
         /// </summary>
         /// <param name="predicate">The condition.</param>
         /// <returns>The subsets of the matching templates.</returns>
@@ -118,7 +118,7 @@ namespace De.Lantavo.Persistence
         {
             lock (_syncTemplates)
             {
-                return ReadTemplates().Where(predicate).Select(x => new LantavoJobTemplateSubset(x)).ToList();
+                return ReadTemplates().Where(x => x.JobItem.IsVisible).Where(predicate).Select(x => new LantavoJobTemplateSubset(x)).ToList();
             }
         }
 

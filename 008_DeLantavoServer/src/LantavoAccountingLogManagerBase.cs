@@ -87,7 +87,8 @@ namespace De.Lantavo.Server
         /// <param name="jobItem">The job the entry accounts for.</param>
         protected void FillBaseAccountingDataEntry(LantavoBaseAccountingDataEntry data, LantavoJobItem jobItem)
         {
-            LantavoUser user = UserAccountingProvider.GetUserBySid(jobItem.AccountingSetting?.UserSid);
+            string userSid = jobItem.AccountingSetting?.UserSid;
+            LantavoUser user = string.IsNullOrEmpty(userSid) ? null : UserAccountingProvider.GetUserBySid(userSid);
             data.UserName = user != null ? user.DisplayName : jobItem.JobOwner;
             List<LantavoJobAccountingValue> accountingValues = jobItem.AccountingSetting?.AccountingValues ?? new List<LantavoJobAccountingValue>();
             data.JobNumber = accountingValues.Count > 0 ? accountingValues[0].Value : string.Empty;

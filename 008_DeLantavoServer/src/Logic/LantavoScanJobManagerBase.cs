@@ -233,6 +233,12 @@ namespace De.Lantavo.Server.Logic
             {
                 Directory.CreateDirectory(GraphicsEngineDebugPath);
                 string target = Path.Combine(GraphicsEngineDebugPath, Path.GetFileName(logFile));
+                if (Path.GetFullPath(target) == Path.GetFullPath(logFile))
+                {
+                    // The engine wrote the log into the folder already: it is kept there.
+                    return;
+                }
+
                 File.Delete(target);
                 File.Move(logFile, target);
             }

@@ -37,11 +37,15 @@ namespace De.Lantavo.Common
     /// <see cref="IsSentToPrinting"/>, <see cref="IsPrinted"/>); a job goes to the history when its
     /// statuses lie within <see cref="SelfDeleted"/> | <see cref="UserDeleted"/> | <see cref="IsPrinted"/>,
     /// and a removed job does when they lie within <see cref="SetToRepeatPrintFromApplicationMask"/>, so
-    /// this mask is the same union and <see cref="IsPrinted"/> holds every final print status.</item>
+    /// this mask is the same union and <see cref="IsPrinted"/> holds every final print status and the final
+    /// statuses of a scan job (its files post-processed, its objects those of the scan template,
+    /// <see cref="StampsAdded"/>, which no printer takes).</item>
     /// <item>A job can be opened when it holds only <see cref="Complete"/>, <see cref="Stored"/> and
-    /// <see cref="Waiting"/> objects, and a copy of all its items keeps the <see cref="Complete"/> ones:
-    /// complete is printed. <see cref="Completed"/> adds printing finished, <see cref="CompletedOutput"/>
-    /// the output location.</item>
+    /// <see cref="Waiting"/> objects, and a copy of all its items keeps the <see cref="Complete"/> ones
+    /// while it resets the others, printed ones too, so that they are printed again: complete is an object
+    /// that needs nothing more, a bit of its own. A job leaves the pending queue when it holds only failed,
+    /// cancelled, <see cref="Completed"/> (printed, printing finished, a scan job's final statuses) and
+    /// <see cref="CompletedOutput"/> (printed into the output) statuses.</item>
     /// <item>The notification manager drops <see cref="ProcessingFinishedSuccessfully"/> and
     /// <see cref="LocallyForwarded"/> from a removed job's statuses, compares the rest with
     /// <see cref="FinishedSpooling"/> and tests <see cref="JobLocationOutput"/> on its own, and one removal
@@ -110,8 +114,8 @@ namespace De.Lantavo.Common
 
         /// <summary>The printer printed the object.</summary>
         Printed = 1 << 10,
-        /// <summary>Same as <see cref="Printed"/>.</summary>
-        Complete = Printed,
+        /// <summary>The object needs nothing more: a copy of all of the job keeps it as it is.</summary>
+        Complete = 1 << 30,
         /// <summary>A pause of the job is requested.</summary>
         PauseRequested = 1 << 11,
         /// <summary>The printing of the object is finished (also when it was taken out of the queue).</summary>
@@ -170,10 +174,11 @@ namespace De.Lantavo.Common
         IsSendingToPrinting = InSendingToPrinter | Interrupted,
         /// <summary>The object was sent or is printing.</summary>
         IsSentToPrinting = StatusSentSuccessfully | Printing,
-        /// <summary>Every final print status.</summary>
-        IsPrinted = Printed | PrintingFinished | Canceled | Timeout | Discarded | LocallyForwarded | JobLocationOutput | ProcessingFinishedSuccessfully,
-        /// <summary>Printed or printing finished.</summary>
-        Completed = Printed | PrintingFinished,
+        /// <summary>Every final print status, and a scan job's post-processed files and its objects, which no printer takes.</summary>
+        IsPrinted = Printed | PrintingFinished | Canceled | Timeout | Discarded | LocallyForwarded | JobLocationOutput | ProcessingFinishedSuccessfully
+            | HasPostScanProcessed | StampsAdded,
+        /// <summary>Printed or printing finished; a scan job's post-processed files and its objects.</summary>
+        Completed = Printed | PrintingFinished | HasPostScanProcessed | StampsAdded,
         /// <summary>Printed into the printer's output.</summary>
         CompletedOutput = Printed | JobLocationOutput,
         /// <summary>The spooled job finished: printed into the output.</summary>

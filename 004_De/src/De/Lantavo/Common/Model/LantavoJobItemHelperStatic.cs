@@ -413,7 +413,7 @@ namespace De.Lantavo.Common.Model
                             jobPanel.Id = LantavoIdGenerator.NextInt64();
                             if (onlyNotPrintedItems)
                             {
-                                jobPanel.JobObjects.RemoveAll(x => x.Status.HasAny(LantavoProcessingStatuses.Complete));
+                                jobPanel.JobObjects.RemoveAll(x => x.Status.HasAny(LantavoProcessingStatuses.Printed));
                             }
                             foreach (var jobObject in jobPanel.JobObjects)
                             {

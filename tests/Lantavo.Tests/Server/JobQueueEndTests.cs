@@ -1,0 +1,130 @@
+namespace Lantavo.Tests.Server
+{
+    using System;
+    using System.Diagnostics;
+    using System.IO;
+    using System.Linq;
+    using System.Threading;
+    using De.Lantavo.Common;
+    using De.Lantavo.Common.FileSystem;
+    using De.Lantavo.Common.Model;
+    using De.Lantavo.Server;
+    using Lantavo.Tests.GraphicsEngine;
+    using Xunit;
+
+    /// <summary>
+    /// Where jobs end, through the server's start with the print-service stand-in: a printed job repeated as a whole is
+    /// printed again (and a deleted user template is no longer listed); a scan job, with a session of the test playing
+    /// the scan service, ends in the history once the scan job manager has post-processed its scanned file.
+    /// </summary>
+    [Collection(nameof(Lantavo.Tests.Persistence.PersistenceTests))]
+    public sealed class JobQueueEndTests : IDisposable
+    {
+        private static readonly TimeSpan Wait = TimeSpan.FromSeconds(60);
+        private readonly StartedServer _server = new StartedServer();
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "lantavo-queue-end-" + Guid.NewGuid().ToString("N"));
+        private readonly Process _printService;
+
+        public JobQueueEndTests()
+        {
+            var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LantavoPrintService.exe");
+            _printService = Process.Start(new ProcessStartInfo("mono", $"\"{exe}\" {_server.Host.Address} \"{Path.Combine(_folder, "out")}\"") { UseShellExecute = false });
+        }
+
+        public void Dispose()
+        {
+            _printService.Kill();
+            _printService.WaitForExit(10000);
+            _printService.Dispose();
+            _server.Dispose();
+            Directory.Delete(_folder, true);
+        }
+
+        [Fact]
+        public void APrintedJobRepeatedWithRestartAllIsPrintedAgainAndADeletedTemplateIsNotListed()
+        {
+            using (var client = LogOn(LantavoClientTypes.GenericClient))
+            {
+                var c = client.Channel;
+                var jobFile = NewJobWithAFile(client, LantavoJobTypes.PrintColor);
+                var jobItem = jobFile.JobItem;
+                jobFile.JobPages.Single().JobAreas.Single().RequestedFeederType = LantavoFeederType.Roll;
+
+                // A user template made from the job is listed until it is deleted.
+                var templateId = c.ServiceCreateTemplate(jobItem, 0, "plans", "S-1", false);
+                Assert.Contains(c.ServiceGetUserTemplateSubsets(), x => x.Id == templateId);
+                c.ServiceDeleteTemplate(templateId);
+                Assert.DoesNotContain(c.ServiceGetUserTemplateSubsets(), x => x.Id == templateId);
+
+                // The printed job, repeated as a whole, is printed again: a second print file.
+                c.ServiceSubmitJobItem(jobItem, LantavoSubmissionMode.SubmitToQueue, Guid.Empty);
+                string output = Path.Combine(_folder, "out");
+                Assert.True(SpinWait.SpinUntil(() => Directory.Exists(output) && Directory.GetFiles(output).Length == 1 && c.ServiceGetJobsInQueue(LantavoJobQueue.History).Any(x => x.Id == jobItem.Id), Wait), "not printed");
+                c.ServiceModifyJobStatus(new[] { jobItem.Id }, LantavoJobItemModification.RestartAll, Guid.Empty);
+                Assert.True(SpinWait.SpinUntil(() => Directory.GetFiles(output).Length == 2, Wait), "not printed again");
+            }
+        }
+
+        [Fact]
+        public void AScannedJobIsPostProcessedEndsInTheHistoryKeepsItsEngineLogAndIsAccountedForItsOwner()
+        {
+            using (var client = LogOn(LantavoClientTypes.ScanService))
+            {
+                var c = client.Channel;
+                var jobFile = NewJobWithAFile(client, LantavoJobTypes.ScanColor);
+                var jobItem = jobFile.JobItem;
+                jobItem.JobOwner = "Anna";
+
+                // The scanned file waits for its post-processing; its objects are those of the scan template, for no printer.
+                jobFile.ScanStatus = LantavoProcessingStatuses.WaitingForDevice;
+                foreach (var jobObject in jobFile.AllJobObjects())
+                {
+                    jobObject.Status = LantavoProcessingStatuses.StampsAdded;
+                }
+
+                c.ServiceSubmitJobItem(jobItem, LantavoSubmissionMode.SubmitToQueue, Guid.Empty);
+                Assert.True(SpinWait.SpinUntil(() => c.ServiceGetJobsInQueue(LantavoJobQueue.History).Any(x => x.Id == jobItem.Id), Wait), "not in the history");
+                var done = c.ServiceGetJobsInQueue(LantavoJobQueue.History).Single(x => x.Id == jobItem.Id).JobFileSubsets.Single();
+                Assert.Equal(LantavoProcessingStatuses.HasPostScanProcessed, done.ScanStatus);
+                string output = Path.GetFileName(Path.ChangeExtension(jobFile.FileDetail.FilePoolFileName, jobFile.ScanSetting.FileFormatOutputSetting.DefaultExtension));
+                Assert.Contains(Directory.GetFiles(_server.Setting.GraphicsEngineDebugPath, "gff_*.log"), x => File.ReadAllText(x).Contains(output));
+
+                // The scan service accounts for the job, which has no user id: the line names its owner.
+                jobFile.ScanFinishedAt = done.ScanFinishedAt;
+                c.ServiceScanAccounting(jobItem);
+                Assert.Contains("\"Anna\"", File.ReadAllText(Directory.GetFiles(_server.Setting.AccountingLogDirectory, "ScanLog-*.Log").Single()));
+            }
+        }
+
+        /// <summary>Once the host printer is there, a client logged on as a guest.</summary>
+        private ServiceClient LogOn(LantavoClientTypes clientType)
+        {
+            var printer = _server.Get<ILantavoTargetManager>();
+            Assert.True(SpinWait.SpinUntil(() => printer.HostPrinter?.IsAvailable == true && printer.HostPrinter.PrinterStateInfo.Feeders.Any(), Wait), "no printer");
+            var client = new ServiceClient(_server.Host.Address);
+            client.Channel.ServiceLogOn(Guid.NewGuid(), clientType);
+            client.Channel.ServiceAuthenticateUserAsync(new LantavoCredential { Identifier = "Administrator", Password = "wrong" }).Wait();
+            return client;
+        }
+
+        /// <summary>A new job of the client with an uploaded raster file.</summary>
+        private LantavoJobFile NewJobWithAFile(ServiceClient client, LantavoJobTypes jobType)
+        {
+            var c = client.Channel;
+            var customId = Guid.NewGuid();
+            c.ServiceConstructNewJobItem(customId, new LantavoTemplateRequestOption { JobType = jobType });
+            var constructed = client.Next(nameof(ILantavoServiceCallback.ServiceCallbackHandleJobItemResult));
+            var image = EngineCoreTests.CreateImage(Directory.CreateDirectory(_folder).FullName);
+            var interactionId = Guid.NewGuid();
+            c.ServiceInitiateFileInteraction(interactionId, customId, LantavoInteractionCategory.FileForAdd, new LantavoFileInfoBasic(5, image), new LantavoFileDetectionOption { TemplateId = (Guid)constructed[3] });
+            client.Next(nameof(ILantavoServiceCallback.ServiceCallbackProcessFileInteractionReply));
+            c.ServiceBeginSaveFile(interactionId);
+            c.ServiceSaveFilePackage(interactionId, File.ReadAllBytes(image));
+            c.ServiceEndSaveFile(interactionId);
+            var jobFile = (LantavoJobFile)client.Next(nameof(ILantavoServiceCallback.ServiceCallbackHandleFileDetailFinished))[2];
+            jobFile.JobItem = (LantavoJobItem)constructed[2];
+            jobFile.JobItem.JobFiles.Add(jobFile);
+            return jobFile;
+        }
+    }
+}
