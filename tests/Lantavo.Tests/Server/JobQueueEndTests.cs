@@ -77,11 +77,6 @@ namespace Lantavo.Tests.Server
 
                 // The scanned file waits for its post-processing; its objects are those of the scan template, for no printer.
                 jobFile.ScanStatus = LantavoProcessingStatuses.WaitingForDevice;
-                foreach (var jobObject in jobFile.AllJobObjects())
-                {
-                    jobObject.Status = LantavoProcessingStatuses.StampsAdded;
-                }
-
                 c.ServiceSubmitJobItem(jobItem, LantavoSubmissionMode.SubmitToQueue, Guid.Empty);
                 Assert.True(SpinWait.SpinUntil(() => c.ServiceGetJobsInQueue(LantavoJobQueue.History).Any(x => x.Id == jobItem.Id), Wait), "not in the history");
                 var done = c.ServiceGetJobsInQueue(LantavoJobQueue.History).Single(x => x.Id == jobItem.Id).JobFileSubsets.Single();

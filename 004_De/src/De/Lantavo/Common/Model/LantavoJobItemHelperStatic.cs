@@ -289,7 +289,8 @@ namespace De.Lantavo.Common.Model
 
         /// <summary>
         /// Creates the job page of a page of a file after a page of a template: its areas, panels and objects
-        /// with the template's settings and new ids, not yet processed, each area covering the page.
+        /// with the template's settings and new ids, its objects with the template's status (a scan template's are
+        /// <see cref="LantavoProcessingStatuses.StampsAdded"/>), each area covering the page.
         /// </summary>
         /// <param name="pageDetail">The page's number and the file it is in.</param>
         /// <param name="templateJobPage">The page of a template the defaults are taken from.</param>
@@ -318,7 +319,9 @@ namespace De.Lantavo.Common.Model
                 }
                 foreach (var jobObject in jobArea.JobPanels.SelectMany(x => x.JobObjects))
                 {
+                    var templateStatus = jobObject.Status;
                     ResetJobObject(jobObject);
+                    jobObject.Status = templateStatus;
                 }
             }
 
