@@ -264,7 +264,7 @@ namespace De.Lantavo.Server
 					}
 				}
 			}
-			catch (Exception ex) when (ex is CommunicationException || ex is TimeoutException || ex is ObjectDisposedException || ex is System.IO.IOException)
+			catch (Exception ex) when (ex is CommunicationException || ex is TimeoutException || ex is InvalidOperationException || ex is System.IO.IOException)
 			{
 				lock (_lock)
 				{

@@ -6,6 +6,7 @@ namespace De.Lantavo.Server
 	using System.Linq;
 	using System.ServiceModel;
 	using System.ServiceModel.Channels;
+	using System.ServiceModel.Description;
 
 	using Ninject;
 
@@ -56,6 +57,12 @@ namespace De.Lantavo.Server
 			Address = new UriBuilder(Uri.UriSchemeNetTcp, hostName, port, "LantavoServer").Uri;
 			_serviceHost = new ServiceHost(typeof(LantavoServerCore), Address);
 			LantavoTaskOperationBehavior.Apply(_serviceHost.AddServiceEndpoint(typeof(ILantavoService), binding, string.Empty));
+			foreach (var operation in _serviceHost.Description.Endpoints[0].Contract.Operations)
+			{
+				operation.Behaviors.Remove<DataContractSerializerOperationBehavior>();
+				operation.Behaviors.Add(new DataContractSerializerOperationBehavior(operation) { DataContractSurrogate = new LantavoWritableCollectionSurrogate() });
+			}
+
 			_serviceHost.Description.Behaviors.Add(new LantavoNinjectServiceBehavior(Kernel));
 			_serviceHost.Open();
 			LantavoTracer.TraceInfo("Server listening on {0}.", Address);
@@ -82,7 +89,7 @@ namespace De.Lantavo.Server
 			binding.ReaderQuotas.MaxDepth = 256;
 			var elements = binding.CreateBindingElements().Where(x => !(x is TransactionFlowBindingElement)).ToList();
 			elements.Insert(0, new LantavoCallbackReplyBindingElement());
-			return new CustomBinding(elements);
+			return new CustomBinding(elements) { ReceiveTimeout = binding.ReceiveTimeout, SendTimeout = binding.SendTimeout };
 		}
 
 		/// <summary>
