@@ -59,8 +59,14 @@ namespace De.Lantavo.Server
 			LantavoTaskOperationBehavior.Apply(_serviceHost.AddServiceEndpoint(typeof(ILantavoService), binding, string.Empty));
 			foreach (var operation in _serviceHost.Description.Endpoints[0].Contract.Operations)
 			{
-				operation.Behaviors.Remove<DataContractSerializerOperationBehavior>();
-				operation.Behaviors.Add(new DataContractSerializerOperationBehavior(operation) { DataContractSurrogate = new LantavoWritableCollectionSurrogate() });
+				var serializer = operation.Behaviors.Find<DataContractSerializerOperationBehavior>();
+				if (serializer == null)
+				{
+					serializer = new DataContractSerializerOperationBehavior(operation);
+					operation.Behaviors.Add(serializer);
+				}
+
+				serializer.DataContractSurrogate = new LantavoWritableCollectionSurrogate();
 			}
 
 			_serviceHost.Description.Behaviors.Add(new LantavoNinjectServiceBehavior(Kernel));
