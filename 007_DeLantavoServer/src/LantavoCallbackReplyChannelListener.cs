@@ -11,17 +11,28 @@ namespace De.Lantavo.Server
 	/// <summary>
 	/// Hands out the session channels of the inner listener as <see cref="LantavoCallbackReplyChannel"/>s.
 	/// </summary>
-	internal sealed class LantavoCallbackReplyChannelListener : ChannelListenerBase<IDuplexSessionChannel>
+	internal sealed class LantavoCallbackReplyChannelListener : ChannelListenerBase<IDuplexSessionChannel>, IDefaultCommunicationTimeouts
 	{
 		private readonly IChannelListener<IDuplexSessionChannel> _inner;
+		private readonly IDefaultCommunicationTimeouts _timeouts;
 
 		public LantavoCallbackReplyChannelListener(IChannelListener<IDuplexSessionChannel> inner, IDefaultCommunicationTimeouts timeouts)
 			: base(timeouts)
 		{
 			_inner = inner;
+			_timeouts = timeouts;
 		}
 
 		public override Uri Uri => _inner.Uri;
+
+		// The dispatcher takes its timeouts from here; Mono's generic listener base keeps those it is given to itself.
+		TimeSpan IDefaultCommunicationTimeouts.CloseTimeout => _timeouts.CloseTimeout;
+
+		TimeSpan IDefaultCommunicationTimeouts.OpenTimeout => _timeouts.OpenTimeout;
+
+		TimeSpan IDefaultCommunicationTimeouts.ReceiveTimeout => _timeouts.ReceiveTimeout;
+
+		TimeSpan IDefaultCommunicationTimeouts.SendTimeout => _timeouts.SendTimeout;
 
 		public override T GetProperty<T>()
 		{
