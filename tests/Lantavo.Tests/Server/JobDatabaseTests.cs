@@ -1,17 +1,14 @@
 namespace Lantavo.Tests.Server
 {
     using System;
-    using System.Diagnostics;
     using System.Drawing;
     using System.IO;
     using System.Linq;
     using System.Threading;
     using De.Lantavo.Common;
-    using De.Lantavo.Common.FileSystem;
     using De.Lantavo.Common.Model;
     using De.Lantavo.Persistence;
     using De.Lantavo.Server;
-    using Lantavo.Tests.GraphicsEngine;
     using Xunit;
 
     /// <summary>
@@ -23,18 +20,15 @@ namespace Lantavo.Tests.Server
     {
         private static readonly TimeSpan Wait = TimeSpan.FromSeconds(60);
         private readonly StartedServer _server = new StartedServer();
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "lantavo-jobdb-" + Guid.NewGuid().ToString("N"));
+        private readonly PrintServiceProcess _printService;
         private readonly ServiceClient _client;
-        private readonly Process _printService;
         private readonly ILantavoTargetManager _printer;
 
         public JobDatabaseTests()
         {
-            var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LantavoPrintService.exe");
-            _printService = Process.Start(new ProcessStartInfo("mono", $"\"{exe}\" {_server.Host.Address} \"{Path.Combine(_folder, "out")}\"") { UseShellExecute = false });
+            _printService = new PrintServiceProcess(_server, "lantavo-jobdb");
+            _printService.WaitForPrinter(Wait);
             _printer = _server.Get<ILantavoTargetManager>();
-            Assert.True(SpinWait.SpinUntil(() => _printer.HostPrinter?.IsAvailable == true && _printer.HostPrinter.PrinterStateInfo.Feeders.Any(), Wait), "no printer");
-            Directory.CreateDirectory(_folder);
             _client = new ServiceClient(_server.Host.Address);
             _client.Channel.ServiceLogOn(Guid.NewGuid(), LantavoClientTypes.GenericClient);
             _client.Channel.ServiceAuthenticateUserAsync(new LantavoCredential { Identifier = "Administrator", Password = "wrong" }).Wait();
@@ -43,31 +37,14 @@ namespace Lantavo.Tests.Server
         public void Dispose()
         {
             _client.Dispose();
-            _printService.Kill();
-            _printService.WaitForExit(10000);
             _printService.Dispose();
             _server.Dispose();
-            Directory.Delete(_folder, true);
         }
 
         /// <summary>A new job with the client's uploaded raster file (200 x 100 px), its detail finished.</summary>
         private LantavoJobItem JobWithFile()
         {
-            var customId = Guid.NewGuid();
-            _client.Channel.ServiceConstructNewJobItem(customId, new LantavoTemplateRequestOption { JobType = LantavoJobTypes.PrintColor });
-            var constructed = _client.Next(nameof(ILantavoServiceCallback.ServiceCallbackHandleJobItemResult));
-            var jobItem = (LantavoJobItem)constructed[2];
-            var image = EngineCoreTests.CreateImage(_folder);
-            var interactionId = Guid.NewGuid();
-            _client.Channel.ServiceInitiateFileInteraction(interactionId, customId, LantavoInteractionCategory.FileForAdd, new LantavoFileInfoBasic(5, image), new LantavoFileDetectionOption { TemplateId = (Guid)constructed[3] });
-            _client.Next(nameof(ILantavoServiceCallback.ServiceCallbackProcessFileInteractionReply));
-            _client.Channel.ServiceBeginSaveFile(interactionId);
-            _client.Channel.ServiceSaveFilePackage(interactionId, File.ReadAllBytes(image));
-            _client.Channel.ServiceEndSaveFile(interactionId);
-            var jobFile = (LantavoJobFile)_client.Next(nameof(ILantavoServiceCallback.ServiceCallbackHandleFileDetailFinished))[2];
-            jobFile.JobItem = jobItem;
-            jobItem.JobFiles.Add(jobFile);
-            return jobItem;
+            return _client.NewJobWithAFile(LantavoJobTypes.PrintColor, _printService.Folder).JobItem;
         }
 
         [Fact]
@@ -105,7 +82,7 @@ namespace Lantavo.Tests.Server
             LantavoJobItemSubset printed = null;
             Assert.True(SpinWait.SpinUntil(() => (printed = _client.Channel.ServiceGetJobsInQueue(LantavoJobQueue.History).SingleOrDefault()) != null, Wait), "not printed");
             Assert.Equal(LantavoProcessingStatuses.Printed, printed.GetStatuses());
-            Assert.Single(Directory.GetFiles(Path.Combine(_folder, "out")));
+            Assert.Single(Directory.GetFiles(_printService.Output));
             var used = LantavoJobStorage.RetrieveJobItemById(printed.Id).AllJobAreas().Single();
             Assert.Equal((media.Identifier.MediaId, printMode.PrintModeId), (used.UsedMediaIdentifier.MediaId, used.UsedPrintModeIdentifier.PrintModeId));
         }

@@ -1,15 +1,12 @@
 namespace Lantavo.Tests.Server
 {
     using System;
-    using System.Diagnostics;
     using System.IO;
     using System.Linq;
     using System.Threading;
     using De.Lantavo.Common;
-    using De.Lantavo.Common.FileSystem;
     using De.Lantavo.Common.Model;
     using De.Lantavo.Server;
-    using Lantavo.Tests.GraphicsEngine;
     using Xunit;
 
     /// <summary>
@@ -22,22 +19,17 @@ namespace Lantavo.Tests.Server
     {
         private static readonly TimeSpan Wait = TimeSpan.FromSeconds(60);
         private readonly StartedServer _server = new StartedServer();
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "lantavo-queue-end-" + Guid.NewGuid().ToString("N"));
-        private readonly Process _printService;
+        private readonly PrintServiceProcess _printService;
 
         public JobQueueEndTests()
         {
-            var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LantavoPrintService.exe");
-            _printService = Process.Start(new ProcessStartInfo("mono", $"\"{exe}\" {_server.Host.Address} \"{Path.Combine(_folder, "out")}\"") { UseShellExecute = false });
+            _printService = new PrintServiceProcess(_server, "lantavo-queue-end");
         }
 
         public void Dispose()
         {
-            _printService.Kill();
-            _printService.WaitForExit(10000);
             _printService.Dispose();
             _server.Dispose();
-            Directory.Delete(_folder, true);
         }
 
         [Fact]
@@ -46,7 +38,7 @@ namespace Lantavo.Tests.Server
             using (var client = LogOn(LantavoClientTypes.GenericClient))
             {
                 var c = client.Channel;
-                var jobFile = NewJobWithAFile(client, LantavoJobTypes.PrintColor);
+                var jobFile = client.NewJobWithAFile(LantavoJobTypes.PrintColor, _printService.Folder);
                 var jobItem = jobFile.JobItem;
                 jobFile.JobPages.Single().JobAreas.Single().RequestedFeederType = LantavoFeederType.Roll;
 
@@ -58,7 +50,7 @@ namespace Lantavo.Tests.Server
 
                 // The printed job, repeated as a whole, is printed again: a second print file.
                 c.ServiceSubmitJobItem(jobItem, LantavoSubmissionMode.SubmitToQueue, Guid.Empty);
-                string output = Path.Combine(_folder, "out");
+                string output = _printService.Output;
                 Assert.True(SpinWait.SpinUntil(() => Directory.Exists(output) && Directory.GetFiles(output).Length == 1 && c.ServiceGetJobsInQueue(LantavoJobQueue.History).Any(x => x.Id == jobItem.Id), Wait), "not printed");
                 c.ServiceModifyJobStatus(new[] { jobItem.Id }, LantavoJobItemModification.RestartAll, Guid.Empty);
                 Assert.True(SpinWait.SpinUntil(() => Directory.GetFiles(output).Length == 2, Wait), "not printed again");
@@ -71,7 +63,7 @@ namespace Lantavo.Tests.Server
             using (var client = LogOn(LantavoClientTypes.ScanService))
             {
                 var c = client.Channel;
-                var jobFile = NewJobWithAFile(client, LantavoJobTypes.ScanColor);
+                var jobFile = client.NewJobWithAFile(LantavoJobTypes.ScanColor, _printService.Folder);
                 var jobItem = jobFile.JobItem;
                 jobItem.JobOwner = "Anna";
 
@@ -94,32 +86,11 @@ namespace Lantavo.Tests.Server
         /// <summary>Once the host printer is there, a client logged on as a guest.</summary>
         private ServiceClient LogOn(LantavoClientTypes clientType)
         {
-            var printer = _server.Get<ILantavoTargetManager>();
-            Assert.True(SpinWait.SpinUntil(() => printer.HostPrinter?.IsAvailable == true && printer.HostPrinter.PrinterStateInfo.Feeders.Any(), Wait), "no printer");
+            _printService.WaitForPrinter(Wait);
             var client = new ServiceClient(_server.Host.Address);
             client.Channel.ServiceLogOn(Guid.NewGuid(), clientType);
             client.Channel.ServiceAuthenticateUserAsync(new LantavoCredential { Identifier = "Administrator", Password = "wrong" }).Wait();
             return client;
-        }
-
-        /// <summary>A new job of the client with an uploaded raster file.</summary>
-        private LantavoJobFile NewJobWithAFile(ServiceClient client, LantavoJobTypes jobType)
-        {
-            var c = client.Channel;
-            var customId = Guid.NewGuid();
-            c.ServiceConstructNewJobItem(customId, new LantavoTemplateRequestOption { JobType = jobType });
-            var constructed = client.Next(nameof(ILantavoServiceCallback.ServiceCallbackHandleJobItemResult));
-            var image = EngineCoreTests.CreateImage(Directory.CreateDirectory(_folder).FullName);
-            var interactionId = Guid.NewGuid();
-            c.ServiceInitiateFileInteraction(interactionId, customId, LantavoInteractionCategory.FileForAdd, new LantavoFileInfoBasic(5, image), new LantavoFileDetectionOption { TemplateId = (Guid)constructed[3] });
-            client.Next(nameof(ILantavoServiceCallback.ServiceCallbackProcessFileInteractionReply));
-            c.ServiceBeginSaveFile(interactionId);
-            c.ServiceSaveFilePackage(interactionId, File.ReadAllBytes(image));
-            c.ServiceEndSaveFile(interactionId);
-            var jobFile = (LantavoJobFile)client.Next(nameof(ILantavoServiceCallback.ServiceCallbackHandleFileDetailFinished))[2];
-            jobFile.JobItem = (LantavoJobItem)constructed[2];
-            jobFile.JobItem.JobFiles.Add(jobFile);
-            return jobFile;
         }
     }
 }

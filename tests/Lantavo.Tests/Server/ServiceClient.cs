@@ -3,11 +3,15 @@ namespace Lantavo.Tests.Server
     using System;
     using System.Collections.Concurrent;
     using System.Collections.Generic;
+    using System.IO;
     using System.ServiceModel;
     using De.Lantavo.Common;
+    using De.Lantavo.Common.FileSystem;
     using De.Lantavo.Common.Model;
     using De.Lantavo.Printer;
     using De.Lantavo.Server;
+    using Lantavo.Tests.GraphicsEngine;
+    using Xunit;
 
     /// <summary>A client of the server over net.tcp: its channel, and its callbacks recorded by name with their arguments.</summary>
     [CallbackBehavior(ConcurrencyMode = ConcurrencyMode.Multiple, UseSynchronizationContext = false)]
@@ -28,6 +32,29 @@ namespace Lantavo.Tests.Server
 
         /// <summary>What the test-submit and submit callbacks answer (a print service accepts with true).</summary>
         public Func<string, object[], bool?> Answer { get; set; } = (name, args) => null;
+
+        /// <summary>
+        /// A new job of the client from the default template of its type, with a raster file (made in the folder) that the
+        /// client announced and sent when asked; the job file with its finished details, in the job.
+        /// </summary>
+        public LantavoJobFile NewJobWithAFile(LantavoJobTypes jobType, string folder)
+        {
+            var customId = Guid.NewGuid();
+            Channel.ServiceConstructNewJobItem(customId, new LantavoTemplateRequestOption { JobType = jobType });
+            var constructed = Next(nameof(ILantavoServiceCallback.ServiceCallbackHandleJobItemResult));
+            Assert.Equal(LantavoJobItemResult.Success, constructed[0]);
+            var image = EngineCoreTests.CreateImage(Directory.CreateDirectory(folder).FullName);
+            var interactionId = Guid.NewGuid();
+            Channel.ServiceInitiateFileInteraction(interactionId, customId, LantavoInteractionCategory.FileForAdd, new LantavoFileInfoBasic(5, image), new LantavoFileDetectionOption { TemplateId = (Guid)constructed[3] });
+            Assert.True((bool)Next(nameof(ILantavoServiceCallback.ServiceCallbackProcessFileInteractionReply))[2]);
+            Channel.ServiceBeginSaveFile(interactionId);
+            Channel.ServiceSaveFilePackage(interactionId, File.ReadAllBytes(image));
+            Channel.ServiceEndSaveFile(interactionId);
+            var jobFile = (LantavoJobFile)Next(nameof(ILantavoServiceCallback.ServiceCallbackHandleFileDetailFinished))[2];
+            jobFile.JobItem = (LantavoJobItem)constructed[2];
+            jobFile.JobItem.JobFiles.Add(jobFile);
+            return jobFile;
+        }
 
         /// <summary>Waits for the next callback of that name and gives its arguments.</summary>
         public object[] Next(string name, int milliseconds = 30000)
