@@ -1,5 +1,6 @@
 namespace De.Lantavo.Common.Model
 {
+    using System.Collections.Concurrent;
     using System.IO;
     using System.Linq;
     using System.Reflection;
@@ -13,6 +14,10 @@ namespace De.Lantavo.Common.Model
     /// </summary>
     public static class LantavoStoredMembers
     {
+        /// <summary>The members and the serializer of each list of names (every class passes its own static list).</summary>
+        private static readonly ConcurrentDictionary<string[], (PropertyInfo[] Properties, DataContractSerializer Serializer)> Members =
+            new ConcurrentDictionary<string[], (PropertyInfo[], DataContractSerializer)>();
+
         /// <summary>
         /// Writes the values of members of an object.
         /// </summary>
@@ -21,11 +26,11 @@ namespace De.Lantavo.Common.Model
         /// <returns>The data contract XML of the values.</returns>
         public static string Write(object owner, params string[] names)
         {
-            var properties = Properties(owner, names);
+            var (properties, serializer) = MembersOf(owner, names);
             var text = new StringBuilder();
             using (var writer = XmlWriter.Create(text))
             {
-                Serializer(properties).WriteObject(writer, properties.Select(x => x.GetValue(owner)).ToArray());
+                serializer.WriteObject(writer, properties.Select(x => x.GetValue(owner)).ToArray());
             }
 
             return text.ToString();
@@ -44,10 +49,10 @@ namespace De.Lantavo.Common.Model
                 return;
             }
 
-            var properties = Properties(owner, names);
+            var (properties, serializer) = MembersOf(owner, names);
             using (var reader = XmlReader.Create(new StringReader(text)))
             {
-                var values = (object[])Serializer(properties).ReadObject(reader);
+                var values = (object[])serializer.ReadObject(reader);
                 for (int i = 0; i < properties.Length; i++)
                 {
                     properties[i].SetValue(owner, values[i]);
@@ -55,14 +60,13 @@ namespace De.Lantavo.Common.Model
             }
         }
 
-        private static PropertyInfo[] Properties(object owner, string[] names)
+        private static (PropertyInfo[] Properties, DataContractSerializer Serializer) MembersOf(object owner, string[] names)
         {
-            return names.Select(owner.GetType().GetProperty).ToArray();
-        }
-
-        private static DataContractSerializer Serializer(PropertyInfo[] properties)
-        {
-            return new DataContractSerializer(typeof(object[]), properties.Select(x => x.PropertyType));
+            return Members.GetOrAdd(names, x =>
+            {
+                var properties = x.Select(owner.GetType().GetProperty).ToArray();
+                return (properties, new DataContractSerializer(typeof(object[]), properties.Select(y => y.PropertyType)));
+            });
         }
     }
 }
