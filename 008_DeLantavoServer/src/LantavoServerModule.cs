@@ -74,14 +74,15 @@ namespace De.Lantavo.Server
             Single<ILantavoFileTransferManager, LantavoFileTransferManager>();
             Single<ILantavoFilePoolManager, LantavoFilePoolManager>();
             Single<ILantavoGraphicsCoreCommandManager, LantavoGraphicsCoreCommandManager>();
-            Single<ILantavoFileDetailManager, LantavoFileDetailManager>(typeof(ILantavoFileDetailManagerOffline));
             if (_serverType.IsOffline())
             {
-                Rebind<ILantavoFileDetailManagerOffline>().To<LantavoFileDetailManagerOffline>().InSingletonScope();
+                Single<ILantavoFileDetailManager, LantavoFileDetailManager>();
+                Single<ILantavoFileDetailManagerOffline, LantavoFileDetailManagerOffline>();
                 Single<ILantavoFileRoutingManager, LantavoFileRoutingManagerOffline>();
             }
             else
             {
+                Single<ILantavoFileDetailManager, LantavoFileDetailManager>(typeof(ILantavoFileDetailManagerOffline));
                 Single<ILantavoFileRoutingManager, LantavoFileRoutingManager>();
             }
 
