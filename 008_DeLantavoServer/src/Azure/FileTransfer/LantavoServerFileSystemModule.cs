@@ -32,8 +32,13 @@ namespace De.Lantavo.Server.Azure.FileTransfer
         public LantavoServerFileSystemModule(LantavoMailboxInfo mailboxInfo, string rootPath, ILantavoFileTransferManager fileTransferManager)
         {
             MailboxInfo = mailboxInfo ?? throw new ArgumentNullException(nameof(mailboxInfo));
+            if (rootPath == null && fileTransferManager == null)
+            {
+                throw new ArgumentNullException(nameof(fileTransferManager));
+            }
+
             _rootPath = rootPath;
-            _fileTransferManager = fileTransferManager ?? (rootPath != null ? (ILantavoFileTransferManager)null : throw new ArgumentNullException(nameof(fileTransferManager)));
+            _fileTransferManager = fileTransferManager;
         }
 
         /// <inheritdoc/>
