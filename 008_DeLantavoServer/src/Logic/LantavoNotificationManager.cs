@@ -1076,7 +1076,7 @@ namespace De.Lantavo.Server.Logic
 				bool sendPrinterError = false;
 				//FB 21479 Defer notification when the printer requires the deck setting, but only if nothing else prohibits it
 
-				var currentRequiresDeckSetting = _hostPrinter.PrinterStateInfo.PrinterSpecific.PrinterStatePrinterSpecificOpenApi.Status.RequiresDeckSetting;
+				var currentRequiresDeckSetting = _hostPrinter.PrinterStateInfo.PrinterSpecific.PrinterStatePrinterSpecificOpenApi?.Status.RequiresDeckSetting == true;
 				// Clearing of the deck-setting request only raises the "problem cleared" notice.
 				// Its setting produces no notice here, which defers the message while the state
 				// may still clear.
@@ -1088,7 +1088,7 @@ namespace De.Lantavo.Server.Logic
 						sendPrinterError = true;
 					}
 				}
-				var currentRequiresShortPaperConfirmation = _hostPrinter.PrinterStateInfo.PrinterSpecific.PrinterStatePrinterSpecificOpenApi.Status.RequiresShortPaperConfirmation;
+				var currentRequiresShortPaperConfirmation = _hostPrinter.PrinterStateInfo.PrinterSpecific.PrinterStatePrinterSpecificOpenApi?.Status.RequiresShortPaperConfirmation == true;
 				if (currentRequiresShortPaperConfirmation != _persistentData.LastRequiresShortPaperConfirmation)
 				{
 					_persistentData.LastRequiresShortPaperConfirmation = currentRequiresShortPaperConfirmation;

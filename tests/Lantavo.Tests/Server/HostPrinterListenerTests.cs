@@ -3,6 +3,7 @@ namespace Lantavo.Tests.Server
     using System;
     using System.Collections.Generic;
     using System.Linq;
+    using System.Threading;
     using De.Lantavo.Common;
     using De.Lantavo.Common.Model;
     using De.Lantavo.Printer;
@@ -11,8 +12,8 @@ namespace Lantavo.Tests.Server
 
     /// <summary>
     /// The listeners of the host printer through the server's start: a print-service session of the test reports the
-    /// model of the shipped folder printer definition, the server installs it as its host printer, and the power save
-    /// and the notifications take it.
+    /// model of the shipped folder printer definition, the server installs it as its host printer, the power save and
+    /// the notifications take it, and the media and the notifications follow the state it reports.
     /// </summary>
     [Collection(nameof(Lantavo.Tests.Persistence.PersistenceTests))]
     public sealed class HostPrinterListenerTests : IDisposable
@@ -62,6 +63,46 @@ namespace Lantavo.Tests.Server
             Assert.Equal(250, (int)_client.Next(nameof(ILantavoServiceCallback.ServiceCallbackReportTestEmailResult))[1]);
             Assert.NotEmpty(printer.DisplayName);
             Assert.StartsWith(printer.DisplayName + ": The toner", MimeMessage.Load(_smtp.Messages.Single()).Subject);
+        }
+
+        [Fact]
+        public void TheStateThePrinterReportsMarksItsLoadedMediumAndMailsItsError()
+        {
+            var printer = ((LantavoPrinterChangedEventArgs)_printService.Next(nameof(ILantavoServiceCallback.OnServiceAddPrinter))[0]).Printer;
+            _server.Setting.SystemSetting.SmtpSetting = new LantavoSmtpSetting { ServerName = "127.0.0.1", PortNumber = _smtp.Port, SenderName = "server@lantavo.test" };
+            var entry = new LantavoNotificationEntry
+            {
+                DisplayName = "State", IsActive = true, TagType = LantavoTagType.User, Notifications = LantavoNotificationTypes.PrinterError,
+                Recipients = new List<string> { "anna@lantavo.test" }, Subject = "[Event]", Text = "[Printer name]",
+            };
+            _client.Channel.ServiceAddUpdateNotificationsAsync(new[] { entry }).Wait();
+            var medium = _client.Channel.ServiceGetMediaInfoSubsetsByTargetId(printer.Id).First().Identifier.MediaId;
+            bool Loaded() => _client.Channel.ServiceGetMediaInfoSubsetsByTargetId(printer.Id).Single(x => x.Identifier.MediaId == medium).IsLoaded;
+
+            Report(printer.Id, LantavoPrinterErrors.None, medium.ToString());
+            Assert.True(Loaded());
+            Assert.Empty(_smtp.Messages);
+
+            Report(printer.Id, LantavoPrinterErrors.CounterMismatch, medium.ToString());
+            Assert.True(SpinWait.SpinUntil(() => _smtp.Messages.Length == 1, TimeSpan.FromSeconds(10)), "no mail");
+            Assert.StartsWith("The printer reports an error", MimeMessage.Load(_smtp.Messages.Single()).Subject);
+
+            Report(printer.Id, LantavoPrinterErrors.None, "999");
+            Assert.False(Loaded());
+        }
+
+        /// <summary>The print service reports the printer online with these errors and a roll of that medium.</summary>
+        private void Report(long printerId, LantavoPrinterErrors errors, string mediaId)
+        {
+            var state = new LantavoPrinterStateInfo();
+            state.BidiState.State = LantavoBidiState.Online;
+            state.State.Errors = errors;
+            state.Feeders.Add(new LantavoFeeder
+            {
+                Type = LantavoFeederType.Roll, Installed = new LantavoFeederInstalled { Installed = true },
+                LoadedMedia = new LantavoLoadedMedia { MediaIdBidi = new LantavoMediaIdBidi { MediaId = mediaId }, MediaSize = new LantavoMediaSize { X = 914, CutType = LantavoMediaCutType.Roll } },
+            });
+            _printService.Channel.ServiceUpdatePrinterStateInfo(state, printerId);
         }
     }
 }

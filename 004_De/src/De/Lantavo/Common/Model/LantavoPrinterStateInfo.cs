@@ -208,8 +208,8 @@ namespace De.Lantavo.Common.Model
 
         /// <summary>
         /// Tells what a new report changes against this state: the loaded media of the feeders
-        /// (<see cref="LantavoTargetChangeTypes.Feeder"/>) and the errors, warnings and activities
-        /// (<see cref="LantavoTargetChangeTypes.HostPrinterStateChanged"/>).
+        /// (<see cref="LantavoTargetChangeTypes.Feeder"/>) or the errors, warnings and activities, either of
+        /// them a change of the printer's state (<see cref="LantavoTargetChangeTypes.HostPrinterStateChanged"/>).
         /// </summary>
         /// <param name="other">The new report.</param>
         public LantavoTargetChangeTypes ChangesBetweenPrinterStates(LantavoPrinterStateInfo other)
@@ -231,7 +231,7 @@ namespace De.Lantavo.Common.Model
             });
             if (!feedersEqual)
             {
-                changes |= LantavoTargetChangeTypes.Feeder;
+                changes |= LantavoTargetChangeTypes.Feeder | LantavoTargetChangeTypes.HostPrinterStateChanged;
             }
 
             if (State.Errors != other.State.Errors || State.Warnings != other.State.Warnings || State.Activities != other.State.Activities)

@@ -41,8 +41,8 @@ namespace De.Lantavo.Common.Model
         /// <summary>Changed: folder.</summary>
         Folder = 1L << 9,
 
-        /// <summary>Changed: host printer changed.</summary>
-        HostPrinterChanged = 1L << 10,
+        /// <summary>The host printer was set: the same change as <see cref="Clone"/>.</summary>
+        HostPrinterChanged = Clone,
 
         /// <summary>Changed: host printer name.</summary>
         HostPrinterName = 1L << 11,
@@ -98,8 +98,8 @@ namespace De.Lantavo.Common.Model
         /// <summary>Changed: simulation printer changed.</summary>
         SimulationPrinterChanged = 1L << 28,
 
-        /// <summary>Changed: target changed.</summary>
-        TargetChanged = 1L << 29,
+        /// <summary>The target's state was reported: the same change as <see cref="PrinterStateInfo"/>.</summary>
+        TargetChanged = PrinterStateInfo,
 
         /// <summary>The host printer was set: the same change as <see cref="Clone"/>.</summary>
         TargetCreated = Clone,
