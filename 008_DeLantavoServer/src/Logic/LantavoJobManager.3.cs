@@ -446,6 +446,12 @@ namespace De.Lantavo.Server.Logic
                 LantavoHistoryQueueItem newHistoryQueueItem = new LantavoHistoryQueueItem(item);
                 lock (_syncJobHistoryQueue)
                 {
+                    // A job of the history that is stored again (a refused open, an undo) passes the
+                    // pending queue once more; it stays listed once.
+                    if (_jobHistoryQueue.Any(x => x.JobItemSubset.Id == item.Id))
+                    {
+                        continue;
+                    }
                     _jobHistoryQueue.Add(newHistoryQueueItem);
                 }
                 somethingChanged = true;

@@ -11,8 +11,9 @@ namespace Lantavo.Tests.Server
 
     /// <summary>
     /// Where jobs end, through the server's start with the print-service stand-in: a printed job repeated as a whole is
-    /// printed again (and a deleted user template is no longer listed); a scan job, with a session of the test playing
-    /// the scan service, ends in the history once the scan job manager has post-processed its scanned file.
+    /// printed again (and a deleted user template is no longer listed), a history job that a client tries to open stays
+    /// listed once; a scan job, with a session of the test playing the scan service, ends in the history once the scan
+    /// job manager has post-processed its scanned file.
     /// </summary>
     [Collection(nameof(Lantavo.Tests.Persistence.PersistenceTests))]
     public sealed class JobQueueEndTests : IDisposable
@@ -54,6 +55,28 @@ namespace Lantavo.Tests.Server
                 Assert.True(SpinWait.SpinUntil(() => Directory.Exists(output) && Directory.GetFiles(output).Length == 1 && c.ServiceGetJobsInQueue(LantavoJobQueue.History).Any(x => x.Id == jobItem.Id), Wait), "not printed");
                 c.ServiceModifyJobStatus(new[] { jobItem.Id }, LantavoJobItemModification.RestartAll, Guid.Empty);
                 Assert.True(SpinWait.SpinUntil(() => Directory.GetFiles(output).Length == 2, Wait), "not printed again");
+            }
+        }
+
+        [Fact]
+        public void AHistoryJobRefusedToOpenAndUndoneIsListedOnce()
+        {
+            using (var client = LogOn(LantavoClientTypes.GenericClient))
+            {
+                var c = client.Channel;
+                var jobFile = client.NewJobWithAFile(LantavoJobTypes.PrintColor, _printService.Folder);
+                long jobId = jobFile.JobItem.Id;
+                jobFile.JobPages.Single().JobAreas.Single().RequestedFeederType = LantavoFeederType.Roll;
+                c.ServiceSubmitJobItem(jobFile.JobItem, LantavoSubmissionMode.SubmitToQueue, Guid.Empty);
+                Assert.True(SpinWait.SpinUntil(() => c.ServiceGetJobsInQueue(LantavoJobQueue.History).Any(x => x.Id == jobId), Wait), "not printed");
+
+                c.ServiceOpenJobItem(Guid.NewGuid(), jobId, false, null);
+                Assert.Equal(LantavoJobItemResult.InternalError, (LantavoJobItemResult)client.Next(nameof(ILantavoServiceCallback.ServiceCallbackHandleJobItemResult))[0]);
+                c.ServiceUndoOpenJobItem(jobId);
+                Thread.Sleep(2000);
+
+                Assert.Single(c.ServiceGetJobsInQueue(LantavoJobQueue.History), x => x.Id == jobId);
+                Assert.Equal(1, c.ServiceGetJobQueueStatus(LantavoJobQueue.History).NumberOfJobs);
             }
         }
 
