@@ -23,5 +23,11 @@ namespace De.Lantavo.Server
         {
             _idActiveList.SetIsActive(listEntry.Id, listEntry.IsActive, listEntry.Order);
         }
+
+        /// <inheritdoc />
+        protected override void OnEntriesChanged()
+        {
+            OnListChanged();
+        }
     }
 }

@@ -80,7 +80,7 @@ namespace De.Lantavo.Server
                 this.ReaderWriterLock.ExitUpgradeableReadLock();
             }
 
-            this.OnListChanged();
+            this.OnEntriesChanged();
             return true;
         }
 
@@ -143,7 +143,7 @@ namespace De.Lantavo.Server
                 this.ReaderWriterLock.ExitUpgradeableReadLock();
             }
 
-            this.OnListChanged();
+            this.OnEntriesChanged();
             return true;
         }
 
@@ -169,6 +169,15 @@ namespace De.Lantavo.Server
             {
                 this.ReaderWriterLock.ExitWriteLock();
             }
+        }
+
+        /// <summary>
+        /// Announces an added or updated entry through ListChanged; a derived list that declares ListChanged again
+        /// announces it through its own, as it does its removals.
+        /// </summary>
+        protected virtual void OnEntriesChanged()
+        {
+            this.OnListChanged();
         }
 
         /// <summary>

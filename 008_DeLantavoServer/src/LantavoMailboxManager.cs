@@ -845,8 +845,8 @@ namespace De.Lantavo.Server
 				lock (_mailboxIdToMailboxModule)
 				{
 					// Only the lookup runs under the lock. Creating the module happens outside it,
-					// so two concurrent activations could both reach AddMailboxModuleToDictionary,
-					// and Dictionary.Add throws on a duplicate id.
+					// so another activation (the one the module's rewritten preset starts) may
+					// add a module for the same id first; AddMailboxModuleToDictionary keeps that one.
 					if (!_mailboxIdToMailboxModule.TryGetValue(mailbox.Id, out moduleWrapper))
 					{
 						moduleWrapper = null;
@@ -892,6 +892,12 @@ namespace De.Lantavo.Server
 			{
 				lock (_mailboxIdToMailboxModule)
 				{
+					if (_mailboxIdToMailboxModule.ContainsKey(mailboxModule.RetrieveMailboxInfo().Id))
+					{
+						mailboxModule.Dispose();
+						return;
+					}
+
 					_mailboxIdToMailboxModule.Add(mailboxModule.RetrieveMailboxInfo().Id, mailboxModule);
 					mailboxModule.DownloadFinished += MailboxModule_DownloadFinished;
 					mailboxModule.UploadFinished += MailboxModule_UploadFinished;

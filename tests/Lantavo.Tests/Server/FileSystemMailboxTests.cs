@@ -63,6 +63,15 @@ namespace Lantavo.Tests.Server
         }
 
         [Fact]
+        public void AMailboxSavedAsANewEntryAnswersARequestAtOnce()
+        {
+            _client.Channel.ServiceAddUpdateMailboxes(new[] { new LantavoMailboxInfo(1, "Share", true, LantavoMailboxGroup.Local, string.Empty) });
+
+            var root = Browse(LantavoMailboxRequestType.Root, MailboxId("Share"), string.Empty).MailboxObjects.Single();
+            Assert.Equal(Path.Combine(_server.Setting.MailboxDirectory, "Share"), root.FullPath);
+        }
+
+        [Fact]
         public void TheLogFilesUploadedIntoAMailboxEndInItsFolder()
         {
             File.WriteAllText(Path.Combine(_server.Setting.GraphicsEngineDebugPath, "gff.log"), "engine log");
