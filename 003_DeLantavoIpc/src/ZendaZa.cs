@@ -403,7 +403,7 @@ namespace De.Lantavo.Ipc {
                 LantavoTracer.TraceWarning("Currently already inside a gff-call!");
             }
 
-            bool printSuccess = true;
+            bool printSuccess = false;
             LantavoGffCommandParameterPrint param = null;
             LantavoPrinterReturnInfo printReturnInfo = null;
             try {
@@ -422,6 +422,7 @@ namespace De.Lantavo.Ipc {
 
                 printReturnInfo = this._gffCore.RunGraphicsEnginePrint(
                     param, this.CostTrackingDataAvailable, ProgressCallback);
+                printSuccess = true;
             } catch (LantavoGffCallFailedException) {
                 printSuccess = false;
             } finally {
@@ -439,7 +440,7 @@ namespace De.Lantavo.Ipc {
                 LantavoTracer.TraceWarning("Currently already inside a gff-call!");
             }
 
-            var printSuccess = true;
+            var printSuccess = false;
             LantavoGffCommandParameterSeparatorSheet param = null;
             try {
                 this.DoStartGffCommand(commandGffCallSeparatorSheet);
@@ -456,6 +457,7 @@ namespace De.Lantavo.Ipc {
                 this.RegisterCurrentCommandParameter(param);
                 this._gffCore.RunGraphicsEngineSeparatorSheet(
                     param, ProgressCallback);
+                printSuccess = true;
             } catch (LantavoGffCallFailedException) {
                 printSuccess = false;
             } finally {
@@ -473,7 +475,7 @@ namespace De.Lantavo.Ipc {
                 LantavoTracer.TraceWarning("Currently already inside a gff-call!");
             }
 
-            var scanSuccess = true;
+            var scanSuccess = false;
             LantavoGffCommandParameterScan param = null;
             try {
                 this.DoStartGffCommand(commandGffCallScan);
@@ -492,6 +494,7 @@ namespace De.Lantavo.Ipc {
                 this.RegisterCurrentCommandParameter(param);
                 this._gffCore.RunGraphicsEngineScan(
                     param, this.ProgressCallback, this.DataReceivedCallback, this.DataInitCallback);
+                scanSuccess = true;
             } catch (LantavoGffCallFailedException) {
                 scanSuccess = false;
             } finally {
@@ -567,7 +570,7 @@ namespace De.Lantavo.Ipc {
             if (this._currentCommandParameter != null) {
                 LantavoTracer.TraceWarning("Currently already inside a gff-call!");
             }
-            var spoolSuccess = true;
+            var spoolSuccess = false;
             LantavoGffCommandParameterMultipagePsSeparation param = null;
             try {
                 this.DoStartGffCommand(commandGffCall);
