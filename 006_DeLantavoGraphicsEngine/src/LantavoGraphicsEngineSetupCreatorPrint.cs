@@ -447,12 +447,19 @@ namespace De.Lantavo.GraphicsEngine
             var readArea = printObject.PanelRectangle.RotatePanelRectangle(
                 areaRectangle,
                 printObject.EffectiveRotation);
-            // The additional factors are applied without a check for values above zero, unlike the
-            // scaling setup, which skips zero or negative factors.
-            readArea.Size.Width = readArea.Size.Width * printObject.AdditionalScaleFactorX;
-            readArea.Size.Height = readArea.Size.Height * printObject.AdditionalScaleFactorY;
-            readArea.Position.Left = readArea.Position.Left * printObject.AdditionalScaleFactorX;
-            readArea.Position.Top = readArea.Position.Top * printObject.AdditionalScaleFactorY;
+            // The additional factors are applied only when above zero, like the scaling setup,
+            // which skips zero or negative factors.
+            if (printObject.AdditionalScaleFactorX > 0)
+            {
+                readArea.Size.Width = readArea.Size.Width * printObject.AdditionalScaleFactorX;
+                readArea.Position.Left = readArea.Position.Left * printObject.AdditionalScaleFactorX;
+            }
+
+            if (printObject.AdditionalScaleFactorY > 0)
+            {
+                readArea.Size.Height = readArea.Size.Height * printObject.AdditionalScaleFactorY;
+                readArea.Position.Top = readArea.Position.Top * printObject.AdditionalScaleFactorY;
+            }
             var makeInputString = GetGraphicsEngineSetupReadDitheredFile(
                 pgfFileName,
                 readArea,

@@ -72,6 +72,18 @@ namespace Lantavo.Tests.GraphicsEngine
         }
 
         [Fact]
+        public void APrintWithoutAFurtherScaleReadsTheWholeAreaOfItsDitheredFile()
+        {
+            var printObject = CreatePrintObject();
+            printObject.Scaling = 1;
+            printObject.PanelRectangle = new LantavoMillimeterRectangle(0, 0, 254, 127);
+
+            var setup = LantavoGraphicsEngineSetupCreatorPrint.GetGraphicsEngineSetupPrint(printObject, "in.pgf");
+
+            Assert.Contains("/cut_len=6000 /cut_lin=3000 /cut_x=0 /cut_y=0", setup);
+        }
+
+        [Fact]
         public void DitherWithAMissingCalibrationNamesTheFile()
         {
             var printObject = CreatePrintObject();
