@@ -102,7 +102,7 @@ namespace De.Lantavo.Server {
 
             // With an end of MaxValue the cache is filtered only by the first of startDate's
             // month. Entries whose StartDate is MinValue are dropped from the result.
-            return DoRetrieveAccountingTierInfo(startDate, DateTime.MaxValue).Where(x => x.StartDate > DateTime.MinValue);
+            return DoRetrieveAccountingTierInfo(startDate, DateTime.MaxValue)?.Where(x => x.StartDate > DateTime.MinValue);
         }
         /// <summary>
         /// Retrieves the accumulated Accounting Tier information for all months.
@@ -360,18 +360,27 @@ namespace De.Lantavo.Server {
                 // references as AccumulatedAccountingTierInfo, so shared entries are updated in
                 // place without taking the accumulation lock.
                 accumulatedAccountingTierInfos.FirstOrDefault(x => x.TierEntry.Id == tierInfo.TierEntry.Id)?.MergeWith(tierInfo);
+            }
 
-                // Get the min and max date of the tier info to update in order to avoid the loss due to the truncation at the month-level.
-                DateTime actualStartDate = new DateTime(tierInfo.StartDate.Year, tierInfo.StartDate.Month, 1);
-                DateTime actualEndDate = new DateTime(tierInfo.EndDate.Year,
-                                                      tierInfo.EndDate.Month,
-                                                      DateTime.DaysInMonth(tierInfo.EndDate.Year, tierInfo.EndDate.Month), 23, 59, 59);
-                // SingleOrDefault throws if more than one cached entry for this tier falls inside
-                // the month range. Per-month buckets keep one entry per tier and month, so this
-                // relies on the data holding only one month.
-                _accountingTierInfoCache.SingleOrDefault(x => x.TierEntry.Id == tierInfo.TierEntry.Id
-                                                           && x.StartDate >= actualStartDate
-                                                           && x.EndDate <= actualEndDate)?.MergeWith(tierInfo);
+            // The cache holds one bucket per tier and month, so the data is merged month by month.
+            foreach (var monthData in data.GroupBy(x => new DateTime(x.FinishedAt.Year, x.FinishedAt.Month, 1))) {
+                DateTime actualStartDate = monthData.Key;
+                DateTime actualEndDate = new DateTime(actualStartDate.Year,
+                                                      actualStartDate.Month,
+                                                      DateTime.DaysInMonth(actualStartDate.Year, actualStartDate.Month), 23, 59, 59);
+                foreach (LantavoAccountingTierInfo tierInfo in CreateTieredAccountingData(monthData.ToList())) {
+                    lock (_accountingTierInfoCacheLock) {
+                        var cached = _accountingTierInfoCache.SingleOrDefault(x => x.TierEntry.Id == tierInfo.TierEntry.Id
+                                                                                && x.StartDate >= actualStartDate
+                                                                                && x.EndDate <= actualEndDate);
+                        if (cached == null && _accountingTierInfoCacheInitialized) {
+                            // A month without a bucket gets one, as the initial load would create.
+                            cached = new LantavoAccountingTierInfo(tierInfo.TierEntry, 0, actualStartDate, actualStartDate);
+                            _accountingTierInfoCache.Add(cached);
+                        }
+                        cached?.MergeWith(tierInfo);
+                    }
+                }
             }
 
             // Clients are told about the change only after both the accumulated list and the cache
@@ -576,9 +585,8 @@ namespace De.Lantavo.Server {
             var retVal = new List<LantavoAccountingTierInfo>();
 
             if (AccountingTierManager.ActiveListEntries.Any()) {
-                // Once the cache is filled, the startDate and endDate passed to the first call no
-                // longer limit anything on disk. Every later call only filters whatever months
-                // that first load read in.
+                // The first load reads every month on disk. Every later call only filters the
+                // months that first load read in.
                 if (_accountingTierInfoCacheInitialized) {
                     // if cache is already initialized, use it and don't read from disk.
                     retVal = RetrieveDataFromCache(startDate, endDate);
@@ -595,7 +603,7 @@ namespace De.Lantavo.Server {
                             // "mono" or "cyan" are read, compared without regard to case. Item2 is
                             // the name relative to the source directory, so StatInfo files carry
                             // the "StatInfo\" prefix and fail the StartsWith tests.
-                            var files = RetrieveRawLogFiles(startDate, endDate)
+                            var files = RetrieveRawLogFiles(DateTime.MinValue, DateTime.MaxValue)
                                        .Where(x => Path.GetExtension(x.Item2).ToLowerInvariant() == ".log" && (x.Item2.ToLowerInvariant().StartsWith("color", StringComparison.OrdinalIgnoreCase)
                                                                               || x.Item2.ToLowerInvariant().StartsWith("mono", StringComparison.OrdinalIgnoreCase)
                                                                               || x.Item2.ToLowerInvariant().StartsWith("cyan", StringComparison.OrdinalIgnoreCase)));
@@ -686,6 +694,7 @@ namespace De.Lantavo.Server {
                             // The flag is set last, after the cache holds every entry, so a thread
                             // that skips the lock never sees a half-filled cache.
                             _accountingTierInfoCacheInitialized = true;
+                            retVal = RetrieveDataFromCache(startDate, endDate);
                         } else {
                             // Use cache once another thread was faster (meaning the cache is available now) if cache is already initialized
                             retVal = RetrieveDataFromCache(startDate, endDate);
