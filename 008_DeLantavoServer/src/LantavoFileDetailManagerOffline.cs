@@ -369,7 +369,7 @@ namespace De.Lantavo.Server
             }
 
             // Complete successfully.
-            detectionCard.AddSubProcess(false, 1 + indexWithinPageDetails,
+            detectionCard.AddSubProcess(false, 2 + indexWithinPageDetails,
                 card =>
                 {
                     card.AdjustPageDetailData(pageDetail, indexWithinPageDetails, true);
@@ -409,7 +409,7 @@ namespace De.Lantavo.Server
             }
 
             // Complete asynchronously (!).
-            detectionCard.AddSubProcess(true, 1 + Math.Max(1, fileDetail.TotalNumberOfPages),
+            detectionCard.AddSubProcess(true, 2 + fileDetail.TotalNumberOfPages,
                 card =>
                 {
                     // Remove detection card.
