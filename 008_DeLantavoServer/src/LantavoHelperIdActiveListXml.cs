@@ -110,9 +110,9 @@ namespace De.Lantavo.Server {
         try {
           var id = GetByUniqueName(uniqueName);
           if (id == null) {
-            // The new ID is offset plus count plus 1; with offset 1000 and 5 entries it is 1006.
-            // IDs clash if entries were deleted before.
-            id = new LantavoHelperIdActive(_idOffset + ListCount + 1, true, 0, uniqueName);
+            // The new ID is at least offset plus count plus 1 (with offset 1000 and 5 entries it is 1006),
+            // and always above every existing ID, so it stays unique after deletions.
+            id = new LantavoHelperIdActive(Math.Max(_idOffset + ListCount, _list.Select(x => x.Id).DefaultIfEmpty(0).Max()) + 1, true, 0, uniqueName);
             // Another copy is stored, so the returned object and the list entry stay apart.
             UpdateOrAddEntryInList(new LantavoHelperIdActive(id));
           }
@@ -152,7 +152,12 @@ namespace De.Lantavo.Server {
 
           if (existingListEntry != null) {
             if (!existingListEntry.IsEqualTo(listEntrySource)) {
-              existingListEntry.CopyFrom(listEntrySource);
+              _readerWriterLock.EnterWriteLock();
+              try {
+                existingListEntry.CopyFrom(listEntrySource);
+              } finally {
+                _readerWriterLock.ExitWriteLock();
+              }
               contentHasChanged = true;
             }
             // Do nothing (aka return false), when element already existed at all and has the same information.
@@ -226,17 +231,17 @@ namespace De.Lantavo.Server {
       }
 
       /// <summary>
-      /// A read lock is enough here, as the write does not change the list; the flag may still be
-      /// changed by this call under the read lock.
+      /// An upgradeable read lock lets readers in, but keeps list changes and other file writes out
+      /// while the file is written and the flag is cleared.
       /// </summary>
       public void WriteIfDirty() {
-        _readerWriterLock.EnterReadLock();
+        _readerWriterLock.EnterUpgradeableReadLock();
         try {
           if (_dirty) {
             WriteXmlFile();
           }
         } finally {
-          _readerWriterLock.ExitReadLock();
+          _readerWriterLock.ExitUpgradeableReadLock();
         }
       }
 
