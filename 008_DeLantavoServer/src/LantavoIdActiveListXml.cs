@@ -142,7 +142,12 @@ namespace De.Lantavo.Server {
         if (contentHasChanged) {
           // Every change is written at once; a failed or turned-off write is ignored and the list
           // still changes in memory.
-          WriteXmlFile();
+          _readerWriterLock.EnterUpgradeableReadLock();
+          try {
+            WriteXmlFile();
+          } finally {
+            _readerWriterLock.ExitUpgradeableReadLock();
+          }
           OnListChanged();
         }
         return contentHasChanged;
