@@ -343,7 +343,14 @@ namespace De.Lantavo.Server
                 var deletedEntries = entries.Where(x => !x.IsVisible);
                 foreach (var item in deletedEntries)
                 {
-                    var fullFileName = ResolveImagePath(item.RelativeFileName);
+                    var fullFileName = Path.GetFullPath(ResolveImagePath(item.RelativeFileName));
+                    var imageRootFolder = Path.GetFullPath(_resourceImageAbsoluteFolder).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+                    if (!fullFileName.StartsWith(imageRootFolder, StringComparison.OrdinalIgnoreCase))
+                    {
+                        LantavoTracer.TraceWarning("Image {0} could not be deleted! Wrong path.", fullFileName);
+                        continue;
+                    }
+
                     try
                     {
                         LantavoNewTools.SecureOrNormalDeleteFile(fullFileName, false);
