@@ -1150,6 +1150,11 @@ namespace De.Lantavo.Server
 						// passed the lookup above. This module is looked up separately and may be
 						// null.
 						var mailboxModule = GetMailboxModuleById(request.TargetMailboxObject.MailboxId);
+						if (mailboxModule == null)
+						{
+							LantavoTracer.TraceWarning("mailbox target module for id {0} not found.", request.TargetMailboxObject.MailboxId);
+							break;
+						}
 						try
 						{
 							mailboxModule.UploadFile(request);
@@ -1290,13 +1295,18 @@ namespace De.Lantavo.Server
 					mailboxToAdd.Status |= status;
 					AddUpdatePreset(mailboxToAdd);
 
-					action();
-
-					// The info is read again after the action, so anything the action changed is
-					// not overwritten.
-					mailboxToAdd = new LantavoMailboxInfo(moduleWrapper.RetrieveMailboxInfo());
-					mailboxToAdd.Status &= ~status;
-					AddUpdatePreset(mailboxToAdd);
+					try
+					{
+						action();
+					}
+					finally
+					{
+						// The info is read again after the action, so anything the action changed is
+						// not overwritten.
+						mailboxToAdd = new LantavoMailboxInfo(moduleWrapper.RetrieveMailboxInfo());
+						mailboxToAdd.Status &= ~status;
+						AddUpdatePreset(mailboxToAdd);
+					}
 				}
 			}).WaitNot("ExecuteMailboxAction");
 		}
@@ -1406,6 +1416,12 @@ namespace De.Lantavo.Server
 			}
 
 			var mailboxModule = GetMailboxModuleById(request.SourceMailboxObject.MailboxId);
+			if (mailboxModule == null)
+			{
+				LantavoTracer.TraceWarning("Mailbox module with the id {0} not found.", request.SourceMailboxObject.MailboxId);
+				return;
+			}
+
 			// The code was stored by StoreAuthorizationCode under the same request id. It is
 			// removed here, so each code is used at most once. If none is pending, an empty string
 			// is passed on.
@@ -1415,7 +1431,6 @@ namespace De.Lantavo.Server
 				LantavoTracer.TraceWarning($"Mailbox authentication {request.RequestId}: token not found in pending list");
 			}
 
-			// mailboxModule is not checked for null.
 			mailboxModule.FinishAuthentication(request.RequestId, tokenRetrieved ? result : string.Empty, canceled);
 		}
 
@@ -1550,10 +1565,10 @@ namespace De.Lantavo.Server
 					// five characters is taken as the trailing id. That segment and the dot before
 					// it are cut off, and the extension is read again. Example: for
 					// "c\scan.pdf.1234abcd" the first result is ".1234abcd" (9 characters), the
-					// full path shrinks by 10, and the result becomes ".pdf".
+					// full path shrinks by 9, and the result becomes ".pdf".
 					result = Path.GetExtension(
 						fileInfoBasic.FullPath.Remove(
-							fileInfoBasic.FullPath.Length - result.Length - 1));
+							fileInfoBasic.FullPath.Length - result.Length));
 				}
 
 				// mask out invalid file name characters
