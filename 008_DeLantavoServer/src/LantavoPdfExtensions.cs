@@ -72,6 +72,9 @@ namespace De.Lantavo.Server
                     // Create options so hungarian letters will be printed correctly.
                     XPdfFontOptions options = new XPdfFontOptions(PdfFontEncoding.Automatic);
 
+                    // Right edge of the title box; moved left of the image when one is drawn.
+                    var titleRight = pageSizeWidth.Point - 40;
+
                     // Add the image.
                     if (imageData != null && imageData.Length > 0)
                     {
@@ -89,7 +92,9 @@ namespace De.Lantavo.Server
                             // Right-aligns the image with a 30 point margin. For an A4 page of 595
                             // points and an image of 200 points, x = 365. A wider image is clamped
                             // to x = 0 rather than going negative.
-                            gfx.DrawImage(imageToAdd, Math.Max(0, pageSizeWidth.Point - imageWidth - 30), 30, imageWidth, imageHeight);
+                            var imageLeft = Math.Max(0, pageSizeWidth.Point - imageWidth - 30);
+                            gfx.DrawImage(imageToAdd, imageLeft, 30, imageWidth, imageHeight);
+                            titleRight = Math.Min(titleRight, imageLeft - 10);
                         }
                         finally
                         {
@@ -105,7 +110,7 @@ namespace De.Lantavo.Server
                     XTextFormatter titleModeTxtFormatter = new XTextFormatter(gfx);
 
                     titleModeTxtFormatter.DrawString(title, titleFont, XBrushes.Black,
-                        new XRect(40, 30, pageSizeWidth.Point - 40, titleMaxHeight.Point - 40), XStringFormats.TopLeft);
+                        new XRect(40, 30, Math.Max(0, titleRight - 40), titleMaxHeight.Point - 40), XStringFormats.TopLeft);
 
                     // Separation line.
                     gfx.DrawLine(XPens.Black, 0, titleMaxHeight.Point, pageSizeWidth.Point, titleMaxHeight.Point);
