@@ -568,11 +568,16 @@ namespace De.Lantavo.Server
                                 colorOutputProofEnabled: this._targetManager?.HostPrinter?.PrinterDescription?.SupportsColor ?? true);
 
                             // Unlike the plain preview, an existing file here leads to no command
-                            // and no callback.
+                            // and no callback, so the request is ended directly.
                             if (!File.Exists(outputFilePath))
                             {
                                 LantavoTracer.TraceInfo("Starting PreviewGeneration for file '{1}'. [ID '{0}']", customId, commandParameterPreview.InputFile);
                                 this._graphicsCoreCommandManager.AddCommandFromParameter(commandParameterPreview);
+                            }
+                            else
+                            {
+                                this.RemovePreviewRequestCard(previewRequestCard);
+                                this._previewLockCatalog.ReleaseLock(outputFilePath);
                             }
                         }
                         catch (Exception exception)
@@ -783,6 +788,25 @@ namespace De.Lantavo.Server
             this._previewRequests.Remove(previewRequestCard);
         }
 
+        private void EndTilePreviewRequest(LantavoGffCommandParameterPreviewTiles? commandParameterPreviewTiles)
+        {
+            if (commandParameterPreviewTiles == null)
+            {
+                return;
+            }
+
+            LantavoPreviewManagerPreviewRequestCard requestCard = (LantavoPreviewManagerPreviewRequestCard)commandParameterPreviewTiles.Tag;
+
+            try
+            {
+                this.RemovePreviewRequestCard(requestCard);
+            }
+            finally
+            {
+                this._previewLockCatalog.ReleaseLock(this.PreviewFilePath(requestCard.FileFingerprint, requestCard.PageIndex, requestCard.PreviewSize));
+            }
+        }
+
         #region EventHandlers
 
         /// <summary>
@@ -857,9 +881,10 @@ namespace De.Lantavo.Server
                     return;
                 }
 
-                // The "as" cast yields null for other command types, tile commands included, and
-                // the handler then returns without doing anything.
+                // The "as" cast yields null for other command types, and the handler then returns
+                // without doing anything. Tile commands end their request separately.
                 this.HandlePreviewCommandExecutingFinished(e.CommandParameter as LantavoGffCommandParameterPreview);
+                this.EndTilePreviewRequest(e.CommandParameter as LantavoGffCommandParameterPreviewTiles);
             }
             catch (Exception exception)
             {
@@ -878,6 +903,7 @@ namespace De.Lantavo.Server
                 }
 
                 this.HandlePreviewCommandExecutingError(e.CommandParameter as LantavoGffCommandParameterPreview);
+                this.EndTilePreviewRequest(e.CommandParameter as LantavoGffCommandParameterPreviewTiles);
             }
             catch (Exception exception)
             {

@@ -88,6 +88,14 @@ namespace Lantavo.Tests.Server
             Assert.True(_manager.RequestCustomPreviewTransfer(client, customId, "fingerprint", 0, new LantavoPixelSize(100, 100)));
             Assert.Equal(preview.FullPath, NextTransfer(client, customId).FullPath);
             Assert.Equal(made, File.GetLastWriteTimeUtc(preview.FullPath));
+
+            // A tile preview of that size starts no command, and the path stays free for the next requests.
+            Assert.True(_manager.RequestTilePreviewTransfer(client, customId, "fingerprint", 0, new LantavoGffPreviewTile[0], new LantavoPixelSizeWithScaling { TargetSize = new LantavoPixelSize(100, 100) }, null));
+            for (int i = 0; i < 2; i++)
+            {
+                Assert.True(_manager.RequestCustomPreviewTransfer(client, customId, "fingerprint", 0, new LantavoPixelSize(100, 100)));
+                Assert.Equal(preview.FullPath, NextTransfer(client, customId).FullPath);
+            }
         }
 
         [Fact]
