@@ -51,7 +51,7 @@ namespace De.Lantavo.Server
                 // Only these change types can alter the printer's own state, so only they re-run
                 // the readiness check. For any other change type the incoming reasons pass through
                 // unchanged.
-                result = initialReasons.CheckIsReadyForPrinting(changeType.HasFlag(LantavoTargetChangeTypes.All) ? null : printer);
+                result = initialReasons.CheckIsReadyForPrinting(printer);
                 // A disabled printer cannot take any media, so media-related reasons are dropped.
                 // Otherwise they would be reported alongside the more basic PrinterDisabled
                 // reason.
@@ -398,7 +398,7 @@ namespace De.Lantavo.Server
 
             if (jobArea != null)
             {
-                IEnumerable<LantavoFeeder> feeders = null;
+                IEnumerable<LantavoFeeder> feeders = Enumerable.Empty<LantavoFeeder>();
                 // Only installed feeders without errors are considered. Feeder warnings are not
                 // checked here.
                 if (printer.PrinterStateInfo != null && printer.PrinterStateInfo.Feeders != null)
