@@ -57,7 +57,8 @@ namespace De.Lantavo.Server
 
 		public ReadOnlyCollection<LantavoSessionAuthenticationInfo> GetAuthenticationsOfToken(Guid token)
 		{
-			return Authentications.Where(x => x.Token == token).ToList().AsReadOnly();
+			lock (_authenticationsLock)
+				return Authentications.Where(x => x.Token == token).ToList().AsReadOnly();
 		}
 
 		public bool RemoveAuthentication(Guid token)
