@@ -256,6 +256,7 @@ namespace De.Lantavo.Server
             {
                 // If the mode does not use key A, or decryption was not possible, no stale
                 // encrypted material is returned.
+                result.CardKeyA = string.Empty;
                 result.CardKeyAPublicKey = null;
                 result.CardKeyAEncrypted = null;
                 result.CardKeyASalt = null;
@@ -279,6 +280,7 @@ namespace De.Lantavo.Server
             }
             else
             {
+                result.CardKeyB = string.Empty;
                 result.CardKeyBPublicKey = null;
                 result.CardKeyBEncrypted = null;
                 result.CardKeyBSalt = null;
@@ -562,6 +564,7 @@ namespace De.Lantavo.Server
             {
                 if (oldSetting.IsIpV6AddressObtainedAutomatically != setting.IsIpV6AddressObtainedAutomatically ||
                     oldSetting.IpV6Address != setting.IpV6Address ||
+                    oldSetting.IpV6DefaultGateway != setting.IpV6DefaultGateway ||
                     oldSetting.IpV6SubnetPrefixLength != setting.IpV6SubnetPrefixLength)
                 {
                     // IPAddress.Parse throws here if the address or gateway is null or invalid.
