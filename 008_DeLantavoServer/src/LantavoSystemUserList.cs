@@ -314,9 +314,9 @@ namespace De.Lantavo.Server
             {
                 throw new ObjectDisposedException(GetType().FullName);
             }
-            // Consistency checks run under the read lock only, even though they may correct
+            // Consistency checks run under the write lock, since they may correct
             // entries.
-            _readerWriterLock.EnterReadLock();
+            _readerWriterLock.EnterWriteLock();
             try
             {
                 _systemList.CheckList();
@@ -324,7 +324,7 @@ namespace De.Lantavo.Server
             }
             finally
             {
-                _readerWriterLock.ExitReadLock();
+                _readerWriterLock.ExitWriteLock();
             }
         }
 
