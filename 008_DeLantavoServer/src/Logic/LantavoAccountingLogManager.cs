@@ -164,7 +164,7 @@ namespace De.Lantavo.Server.Logic
                 if (openApiCounterInfo != null)
                 {
                     WriteToCounterFile(openApiCounterInfo.Counter);
-                    WriteUnattendFile(openApiCounterInfo.Counter);
+                    WriteUnattendFile(LantavoNewTools.DeepClone(openApiCounterInfo.Counter));
                     openApiCounterInfo.Counter.CounterA.PropertyChanged += CounterA_PropertyChanged;
                     // Returning here skips the null-counter unattend write below. That write
                     // covers both the case with no printer and the case of a printer without
@@ -483,10 +483,10 @@ namespace De.Lantavo.Server.Logic
 
                 area += childArea;
                 // Widths add up while height takes the maximum, so the combined print size
-                // describes the children laid side by side. These lines assume PrintSize was set;
-                // it stays unset when no print mode matched.
-                printWidth += printdata.PrintSize.Width;
-                printHeight = Math.Max(printHeight, printdata.PrintSize.Height);
+                // describes the children laid side by side. A PrintSize left unset because no
+                // print mode matched adds nothing.
+                printWidth += printdata.PrintSize?.Width ?? 0;
+                printHeight = Math.Max(printHeight, printdata.PrintSize?.Height ?? 0);
                 CoverageBlack += printdata.CoverageBlack * childArea;
                 CoverageCyan += printdata.CoverageCyan * childArea;
                 CoverageMagenta += printdata.CoverageMagenta * childArea;
@@ -515,6 +515,7 @@ namespace De.Lantavo.Server.Logic
 
             data.FinishedAt = finishedAt;
             data.PageNumber = pageNumber;
+            data.PrintSize = data.PrintSize ?? new LantavoPixelSize();
             data.PrintSize.Width = printWidth;
 
             data.PrintSize.Height = printHeight;
