@@ -61,9 +61,20 @@ namespace De.Lantavo.Server.Logic
             // clientId and customId.
             Task.Run(() =>
             {
-                // A null result from storage would make the JobType and SecurePrintingMode reads
-                // below throw inside the task, where no callback reports it.
+                // A null result from storage is reported to the client as DoesNotExist.
                 LantavoJobItem jobItem = CreateJobItemStructureFromExisting(jobItemId, onlyNotPrintedItems);
+                if (jobItem == null)
+                {
+                    _callbackManager.Execute(
+                        clientId, service =>
+                        service.ServiceCallbackHandleJobItemResult(
+                            LantavoJobItemResult.DoesNotExist, 
+                            customId, 
+                            null, 
+                            Guid.Empty, 
+                            null));
+                    return;
+                }
                 // The token is compared only in Token mode; in every other secure printing mode
                 // the supplied token is ignored, and a null token matches only a null stored
                 // token.
@@ -630,10 +641,13 @@ namespace De.Lantavo.Server.Logic
             }
 
             // Only one client may open a given job at a time. A second open of the same id returns
-            // at once with no callback, and the local result is never sent.
+            // at once with an InternalError callback.
             if (!_openingClientIdByJobId.TryAdd(jobItemId, clientId))
             {
                 result = LantavoJobItemResult.InternalError;
+                _callbackManager.Execute(
+                    clientId, service =>
+                    service.ServiceCallbackHandleJobItemResult(result, customId, null, Guid.Empty, null));
                 return;
             }
 
@@ -721,9 +735,19 @@ namespace De.Lantavo.Server.Logic
                 }
                 else
                 {
-                    // With no default template for the job type the client gets no callback, and
-                    // the job stays marked opened and reserved.
+                    // With no default template for the job type the job is closed again, the
+                    // reservation released and the client gets TemplateMissing.
                     LantavoTracer.TraceError("No template available for the given job type");
+                    StoreClosedJobItem(jobItem);
+                    _openingClientIdByJobId.TryRemove(jobItemId, out _);
+                    _callbackManager.Execute(
+                        clientId, service =>
+                        service.ServiceCallbackHandleJobItemResult(
+                            LantavoJobItemResult.TemplateMissing, 
+                            customId, 
+                            null, 
+                            Guid.Empty, 
+                            null));
                 }
             }).WaitNot("LantavoJobManager.OpenJobItem");
         }
