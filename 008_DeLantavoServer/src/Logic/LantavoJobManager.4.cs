@@ -450,10 +450,9 @@ namespace De.Lantavo.Server.Logic
             var jobItemsForDeletion = new List<LantavoJobItemSubset>();
             var updateResult = UpdateStoredJobItems(jobItemIds, ji => DeleteJobsUpdater(ji, jobItemsForDeletion), null);
 
-            // Item1 holds the ids that were affected, so the ids left are those that were not
-            // found or not deleted, and only these are removed from the queues below. Except is
-            // lazy, so this set is evaluated again in each queue method.
-            var modifiedJobs = jobItemIds.Except(updateResult.Item1);
+            // Item1 holds the ids that were affected, and only these are removed from the queues
+            // below. The list is built once and shared by each queue method.
+            var modifiedJobs = updateResult.Item1.ToList();
             // Scan jobs give no files for deletion. Files are matched across queues by
             // FileFingerprint, not by reference.
             var jobFilesForDeletion = jobItemsForDeletion.Where(x => !x.JobType.HasFlag(LantavoJobTypes.ScanJob)).SelectMany(y => y.JobFileSubsets).ToList();
