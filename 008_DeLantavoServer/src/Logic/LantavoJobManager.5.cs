@@ -607,7 +607,7 @@ namespace De.Lantavo.Server.Logic
           if (openApi != null)
           {
             openApi.ServerStatus.QueueActive =
-              PendingJobsQueueStatus != LantavoPendingJobsQueueStatus.Paused;
+              !PendingJobsQueueStatus.HasFlag(LantavoPendingJobsQueueStatus.Paused);
           }
           _targetManager.UpdatePrinterStateInfo(psi, printer.Id);
         }
