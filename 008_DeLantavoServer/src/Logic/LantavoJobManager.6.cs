@@ -327,6 +327,9 @@ namespace De.Lantavo.Server.Logic
                     }
                     else
                     {
+                        _jobItemsCount += _jobObjects.Count(jo => jo.WaitingReason.HasFlag(LantavoWaitingReasons.NoUserAuthenticationInsecurePrint));
+                        _jobObjects.ForEach(jo => jo.WaitingReason &= ~LantavoWaitingReasons.NoUserAuthenticationInsecurePrint);
+
                         _jobItemsCount += _jobObjects.Count(jo => jo.WaitingReason.HasFlag(LantavoWaitingReasons.NoUserAuthenticationResult));
                         _jobObjects.ForEach(jo => jo.WaitingReason &= ~LantavoWaitingReasons.NoUserAuthenticationResult);
                     }
