@@ -161,13 +161,13 @@ namespace De.Lantavo.Server.Logic
                 {
                     notFoundJobItemIds.Add(jobItemId);
                 }
-                else if (!updateResult)
+                else if (updateResult)
                 {
                     updatedJobItemIds.Add(jobItemId);
-                }
-                else if (adjustNextAfterUpdatePending.HasValue)
-                {
-                    atLeastOnePendingJobUpdated = true;
+                    if (adjustNextAfterUpdatePending.HasValue)
+                    {
+                        atLeastOnePendingJobUpdated = true;
+                    }
                 }
             }
 
