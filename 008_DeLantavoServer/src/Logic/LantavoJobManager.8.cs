@@ -49,23 +49,33 @@ namespace De.Lantavo.Server.Logic
                         foreach (DirectoryInfo fileDirectory in _jobTicketImportDirectory.EnumerateDirectories())
                         {
                             LantavoJobItem jobToStore = null;
-                            // SingleOrDefault throws when a folder holds more than one numeric
-                            // ticket file; the outer catch then ends the whole pass, not just this
-                            // folder.
-                            FileInfo jobItemFile = fileDirectory.EnumerateFiles().SingleOrDefault(x => _JobTicketImportRegex.Match(x.Name).Success);
 
-                            if (jobItemFile != null && jobItemFile.Exists)
+                            try
                             {
-                                // Ticket files are matched by name only, so a file like "123.xml"
-                                // that fails to deserialize throws and ends the pass as well.
-                                jobToStore = LantavoXmlManager.DeserializeFrom<LantavoJobItem>(jobItemFile.FullName);
-                                LantavoTracer.TraceInfo("Job with id {0} successfully read from {1}.", jobToStore.Id, jobItemFile.FullName);
+                                // SingleOrDefault throws when a folder holds more than one numeric
+                                // ticket file; the catch below then skips only this folder.
+                                FileInfo jobItemFile = fileDirectory.EnumerateFiles().SingleOrDefault(x => _JobTicketImportRegex.Match(x.Name).Success);
 
-                                // The ticket is deleted before the job is stored, so each folder's
-                                // ticket is read at most once; if a later step throws, the folder
-                                // remains without a ticket and is skipped on later passes.
-                                jobItemFile.Delete();
-                                LantavoTracer.TraceInfo("Debug jobfile {0} deleted successfully.", jobItemFile.FullName);
+                                if (jobItemFile != null && jobItemFile.Exists)
+                                {
+                                    // Ticket files are matched by name only, so a file like "123.xml"
+                                    // that fails to deserialize throws and skips this folder as well.
+                                    jobToStore = LantavoXmlManager.DeserializeFrom<LantavoJobItem>(jobItemFile.FullName);
+                                    LantavoTracer.TraceInfo("Job with id {0} successfully read from {1}.", jobToStore.Id, jobItemFile.FullName);
+
+                                    // The ticket is deleted before the job is stored, so each folder's
+                                    // ticket is read at most once; if a later step throws, the folder
+                                    // remains without a ticket and is skipped on later passes.
+                                    jobItemFile.Delete();
+                                    LantavoTracer.TraceInfo("Debug jobfile {0} deleted successfully.", jobItemFile.FullName);
+                                }
+                            }
+                            catch (Exception ex)
+                            {
+                                // A folder whose ticket cannot be read is left as it is; other
+                                // folders are still imported.
+                                jobToStore = null;
+                                LantavoTracer.TraceException(ex);
                             }
 
                             if (jobToStore != null)
