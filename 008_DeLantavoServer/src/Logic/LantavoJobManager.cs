@@ -549,8 +549,8 @@ namespace De.Lantavo.Server.Logic
       Int64 lastUsedJobId = lastUsedId;
       // The sheet ID generator is seeded from the low 32 bits of the job ID. The cast wraps
       // around, and Math.Abs keeps the result non-negative. For example, 4294967301 (2^32 + 5)
-      // gives 5. Math.Abs throws OverflowException if the truncated value is Int32.MinValue.
-      Int32 lastUsedSheetId = Math.Abs((Int32)lastUsedId);
+      // gives 5. A truncated value of Int32.MinValue has no positive counterpart and maps to Int32.MaxValue.
+      Int32 lastUsedSheetId = (Int32)lastUsedId == Int32.MinValue ? Int32.MaxValue : Math.Abs((Int32)lastUsedId);
 
       // A false result means the generator was seeded before. This is traced and not treated as a
       // failure, so a retried step does not fail again because of it.
