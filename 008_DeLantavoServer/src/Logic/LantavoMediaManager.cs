@@ -447,7 +447,7 @@ namespace De.Lantavo.Server.Logic
                     if (availableMediaTypeSlots != null)
                     {
                         // filter by available media slots
-                        mediaInfoSubsets = GetMediaTemplateSubsetsByMediaGroupId(template.MediaGroupId)
+                        mediaInfoSubsets = (GetMediaTemplateSubsetsByMediaGroupId(template.MediaGroupId) ?? new List<LantavoMediaInfoSubset>())
                             .Where(x => availableMediaTypeSlots.Contains(x.MediaType.MediaTypeParameter));
                     }
                     else
@@ -1582,7 +1582,7 @@ namespace De.Lantavo.Server.Logic
                     var knownTypes = new List<Type>();
                     // The deep clone receives an empty list of known types. Templates are cloned
                     // before use, so changes to the new media never alter the cached template.
-                    result = template.DeepClone((IEnumerable<Type>)knownTypes);
+                    result = template?.DeepClone((IEnumerable<Type>)knownTypes);
                 }
                 else
                 {
