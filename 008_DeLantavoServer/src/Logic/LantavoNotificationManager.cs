@@ -1106,7 +1106,7 @@ namespace De.Lantavo.Server.Logic
 					//FB 21479 Do not send message when printer is wakeing up due cold start or service interaction required or cover open error
 					if (!lastErrors.HasFlag(LantavoPrinterErrors.ColdStart) && errors.HasFlag(LantavoPrinterErrors.ColdStart))
 					{
-						DoNotify(LantavoNotificationTypes.AdapterPositionError, 0);
+						DoNotify(LantavoNotificationTypes.PrinterColdStart, 0);
 					}
 					else if (lastErrors.HasFlag(LantavoPrinterErrors.ColdStart) && !errors.HasFlag(LantavoPrinterErrors.ColdStart))
 					{
@@ -1116,7 +1116,7 @@ namespace De.Lantavo.Server.Logic
 					//Same for iWarmup
 					if (!lastErrors.HasFlag(LantavoPrinterErrors.InWarmup) && errors.HasFlag(LantavoPrinterErrors.InWarmup))
 					{
-						DoNotify(LantavoNotificationTypes.AdapterPositionError, 0);
+						DoNotify(LantavoNotificationTypes.PrinterWarmup, 0);
 					}
 					else if (lastErrors.HasFlag(LantavoPrinterErrors.InWarmup) && !errors.HasFlag(LantavoPrinterErrors.InWarmup))
 					{

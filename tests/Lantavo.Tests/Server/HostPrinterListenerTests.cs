@@ -72,7 +72,7 @@ namespace Lantavo.Tests.Server
             _server.Setting.SystemSetting.SmtpSetting = new LantavoSmtpSetting { ServerName = "127.0.0.1", PortNumber = _smtp.Port, SenderName = "server@lantavo.test" };
             var entry = new LantavoNotificationEntry
             {
-                DisplayName = "State", IsActive = true, TagType = LantavoTagType.User, Notifications = LantavoNotificationTypes.PrinterError,
+                DisplayName = "State", IsActive = true, TagType = LantavoTagType.User, Notifications = LantavoNotificationTypes.PrinterError | LantavoNotificationTypes.PrinterColdStart,
                 Recipients = new List<string> { "anna@lantavo.test" }, Subject = "[Event]", Text = "[Printer name]",
             };
             _client.Channel.ServiceAddUpdateNotificationsAsync(new[] { entry }).Wait();
@@ -86,6 +86,9 @@ namespace Lantavo.Tests.Server
             Report(printer.Id, LantavoPrinterErrors.CounterMismatch, medium.ToString());
             Assert.True(SpinWait.SpinUntil(() => _smtp.Messages.Length == 1, TimeSpan.FromSeconds(10)), "no mail");
             Assert.StartsWith("The printer reports an error", MimeMessage.Load(_smtp.Messages.Single()).Subject);
+
+            Report(printer.Id, LantavoPrinterErrors.ColdStart, medium.ToString());
+            Assert.True(SpinWait.SpinUntil(() => _smtp.Messages.Length == 2, TimeSpan.FromSeconds(10)), "no cold start mail");
 
             Report(printer.Id, LantavoPrinterErrors.None, "999");
             Assert.False(Loaded());
