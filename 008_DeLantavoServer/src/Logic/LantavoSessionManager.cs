@@ -524,7 +524,7 @@ namespace De.Lantavo.Server.Logic
         private void ExecuteAddChangeInfoToAllClients(LantavoChanges changes)
 		{
 			int changedClients = 0;
-			this._dictionaryLockSlim.EnterReadLock();
+			this._dictionaryLockSlim.EnterWriteLock();
 			try
 			{
 				foreach (var kvp in _clientInfoDict.Values)
@@ -540,7 +540,7 @@ namespace De.Lantavo.Server.Logic
 			}
 			finally
 			{
-				this._dictionaryLockSlim.ExitReadLock();
+				this._dictionaryLockSlim.ExitWriteLock();
 			}
 			if (changedClients > 0)
 			{
@@ -560,7 +560,7 @@ namespace De.Lantavo.Server.Logic
 		/// </exception>
 		private void ActOnSessionInfoForClient(Guid clientId, Action<LantavoSessionInfo> action)
 		{
-			this._dictionaryLockSlim.EnterReadLock();
+			this._dictionaryLockSlim.EnterWriteLock();
 			try
 			{
 				LantavoSessionInfo info;
@@ -577,7 +577,7 @@ namespace De.Lantavo.Server.Logic
 			}
 			finally
 			{
-				this._dictionaryLockSlim.ExitReadLock();
+				this._dictionaryLockSlim.ExitWriteLock();
 			}
 		}
 
@@ -837,7 +837,11 @@ namespace De.Lantavo.Server.Logic
 					LantavoSessionInfo info = this._clientInfoDict.ElementAt(counter).Value;
 					// Entries without pending changes are skipped and cost no callback.
 					if (info == null || info.Changes == LantavoChanges.None)
+					{
+						if (counter == this._nextUserClientToBeInformedPosition)
+							this._nextUserClientToBeInformedPosition = FindNextUserClient(counter);
 						continue;
+					}
 
 					//check if the sessioninfo belongs to a user and we have the right position in dictionary to inform him
 					if (IsUserClient(info.ClientType) == false || counter == this._nextUserClientToBeInformedPosition)

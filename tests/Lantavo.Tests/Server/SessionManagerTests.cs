@@ -50,6 +50,24 @@ namespace Lantavo.Tests.Server
         }
 
         [Fact]
+        public void AUserClientGetsItsChangesWhileTheUserClientWhoseTurnItIsHasNone()
+        {
+            using (var sessionManager = new LantavoSessionManager())
+            {
+                sessionManager.Initialize();
+                var first = new FakeSession(Guid.NewGuid(), LantavoClientTypes.MonitorUser);
+                var second = new FakeSession(Guid.NewGuid(), LantavoClientTypes.MonitorUser);
+                sessionManager.LogOn(first);
+                sessionManager.LogOn(second);
+
+                sessionManager.AddChangeInfoToClient(second.ClientId, LantavoChanges.Printers);
+
+                Assert.True(second.InformedChanges.TryTake(out var changes, Wait));
+                Assert.Equal(LantavoChanges.Printers, changes);
+            }
+        }
+
+        [Fact]
         public void ASecondLogOnWithTheSameClientIdIsRefusedWhileTheFirstChannelIsOpen()
         {
             using (var sessionManager = new LantavoSessionManager())
