@@ -181,7 +181,7 @@ public class LantavoTemplateManager : ILantavoTemplateManager, IDisposable
         // HasFlag(jobType) takes the first default whose type contains all bits of jobType, so a
         // combined kind matches only a default carrying every one of those bits. List order
         // decides between several matches.
-        result = _defaultTemplates.FirstOrDefault(x => x.JobItem.JobType.HasFlag(jobType) && x.JobItem.JobType.HasFlag(LantavoJobTypes.Template));
+        result = this.FindDefaultTemplate(x => x.JobItem.JobType.HasFlag(jobType) && x.JobItem.JobType.HasFlag(LantavoJobTypes.Template));
 
         if (result == null)
         {
@@ -190,7 +190,7 @@ public class LantavoTemplateManager : ILantavoTemplateManager, IDisposable
             // CreateDefaultTemplates only builds when the list is empty, so a non-empty list
             // without this kind returns null again.
             _defaultTemplatesCreated = this.CreateDefaultTemplates();
-            result = _defaultTemplates.FirstOrDefault(x => x.JobItem.JobType.HasFlag(jobType) && x.JobItem.JobType.HasFlag(LantavoJobTypes.Template));
+            result = this.FindDefaultTemplate(x => x.JobItem.JobType.HasFlag(jobType) && x.JobItem.JobType.HasFlag(LantavoJobTypes.Template));
         }
 
         return result;
@@ -240,9 +240,9 @@ public class LantavoTemplateManager : ILantavoTemplateManager, IDisposable
             }
 
             // Last fallback after working copies and stored templates. This read of
-            // _defaultTemplates takes no lock, while event handlers may clear or change the list
-            // under the write lock.
-            template = _defaultTemplates.FirstOrDefault(x => x.Id == templateId);
+            // _defaultTemplates takes the read lock, since event handlers may clear or change the
+            // list under the write lock.
+            template = this.FindDefaultTemplate(x => x.Id == templateId);
         }
 
         if (template == null)
@@ -926,6 +926,20 @@ public class LantavoTemplateManager : ILantavoTemplateManager, IDisposable
         return templatesCreated;
     }
 
+    private LantavoJobTemplate FindDefaultTemplate(Func<LantavoJobTemplate, bool> predicate)
+    {
+        _defaultTemplatesLock.EnterReadLock();
+        try
+        {
+            return _defaultTemplates.FirstOrDefault(predicate);
+        }
+
+        finally
+        {
+            _defaultTemplatesLock.ExitReadLock();
+        }
+    }
+
     private static void FixupJobPages(LantavoJobItem template)
     {
         // Templates are expected to hold at least one page. An empty page list gets the first page
@@ -1395,10 +1409,10 @@ public class LantavoTemplateManager : ILantavoTemplateManager, IDisposable
                 _defaultTemplatesLock.EnterWriteLock();
                 try
                 {
-                    // Defaults are only cleared here, not rebuilt; the created flag stays true, so
-                    // GetTemplate does not rebuild, while GetDefaultTemplate rebuilds once it
-                    // finds no match.
+                    // Defaults are only cleared here, not rebuilt; the created flag is reset, so
+                    // the next GetDefaultTemplate or GetTemplate call rebuilds them.
                     _defaultTemplates.Clear();
+                    _defaultTemplatesCreated = false;
                 }
 
                 finally
