@@ -88,12 +88,15 @@ namespace De.Lantavo.Server.Logic
                 // Fills the domain user cache synchronously before the connection check timer
                 // starts and before settings changes are subscribed to.
                 UpdateDomainUsers(updateDomainProvider: true);
-                _checkDomainConnectionTimer.Start();
-                Data.DomainSetting.PropertyChanged += Data_DomainSetting_PropertyChanged;
             }
             catch (Exception value)
             {
                 LantavoTracer.TraceException(value);
+            }
+            finally
+            {
+                _checkDomainConnectionTimer.Start();
+                Data.DomainSetting.PropertyChanged += Data_DomainSetting_PropertyChanged;
             }
 
             if (!derived)
