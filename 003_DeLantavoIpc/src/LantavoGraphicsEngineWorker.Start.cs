@@ -7,7 +7,7 @@ namespace De.Lantavo.Ipc {
     /// The start of the graphics engine worker: the server starts it with the name of the pipe it
     /// opened for it ("De.Lantavo.Ipc.exe &lt;pipe id&gt;"); the worker runs until the pipe fails.
     /// </summary>
-    internal sealed partial class ZendaZa {
+    internal sealed partial class LantavoGraphicsEngineWorker {
         /// <summary>
         /// Connects to the pipe named by the first argument and runs the message loop that a pipe
         /// error or a failed connection ends.
@@ -21,7 +21,7 @@ namespace De.Lantavo.Ipc {
                 return 1;
             }
 
-            using (var worker = new ZendaZa(args[0])) {
+            using (var worker = new LantavoGraphicsEngineWorker(args[0])) {
                 Application.Run();
                 LantavoTracer.TraceInfo("Worker on pipe {0} ends", args[0]);
                 worker.Cleanup();

@@ -9,7 +9,7 @@ namespace De.Lantavo.Ipc {
     using System.Threading;
     using System.Threading.Tasks;
 
-    internal sealed partial class ZendaZa : MarshalByRefObject, ISponsor, IDisposable {
+    internal sealed partial class LantavoGraphicsEngineWorker : MarshalByRefObject, ISponsor, IDisposable {
         /// <summary>
         /// Every reply and callback result goes back to the controlling process through this
         /// client.
@@ -49,7 +49,7 @@ namespace De.Lantavo.Ipc {
 
         private bool _disposed = false;
 
-        public ZendaZa(string pipeId) {
+        public LantavoGraphicsEngineWorker(string pipeId) {
             this._client = new LantavoIpcClient(pipeId);
             this._client.DataReceived += this.Client_DataReceived;
             this._client.PipeReadWriteError += this.Client_PipeReadWriteError;
