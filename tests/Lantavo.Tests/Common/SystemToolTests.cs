@@ -3,7 +3,6 @@ namespace Lantavo.Tests.Common
     using System;
     using De.Lantavo.Common.SystemTool;
     using Microsoft.Win32;
-    using SolbeNix;
     using Xunit;
 
     public class SystemToolTests

@@ -1,4 +1,4 @@
-namespace SolbeNix
+namespace De.Lantavo.Common.SystemTool
 {
     using De.Lantavo.Common;
     using Microsoft.Win32;
