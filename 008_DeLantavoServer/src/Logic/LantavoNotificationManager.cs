@@ -26,7 +26,7 @@ namespace De.Lantavo.Server.Logic
 		public const string SENT_NOTIFICATIONS_FILE_NAME = "sent_notifications.xml";
 
 		//If this bit is set in the printer status, the printer is waiting for the deck setting on the printer
-		//FB 21479: There is no way to clear the request for setting the deck from our application, but there are no
+		//There is no way to clear the request for setting the deck from our application, but there are no
 		//settings being made at the deck.
 		//Two scenarios exist where settings can be made at the deck:
 		//	a. If the deck of the printer is missing the denoting yellow plate
@@ -1074,7 +1074,7 @@ namespace De.Lantavo.Server.Logic
 			if (_hostPrinter.PrinterStateInfo.BidiState.State == LantavoBidiState.Online)
 			{
 				bool sendPrinterError = false;
-				//FB 21479 Defer notification when the printer requires the deck setting, but only if nothing else prohibits it
+				//Defer notification when the printer requires the deck setting, but only if nothing else prohibits it
 
 				var currentRequiresDeckSetting = _hostPrinter.PrinterStateInfo.PrinterSpecific.PrinterStatePrinterSpecificOpenApi?.Status.RequiresDeckSetting == true;
 				// Clearing of the deck-setting request only raises the "problem cleared" notice.
@@ -1103,7 +1103,7 @@ namespace De.Lantavo.Server.Logic
 				if (lastErrors != errors)
 				{
 					_persistentData.LastPrinterStateError = errors;
-					//FB 21479 Do not send message when printer is wakeing up due cold start or service interaction required or cover open error
+					//Do not send message when printer is wakeing up due cold start or service interaction required or cover open error
 					if (!lastErrors.HasFlag(LantavoPrinterErrors.ColdStart) && errors.HasFlag(LantavoPrinterErrors.ColdStart))
 					{
 						DoNotify(LantavoNotificationTypes.PrinterColdStart, 0);
