@@ -92,8 +92,8 @@ namespace De.Lantavo.Common.SystemTool
             // The result always holds four entries in this order: address, first DNS, second DNS,
             // gateway. Any entry may be null.
             var ipv6SetInfo = new List<IPAddress>();
-            // Slot 0 holds the address, slots 1 to 3 hold DNS servers, and slot 3 is also written
-            // by the gateway loop below.
+            // Slot 0 holds the address, slots 1 and 2 hold DNS servers, and slot 3 is the gateway
+            // written by the gateway loop below.
             const int MaximumIPs = 4;
             var isIpOverFlow = false;
             var netInfoCollection = new IPAddress[MaximumIPs];
@@ -128,10 +128,10 @@ namespace De.Lantavo.Common.SystemTool
                         if (dnsAddress.AddressFamily == AddressFamily.InterNetworkV6)
                         {
                             countDNS++;
-                            // countDNS is counted across all adapters. The first three IPv6 DNS
-                            // servers fill slots 1 to 3, and each further one only sets the
+                            // countDNS is counted across all adapters. The first two IPv6 DNS
+                            // servers fill slots 1 and 2, and each further one only sets the
                             // overflow flag.
-                            if (countDNS < MaximumIPs)
+                            if (countDNS < MaximumIPs - 1)
                             {
                                 netInfoCollection[countDNS] = dnsAddress;
                             }
@@ -147,7 +147,7 @@ namespace De.Lantavo.Common.SystemTool
             // countDNS still counts every DNS server seen, including the dropped ones.
             if (isIpOverFlow)
             {
-                LantavoTracer.TraceWarning("Found {0} IPv6 addresses, but taking only the first {1}.", countDNS, MaximumIPs);
+                LantavoTracer.TraceWarning("Found {0} IPv6 addresses, but taking only the first {1}.", countDNS, MaximumIPs - 1);
             }
 
             // Third and Fourth Address SubnetPrefix GateWay
@@ -169,8 +169,7 @@ namespace De.Lantavo.Common.SystemTool
                                 // that is not an address.
                                 if (IPAddress.Parse(gate).AddressFamily == AddressFamily.InterNetworkV6)
                                 {
-                                    // A gateway found here replaces any third DNS server in slot
-                                    // 3. The last IPv6 gateway over all adapters wins.
+                                    // The last IPv6 gateway over all adapters wins.
                                     netInfoCollection[MaximumIPs - 1] = IPAddress.Parse(gate);
                                     // Kept for SetV6, which deletes the default route through this
                                     // gateway.
@@ -220,12 +219,14 @@ namespace De.Lantavo.Common.SystemTool
             // IPV6 configuration start
             var info = CreateProcessStartInfo();
 
-            // The commands run once for each adapter that is up and not loopback, always against
-            // the same connected index.
+            // The commands run once, for the adapter that is up, not loopback and has the
+            // connected index, so only its own addresses and DNS servers are deleted.
             foreach (var adapter in NetworkInterface.GetAllNetworkInterfaces())
             {
                 if ((adapter.OperationalStatus == OperationalStatus.Up)
-                    && (adapter.NetworkInterfaceType != NetworkInterfaceType.Loopback))
+                    && (adapter.NetworkInterfaceType != NetworkInterfaceType.Loopback)
+                    && adapter.Supports(NetworkInterfaceComponent.IPv6)
+                    && (adapter.GetIPProperties().GetIPv6Properties().Index == connected))
                 {
                     var unicastCollection = adapter.GetIPProperties().UnicastAddresses;
                     var dnsAddresses = adapter.GetIPProperties().DnsAddresses;
