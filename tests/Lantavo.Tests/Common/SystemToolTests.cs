@@ -23,7 +23,11 @@ namespace Lantavo.Tests.Common
             Assert.False(info.DynamicDaylightTimeDisabled);
             Assert.Equal("Daylight", info.DaylightName);
             Assert.Equal("Standard", info.StandardName);
-            var end = Array.Find(zone.GetAdjustmentRules(), r => DateTime.Now >= r.DateStart && DateTime.Now <= r.DateEnd).DaylightTransitionEnd;
+            var active = Array.Find(zone.GetAdjustmentRules(), r => DateTime.Now >= r.DateStart && DateTime.Now <= r.DateEnd);
+            // The daylight start is the active rule's yearly transition, which has no year.
+            Assert.Equal(active.DaylightTransitionStart.Month, info.DaylightDate.Month);
+            Assert.Equal(0, info.DaylightDate.Year);
+            var end = active.DaylightTransitionEnd;
             Assert.Equal(end.Month, info.StandardDate.Month);
             Assert.Equal(end.IsFixedDateRule ? end.Day : end.Week, info.StandardDate.Day);
             Assert.Equal(end.TimeOfDay.Hour, info.StandardDate.Hour);
@@ -39,7 +43,7 @@ namespace Lantavo.Tests.Common
             Assert.Equal(300, info.Bias);
             Assert.True(info.DynamicDaylightTimeDisabled);
             Assert.Equal(string.Empty, info.DaylightName);
-            Assert.Equal("Plain Standard", info.TimeZoneKeyName);
+            Assert.Equal("Test/Plain", info.TimeZoneKeyName);
             Assert.Throws<ArgumentNullException>(() => ((TimeZoneInfo)null).ToDynamicTimeZoneInformation());
         }
 

@@ -111,10 +111,6 @@ namespace De.Lantavo.Common.SystemTool
                         break;
                     }
                 }
-
-                // This assignment runs after the loop, so DaylightDate always ends up taken from
-                // the first rule's DateStart.
-                zoneInfo.DaylightDate = SystemTimeInterop.ToSystemTimeForTimeZone(adjustRules[0].DateStart);
             }
             else
             {
@@ -125,9 +121,8 @@ namespace De.Lantavo.Common.SystemTool
             }
 
             zoneInfo.StandardName = timeZoneInfo.StandardName;
-            // The key name is filled from StandardName, so it only matches a registry zone key
-            // when the two names coincide.
-            zoneInfo.TimeZoneKeyName = timeZoneInfo.StandardName;
+            // The zone's Id is the name of its registry zone key.
+            zoneInfo.TimeZoneKeyName = timeZoneInfo.Id;
 
             // DaylightBias and DaylightDate stay zero in the no-daylight case.
             return zoneInfo;
