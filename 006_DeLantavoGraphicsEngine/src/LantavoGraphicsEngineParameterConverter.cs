@@ -412,13 +412,15 @@ namespace De.Lantavo.GraphicsEngine
 
             public void SkipWhitespace()
             {
-                // Guards the loop below, because PeekChar throws at the end of the string.
+                // Nothing to skip at the end of the string.
                 if (_index == _endIndex)
                 {
                     return;
                 }
 
-                while (IsWhitespace(PeekChar()))
+                // Whitespace that runs to the end of the string stops at its end, where
+                // PeekCharOptional gives no whitespace.
+                while (IsWhitespace(PeekCharOptional()))
                 {
                     ReadChar();
                 }

@@ -34,6 +34,11 @@ namespace Lantavo.Tests.GraphicsEngine
                         Assert.Contains("/do_pen=(/nr=2 /w=0.35)", setup);
             Assert.Contains("/xsize=((1000-400)/40*25.4*7200)", setup);
             Assert.Contains("/do_pen=( /nr=3 /r=50 /g=50 /b=50 /w=0.7)", setup);
+
+            // Whitespace after the last clip value still closes the viewport before the read group.
+            setting.AdditionalParameter = "-S 400,0 ";
+            Assert.Contains("/yoffs=(0/40*25.4*7200)))", LantavoGraphicsEngineParameterConverter.GetGraphicsEngineSetupFileReadHpglString("a.plt", 0, LantavoColorMode.Color, Dpi254, setting,
+                new LantavoMillimeterRectangle(10, 20, 100, 50), LantavoRotation.Right90, 0.1, 0, 0, false));
         }
 
         [Fact]
