@@ -930,15 +930,14 @@ namespace De.Lantavo.Server.Logic
                     break;
                 case 1:
                     destinationFolder = availablePrinterBasePaths.Single();
+                    // The update succeeds unless copying one of its media folders fails.
+                    result = true;
                     foreach (var sourceMediaTemplateFolder in newAvailablePrinters.Select(x => x.Template.MediaPath).Where(x=> !string.IsNullOrEmpty(x)).Distinct())
                     {
                         // Media files that the media manager rejects with ArgumentException are
                         // collected and copied as files afterwards instead of being merged.
                         var notMergedMedia = MergeMediaForPrinterPackageInstall(currentMediaGroupId, sourceMediaTemplateFolder);
                         var foldersToProcess = GetFoldersToCopyForPrinterPackageInstall(newAvailablePrinters, destinationFolder);
-                        // result can only stay true if it was already true, and
-                        // AddOrUpdateAvailablePrinter starts it as false. So the update path's
-                        // success depends on the value passed in by ref.
                         var isSuccess = CopyFilesForInstallingPrinterPackage(sourceFiles, destinationFolder, availablePrinterMediaPath, notMergedMedia, foldersToProcess);
                         LantavoTracer.TraceInfo("Updated printer definitions for {0} {1}", string.Join(", ", newAvailablePrinters.Select(x => x.PrinterDescription.DisplayName)), isSuccess ? "successfully" : "unsuccessfully");
                         result = result && isSuccess;

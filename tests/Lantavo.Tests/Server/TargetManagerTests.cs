@@ -211,6 +211,12 @@ namespace Lantavo.Tests.Server
             Assert.Equal(new[] { "P100;P200", "P300" }, targetManager.AvailablePrinterInfos.Select(x => x.PrinterDescription.Model).OrderBy(x => x));
             Assert.True(File.Exists(Path.Combine(targetManager.StaticPrinterDirectory, "plotter300", "plotter300.xml")));
 
+            // A later version of the same definition updates it in place.
+            string update = Path.Combine(ServerData.Directory, "update");
+            WriteDefinition(update, "plotter300", "P300", null, e300.NewPrinterInfos.Single().Template.Id, "1.1");
+            Assert.True(targetManager.AddOrUpdateAvailablePrinter(update, Serializer));
+            Assert.Equal("1.1", targetManager.AvailablePrinterInfos.Single(x => x.PrinterDescription.Model == "P300").LantavoHeader.XmlFile.Version);
+
             Assert.False(targetManager.AddOrUpdateAvailablePrinter(Directory.CreateDirectory(Path.Combine(ServerData.Directory, "empty")).FullName, Serializer));
             Assert.Throws<ArgumentException>(() => targetManager.AddOrUpdateAvailablePrinter(Path.Combine(ServerData.Directory, "missing"), Serializer));
             string withoutBidi = Path.Combine(ServerData.Directory, "bidi");
@@ -222,18 +228,18 @@ namespace Lantavo.Tests.Server
         private static XmlSerializer Serializer { get; } = new XmlSerializer(typeof(LantavoPrinterInfo), new[] { typeof(LantavoPrinterStatePrinterSpecificOpenApi) });
 
         /// <summary>Writes a printer definition of vendor DORRELOR with a folder connection and its media folder.</summary>
-        private static void WriteDefinition(string folder, string name, string models, string bidiPath)
+        private static void WriteDefinition(string folder, string name, string models, string bidiPath, Guid templateId = default, string version = "1.0")
         {
             Directory.CreateDirectory(Path.Combine(folder, "media"));
             var definition = new LantavoPrinterInfo { GffSetup = "/port=(/file=p.cfg)" };
             definition.PrinterDescription.Vendor = "DORRELOR";
             definition.PrinterDescription.Model = models;
             definition.PrinterDescription.DisplayName = "Plotter";
-            definition.Template.Id = Guid.NewGuid();
+            definition.Template.Id = templateId == Guid.Empty ? Guid.NewGuid() : templateId;
             definition.Template.MediaPath = "media";
             definition.Template.MediaGroupId = 7;
             definition.Template.BidiPath = bidiPath;
-            definition.LantavoHeader.XmlFile.Version = "1.0";
+            definition.LantavoHeader.XmlFile.Version = version;
             definition.Connections.Folder.Add(new LantavoConnectionFolder { FolderName = Path.Combine(ServerData.Directory, "out") });
             using (var stream = File.Create(Path.Combine(folder, name + ".xml")))
             {
