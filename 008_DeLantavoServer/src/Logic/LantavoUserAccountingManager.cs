@@ -762,24 +762,14 @@ namespace De.Lantavo.Server.Logic
 
                 if (itemsToDelete.Count != 0)
                 {
-                    foreach (var item in itemsToDelete)
-                    {
-                        detailedResult?.Add((item.Id, true));
-                    }
-
-                    DoSaveUsers(itemsToDelete, currentUser);
+                    DoSaveUsers(itemsToDelete, currentUser, detailedResult);
 
                     isSaveAny = true;
                 }
 
                 if (itemsToSave.Count != 0)
                 {
-                    foreach (var item in itemsToSave)
-                    {
-                        detailedResult?.Add((item.Id, true));
-                    }
-
-                    DoSaveUsers(itemsToSave, currentUser);
+                    DoSaveUsers(itemsToSave, currentUser, detailedResult);
 
                     isSaveAny = true;
                 }
@@ -1245,9 +1235,10 @@ namespace De.Lantavo.Server.Logic
         }
 
         /// <summary>
-        /// Saves a list of user to database and processes changes.
+        /// Saves a list of user to database and processes changes; each user's id goes into the
+        /// detailed result with whether it was saved.
         /// </summary>
-        private void DoSaveUsers(IEnumerable<LantavoUser> items, LantavoUser currentUser)
+        private void DoSaveUsers(IEnumerable<LantavoUser> items, LantavoUser currentUser, Collection<(int Id, bool HasBeenSaved)> detailedResult)
         {
             LantavoTracer.TraceInfo("DoSaveUsers ENTER.");
 
@@ -1268,7 +1259,7 @@ namespace De.Lantavo.Server.Logic
                         processedItems,
                         nextStartIndex,
                         MAXIMUM_PROCESSED_ACCOUNTING_ITEMS);
-                    DoSaveUsersBase(slice, currentUser);
+                    DoSaveUsersBase(slice, currentUser, detailedResult);
                     nextStartIndex += MAXIMUM_PROCESSED_ACCOUNTING_ITEMS;
                 }
 
@@ -1278,14 +1269,14 @@ namespace De.Lantavo.Server.Logic
                         processedItems,
                         nextStartIndex,
                         rest);
-                    DoSaveUsersBase(slice, currentUser);
+                    DoSaveUsersBase(slice, currentUser, detailedResult);
                 }
             }
 
             LantavoTracer.TraceInfo("DoSaveUsers LEAVE.");
         }
 
-        private void DoSaveUsersBase(IEnumerable<LantavoUser> users, LantavoUser currentUser)
+        private void DoSaveUsersBase(IEnumerable<LantavoUser> users, LantavoUser currentUser, Collection<(int Id, bool HasBeenSaved)> detailedResult)
         {
             if (users != null && users.Any())
             {
@@ -1310,7 +1301,10 @@ namespace De.Lantavo.Server.Logic
                     {
                         if (user != null)
                         {
-                            this.DoSaveUserBase(user, context, allRoles, allDomainUsers, currentUser);
+                            // The id is read before DoSaveUserBase, which sets a new user's id.
+                            var id = user.Id;
+                            var hasBeenSaved = this.DoSaveUserBase(user, context, allRoles, allDomainUsers, currentUser);
+                            detailedResult?.Add((id, hasBeenSaved));
                         }
                     }
 
@@ -1349,7 +1343,7 @@ namespace De.Lantavo.Server.Logic
             }
         }
 
-        private void DoSaveUserBase(
+        private bool DoSaveUserBase(
             LantavoUser user,
             LantavoAccountingContext context,
             List<LantavoRole> contextRoles,
@@ -1366,7 +1360,7 @@ namespace De.Lantavo.Server.Logic
             if (doubleUsernameEntry != null && doubleUsernameEntry.Id != user.Id)
             {
                 LantavoTracer.TraceWarning($"Another user with same name found, stopping operation ('{user.DisplayName}', ID={user.Id}).");
-                return;
+                return false;
             }
 
             if (user.Id > 0)
@@ -1376,7 +1370,7 @@ namespace De.Lantavo.Server.Logic
                 if (toUpdate is null)
                 {
                     LantavoTracer.TraceWarning($"User not found, stopping operation ('{user.DisplayName}', ID={user.Id}).");
-                    return;
+                    return false;
                 }
 
                 try
@@ -1464,6 +1458,8 @@ namespace De.Lantavo.Server.Logic
 
                 allUsers.Add(user);
             }
+
+            return true;
         }
 
         /// <summary>

@@ -121,8 +121,10 @@ namespace Lantavo.Tests.Server
             var bert = _manager.GetUserByName("bert");
 
             // A second user of the same name (regardless of case) is refused.
-            _manager.SaveUsers(new[] { new LantavoUser { DisplayName = "BERT", IsLocal = true } }, null, null);
+            var refused = new Collection<(int Id, bool HasBeenSaved)>();
+            _manager.SaveUsers(new[] { new LantavoUser { DisplayName = "BERT", IsLocal = true } }, refused, null);
             Assert.Single(_manager.GetUsers(x => x.DisplayName.ToUpper() == "BERT"));
+            Assert.Equal((0, false), Assert.Single(refused));
 
             // The built-in administrator keeps its name and is not deleted; deactivating it while bert is an administrator holds.
             var administrator = _manager.GetUserByName(LantavoUser.USERNAME_ADMINISTRATOR);
