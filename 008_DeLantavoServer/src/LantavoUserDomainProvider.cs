@@ -1040,6 +1040,10 @@ namespace De.Lantavo.Server
                      {
                      foundUser.Name = newUserName;
                      }
+                  if (!string.IsNullOrWhiteSpace(description))
+                     {
+                     foundUser.Description = description;
+                     }
                   if (!string.IsNullOrWhiteSpace(displayName))
                      {
                      foundUser.DisplayName = displayName;
@@ -1321,7 +1325,7 @@ namespace De.Lantavo.Server
          string foundAccountName = null;
 
          if (!string.IsNullOrEmpty(propertyName) && !string.IsNullOrEmpty(propertyValue) &&
-             _domainSetting != null &&
+             _domainSetting != null && _principalContext != null &&
              !string.IsNullOrWhiteSpace(propertyName))
             {
             DirectoryEntry directoryEntry = null;
@@ -1329,8 +1333,8 @@ namespace De.Lantavo.Server
                {
                // Outside a domain the search binds to the connected server with the configured
                // credentials; inside a domain the default DirectoryEntry binds with the current
-               // process identity. Outside a domain _principalContext must be open here, since
-               // ConnectedServer is read from it.
+               // process identity. Without an open _principalContext nothing is searched, since
+               // ConnectedServer is read from it and the found account is resolved through it.
                if (!_isInDomain)
                   {
                   directoryEntry = new DirectoryEntry(
