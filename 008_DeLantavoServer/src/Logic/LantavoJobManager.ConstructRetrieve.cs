@@ -132,7 +132,7 @@ namespace De.Lantavo.Server.Logic
                             LantavoJobTypes lantavoTemplates = ~(LantavoJobTypes.PrintJob | LantavoJobTypes.FaxJob | LantavoJobTypes.MailJob | LantavoJobTypes.JobTemplate);
                             // With none of those other bits set, the working template comes from
                             // the template alone and the job's content is not merged in.
-                            if (!jobItem.JobType.HasAny(lantavoTemplates))
+                            if (jobItem.JobType.HasAny(lantavoTemplates))
                             {
                                 template = _templateManager.ConstructWorkingTemplateFromJob(jobItem, template.Id);
                             }
